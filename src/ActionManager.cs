@@ -1,0 +1,1443 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class ActionManager : MonoBehaviour
+{
+    /// <summary>
+    /// One undo/redo entry: the action kind, the tag used by FindObjectByCode, a JSON snapshot, and
+    /// the scene object it refers to.
+    /// </summary>
+    [System.Serializable]
+    public class ActionInfo
+    {
+        public string title;
+        public string ActionType;
+        public string objectTag;
+        public string JsonData;
+        public GameObject obj;
+
+        public ActionInfo(string _ActionType, string _objtag, string _JsonData, GameObject _object)
+        {
+            ActionType = _ActionType;
+            objectTag = _objtag;
+            JsonData = _JsonData;
+            obj = _object;
+            title = ActionType + " " + objectTag;
+        }
+    }
+
+    public List<ActionInfo> ActionList = new List<ActionInfo>();
+    public List<ActionInfo> RedoList = new List<ActionInfo>();
+
+    [Header("Current Index")]
+    public int currentIndex = 0;
+
+    [Header("Action Buttons")]
+    public Button UndoBttn;
+    public Button RedoBttn;
+
+    private UndoRedoButtonScript UndoredoScript;
+    private MenuManager menumanager;
+    private SaveManager _savemanager;
+    private DrainageTool dt;
+    private ChambersManager chambersManager;
+    private MessagePromptScript prompt;
+    private Transform defectParent;
+    public lineController CurrentLC;
+    private ChamberStyleManager CSM;
+    /// <summary>
+    /// defectParent is read from DrainageTool, so a DrainageTool must exist in the scene before
+    /// Start runs.
+    /// </summary>
+    public void Start()
+    {
+        ActionList.Clear();
+        RedoList.Clear();
+        ActionList = new List<ActionInfo>();
+        RedoList = new List<ActionInfo>();
+        _savemanager = GetComponent<SaveManager>();
+        dt = FindFirstObjectByType<DrainageTool>();
+        UndoredoScript = FindFirstObjectByType<UndoRedoButtonScript>();
+        menumanager = FindFirstObjectByType<MenuManager>();
+        chambersManager = FindFirstObjectByType<ChambersManager>();
+        prompt = FindFirstObjectByType<MessagePromptScript>();
+        CSM = FindFirstObjectByType<ChamberStyleManager>();
+        defectParent = dt.dotparent.transform;
+    }
+
+    /// <summary>
+    /// Plain Z and Y trigger undo and redo without any modifier, and Z wins if both are pressed in
+    /// the same frame.
+    /// </summary>
+    void Update()
+    {
+        if (Input.GetKeyDown(KeyCode.Z))
+        {
+            Undo();
+        }
+        else if (Input.GetKeyDown(KeyCode.Y))
+        {
+            Redo();
+        }
+    }
+
+    public void Undo()
+    {
+    }
+    public void Redo()
+    {
+    }
+    public void AddAction(GameObject obj, string _title = null)
+    {
+    }
+    public void RemoveAction(GameObject obj)
+    {
+    }
+    public void MoveAction(GameObject obj)
+    {
+    }
+    public void EditAction(GameObject obj)
+    {
+    }
+    public void InputTextAction(string Text, GameObject obj)
+    {
+    }
+
+    /// <summary>
+    /// Serializes a shape into a ShapeInfo snapshot. The object name ("Square" or "Circle") is
+    /// stored so the right prefab can be chosen when it is rebuilt.
+    /// </summary>
+    string SaveShapeData(GameObject shape)
+    {
+        ShapeScript shapeScript = shape.GetComponent<ShapeScript>();
+        SaveManager.ShapeInfo shapeInfo = new SaveManager.ShapeInfo(shapeScript.code, shape.gameObject.name, shape.gameObject.transform.localPosition, shape.gameObject.GetComponent<RectTransform>().sizeDelta, shape.gameObject.transform.rotation.eulerAngles, shapeScript.IsOutLine(), shapeScript.GetOutLineColourAsHex(), shapeScript.GetInfilColourAsHex());
+        string data = JsonUtility.ToJson(shapeInfo, true);
+        return data;
+    }
+    /// <summary>
+    /// If shape is null, a new shape is created from the saved name. Any name other than "Square"
+    /// or "Circle" leaves the prefab null, so only those two names can be rebuilt.
+    /// </summary>
+    GameObject LoadShapeFromData(string data, GameObject shape)
+    {
+        SaveManager.ShapeInfo shapeInfo = JsonUtility.FromJson<SaveManager.ShapeInfo>(data);
+        GameObject shapeprefab = null;
+        Transform shapeparent = null;
+        if (shapeInfo.name == "Square")
+        {
+            shapeprefab = _savemanager.SquarePrefab;
+            shapeparent = _savemanager.SquareParent;
+        }
+        else if (shapeInfo.name == "Circle")
+        {
+            shapeprefab = _savemanager.CirclePrefab;
+            shapeparent = _savemanager.CircleParent;
+        }
+
+        GameObject DummyShape = null;
+
+        // Check if there's an existing shape
+        if (shape == null)
+        {
+            // No existing shape, instantiate a new one
+            DummyShape = Instantiate(shapeprefab, shapeInfo.position, Quaternion.identity, shapeparent);
+        }
+        else
+        {
+            // Use the existing shape
+            DummyShape = shape;
+        }
+
+        DummyShape.name = shapeInfo.name;
+        DummyShape.gameObject.GetComponent<RectTransform>().sizeDelta = shapeInfo.size;
+        DummyShape.transform.localPosition = shapeInfo.position;
+        var rotation = shapeInfo.rotation;
+        // Only the z angle is restored, since these are flat UI elements.
+        DummyShape.transform.rotation = Quaternion.Euler(0, 0, shapeInfo.rotation.z);
+
+        ShapeScript shapeScript = DummyShape.gameObject.GetComponent<ShapeScript>();
+        if (shapeScript != null)
+        {
+            shapeScript.code = shapeInfo.code;
+            shapeScript.SetOutLine(shapeInfo.isoutline);
+            shapeScript.SetOutLineColourFromHex(shapeInfo.outlineColour);
+            shapeScript.SetInfilColourFromHex(shapeInfo.InfilColour);
+        }
+
+        return DummyShape;
+    }
+    string SaveAssetData(GameObject Asset)
+    {
+        string assetname = Asset.GetComponent<Image>().sprite.name;
+        SaveManager.AssetInfo assetInfo = new SaveManager.AssetInfo(assetname, Asset.gameObject.transform.localPosition, Asset.GetComponent<RectTransform>().sizeDelta, Asset.transform.rotation.eulerAngles, Asset.gameObject.GetComponent<ShapeScript>().code);
+        string data = JsonUtility.ToJson(assetInfo, true);
+        return data;
+    }
+    /// <summary>
+    /// Only "Bush" assets are rebuilt. Any other name, or a missing SaveManager, returns null.
+    /// </summary>
+    GameObject LoadAssetFromData(string data, GameObject Asset)
+    {
+        SaveManager.AssetInfo assetInfo = JsonUtility.FromJson<SaveManager.AssetInfo>(data);
+        GameObject shapeprefab = null;
+        Transform shapeparent = null; GameObject gameObject = null;
+
+        if (_savemanager != null)
+        {
+            if (assetInfo.name == "Bush")
+            {
+                shapeprefab = _savemanager.AssetPrefab;
+                shapeparent = _savemanager.BushParent;
+
+                // Check if there's an existing shape
+                if (Asset == null)
+                {
+                    // No existing shape, instantiate a new one
+                    gameObject = Instantiate(shapeprefab, assetInfo.pos, Quaternion.identity, shapeparent);
+                }
+                else
+                {
+                    // Use the existing shape
+                    gameObject = Asset;
+                }
+                gameObject.gameObject.name = assetInfo.name;
+                gameObject.transform.localPosition = assetInfo.pos;
+                gameObject.GetComponent<RectTransform>().sizeDelta = assetInfo.size;
+                gameObject.GetComponent<Image>().sprite = _savemanager.BushSprite;
+                gameObject.gameObject.GetComponent<ShapeScript>().code = assetInfo.code;
+
+                var rotation = assetInfo.rotation;
+                gameObject.transform.rotation = Quaternion.Euler(0, 0, assetInfo.rotation.z);
+            }
+        }
+
+        return gameObject;
+    }
+    /// <summary>
+    /// When textInput is non-null it is saved in place of the field's current text, so a caller can
+    /// record text other than what is shown.
+    /// </summary>
+    string SaveTextData(GameObject Text, string textInput)
+    {
+        string text = "";
+        TextBoxScript textBoxScript = Text.GetComponent<TextBoxScript>();
+        if (textInput != null)
+        {
+            text = textInput;
+        }
+        else
+        {
+            text = textBoxScript.TextBoxField.text;
+        }
+        SaveManager.TextBoxInfo textInfo = new SaveManager.TextBoxInfo(textBoxScript.code, text, Text.gameObject.transform.localPosition, Text.gameObject.GetComponent<RectTransform>().sizeDelta, Text.gameObject.transform.rotation.eulerAngles,
+            textBoxScript.HasBold(), textBoxScript.HasItalic(), textBoxScript.HasUnderline(), textBoxScript.HasHighlight(), textBoxScript.GetHighlightColasHex(), textBoxScript.TextBoxField.gameObject.GetComponent<Image>().color.a,
+            textBoxScript.GetHexColor(), textBoxScript.GetTextAlpha(), textBoxScript.GetFontSize());
+        string data = JsonUtility.ToJson(textInfo, true);
+        return data;
+    }
+    GameObject LoadTextFromData(string data, GameObject textobject)
+    {
+        SaveManager.TextBoxInfo textInfo = JsonUtility.FromJson<SaveManager.TextBoxInfo>(data);
+        GameObject textobjectData = null;
+
+        if (textobject == null)
+        {
+            textobjectData = Instantiate(_savemanager.TextBoxPrefab, textInfo.position, Quaternion.identity, _savemanager.TextBoxParent.transform);
+        }
+        else
+        {
+            textobjectData = textobject;
+        }
+
+        var position = textInfo.position;
+        textobjectData.transform.localPosition = position;
+        var rotation = textInfo.rotation;
+        textobjectData.transform.rotation = Quaternion.Euler(0, 0, textInfo.rotation.z);
+        textobjectData.gameObject.GetComponent<RectTransform>().sizeDelta = textInfo.size;
+        TextBoxScript textboxScript = textobjectData.GetComponent<TextBoxScript>();
+        textboxScript.code = textInfo.code;
+        textboxScript.TextBoxField.text = textInfo.text;
+        textboxScript.TextBoxField.textComponent.fontSize = textInfo.fontsize;
+
+        // The button's normal tint is made fully transparent, so only the text and its highlight
+        // are visible.
+        Button button = textboxScript.gameObject.GetComponent<Button>();
+        ColorBlock cb = button.colors;
+        Color colorWithAlphaZero = Color.black;
+
+        colorWithAlphaZero.a = 0f;
+        cb.normalColor = colorWithAlphaZero;
+        button.colors = cb;
+
+        // Validate hex color format before parsing
+        Color color;
+        if (ColorUtility.TryParseHtmlString(textInfo.hexcolour, out color))
+        {
+            color.a = textInfo.textalpha;
+            textboxScript.TextBoxField.textComponent.color = color;
+        }
+        else
+        {
+            Debug.LogWarning("Invalid hex color format");
+        }
+
+        FontStyles currentStyle = FontStyles.Normal;
+
+        // Combine only the active styles
+        if (textInfo.isbold == true)
+        {
+            currentStyle |= FontStyles.Bold;
+        }
+
+        if (textInfo.isitalic == true)
+        {
+            currentStyle |= FontStyles.Italic;
+        }
+
+        if (textInfo.isunderline == true)
+        {
+            currentStyle |= FontStyles.Underline;
+        }
+
+        // The highlight opacity is restored separately because SetHighlightColFromHex sets the
+        // colour from a hex string, and the saved alpha is applied after it.
+        if (textInfo.ishighlight == true && textInfo.highlightcol != null)
+        {
+            textboxScript.SetHighlightColFromHex(textInfo.highlightcol);
+            Color highlightColor = textboxScript.TextBoxField.gameObject.GetComponent<Image>().color;
+            highlightColor.a = textInfo.highlightopacity;
+            textboxScript.TextBoxField.gameObject.GetComponent<Image>().color = highlightColor;
+        }
+
+        textboxScript.TextBoxField.textComponent.fontStyle = currentStyle;
+        textboxScript.UpdateSize();
+        textboxScript.UpdateTextBox();
+
+        return textobjectData;
+    }
+    /// <summary>
+    /// Returns null for a null line. SaveDrainageData relies on this to tell that a chamber is not
+    /// attached to a line.
+    /// </summary>
+    string SaveLineData(GameObject line)
+    {
+        if (line == null)
+        {
+            return null;
+        }
+
+        lineController linecontrol = line.gameObject.GetComponent<lineController>();
+
+        List<SaveManager.RefOverlayInfo> overlayList = new List<SaveManager.RefOverlayInfo>();
+
+        foreach (Transform child in linecontrol.ReferenceParent.transform)
+        {
+            ReferenceScript refscript = child.gameObject.GetComponent<ReferenceScript>();
+            if (refscript != null)
+            {
+                SaveManager.RefOverlayInfo info = new SaveManager.RefOverlayInfo(refscript.gameObject.name, refscript.gameObject.transform.localPosition, refscript.gameObject.GetComponent<RectTransform>().sizeDelta, refscript.Reference.gameObject.GetComponent<RectTransform>().sizeDelta, refscript.Reference.gameObject.transform.localPosition, 
+                refscript.PipeReference.textComponent.fontSize,refscript.PipeReference.textComponent.fontStyle.HasFlag(FontStyles.Bold), refscript.PipeReference.textComponent.fontStyle.HasFlag(FontStyles.Italic), refscript.PipeReference.textComponent.fontStyle.HasFlag(FontStyles.Underline), 
+                refscript.IsHighlight(), refscript.GetHighlightColAsHex(), refscript.PipeReference.gameObject.GetComponent<Image>().color.a,
+                refscript.GetTextColAsHex(), refscript.PipeReference.textComponent.color.a,
+                refscript.Size, refscript.Material, refscript.Length);
+                overlayList.Add(info);
+            }
+        }
+
+        // The flip state is stored as text, "true" or "false", and LoadDrainageFromData compares
+        // against those exact strings.
+        string isFlipped = "";
+        if (linecontrol.arrowlinerenderer.flipDirection == true)
+        {
+            isFlipped = "true";
+        }
+        else
+        {
+            isFlipped = "false";
+        }
+
+        // Always written as an empty list.
+        List<string> texthighlights = new List<string>();
+
+        SaveManager.LineInfo info2 = new SaveManager.LineInfo(linecontrol.gameObject.name, linecontrol.gameObject.transform.localPosition, linecontrol.GetLineColorAsHEX(), linecontrol.LineType, linecontrol.isbranched, linecontrol.isDownStream, linecontrol.blindline, linecontrol.isgullyline,overlayList,texthighlights, isFlipped,linecontrol.GetLineStyleType(),linecontrol.arrowlinerenderer.isCreate.ToString());
+        string data = JsonUtility.ToJson(info2, true);
+        return data;
+    }
+    /// <summary>
+    /// Captures a chamber's style, text formatting, attach points and its index on its line, so
+    /// that LoadDrainageFromData can put it back at the same position. The three Vector3 fields and
+    /// the Vector2 field are always written as zero here.
+    /// </summary>
+    string SaveChamberData(GameObject chamber)
+    {
+        ChamberProperties chamberprops = chamber.gameObject.GetComponent<ChamberProperties>();
+
+        SaveManager.DotInfo dotInfo = new SaveManager.DotInfo(
+            chamberprops.GetIndexOnLine(),
+            chamberprops.Chamber.GetComponent<Button>().colors.normalColor.a,
+            chamberprops.GetChamberColorAsHexCode(),
+            Vector3.zero,
+            Vector3.zero,
+            Vector3.zero,
+            Vector2.zero,
+            chamber.gameObject.tag,
+            chamberprops.ReferenceInputField.text,
+            chamberprops.ILInputField.text,
+            chamber.gameObject.transform.localPosition,
+            chamberprops.code,
+            chamberprops.GetRefColourAsHex(),
+            chamberprops.GetILColourAsHex(),
+            chamberprops.ReferenceInputField.textComponent.color.a,
+            chamberprops.ILInputField.textComponent.color.a,
+            chamberprops.isBend,
+            chamberprops.ChamberBlind,
+            chamberprops.Branchpoint,
+            chamberprops.Chamber.transform.localRotation.eulerAngles,
+            chamberprops.ReferenceText.transform.localPosition,
+            chamberprops.ReferenceInputField.textComponent.fontSize,
+            chamberprops.ILInputField.textComponent.fontSize,
+            chamberprops.IsRefBold(),
+            chamberprops.IsILBold(),
+            chamberprops.IsRefItalic(),
+            chamberprops.IsILItalic(),
+            chamberprops.IsRefUnderline(),
+            chamberprops.IsILUnderline(),
+            chamberprops.isHighlight(),
+            chamberprops.GethighlightColAsHex(),
+            chamberprops.GetHighlightColOpacity(),
+            chamberprops.GetSewerType(),
+            chamberprops.GetChamberType(),
+            chamberprops.AttachPointA.transform.localPosition,
+            chamberprops.AttachPointB.transform.localPosition);
+
+        string data = JsonUtility.ToJson(dotInfo, true);
+        return data;
+    }
+    /// <summary>
+    /// Builds one snapshot for a chamber together with its line by splicing the line's JSON in as a
+    /// final "LineData" member of the chamber's JSON. ExtractLineDataSubstring depends on it being
+    /// last.
+    /// </summary>
+    string SaveDrainageData(GameObject chamber, GameObject line)
+    {
+        string chamberData = SaveChamberData(chamber);
+        // SaveLineData returns null when line is null, and that is how a chamber with no line is
+        // detected below.
+        string lineData = SaveLineData(line);
+
+        // If the chamber is not attached to a line, return chamber data only.
+        if (lineData == null)
+        {
+            return chamberData;
+        }
+
+        // Find the last '}' in chamberData
+        int lastBraceIndex = chamberData.LastIndexOf('}');
+
+        // Insert the line data into chamberData before the last '}'
+        string combinedData = chamberData.Substring(0, lastBraceIndex) + ", \"LineData\": " + lineData + "}";
+
+        return combinedData;
+    }
+
+    /// <summary>
+    /// Rebuilds a chamber, and its line if the snapshot has one, from SaveDrainageData text. When
+    /// no line is embedded, this falls back on CurrentLC left over from an earlier call. If
+    /// CurrentLC is also null, nothing is created and null is returned.
+    /// </summary>
+    GameObject LoadDrainageFromData(string data, GameObject existingDot, bool isUndoCall)
+    {
+        SaveManager.LineInfo lineInfo = ExtractLineDataSubstring(data);
+        if (lineInfo != null)
+        {
+            GameObject LinePrefab = _savemanager.LinePrefab;
+            Transform LineParent = _savemanager.LineParent.transform;
+
+            // Create a new Line object from the prefab
+            GameObject newLine = Instantiate(LinePrefab, _savemanager.LineParent.transform.position, Quaternion.identity, _savemanager.LineParent.transform);
+            newLine.name = lineInfo.Line_Name;
+            newLine.transform.localPosition = lineInfo.lineobjpos;
+
+            // Set the properties of the new Line object based on the line data
+            lineController lc = newLine.GetComponent<lineController>();
+            if (lineInfo.Color != null)
+            {
+                // The saved colour is stored without a leading '#', and TryParseHtmlString needs
+                // one to read a hex value.
+                string newHex = "#" + lineInfo.Color;
+
+                Color newColor;
+                if (ColorUtility.TryParseHtmlString(newHex, out newColor))
+                {
+                    lc.ThisLineRenderer.startColor = newColor;
+                    lc.ThisLineRenderer.endColor = newColor;
+                }
+                else
+                {
+                    Debug.LogError("Invalid HEX color code: " + newHex);
+                }
+            }
+
+            if (lineInfo.linetype != null)
+            {
+                lc.SetLineTypeByString(lineInfo.linetype, lc);
+            }
+
+            // Each saved label overlay is rebuilt under the line's ReferenceParent and left
+            // inactive. RebuildOverlays, called after all flags are set, takes over display.
+            foreach (SaveManager.RefOverlayInfo reflist in lineInfo.RefOverlays)
+            {
+                GameObject newref = Instantiate(_savemanager.refprefab, reflist.refobjposition, Quaternion.identity, lc.ReferenceParent.transform);
+                newref.gameObject.name = reflist.name;
+                ReferenceScript refori = newref.GetComponentInChildren<ReferenceScript>();
+                RectTransform reftextrect = refori.gameObject.GetComponent<RectTransform>();
+                refori.gameObject.transform.localPosition = reflist.refobjposition;
+                // reftextrect is assigned twice. The reftextscale value written second is the one
+                // that remains.
+                reftextrect.sizeDelta = reflist.refobjscale;
+                refori.Reference.gameObject.transform.localPosition = reflist.reftextpos;
+                reftextrect.sizeDelta = reflist.reftextscale;
+                // A font size of 0 is treated as not saved, so the prefab's size is kept.
+                if (reflist.reftextsize != 0)
+                {
+                    refori.PipeReference.textComponent.fontSize = reflist.reftextsize;
+                }
+                // Validate hex color format before parsing
+                Color color;
+                if (ColorUtility.TryParseHtmlString(reflist.textcolor, out color))
+                {
+                    color.a = reflist.textalpha;
+                    refori.PipeReference.textComponent.color = color;
+                }
+                else
+                {
+                    Debug.LogWarning("Invalid hex color format");
+                }
+
+                // Styles start from Normal and are OR-ed together, so only the saved flags end up
+                // set.
+                FontStyles currentStyle = FontStyles.Normal;
+
+                // Combine only the active styles
+                if (reflist.isbold == true)
+                {
+                    currentStyle |= FontStyles.Bold;
+                }
+
+                if (reflist.isitalic == true)
+                {
+                    currentStyle |= FontStyles.Italic;
+                }
+
+                if (reflist.isunderline == true)
+                {
+                    currentStyle |= FontStyles.Underline;
+                }
+
+                if (reflist.ishighlight == true && reflist.highlightcol != null)
+                {
+                    refori.SetHighlightColFromHex(reflist.highlightcol);
+                    Image img = refori.PipeReference.gameObject.GetComponent<Image>();
+                    Color highlightColor = img.color;
+                    highlightColor.a = reflist.highlightopacity;
+                    img.color = highlightColor;
+                }
+
+                refori.PipeReference.textComponent.fontStyle = currentStyle;
+                refori.UpdateOverlay();
+                refori.Size = reflist.size;
+                refori.Material = reflist.material;
+                refori.Length = reflist.length;
+                refori.UpdateReferences();
+
+                newref.gameObject.SetActive(false);
+            }
+
+            // These flags are only ever set to true here, so a false in the snapshot leaves the
+            // prefab's default in place.
+            if (lineInfo.isgullyline == true)
+            {
+                lc.isgullyline = true;
+            }
+
+            if (lineInfo.blindline == true)
+            {
+                lc.blindline = true;
+            }
+
+            // A snapshot without arrowflip falls back to flipping branched lines. With arrowflip
+            // present, its own "true"/"false" value wins.
+            if (lineInfo.arrowflip != null)
+            {
+                if (lineInfo.arrowflip == "true")
+                {
+                    lc.arrowlinerenderer.flipDirection = true;
+                }
+                else
+                {
+                    lc.arrowlinerenderer.flipDirection = false;
+                }
+            }
+            else if (lineInfo.branchedline == true)
+            {
+                lc.arrowlinerenderer.flipDirection = true;
+            }
+
+            // isCreate was saved with bool.ToString(), which gives "True"/"False". Only the exact
+            // text "False" clears it; anything else, including a missing value, sets it.
+            if (lineInfo.isCreate == "False")
+            {
+                lc.arrowlinerenderer.isCreate = false;
+            }
+            else
+            {
+                lc.arrowlinerenderer.isCreate = true;
+            }
+
+            if (lineInfo.branchedline == true)
+            {
+                lc.isbranched = true;
+            }
+
+            if (lineInfo.isDownStream == true)
+            {
+                lc.isDownStream = true;
+            }
+
+            lc.LineType = lineInfo.Type;
+            lc.RebuildOverlays();
+
+            // Kept in a field so later calls whose snapshot has no line attach their chamber to
+            // this line.
+            CurrentLC = lc;
+            Debug.Log("Created Line With Data!");
+        }
+
+        // Create a new Dot object and set its properties based on the extracted JSON data
+        SaveManager.DotInfo dotInfo = JsonUtility.FromJson<SaveManager.DotInfo>(data);
+
+        if (CurrentLC != null)
+        {
+
+            // Reusing an existing chamber only links it to the line, in both directions, and skips
+            // restoring its properties.
+            if (existingDot != null)
+            {
+                Debug.Log("Existing Chamber exists!");
+                ChamberProperties chamber = existingDot.gameObject.GetComponent<ChamberProperties>();
+                chamber.LineControllers.Add(CurrentLC);
+                CurrentLC.dots.Add(chamber);
+                CurrentLC.RebuildOverlays();
+
+                // When the reused chamber is the line's only dot, one more undo or redo step runs
+                // after a short delay, in the same direction as this call.
+                if (CurrentLC.dots.Count == 1)
+                {
+                    if (isUndoCall == true)
+                    {
+                        StartCoroutine(CallUndo());
+                    }
+                    else
+                    {
+                        StartCoroutine(CallRedo());
+                    }
+                }
+
+                return existingDot;
+            }
+            else
+            {
+                Debug.Log("Creating New Dot From Data!");
+                GameObject DotPrefab = _savemanager.DotPrefab;
+                // Aco drains use a separate prefab. Their ChamberProperties sit on the
+                // DrainScript's Point child, which is switched on and used for everything that
+                // follows.
+                if (dotInfo.objTag == "Aco")
+                {
+                    DotPrefab = _savemanager.AcoPrefab;
+                }
+                Vector3 doublevec = dotInfo.position;
+                GameObject defectdot = Instantiate(DotPrefab, doublevec, Quaternion.identity, _savemanager.DotParent.transform);
+                defectdot.name = dotInfo.reference;
+                if (dotInfo.objTag != null)
+                {
+                    defectdot.tag = dotInfo.objTag;
+                }   // Set the properties of the new Dot object
+
+                ChamberProperties chamberProp = defectdot.GetComponent<ChamberProperties>();
+
+                if (dotInfo.objTag != null && dotInfo.objTag == "Aco")
+                {
+                    DrainScript ds = defectdot.GetComponent<DrainScript>();
+                    if (ds != null)
+                    {
+                        ds.Point.SetActive(true);
+                        chamberProp = ds.Point.gameObject.GetComponent<ChamberProperties>();
+                    }
+                    else
+                    {
+                        Debug.LogWarning("DrainScript Not Found!");
+                    }
+                }
+
+                defectdot.transform.localPosition = dotInfo.position;
+                chamberProp.line = CurrentLC;
+                chamberProp.ReferenceInputField.text = dotInfo.reference;
+                chamberProp.ILInputField.text = dotInfo.invertlevel;
+                chamberProp.code = dotInfo.code;
+
+                if (dotInfo.refsize != 0)
+                {
+                    chamberProp.ReferenceInputField.textComponent.fontSize = dotInfo.refsize;
+                }
+
+                if (dotInfo.ilsize != 0)
+                {
+                    chamberProp.ILInputField.textComponent.fontSize = dotInfo.ilsize;
+                }
+
+                chamberProp.ReferenceText.transform.localPosition = dotInfo.refpos;
+
+                chamberProp.SetRefColourFromHex(dotInfo.RefHexColour);
+                chamberProp.SetILColourFromHex(dotInfo.ILHexColour);
+
+                // A blind point is renamed "BlindPoint", overriding the name taken from the
+                // reference text just above.
+                if (dotInfo.isblindpoint == true)
+                {
+                    chamberProp.ChamberBlind = true;
+                    defectdot.GetComponent<ChamberProperties>().NoneStyle();
+                    defectdot.gameObject.name = "BlindPoint";
+                    chamberProp.LineControllers.Reverse();
+                }
+
+                if (dotInfo.isbranchMh == true)
+                {
+                    chamberProp.Branchpoint = true;
+                }
+
+                // The sewer type is also copied onto the current line, so restoring a chamber can
+                // mark its line Foul, Storm or Combined. These only ever set flags and never clear
+                // them.
+                if (dotInfo.Sewertype == "Foul")
+                {
+                    chamberProp.ChamberFoul = true;
+                    CurrentLC.Foul = true;
+                }
+                if (dotInfo.Sewertype == "Storm")
+                {
+                    chamberProp.ChamberStorm = true;
+                    CurrentLC.Storm = true;
+                }
+                if (dotInfo.Sewertype == "Combined")
+                {
+                    chamberProp.ChamberCombined = true;
+                    CurrentLC.Combined = true;
+                }
+
+                // A saved index outside 0..dots.Count appends instead. For example, index 7 on a
+                // line with 3 dots inserts at 3. Any negative index is handled the same way.
+                int indexofpoint = dotInfo.indexOnLine;
+                if (indexofpoint < 0 || indexofpoint > CurrentLC.dots.Count)
+                {
+                    indexofpoint = CurrentLC.dots.Count;
+                }
+                CurrentLC.dots.Insert(indexofpoint, chamberProp);
+
+                // Both older names ("CircleClosed") and current names ("FMH.Circle") are accepted.
+                // Unknown names match no branch and keep the prefab's style.
+                string chambertype = dotInfo.chambertype;
+                if (chambertype == "CircleClosed" || chambertype == "FMH.Circle")
+                {
+
+                    chamberProp.FMH_Circle();
+                }
+                if (chambertype == "CircleOpen" || chambertype == "SMH.Circle")
+                {
+                    chamberProp.SMH_Circle();
+                }
+
+                if (chambertype == "SquareClosed" || chambertype == "FMH.Square")
+                {
+                    chamberProp.FMH_Square();
+                }
+                if (chambertype == "SquareOpen" || chambertype == "SMH.Square")
+                {
+                    chamberProp.SMH_Square();
+                }
+                if (chambertype == "FMH.Triangle")
+                {
+                    chamberProp.FMH_Triangle();
+                }
+                if (chambertype == "SMH.Triangle")
+                {
+                    chamberProp.SMH_Triangle();
+                }
+                if (chambertype == "FIC.Circle")
+                {
+                    chamberProp.FIC_Circle();
+                }
+                if (chambertype == "SIC.Circle")
+                {
+                    chamberProp.SIC_Circle();
+                }
+                if (chambertype == "FIC.Square")
+                {
+                    chamberProp.FIC_Square();
+                }
+                if (chambertype == "SIC.Square")
+                {
+                    chamberProp.SIC_Square();
+                }
+                if (chambertype == "FIC.Rect")
+                {
+                    chamberProp.FIC_Rect();
+                }
+                if (chambertype == "SIC.Rect")
+                {
+                    chamberProp.SIC_Rect();
+                }
+                if (chambertype == "Gully")
+                {
+                    chamberProp.gully();
+                }
+                // Outfall and RectOpen are styled inline with fixed sizes (300 and 400), not
+                // through a ChamberProperties method, and they take the saved rotation like the
+                // tank and eye types below.
+                if (chambertype == "Outfall")
+                {
+                    chamberProp.outfall_style = true;
+                    chamberProp.gameObject.GetComponent<RectTransform>().sizeDelta = new Vector2(300, 300);
+                    chamberProp.ChamberStyle.sprite = CSM.Outfall;
+                    chamberProp.Chamber.transform.rotation = Quaternion.Euler(dotInfo.rotation);
+                }
+                if (chambertype == "RectOpen")
+                {
+                    chamberProp.rect_open = true;
+                    chamberProp.gameObject.GetComponent<RectTransform>().sizeDelta = new Vector2(400, 400);
+                    chamberProp.ChamberStyle.sprite = CSM.RectOpen;
+
+                    chamberProp.Chamber.transform.rotation = Quaternion.Euler(dotInfo.rotation);
+                }
+                if (chambertype == "Node")
+                {
+                    chamberProp.Node();
+                }
+                if (chambertype == "RWP")
+                {
+                    chamberProp.RWP();
+                }
+                if (chambertype == "SVP")
+                {
+                    chamberProp.SVP();
+                }
+                if (chambertype == "Point")
+                {
+                    chamberProp.Point();
+                }
+                if (chambertype == "SinkGully")
+                {
+                    chamberProp.SinkGully();
+                }
+
+                if (chambertype == "None")
+                {
+                    chamberProp.NoneStyle();
+                }
+
+                if (chambertype == "Blind")
+                {
+                    chamberProp.NoneStyle();
+                }
+
+                if (chambertype == "HydroBrake")
+                {
+                    chamberProp.HydroBrake();
+                    chamberProp.Chamber.transform.rotation = Quaternion.Euler(dotInfo.rotation);
+                }
+
+                if (chambertype == "Interceptor")
+                {
+                    chamberProp.Interceptor();
+                    chamberProp.Chamber.transform.rotation = Quaternion.Euler(dotInfo.rotation);
+                }
+
+                if (chambertype == "SepticTank")
+                {
+                    chamberProp.SepticTank();
+                    chamberProp.Chamber.transform.rotation = Quaternion.Euler(dotInfo.rotation);
+                }
+
+                if (chambertype == "Soakaway")
+                {
+                    chamberProp.Soakaway();
+                    chamberProp.Chamber.transform.rotation = Quaternion.Euler(dotInfo.rotation);
+                }
+
+                if (chambertype == "RE")
+                {
+                    chamberProp.RoddingEye();
+                    chamberProp.Chamber.transform.rotation = Quaternion.Euler(dotInfo.rotation);
+                }
+
+                // A bend always ends up with no style, even if a chamber type was applied above.
+                if (dotInfo.isbend == true)
+                {
+                    chamberProp.isBend = true;
+                    defectdot.GetComponent<ChamberProperties>().NoneStyle();
+                }
+
+                Vector3 doublevec1 = dotInfo.AttachPosA;
+                if (chamberProp.AttachPointA != null)
+                {
+                    chamberProp.AttachPointA.transform.localPosition = dotInfo.AttachPosA;
+                }
+
+                Vector3 doublevec2 = dotInfo.AttachPosB;
+                if (chamberProp.AttachPointB != null)
+                {
+                    chamberProp.AttachPointB.transform.localPosition = dotInfo.AttachPosB;
+                }
+
+                // The reference text always starts Bold, so it stays bold even when isRefbold is
+                // false. IL text starts Normal.
+                FontStyles topstyle = FontStyles.Bold;
+                FontStyles bottomstyle = FontStyles.Normal;
+
+                if (dotInfo.isRefbold == true)
+                {
+                    topstyle |= FontStyles.Bold;
+                }
+
+                if (dotInfo.isILbold == true)
+                {
+                    bottomstyle |= FontStyles.Bold;
+                }
+
+                if (dotInfo.isRefitalic == true)
+                {
+                    topstyle |= FontStyles.Italic;
+                }
+
+                if (dotInfo.isILitalic == true)
+                {
+                    bottomstyle |= FontStyles.Italic;
+                }
+
+                if (dotInfo.isRefunderline == true)
+                {
+                    topstyle |= FontStyles.Underline;
+                }
+
+                if (dotInfo.isILunderline == true)
+                {
+                    bottomstyle |= FontStyles.Underline;
+                }
+
+                if (dotInfo.ishighlight == true && dotInfo.highlightcol != null)
+                {
+                    chamberProp.TextSelected.SetActive(true);
+                    chamberProp.SetHighlightColFromHex(dotInfo.highlightcol);
+                    Color highlightColor = chamberProp.TextSelected.gameObject.GetComponent<Image>().color;
+                    highlightColor.a = dotInfo.highlightopacity;
+                    chamberProp.TextSelected.gameObject.GetComponent<Image>().color = highlightColor;
+                }
+
+                chamberProp.ReferenceInputField.textComponent.fontStyle = topstyle;
+                chamberProp.ILInputField.textComponent.fontStyle = bottomstyle;
+
+                // Aco placement is applied last. The drain's size and z rotation go on the outer
+                // object, and the connection point goes on the Point child.
+                if (dotInfo.objTag != null && dotInfo.objTag == "Aco")
+                {
+                    DrainScript ds = defectdot.GetComponent<DrainScript>();
+                    Vector3 dotpoint = dotInfo.ConnectionPoint;
+                    ds.Point.GetComponent<RectTransform>().anchoredPosition = dotpoint;
+                    defectdot.gameObject.GetComponent<RectTransform>().sizeDelta = dotInfo.DrainSize;
+                    defectdot.gameObject.transform.localRotation = Quaternion.Euler(0, 0, dotInfo.DrainRotation.z);
+                    chamberProp.DrainPointStlye();
+                }
+
+                return defectdot;
+            }
+        }
+        else
+        {
+            return null;
+        }
+    }
+
+    /// <summary>
+    /// Restores a single chamber without touching any line membership. If Dot is given, it is
+    /// updated in place instead of creating a new object. Its lines' overlays are rebuilt at the
+    /// end so labels pick up the new state.
+    /// </summary>
+    GameObject LoadDotFromData(string data, GameObject Dot)
+    {
+        SaveManager.DotInfo dotInfo = JsonUtility.FromJson<SaveManager.DotInfo>(data);
+        GameObject DotPrefab = _savemanager.DotPrefab;
+        if (dotInfo.objTag == "Aco")
+        {
+            DotPrefab = _savemanager.AcoPrefab;
+        }
+        Vector3 doublevec = dotInfo.position;
+        GameObject defectdot = null;
+
+        if (Dot == null)
+        {
+            defectdot = Instantiate(DotPrefab, doublevec, Quaternion.identity, _savemanager.DotParent.transform);
+        }
+        else
+        {
+            defectdot = Dot;
+        }
+
+        defectdot.name = dotInfo.reference;
+        if (dotInfo.objTag != null)
+        {
+            defectdot.tag = dotInfo.objTag;
+        }
+        ChamberProperties chamberProp = defectdot.GetComponent<ChamberProperties>();
+
+        if (dotInfo.objTag != null && dotInfo.objTag == "Aco")
+        {
+            DrainScript ds = defectdot.GetComponent<DrainScript>();
+            if (ds != null)
+            {
+                ds.Point.SetActive(true);
+                chamberProp = ds.Point.gameObject.GetComponent<ChamberProperties>();
+            }
+            else
+            {
+                Debug.LogWarning("DrainScript Not Found!");
+            }
+        }
+
+        defectdot.transform.localPosition = dotInfo.position;
+        chamberProp.ReferenceInputField.text = dotInfo.reference;
+        chamberProp.ILInputField.text = dotInfo.invertlevel;
+        chamberProp.code = dotInfo.code;
+
+        if (dotInfo.refsize != 0)
+        {
+            chamberProp.ReferenceInputField.textComponent.fontSize = dotInfo.refsize;
+        }
+
+        if (dotInfo.ilsize != 0)
+        {
+            chamberProp.ILInputField.textComponent.fontSize = dotInfo.ilsize;
+        }
+
+        chamberProp.ReferenceText.transform.localPosition = dotInfo.refpos;
+
+        chamberProp.SetRefColourFromHex(dotInfo.RefHexColour);
+        chamberProp.SetILColourFromHex(dotInfo.ILHexColour);
+
+        if (dotInfo.isblindpoint == true)
+        {
+            chamberProp.ChamberBlind = true;
+            defectdot.GetComponent<ChamberProperties>().NoneStyle();
+            defectdot.gameObject.name = "BlindPoint";
+            chamberProp.LineControllers.Reverse();
+        }
+
+        if (dotInfo.isbranchMh == true)
+        {
+            chamberProp.Branchpoint = true;
+        }
+
+        string chambertype = dotInfo.chambertype;
+        if (chambertype == "CircleClosed" || chambertype == "FMH.Circle")
+        {
+
+            chamberProp.FMH_Circle();
+        }
+        if (chambertype == "CircleOpen" || chambertype == "SMH.Circle")
+        {
+            chamberProp.SMH_Circle();
+        }
+
+        if (chambertype == "SquareClosed" || chambertype == "FMH.Square")
+        {
+            chamberProp.FMH_Square();
+        }
+        if (chambertype == "SquareOpen" || chambertype == "SMH.Square")
+        {
+            chamberProp.SMH_Square();
+        }
+        if (chambertype == "FMH.Triangle")
+        {
+            chamberProp.FMH_Triangle();
+        }
+        if (chambertype == "SMH.Triangle")
+        {
+            chamberProp.SMH_Triangle();
+        }
+        if (chambertype == "FIC.Circle")
+        {
+            chamberProp.FIC_Circle();
+        }
+        if (chambertype == "SIC.Circle")
+        {
+            chamberProp.SIC_Circle();
+        }
+        if (chambertype == "FIC.Square")
+        {
+            chamberProp.FIC_Square();
+        }
+        if (chambertype == "SIC.Square")
+        {
+            chamberProp.SIC_Square();
+        }
+        if (chambertype == "FIC.Rect")
+        {
+            chamberProp.FIC_Rect();
+        }
+        if (chambertype == "SIC.Rect")
+        {
+            chamberProp.SIC_Rect();
+        }
+        if (chambertype == "Gully")
+        {
+            chamberProp.gully();
+        }
+        if (chambertype == "Outfall")
+        {
+            chamberProp.outfall_style = true;
+            chamberProp.gameObject.GetComponent<RectTransform>().sizeDelta = new Vector2(300, 300);
+            chamberProp.ChamberStyle.sprite = CSM.Outfall;
+            chamberProp.Chamber.transform.rotation = Quaternion.Euler(dotInfo.rotation);
+        }
+        if (chambertype == "RectOpen")
+        {
+            chamberProp.rect_open = true;
+            chamberProp.gameObject.GetComponent<RectTransform>().sizeDelta = new Vector2(400, 400);
+            chamberProp.ChamberStyle.sprite = CSM.RectOpen;
+
+            chamberProp.Chamber.transform.rotation = Quaternion.Euler(dotInfo.rotation);
+        }
+        if (chambertype == "Node")
+        {
+            chamberProp.Node();
+        }
+        if (chambertype == "RWP")
+        {
+            chamberProp.RWP();
+        }
+        if (chambertype == "SVP")
+        {
+            chamberProp.SVP();
+        }
+        if (chambertype == "Point")
+        {
+            chamberProp.Point();
+        }
+        if (chambertype == "SinkGully")
+        {
+            chamberProp.SinkGully();
+        }
+
+        if (chambertype == "None")
+        {
+            chamberProp.NoneStyle();
+        }
+
+        if (chambertype == "Blind")
+        {
+            chamberProp.NoneStyle();
+        }
+
+        if (chambertype == "HydroBrake")
+        {
+            chamberProp.HydroBrake();
+            chamberProp.Chamber.transform.rotation = Quaternion.Euler(dotInfo.rotation);
+        }
+
+        if (chambertype == "Interceptor")
+        {
+            chamberProp.Interceptor();
+            chamberProp.Chamber.transform.rotation = Quaternion.Euler(dotInfo.rotation);
+        }
+
+        if (chambertype == "SepticTank")
+        {
+            chamberProp.SepticTank();
+            chamberProp.Chamber.transform.rotation = Quaternion.Euler(dotInfo.rotation);
+        }
+
+        if (chambertype == "Soakaway")
+        {
+            chamberProp.Soakaway();
+            chamberProp.Chamber.transform.rotation = Quaternion.Euler(dotInfo.rotation);
+        }
+
+        if (chambertype == "RE")
+        {
+            chamberProp.RoddingEye();
+            chamberProp.Chamber.transform.rotation = Quaternion.Euler(dotInfo.rotation);
+        }
+
+        if (dotInfo.isbend == true)
+        {
+            chamberProp.isBend = true;
+            defectdot.GetComponent<ChamberProperties>().NoneStyle();
+        }
+
+        Vector3 doublevec1 = dotInfo.AttachPosA;
+        if (chamberProp.AttachPointA != null)
+        {
+            chamberProp.AttachPointA.transform.localPosition = dotInfo.AttachPosA;
+        }
+
+        Vector3 doublevec2 = dotInfo.AttachPosB;
+        if (chamberProp.AttachPointB != null)
+        {
+            chamberProp.AttachPointB.transform.localPosition = dotInfo.AttachPosB;
+        }
+
+        // Same rule as in LoadDrainageFromData: the reference text starts Bold whatever isRefbold
+        // says.
+        FontStyles topstyle = FontStyles.Bold;
+        FontStyles bottomstyle = FontStyles.Normal;
+
+        if (dotInfo.isRefbold == true)
+        {
+            topstyle |= FontStyles.Bold;
+        }
+
+        if (dotInfo.isILbold == true)
+        {
+            bottomstyle |= FontStyles.Bold;
+        }
+
+        if (dotInfo.isRefitalic == true)
+        {
+            topstyle |= FontStyles.Italic;
+        }
+
+        if (dotInfo.isILitalic == true)
+        {
+            bottomstyle |= FontStyles.Italic;
+        }
+
+        if (dotInfo.isRefunderline == true)
+        {
+            topstyle |= FontStyles.Underline;
+        }
+
+        if (dotInfo.isILunderline == true)
+        {
+            bottomstyle |= FontStyles.Underline;
+        }
+
+        if (dotInfo.ishighlight == true && dotInfo.highlightcol != null)
+        {
+            chamberProp.TextSelected.SetActive(true);
+            chamberProp.SetHighlightColFromHex(dotInfo.highlightcol);
+            Color highlightColor = chamberProp.TextSelected.gameObject.GetComponent<Image>().color;
+            highlightColor.a = dotInfo.highlightopacity;
+            chamberProp.TextSelected.gameObject.GetComponent<Image>().color = highlightColor;
+        }
+
+        chamberProp.ReferenceInputField.textComponent.fontStyle = topstyle;
+        chamberProp.ILInputField.textComponent.fontStyle = bottomstyle;
+
+        if (dotInfo.objTag != null && dotInfo.objTag == "Aco")
+        {
+            DrainScript ds = defectdot.GetComponent<DrainScript>();
+            Vector3 dotpoint = dotInfo.ConnectionPoint;
+            ds.Point.GetComponent<RectTransform>().anchoredPosition = dotpoint;
+            defectdot.gameObject.GetComponent<RectTransform>().sizeDelta = dotInfo.DrainSize;
+            defectdot.gameObject.transform.localRotation = Quaternion.Euler(0, 0, dotInfo.DrainRotation.z);
+            chamberProp.DrainPointStlye();
+        }
+
+        if (chamberProp.LineControllers != null)
+        {
+            foreach (lineController conts in chamberProp.LineControllers)
+            {
+                conts.RebuildOverlays();
+            }
+        }
+
+        return defectdot;
+    }
+
+    /// <summary>
+    /// The 0.1 second delay gives the chamber changes made in this frame time to take effect before
+    /// the next redo step runs.
+    /// </summary>
+    IEnumerator CallRedo()
+    {
+        yield return new WaitForSeconds(0.1f);
+        Debug.Log("Calling Redo [x1]");
+        Redo();
+    }
+
+    IEnumerator CallUndo()
+    {
+        yield return new WaitForSeconds(0.1f);
+        Debug.Log("Calling Undo [x1]");
+        Undo();
+    }
+
+    /// <summary>
+    /// Reverses the splice made by SaveDrainageData: drops the outer closing '}', then takes from
+    /// the first '{' after "LineData" to the last remaining '}'. This only works because LineData
+    /// is the final member of the combined text; any field written after it would be swallowed into
+    /// the substring.
+    /// </summary>
+    SaveManager.LineInfo ExtractLineDataSubstring(string data)
+    {
+        // Drop the final character, the closing '}' of the outer object
+        if (!string.IsNullOrEmpty(data) && data.Length > 0)
+        {
+            data = data.Substring(0, data.Length - 1); // Remove the last character '}'
+        }
+
+        // A snapshot with no "LineData" key (a chamber saved without a line) returns null here,
+        // and LoadDrainageFromData then skips rebuilding a line.
+        int lineDataIndex = data.IndexOf("\"LineData\"");
+        if (lineDataIndex != -1)
+        {
+            int startIndex = data.IndexOf('{', lineDataIndex); // Find the first '{' after "LineData"
+            if (startIndex != -1)
+            {
+                // After the outer brace is gone, the last '}' is the closing brace of the nested
+                // line object. For example, `{"a":1, "LineData": {"b":2}}` is cut to `{"a":1,
+                // "LineData": {"b":2}` and yields `{"b":2}`.
+                int endIndex = data.LastIndexOf('}');
+                if (endIndex != -1)
+                {
+                    string lineDataSubstring = data.Substring(startIndex, endIndex - startIndex + 1);
+                    // Only ArgumentException is caught. A parse failure logs an error and returns
+                    // null, so the chamber is still rebuilt without a line.
+                    try
+                    {
+                        return JsonUtility.FromJson<SaveManager.LineInfo>(lineDataSubstring);
+                    }
+                    catch (ArgumentException ex)
+                    {
+                        Debug.LogError("Failed to parse LineData: " + ex.Message);
+                        return null;
+                    }
+                }
+            }
+        }
+
+        return null;
+    }
+
+    /// <summary>
+    /// Finds the scene object whose code matches the code in the snapshot, searching the parents
+    /// used for that tag. When several objects match, the last one in child order is returned. It
+    /// returns null for an unknown tag or when nothing matches.
+    /// </summary>
+    GameObject FindObjectByCode(string ObjectData, string ObjectTag)
+    {
+        GameObject GetObject = null;
+
+        string code = "";
+        if (ObjectTag == "Shape")
+        {
+            code = JsonUtility.FromJson<SaveManager.ShapeInfo>(ObjectData).code;
+            Transform squareparent = _savemanager.SquareParent;
+            Transform circleparent = _savemanager.CircleParent;
+            foreach (Transform child in squareparent.transform)
+            {
+                if (child != null)
+                {
+                    ShapeScript ss = child.gameObject.GetComponent<ShapeScript>();
+                    if (ss != null && ss.code == code)
+                    {
+                        GetObject = child.gameObject;
+                    }
+                }
+            }
+            foreach (Transform child in circleparent.transform)
+            {
+                if (child != null)
+                {
+                    ShapeScript ss = child.gameObject.GetComponent<ShapeScript>();
+                    if (ss != null && ss.code == code)
+                    {
+                        GetObject = child.gameObject;
+                    }
+                }
+            }
+        }
+        else if (ObjectTag == "TextBox")
+        {
+            code = JsonUtility.FromJson<SaveManager.TextBoxInfo>(ObjectData).code;
+            Transform textparent = _savemanager.TextBoxParent;
+
+            foreach (Transform child in textparent.transform)
+            {
+                if (child != null)
+                {
+                    TextBoxScript ts = child.gameObject.GetComponent<TextBoxScript>();
+                    if (ts != null && ts.code == code)
+                    {
+                        GetObject = child.gameObject;
+                    }
+                }
+            }
+        }
+        else if (ObjectTag == "Asset")
+        {
+            code = JsonUtility.FromJson<SaveManager.AssetInfo>(ObjectData).code;
+            Transform bushparent = _savemanager.BushParent;
+            Transform roadparent = _savemanager.RoadParent;
+
+            foreach (Transform child in bushparent.transform)
+            {
+                if (child != null)
+                {
+                    ShapeScript ss = child.gameObject.GetComponent<ShapeScript>();
+                    if (ss != null && ss.code == code)
+                    {
+                        GetObject = child.gameObject;
+                    }
+                }
+            }
+
+            // Roads are matched through RoadScript, not ShapeScript, because they live under a
+            // different parent.
+            foreach (Transform child in roadparent.transform)
+            {
+                if (child != null)
+                {
+                    RoadScript rs = child.gameObject.GetComponent<RoadScript>();
+                    if (rs != null && rs.code == code)
+                    {
+                        GetObject = child.gameObject;
+                    }
+                }
+            }
+        }
+        else if (ObjectTag == "Chamber")
+        {
+            code = JsonUtility.FromJson<SaveManager.DotInfo>(ObjectData).code;
+
+            Transform dotparent = _savemanager.DotParent;
+
+            foreach (Transform child in dotparent.transform)
+            {
+                if (child != null)
+                {
+                    ChamberProperties cs = child.gameObject.GetComponent<ChamberProperties>();
+                    if (cs != null && cs.code == code)
+                    {
+                        GetObject = child.gameObject;
+                    }
+                }
+            }
+        }
+
+        return GetObject;
+    }
+}

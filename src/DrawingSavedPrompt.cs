@@ -1,0 +1,33 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using TMPro;
+
+/// <summary>
+/// Shows a save confirmation that hides itself after 2 seconds.
+/// </summary>
+public class DrawingSavedPrompt : MonoBehaviour
+{
+    public TextMeshProUGUI prompt_text;
+    public GameObject Prompt;
+
+    void Start()
+    {
+        Prompt.SetActive(false);
+    }
+    public void InitPrompt(string filename)
+    {
+        Prompt.SetActive(true);
+
+        prompt_text.text = "'"+filename + "' Saved Successfully";
+        // Coroutines started earlier are not stopped, so a save within 2 seconds of another can be
+        // hidden early by the older timer.
+        StartCoroutine(DisablePrompt());
+    }
+
+    public IEnumerator DisablePrompt()
+    {
+        yield return new WaitForSeconds(2f);
+        Prompt.SetActive(false);
+    }
+}
