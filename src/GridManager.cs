@@ -1,0 +1,218 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// The drawing's grid. The grid area is this object's rect (or GridArea without a RectTransform),
+/// split into SquaresY squares from bottom to top: 200 is the fine grid and 100 the normal one.
+/// The square pattern or dots are the material on mshrenderer; the guide lines, one every
+/// GuideInterval squares, are made as children of GridLines. Each frame the cursor follows the
+/// mouse, snapped while snapping is on: the default mode snaps to the grid line crossings, the
+/// square mode (small fittings) to the middle of a square.
+/// </summary>
+public class GridManager : MonoBehaviour
+{
+    [Header("Grid")]
+    public float SquaresY = 200;
+    public bool GridState = true;
+    public bool isSqaure = true;
+
+    [Header("Grid Area")]
+    [SerializeField] private Vector2 gridArea = new Vector2(1000, 1000);
+
+    [Header("Guide Lines")]
+    [SerializeField] private GameObject gridLines;
+    [SerializeField] private GameObject guideLinePrefab;
+    [SerializeField] private int guideInterval = 10;
+    [SerializeField] private float guideWidth = 1;
+
+    [Header("Objects")]
+    [SerializeField] private GameObject cursorObject;
+    [SerializeField] private MeshRenderer gridRenderer;
+    [SerializeField] private RawImage overlay;
+
+    private bool gridGuide = true;
+    private bool dotGrid;
+    private bool snapOn = true;
+    private bool squareSnap;
+    private Rect area;
+    private float squareSize;
+    private Vector3 mouseWorldPosition;
+    private readonly List<GameObject> guideLines = new List<GameObject>();
+
+    public GameObject cursor => cursorObject;
+    public GameObject GridLines => gridLines;
+    public MeshRenderer mshrenderer => gridRenderer;
+    public RawImage overlayImage => overlay;
+
+    /// <summary>
+    /// The mouse in world space, not snapped.
+    /// </summary>
+    public Vector3 worldPosition => mouseWorldPosition;
+
+    public bool GridGuide
+    {
+        get { return gridGuide; }
+        set { gridGuide = value; }
+    }
+
+    public bool isDot
+    {
+        get { return dotGrid; }
+        set { dotGrid = value; }
+    }
+
+    void Awake()
+    {
+        SetGridSquares();
+        UpdateGrid();
+        AddGridPoints();
+    }
+
+    void Update()
+    {
+        mouseWorldPosition = Camera.main.ScreenToWorldPoint(Input.mousePosition);
+
+        // Snapping is worked out in the grid's own space, so it follows the drawing when it pans.
+        Vector3 local = transform.InverseTransformPoint(mouseWorldPosition);
+        if (snapOn)
+        {
+            local = Snap(local);
+        }
+
+        Vector3 target = transform.TransformPoint(local);
+        target.z = cursorObject.transform.position.z;
+        cursorObject.transform.position = target;
+    }
+
+    /// <summary>
+    /// Square mode moves the snap points by half a square, to the middle of each square.
+    /// </summary>
+    private Vector3 Snap(Vector3 local)
+    {
+        float offset = squareSnap ? squareSize / 2 : 0;
+        local.x = Mathf.Round((local.x - offset) / squareSize) * squareSize + offset;
+        local.y = Mathf.Round((local.y - offset) / squareSize) * squareSize + offset;
+        return local;
+    }
+
+    /// <summary>
+    /// Works out the square size from SquaresY, e.g. a 1000 high area with 200 squares gives 5.
+    /// </summary>
+    public void SetGridSquares()
+    {
+        RectTransform rectTransform = GetComponent<RectTransform>();
+        if (rectTransform != null)
+        {
+            area = rectTransform.rect;
+        }
+        else
+        {
+            area = new Rect(-gridArea.x / 2, -gridArea.y / 2, gridArea.x, gridArea.y);
+        }
+
+        squareSize = area.height / SquaresY;
+    }
+
+    /// <summary>
+    /// Tiles the grid material once per square. GridSettings calls this again after it swaps the
+    /// square and dot materials.
+    /// </summary>
+    public void UpdateGrid()
+    {
+        gridRenderer.material.mainTextureScale = new Vector2(area.width / squareSize, SquaresY);
+    }
+
+    /// <summary>
+    /// Rebuilds the guide lines under GridLines, one every guideInterval squares, through the
+    /// grid points that fall on multiples of that spacing.
+    /// </summary>
+    public void AddGridPoints()
+    {
+        foreach (GameObject line in guideLines)
+        {
+            Destroy(line);
+        }
+        guideLines.Clear();
+
+        float spacing = squareSize * guideInterval;
+        float middleX = (area.xMin + area.xMax) / 2;
+        float middleY = (area.yMin + area.yMax) / 2;
+
+        for (int i = Mathf.CeilToInt(area.xMin / spacing); i * spacing <= area.xMax; i++)
+        {
+            AddGuideLine(new Vector3(i * spacing, middleY, 0), new Vector2(guideWidth, area.height));
+        }
+
+        for (int i = Mathf.CeilToInt(area.yMin / spacing); i * spacing <= area.yMax; i++)
+        {
+            AddGuideLine(new Vector3(middleX, i * spacing, 0), new Vector2(area.width, guideWidth));
+        }
+    }
+
+    private void AddGuideLine(Vector3 localCentre, Vector2 size)
+    {
+        GameObject line = Instantiate(guideLinePrefab, gridLines.transform);
+        line.name = "GuideLine";
+        line.transform.position = transform.TransformPoint(localCentre);
+
+        RectTransform rectTransform = line.GetComponent<RectTransform>();
+        if (rectTransform != null)
+        {
+            rectTransform.sizeDelta = size;
+        }
+
+        guideLines.Add(line);
+    }
+
+    public void SnapOn()
+    {
+        snapOn = true;
+    }
+
+    public void SnapOFF()
+    {
+        snapOn = false;
+    }
+
+    public void SnapToSquareMode()
+    {
+        squareSnap = true;
+    }
+
+    public void DefaultSnapMode()
+    {
+        squareSnap = false;
+    }
+
+    /// <summary>
+    /// Shows or hides the grid pattern as GridState says; callers set GridState first.
+    /// </summary>
+    public void ToggleGrid()
+    {
+        gridRenderer.enabled = GridState;
+    }
+
+    /// <summary>
+    /// Shows or hides the guide lines as GridGuide says; callers set GridGuide first.
+    /// </summary>
+    public void ToggleGuide()
+    {
+        gridLines.SetActive(gridGuide);
+    }
+
+    /// <summary>
+    /// Shows the sprite behind the drawing on the overlay image.
+    /// </summary>
+    public void AddOverlayToBG(Sprite sprite)
+    {
+        overlay.texture = sprite.texture;
+        overlay.gameObject.SetActive(true);
+    }
+
+    public void RemoveOverlay()
+    {
+        overlay.texture = null;
+        overlay.gameObject.SetActive(false);
+    }
+}

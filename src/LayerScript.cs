@@ -1,0 +1,114 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// The layer toggles: each shows or hides one layer of the drawing, the parent objects that the
+/// tools put their objects under. The parents are looked up from the tools each time, as
+/// MenuManager does, since every new drawing brings its own. A switched toggle is applied on the
+/// next frame; ToggleLines applies the lines toggle at once.
+/// </summary>
+public class LayerScript : MonoBehaviour
+{
+    [Header("Layer Toggles")]
+    [SerializeField] private Toggle chambersToggle;
+    [SerializeField] private Toggle linesToggle;
+    [SerializeField] private Toggle shapesToggle;
+    [SerializeField] private Toggle textToggle;
+    [SerializeField] private Toggle plotsToggle;
+    [SerializeField] private Toggle dimensionsToggle;
+    [SerializeField] private Toggle environmentToggle;
+
+    /// <summary>
+    /// The toggle states last applied, in the order of Toggles(); null until the first apply.
+    /// </summary>
+    private bool[] applied;
+
+    void Update()
+    {
+        Toggle[] toggles = Toggles();
+        for (int i = 0; i < toggles.Length; i++)
+        {
+            if (applied == null || toggles[i].isOn != applied[i])
+            {
+                ApplyAll();
+                return;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Turns every toggle on and shows every layer.
+    /// </summary>
+    public void ResetLayerToggles()
+    {
+        foreach (Toggle toggle in Toggles())
+        {
+            toggle.isOn = true;
+        }
+        ApplyAll();
+    }
+
+    /// <summary>
+    /// Shows the drainage layers (chambers and lines) again, for a drainage tool.
+    /// </summary>
+    public void ResetDrainageToggle()
+    {
+        chambersToggle.isOn = true;
+        linesToggle.isOn = true;
+        ApplyAll();
+    }
+
+    public void ToggleLines()
+    {
+        DrainageTool drainageTool = FindFirstObjectByType<DrainageTool>();
+        Show(linesToggle, drainageTool.lineparent, drainageTool.DefectParent);
+    }
+
+    private Toggle[] Toggles()
+    {
+        return new Toggle[]
+        {
+            chambersToggle, linesToggle, shapesToggle, textToggle, plotsToggle, dimensionsToggle,
+            environmentToggle
+        };
+    }
+
+    private void ApplyAll()
+    {
+        DrainageTool drainageTool = FindFirstObjectByType<DrainageTool>();
+        ShapeTool shapeTool = FindFirstObjectByType<ShapeTool>();
+        PlotTool plotTool = FindFirstObjectByType<PlotTool>();
+        DimensionTool dimensionTool = FindFirstObjectByType<DimensionTool>();
+        AssetTool assetTool = FindFirstObjectByType<AssetTool>();
+        RoadTool roadTool = FindFirstObjectByType<RoadTool>();
+
+        Show(chambersToggle, drainageTool.dotparent);
+        Show(linesToggle, drainageTool.lineparent, drainageTool.DefectParent);
+        Show(shapesToggle, shapeTool.SquareParent, shapeTool.CircleParent, shapeTool.LineParent);
+        Show(textToggle, shapeTool.TextParent);
+        Show(plotsToggle, plotTool.ParentPlots);
+        Show(dimensionsToggle, dimensionTool.DimensionParent);
+        Show(environmentToggle, assetTool.BushParent, roadTool.RoadParent);
+
+        Toggle[] toggles = Toggles();
+        applied = new bool[toggles.Length];
+        for (int i = 0; i < toggles.Length; i++)
+        {
+            applied[i] = toggles[i].isOn;
+        }
+    }
+
+    /// <summary>
+    /// Missing parents are skipped.
+    /// </summary>
+    private void Show(Toggle toggle, params Transform[] layers)
+    {
+        foreach (Transform layer in layers)
+        {
+            if (layer != null)
+            {
+                layer.gameObject.SetActive(toggle.isOn);
+            }
+        }
+    }
+}

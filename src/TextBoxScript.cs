@@ -1,0 +1,151 @@
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// A text box on the drawing. TextBoxField holds the text; the Image on the field is the highlight
+/// behind the text. border and ScalePoints show while the box is selected. Colours are given as
+/// "#RRGGBB".
+/// </summary>
+public class TextBoxScript : MonoBehaviour
+{
+    [Header("")]
+    public string code = "";
+
+    [Header("Parts")]
+    [SerializeField] private TMP_InputField textBoxField;
+    [SerializeField] private GameObject scalePoints;
+    [SerializeField] private GameObject borderObject;
+
+    [Header("Text")]
+    [SerializeField] private float fontSizePerHeight = 0.5f;
+    [SerializeField] private float margin = 5;
+
+    private const int codeLength = 25;
+
+    public TMP_InputField TextBoxField => textBoxField;
+    public GameObject ScalePoints => scalePoints;
+    public GameObject border => borderObject;
+
+    /// <summary>
+    /// A box without a code gets a random one, as chambers do; a code set on load is kept.
+    /// </summary>
+    void Awake()
+    {
+        if (code == string.Empty)
+        {
+            char[] chars = new char[codeLength];
+            System.Random random = new System.Random();
+            string allowedChars = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789";
+            for (int i = 0; i < codeLength; i++)
+            {
+                chars[i] = allowedChars[random.Next(allowedChars.Length)];
+            }
+            code = new string(chars);
+        }
+    }
+
+    public void TextBoxClick()
+    {
+        borderObject.SetActive(true);
+        scalePoints.SetActive(true);
+        textBoxField.ActivateInputField();
+        FindFirstObjectByType<TextEditorScript>().SendInputField(textBoxField);
+    }
+
+    public void Deselect()
+    {
+        borderObject.SetActive(false);
+        scalePoints.SetActive(false);
+        textBoxField.DeactivateInputField();
+    }
+
+    /// <summary>
+    /// The font size follows the box height, e.g. a 40 high box gives size 20.
+    /// </summary>
+    public void SetTextFontsize()
+    {
+        float height = GetComponent<RectTransform>().sizeDelta.y;
+        textBoxField.textComponent.fontSize = height * fontSizePerHeight;
+    }
+
+    public void PlaceHolderMargins()
+    {
+        Vector4 margins = new Vector4(margin, margin, margin, margin);
+        textBoxField.textComponent.margin = margins;
+        TMP_Text placeholder = textBoxField.placeholder as TMP_Text;
+        if (placeholder != null)
+        {
+            placeholder.margin = margins;
+        }
+    }
+
+    /// <summary>
+    /// Grows the box when its text needs more room; it never shrinks.
+    /// </summary>
+    public void UpdateSize()
+    {
+        RectTransform rectTransform = GetComponent<RectTransform>();
+        Vector2 size = rectTransform.sizeDelta;
+        Vector2 needed = textBoxField.textComponent.GetPreferredValues() + new Vector2(2 * margin, 2 * margin);
+        rectTransform.sizeDelta = new Vector2(Mathf.Max(size.x, needed.x), Mathf.Max(size.y, needed.y));
+    }
+
+    public void UpdateTextBox()
+    {
+        PlaceHolderMargins();
+    }
+
+    public float GetFontSize()
+    {
+        return textBoxField.textComponent.fontSize;
+    }
+
+    public string GetHexColor()
+    {
+        return "#" + ColorUtility.ToHtmlStringRGB(textBoxField.textComponent.color);
+    }
+
+    public float GetTextAlpha()
+    {
+        return textBoxField.textComponent.color.a;
+    }
+
+    public bool HasBold()
+    {
+        return (textBoxField.textComponent.fontStyle & FontStyles.Bold) != 0;
+    }
+
+    public bool HasItalic()
+    {
+        return (textBoxField.textComponent.fontStyle & FontStyles.Italic) != 0;
+    }
+
+    public bool HasUnderline()
+    {
+        return (textBoxField.textComponent.fontStyle & FontStyles.Underline) != 0;
+    }
+
+    public bool HasHighlight()
+    {
+        return Highlight().color.a > 0;
+    }
+
+    public string GetHighlightColasHex()
+    {
+        return "#" + ColorUtility.ToHtmlStringRGB(Highlight().color);
+    }
+
+    public void SetHighlightColFromHex(string hex)
+    {
+        if (ColorUtility.TryParseHtmlString(hex, out Color colour))
+        {
+            Highlight().color = colour;
+        }
+    }
+
+    private Image Highlight()
+    {
+        return textBoxField.gameObject.GetComponent<Image>();
+    }
+}

@@ -1,0 +1,59 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// The zoom slider, on the same object as its Slider, whose range is PanScript's minZoom to
+/// maxZoom. The slider shows the drawing's zoom (PanScript.CurrentZoom) and moving it sets the
+/// zoom. An EventTrigger calls PointerEnter and PointerExit; while the slider is hovered,
+/// PanScript also zooms with the wheel and keypad keys.
+/// </summary>
+public class ZoomSlider : MonoBehaviour
+{
+    private Slider slider;
+    private PanScript panner;
+    private bool hovering;
+
+    public bool isHovering => hovering;
+
+    void Start()
+    {
+        slider = GetComponent<Slider>();
+        slider.onValueChanged.AddListener(SetZoom);
+    }
+
+    void Update()
+    {
+        // Each new drawing brings its own PanScript, so it is looked up again once the old one
+        // is gone.
+        if (panner == null)
+        {
+            panner = FindFirstObjectByType<PanScript>();
+        }
+        if (panner != null)
+        {
+            slider.SetValueWithoutNotify(panner.CurrentZoom);
+        }
+    }
+
+    public void PointerEnter()
+    {
+        hovering = true;
+    }
+
+    public void PointerExit()
+    {
+        hovering = false;
+    }
+
+    private void SetZoom(float value)
+    {
+        if (panner == null)
+        {
+            panner = FindFirstObjectByType<PanScript>();
+        }
+        if (panner != null)
+        {
+            panner.SetZoom(value);
+        }
+    }
+}
