@@ -92,7 +92,7 @@ namespace UnityEngine.Events
             calls.RemoveAll(c => c == call);
         }
 
-        public void Invoke()
+        internal void Invoke()
         {
             InvokePersistentCalls(null, null);
             foreach (UnityAction call in calls.ToArray())
@@ -115,7 +115,7 @@ namespace UnityEngine.Events
             calls.RemoveAll(c => c == call);
         }
 
-        public void Invoke(T0 arg0)
+        internal void Invoke(T0 arg0)
         {
             InvokePersistentCalls(arg0, typeof(T0));
             foreach (UnityAction<T0> call in calls.ToArray())
