@@ -19,6 +19,9 @@ namespace UnityEngine
 
         internal static int FrameCount { get; private set; }
 
+        /// <summary>Whether a coroutine is still running (the updater's player runs until none is).</summary>
+        internal static bool HasCoroutines => running.Count > 0;
+
         internal static void Reset()
         {
             objects.Clear();
