@@ -82,7 +82,11 @@ namespace DrainPlan.Host
                 case "toggle": Path(args[0]).GetComponent<Toggle>().isOn = args[1] == "on"; Frames(1); break;
                 case "slider": Path(args[0]).GetComponent<Slider>().value = Number(args[1]); Frames(1); break;
                 case "pointer":
-                    ExecuteEvents.Send(Path(args[0]), Enum.Parse<EventTriggerType>(args[1]), Pointer());
+                    var type = Enum.Parse<EventTriggerType>(args[1]);
+                    int button = args.Length > 2 ? int.Parse(args[2]) : 0;
+                    // The event system raises a press or release on an object in the frame the button changes.
+                    if (type == EventTriggerType.PointerDown || type == EventTriggerType.PointerUp) Input.Button(button, type == EventTriggerType.PointerDown);
+                    ExecuteEvents.Send(Path(args[0]), type, Pointer(button));
                     Frames(1);
                     break;
                 case "dialog": SFB.StandaloneFileBrowser.Answers.Enqueue(rest); break;
@@ -94,7 +98,8 @@ namespace DrainPlan.Host
 
         static float Number(string s) => float.Parse(s, CultureInfo.InvariantCulture);
 
-        static PointerEventData Pointer() => new PointerEventData { position = Input.mousePosition };
+        static PointerEventData Pointer(int button) =>
+            new PointerEventData { position = Input.mousePosition, button = (PointerEventData.InputButton)button };
 
         /// <summary>Finds a live object by a path of names from a root; the first name may also be any object's.</summary>
         public static GameObject Path(string path)
@@ -172,6 +177,8 @@ namespace DrainPlan.Host
             sb.Append(" @").Append(t.position);
             if (t.rotation.eulerAngles.z != 0) sb.Append(" rot=").Append(t.rotation.eulerAngles.z.ToString("0.#", CultureInfo.InvariantCulture));
             if (t is RectTransform rt) sb.Append(" size=").Append(rt.rect.width.ToString("0.##", CultureInfo.InvariantCulture)).Append('x').Append(rt.rect.height.ToString("0.##", CultureInfo.InvariantCulture));
+            if (go.GetComponent<LineRenderer>() is LineRenderer line && line.positionCount > 0)
+                sb.Append(" points=").Append(string.Join(" ", Enumerable.Range(0, line.positionCount).Select(i => line.GetPosition(i))));
             string text = go.GetComponent<TMP_InputField>()?.text ?? go.GetComponent<TMP_Text>()?.text;
             if (!string.IsNullOrEmpty(text)) sb.Append(" text=\"").Append(text.Replace("\n", "\\n")).Append('"');
             sb.AppendLine();

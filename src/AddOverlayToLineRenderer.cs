@@ -30,7 +30,7 @@ public class AddOverlayToLineRenderer : MonoBehaviour
 
     void Start()
     {
-        arrowlinerenderer = FindFirstObjectByType<ArrowLineRenderer>();
+        arrowlinerenderer = lineRenderer.gameObject.GetComponent<lineController>().arrowlinerenderer;
         lc = lineRenderer.gameObject.GetComponent<lineController>();
         UpdateOverlays();
     }

@@ -2103,7 +2103,7 @@ public class ChamberProperties : MonoBehaviour
                         lineController mainLine = LineControllers[LineControllers.Count - 1];
                         if (gameObject != mainLine.dots[0].gameObject)
                         {
-                            prevdot = LineControllers[1].dots[index + 1].gameObject;
+                            prevdot = mainLine.dots[index + 1].gameObject;
                         }
                     }
                 }

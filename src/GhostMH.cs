@@ -610,6 +610,7 @@ public class GhostMH : MonoBehaviour
             if (Draintool.FoullineON)
             {
                 SetGM(CMS.SinkGully, 60);
+                PressCount = 1;
             }
             else
             {

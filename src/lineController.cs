@@ -175,10 +175,10 @@ public class lineController : MonoBehaviour
                 dot.gameObject.name = "B-"+ dot.gameObject.name;
             }
 
-            // The branch flag is consumed by the first chamber added in branch mode. Arrows are
+            // BranchMode is consumed by the first chamber added in branch mode. Arrows are
             // flipped so they point toward the run being joined. This needs arrowlinerenderer,
             // which is only set when Start has run or when the chamber index is above 0.
-            if (DrainageTool.Branch)
+            if (DrainageTool.BranchMode)
             {
                 isbranched = true;
 
