@@ -172,10 +172,25 @@ namespace DrainPlan.Host
             sb.Append(" @").Append(t.position);
             if (t.rotation.eulerAngles.z != 0) sb.Append(" rot=").Append(t.rotation.eulerAngles.z.ToString("0.#", CultureInfo.InvariantCulture));
             if (t is RectTransform rt) sb.Append(" size=").Append(rt.rect.width.ToString("0.##", CultureInfo.InvariantCulture)).Append('x').Append(rt.rect.height.ToString("0.##", CultureInfo.InvariantCulture));
+            if (go.GetComponent<RawImage>() is RawImage raw && raw.texture != null) sb.Append(Picture(raw));
             string text = go.GetComponent<TMP_InputField>()?.text ?? go.GetComponent<TMP_Text>()?.text;
             if (!string.IsNullOrEmpty(text)) sb.Append(" text=\"").Append(text.Replace("\n", "\\n")).Append('"');
             sb.AppendLine();
             foreach (Transform child in t) Describe(child.gameObject, depth + 1, sb);
+        }
+
+        /// <summary>What a RawImage shows: its texture's size, and the scale, crop and opacity when they are not plain.</summary>
+        static string Picture(RawImage raw)
+        {
+            string F(float v) => v.ToString("0.###", CultureInfo.InvariantCulture);
+            var sb = new StringBuilder(" image=").Append(raw.texture.width).Append('x').Append(raw.texture.height);
+            var scale = raw.transform.localScale.x;
+            if (scale != 1) sb.Append(" scale=").Append(F(scale));
+            var uv = raw.uvRect;
+            if (uv.x != 0 || uv.y != 0 || uv.width != 1 || uv.height != 1)
+                sb.Append(" uv=").Append(F(uv.x)).Append(',').Append(F(uv.y)).Append(',').Append(F(uv.width)).Append(',').Append(F(uv.height));
+            if (raw.color.a != 1) sb.Append(" alpha=").Append(F(raw.color.a));
+            return sb.ToString();
         }
     }
 }
