@@ -29,7 +29,6 @@ public class GridManager : MonoBehaviour
     [Header("Objects")]
     [SerializeField] private GameObject cursorObject;
     [SerializeField] private MeshRenderer gridRenderer;
-    [SerializeField] private RawImage overlay;
 
     private bool gridGuide = true;
     private bool dotGrid;
@@ -43,7 +42,10 @@ public class GridManager : MonoBehaviour
     public GameObject cursor => cursorObject;
     public GameObject GridLines => gridLines;
     public MeshRenderer mshrenderer => gridRenderer;
-    public RawImage overlayImage => overlay;
+    /// <summary>
+    /// The current drawing's overlay image (DrawingManager.overlayImage).
+    /// </summary>
+    public RawImage overlayImage => FindFirstObjectByType<DrawingManager>().overlayImage;
 
     /// <summary>
     /// The mouse in world space, not snapped.
@@ -206,13 +208,13 @@ public class GridManager : MonoBehaviour
     /// </summary>
     public void AddOverlayToBG(Sprite sprite)
     {
-        overlay.texture = sprite.texture;
-        overlay.gameObject.SetActive(true);
+        overlayImage.texture = sprite.texture;
+        overlayImage.gameObject.SetActive(true);
     }
 
     public void RemoveOverlay()
     {
-        overlay.texture = null;
-        overlay.gameObject.SetActive(false);
+        overlayImage.texture = null;
+        overlayImage.gameObject.SetActive(false);
     }
 }

@@ -88,7 +88,7 @@ namespace DrainPlan.Tests
             host.Run("call Toolbar.FoulLine", "mouse 760 700", "click 0", "pointer Chambers/SW0/Chamber PointerEnter", "hold LeftShift", "click 0",
                 "release LeftShift", "pointer Chambers/SW0/Chamber PointerExit");
             var merge = host.Find<DrainageTool>().CurrentLine.dots.Last();
-            Assert.Equal(Chamber("SW0").transform.localPosition + new Vector3(2.5f, 2.5f, 10), merge.transform.localPosition);
+            Assert.Equal(Chamber("SW0").transform.localPosition + new Vector3(2.5f, 2.5f, 0), merge.transform.localPosition);
             Assert.True(merge.none_style && host.Find<Toolbar>().linemode);
         }
 

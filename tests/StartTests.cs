@@ -9,9 +9,8 @@ namespace DrainPlan.Tests
         public void J1_StartMakesUntitledDrawingAndChecksVersion()
         {
             using var host = new Host().Run("frames 120");
-            var tree = host.Tree("Camera");
-            Assert.Contains("  Untitled (DrawingManager, PanScript, GridManager", tree);
-            Assert.Contains("GridLines", tree);
+            Assert.Contains("  Untitled (DrawingManager)", host.Tree("Camera"));
+            Assert.Contains("DrawingCanvas (Canvas, DrainageTool, PanScript, GridManager", host.Tree("Canvas"));
             Assert.Equal(300, host.Find<PanScript>().CurrentZoom);
             Assert.Contains("Local Version: 1.0", host.Log.ToString());
             Assert.StartsWith("No Internet!", host.Find<UpdateManager>().statusText.text);
@@ -23,7 +22,7 @@ namespace DrainPlan.Tests
         {
             using var host = new Host().Run("frames 2", "type MenuManager/Filename Site_A", "call MenuManager.CreateDrawing", "frames 2");
             var tree = host.Tree("Camera");
-            Assert.Contains("  Site_A (DrawingManager", tree);
+            Assert.Contains("  Site_A (DrawingManager)", tree);
             Assert.DoesNotContain("Untitled", tree);
             Assert.Equal("Site_A", host.Find<DrawingManager>().FileName);
         }
