@@ -19,9 +19,9 @@ public class DragScriptWorld : MonoBehaviour
     void Start()
     {
 
-        // Matches the name literally as written; the object DimensionTool creates is named
-        // "Dimension", so this branch does not fire for those.
-        if (gameObject.transform.parent.gameObject.name == "Dimensioon")
+        // A label of a dimension (DimensionTool names the object "Dimension") may be dragged
+        // anywhere on the drawing canvas.
+        if (gameObject.transform.parent.gameObject.name == "Dimension")
         {
             Area = FindAnyObjectByType<DrainageTool>().gameObject;
         }

@@ -654,11 +654,17 @@ public class ShapeEditorScript : MonoBehaviour
                 }
             }
 
-            // For a LineShape, the restored colour is written to the LineRenderer start and end
-            // colours.
+            // For a LineShape, the restored colour goes where Update's preview put it: the
+            // LineRenderer colours of a default line, the emission colour of a dashed or dotted one.
             if (CurrentShape.gameObject.tag == "LineShape" && isSetOutline) {
-                linedrawcontrol.lr.startColor = SelectedColour;
-                linedrawcontrol.lr.endColor = SelectedColour;
+                if (linedrawcontrol.GetLineType() == "Default") {
+                    linedrawcontrol.lr.startColor = SelectedColour;
+                    linedrawcontrol.lr.endColor = SelectedColour;
+                }
+                else if (linedrawcontrol.GetLineType() == "Dotted" || linedrawcontrol.GetLineType() == "Dashed") {
+                    linedrawcontrol.lr.material.SetColor("_EmissionColor", SelectedColour);
+                }
+                linedrawcontrol.SetOpacity(SelectedColour.a);
 
                 var colors = OutLineColour.colors;
                 colors.normalColor = SelectedColour;

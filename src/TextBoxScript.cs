@@ -4,8 +4,8 @@ using UnityEngine.UI;
 
 /// <summary>
 /// A text box on the drawing. TextBoxField holds the text; the Image on the field is the highlight
-/// behind the text. border and ScalePoints show while the box is selected. Colours are given as
-/// "#RRGGBB".
+/// behind the text. border and ScalePoints show while the box is selected; a click on the empty
+/// canvas deselects it. The box grows with the text typed into it. Colours are given as "#RRGGBB".
 /// </summary>
 public class TextBoxScript : MonoBehaviour
 {
@@ -22,6 +22,8 @@ public class TextBoxScript : MonoBehaviour
     [SerializeField] private float margin = 5;
 
     private const int codeLength = 25;
+
+    private PenCanvas penCanvas;
 
     public TMP_InputField TextBoxField => textBoxField;
     public GameObject ScalePoints => scalePoints;
@@ -43,6 +45,26 @@ public class TextBoxScript : MonoBehaviour
             }
             code = new string(chars);
         }
+    }
+
+    void Start()
+    {
+        textBoxField.onValueChanged.AddListener(OnTextChanged);
+        penCanvas = FindFirstObjectByType<PenCanvas>();
+        penCanvas.OnPenCanvasLeftClickEvent += Deselect;
+    }
+
+    void OnDestroy()
+    {
+        if (penCanvas != null)
+        {
+            penCanvas.OnPenCanvasLeftClickEvent -= Deselect;
+        }
+    }
+
+    private void OnTextChanged(string text)
+    {
+        UpdateSize();
     }
 
     public void TextBoxClick()
@@ -81,13 +103,15 @@ public class TextBoxScript : MonoBehaviour
     }
 
     /// <summary>
-    /// Grows the box when its text needs more room; it never shrinks.
+    /// Grows the box when its text with the margins needs more room; it never shrinks, so a box
+    /// keeps the size it was drawn or saved with.
     /// </summary>
     public void UpdateSize()
     {
         RectTransform rectTransform = GetComponent<RectTransform>();
         Vector2 size = rectTransform.sizeDelta;
-        Vector2 needed = textBoxField.textComponent.GetPreferredValues() + new Vector2(2 * margin, 2 * margin);
+        PlaceHolderMargins();
+        Vector2 needed = textBoxField.textComponent.GetPreferredValues();
         rectTransform.sizeDelta = new Vector2(Mathf.Max(size.x, needed.x), Mathf.Max(size.y, needed.y));
     }
 

@@ -380,8 +380,9 @@ namespace UnityEngine
             if (v is UnityEventBase e)
             {
                 var ne = (UnityEventBase)Activator.CreateInstance(t, true);
+                // Targets and fixed object arguments inside the copied hierarchy point at the copies.
                 foreach (var call in e.persistentCalls)
-                    ne.AddPersistentListener((Object)CopyValue(call.target, map), call.method, call.argument);
+                    ne.AddPersistentListener((Object)CopyValue(call.target, map), call.method, CopyValue(call.argument, map));
                 return ne;
             }
             if (t.IsArray)

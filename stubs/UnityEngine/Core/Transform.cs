@@ -149,13 +149,16 @@ namespace UnityEngine
             set { var r = AnchorReference; m_AnchoredPosition = new Vector2(value.x - r.x, value.y - r.y); m_Z = value.z; }
         }
 
+        // A copy keeps the anchored position, as Unity's does: its parent, and so its anchor
+        // reference, is set only afterwards.
         internal override void CopyFrom(Transform other)
         {
+            base.CopyFrom(other);
             if (other is RectTransform o)
             {
                 m_AnchorMin = o.m_AnchorMin; m_AnchorMax = o.m_AnchorMax; m_Pivot = o.m_Pivot; m_SizeDelta = o.m_SizeDelta;
+                m_AnchoredPosition = o.m_AnchoredPosition; m_Z = o.m_Z;
             }
-            base.CopyFrom(other);
         }
 
         Vector2 Keep(Action change)

@@ -1,0 +1,459 @@
+// The host's scene, part 5: the other drawing objects (shapes, line shapes, text boxes, plots,
+// dimensions, bushes and roads), their prefabs and the editor panel they share (shared/scene.md).
+// Each prefab carries what ShapeTool, PlotTool, DimensionTool, AssetTool, RoadTool, SaveManager and
+// ActionManager look up on it; its EventTrigger entries call the handlers that Unity's scene wired.
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+namespace DrainPlan.Host
+{
+    public static partial class SceneBuilder
+    {
+        static partial void BuildObjects()
+        {
+            var save = (SaveManager)singletons[typeof(SaveManager)];
+            var lineMaterials = EditorPanel();
+            // The drawing canvas spans the screen: a dimension label may be dragged anywhere on it (DragScriptWorld).
+            ((RectTransform)singletons[typeof(DrainageTool)].transform).sizeDelta = ((RectTransform)canvas).sizeDelta;
+
+            var square = ShapePrefab("Square", 4);
+            var circle = ShapePrefab("Circle", 1);
+            Set<ShapeTool>("SquarePrefab", square);
+            Set<SaveManager>("SquarePrefab", square);
+            Set<ShapeTool>("CirclePrefab", circle);
+            Set<SaveManager>("CirclePrefab", circle);
+
+            var (lineBase, linePoint) = LineShapePrefabs(lineMaterials[0]);
+            Set<ShapeTool>("LineBasePrefab", lineBase);
+            Set<SaveManager>("LineBasePrefab", lineBase);
+            Set<ShapeTool>("PointPrefab", linePoint);
+            Set<SaveManager>("LinePointPrefab", linePoint);
+
+            var textBox = TextBoxPrefab();
+            Set<ShapeTool>("TextBoxPrefab", textBox);
+            Set<SaveManager>("TextBoxPrefab", textBox);
+
+            var (plot, plotPoint) = PlotPrefabs(lineMaterials[0]);
+            Set<PlotTool>("plotBasePrefab", plot);
+            Set<SaveManager>("PlotBasePrefab", plot);
+            Set<PlotTool>("pointPrefab", plotPoint);
+            Set<SaveManager>("PointPrefab", plotPoint);
+            save.PlotParent.gameObject.AddComponent<PlotManager>();
+            LockPlotOption();
+
+            var (bracket, dimensionText) = DimensionPrefabs();
+            Set<DimensionTool>("BracketPrefab", bracket);
+            Set<SaveManager>("BracketPrefab", bracket);
+            Set<DimensionTool>("TextInputPrefab", dimensionText);
+            Set<SaveManager>("TextPrefab_Dim", dimensionText);
+            Set<DimensionTool>("Plotparent", save.PlotParent);
+            Set<DimensionTool>("SquareParent", save.SquareParent);
+            Set<DimensionTool>("LineParent", save.LineShapeParent);
+
+            var bushSprite = Sprite.Blank("Bush");
+            var bush = ShapePrefab("AssetPrefab", 1);
+            bush.tag = "Asset";
+            bush.GetComponent<Image>().sprite = null;
+            Set<AssetTool>("AssetPrefab", bush);
+            Set<SaveManager>("AssetPrefab", bush);
+            Set<AssetTool>("Bush", bushSprite);
+            Set<SaveManager>("BushSprite", bushSprite);
+
+            foreach (var (name, toolField, saveField, snaps) in new[]
+            {
+                ("Road_Straight", "Straight_Road", "Road_Straight", new[] { new Vector2(0, 40), new Vector2(0, -40) }),
+                ("Road_T_Junction", "T_Junction_Road", "Road_T_Junction", new[] { new Vector2(0, 40), new Vector2(0, -40), new Vector2(40, 0) }),
+                ("Road_bend_90", "Bend_90_Road", "Road_Bend_90", new[] { new Vector2(0, -40), new Vector2(40, 0) }),
+                ("Road_bend_45", "Bend_45_Road", "Road_Bend_45", new[] { new Vector2(0, -40), new Vector2(28.28f, 28.28f) }),
+                ("Cross_Intersection_Road", "Cross_Intersection_Road", "Road_CrossRoad",
+                    new[] { new Vector2(0, 40), new Vector2(0, -40), new Vector2(40, 0), new Vector2(-40, 0) }),
+            })
+            {
+                var road = RoadPrefab(name, snaps);
+                Set<RoadTool>(toolField, road);
+                Set<SaveManager>(saveField, road);
+            }
+        }
+
+        /// <summary>
+        /// ShapeEditorScript's panel: each line style image sits in a button of its own (the dashed
+        /// and dotted buttons are hidden for squares and circles), and the three line materials are
+        /// named as the style check reads them. Returns the default, dashed and dotted materials.
+        /// </summary>
+        static Material[] EditorPanel()
+        {
+            var editor = (ShapeEditorScript)singletons[typeof(ShapeEditorScript)];
+            var panel = Ui("ShapeEditorPanel", editor.transform);
+            editor.ShapeEditor_ = panel;
+            Image StyleButton(string name)
+            {
+                var button = Ui(name, panel.transform);
+                button.AddComponent<Image>();
+                button.AddComponent<Button>();
+                return Ui("Image", button.transform).AddComponent<Image>();
+            }
+            var noLine = Ui("NoLine", panel.transform);
+            noLine.AddComponent<Image>();
+            noLine.AddComponent<Button>();
+            editor.NoLineText = Ui("Text", noLine.transform).AddComponent<TextMeshProUGUI>();
+            editor.NoLineText.text = "None";
+            editor.DefaultLineImage = StyleButton("DefaultLine");
+            editor.DashedImage = StyleButton("DashedLine");
+            editor.DottedImage = StyleButton("DottedLine");
+            var outline = Ui("OutLineColour", panel.transform);
+            outline.AddComponent<Image>();
+            editor.OutLineColour = outline.AddComponent<Button>();
+            editor.InfilColour = Ui("InfilColour", panel.transform).AddComponent<Image>();
+            editor.outlineOptions = Ui("outlineOptions", panel.transform);
+            editor.LineTypeDrop = Ui("LineTypeDrop", panel.transform);
+            editor.SelectedColour = Color.white;
+            editor.Deselected = new Color(1, 1, 1, 0.3f);
+
+            // Dashed and dotted line shapes keep their colour in the emission colour.
+            var materials = new[] { new Material("DeafultLine"), new Material("DashedLine"), new Material("DottedLine") };
+            foreach (var material in materials) material.SetColor("_EmissionColor", Color.black);
+            editor.DefaultLine = materials[0];
+            editor.DashedLine = materials[1];
+            editor.DottedLine = materials[2];
+            return materials;
+        }
+
+        /// <summary>
+        /// A square, circle or bush: RectTransform, outline Image, ShapeScript with its infill, eight
+        /// scale points and an outline of `lines` images, RotationScript with its ring and handle,
+        /// ScalePointScaler, and ObjEditScript, whose ScaleDrag/ScaleDrop the scale points call.
+        /// </summary>
+        static GameObject ShapePrefab(string name, int lines)
+        {
+            var shape = Prefab(name);
+            shape.tag = "Shape";
+            ((RectTransform)shape.transform).sizeDelta = new Vector2(50, 50);
+            shape.AddComponent<Image>().color = Color.black;
+            var script = shape.AddComponent<ShapeScript>();
+            var rotation = shape.AddComponent<RotationScript>();
+            shape.AddComponent<ScalePointScaler>();
+            var edit = shape.AddComponent<ObjEditScript>();
+
+            script.Infil = Stretched("Infil", shape.transform).AddComponent<Image>();
+            script.Outline = Stretched("Outline", shape.transform).transform;
+            var sides = new[] { ("Top", new Vector2(0, 1), new Vector2(1, 1), new Vector2(0, 1)), ("Right", new Vector2(1, 0), new Vector2(1, 1), new Vector2(1, 0)),
+                ("Bottom", new Vector2(0, 0), new Vector2(1, 0), new Vector2(0, 1)), ("Left", new Vector2(0, 0), new Vector2(0, 1), new Vector2(1, 0)) };
+            for (int i = 0; i < lines; i++)
+            {
+                var (side, min, max, size) = lines == 1 ? ("Ring", Vector2.zero, new Vector2(1, 1), Vector2.zero) : sides[i];
+                var line = Ui(side, script.Outline);
+                var rect = (RectTransform)line.transform;
+                rect.anchorMin = min;
+                rect.anchorMax = max;
+                rect.sizeDelta = size;
+                line.AddComponent<Image>().color = Color.black;
+            }
+
+            var points = Stretched("ScalePoints", shape.transform);
+            script.ScalePoints = points;
+            edit.ScalePoints = points;
+            RectTransform Point(string point, float x, float y)
+            {
+                var go = Ui(point, points.transform);
+                var rect = (RectTransform)go.transform;
+                rect.anchorMin = rect.anchorMax = new Vector2(x, y);
+                rect.sizeDelta = new Vector2(7.5f, 7.5f);
+                go.AddComponent<Image>();
+                go.AddComponent<Button>().onClick.AddPersistentListener(script, nameof(ShapeScript.SelectPoint), go);
+                On(go, EventTriggerType.BeginDrag, edit, nameof(ObjEditScript.ScaleDrag));
+                On(go, EventTriggerType.EndDrag, edit, nameof(ObjEditScript.ScaleDrop));
+                return rect;
+            }
+            script.TopLeft = Point("TopLeft", 0, 1);
+            script.Top = Point("Top", 0.5f, 1);
+            script.TopRight = Point("TopRight", 1, 1);
+            script.Right = Point("Right", 1, 0.5f);
+            script.BottomRight = Point("BottomRight", 1, 0);
+            script.Bottom = Point("Bottom", 0.5f, 0);
+            script.BottomLeft = Point("BottomLeft", 0, 0);
+            script.Left = Point("Left", 0, 0.5f);
+
+            RotationHandle(shape, rotation);
+            On(shape, EventTriggerType.PointerDown, script, nameof(ShapeScript.Select));
+            On(shape, EventTriggerType.PointerDown, rotation, nameof(RotationScript.EnableRotate));
+            On(shape, EventTriggerType.BeginDrag, script, nameof(ShapeScript.Drag));
+            On(shape, EventTriggerType.EndDrag, script, nameof(ShapeScript.NoDrag));
+            On(shape, EventTriggerType.PointerEnter, script, nameof(ShapeScript.Hover));
+            On(shape, EventTriggerType.PointerExit, script, nameof(ShapeScript.HoverExit));
+            return shape;
+        }
+
+        /// <summary>RotationScript's ring (RotatePrompt, hidden until EnableRotate), the area that turns with the object, and its drag handle.</summary>
+        static void RotationHandle(GameObject owner, RotationScript rotation)
+        {
+            var prompt = Ui("RotatePrompt", owner.transform);
+            prompt.AddComponent<Image>();
+            prompt.SetActive(false);
+            var area = Ui("rotateArea", prompt.transform);
+            var handle = Ui("RotateButton", area.transform);
+            ((RectTransform)handle.transform).anchoredPosition = new Vector2(0, 40);
+            handle.AddComponent<Image>();
+            rotation.RotatePrompt = prompt;
+            rotation.rotateArea = area;
+            rotation.Button = handle;
+            On(handle, EventTriggerType.BeginDrag, rotation, nameof(RotationScript.RotateDrag));
+            On(handle, EventTriggerType.EndDrag, rotation, nameof(RotationScript.RotateDrop));
+            On(handle, EventTriggerType.PointerEnter, rotation, nameof(RotationScript.RotateHover));
+            On(handle, EventTriggerType.PointerExit, rotation, nameof(RotationScript.RotateHoverExit));
+        }
+
+        /// <summary>
+        /// ShapeTool.LineBasePrefab (tag LineShape, as ShapeEditorScript reads the line through it) with
+        /// its LineRenderer, the segment buttons' parent and the segment prefab two levels below, and the
+        /// line point prefab.
+        /// </summary>
+        static (GameObject, GameObject) LineShapePrefabs(Material defaultLine)
+        {
+            var line = Prefab("LineShape");
+            line.tag = "LineShape";
+            var renderer = line.AddComponent<LineRenderer>();
+            renderer.positionCount = 0;
+            renderer.material = defaultLine;
+            renderer.startColor = renderer.endColor = Color.black;
+            var controller = line.AddComponent<LineDrawController>();
+            controller.lr = renderer;
+            controller.Points = new System.Collections.Generic.List<GameObject>();
+            controller.isDefault = true;
+            controller.linebttnParent = Ui("LineButtons", line.transform).transform;
+
+            var segment = Prefab("LineSegment");
+            var segmentScript = segment.AddComponent<LineSegmentScript>();
+            segmentScript.Image = segment.AddComponent<Image>();
+            segmentScript.highlightCol = new Color(0, 0.6f, 1, 0.5f);
+            On(segment, EventTriggerType.PointerClick, segmentScript, nameof(LineSegmentScript.SelectLine));
+            On(segment, EventTriggerType.PointerEnter, segmentScript, nameof(LineSegmentScript.Hover));
+            On(segment, EventTriggerType.PointerExit, segmentScript, nameof(LineSegmentScript.HoverExit));
+            controller.lineSegmentPrefab = segment;
+
+            var point = Prefab("LinePoint");
+            point.tag = "LineShape";
+            point.AddComponent<Image>();
+            point.AddComponent<Button>();
+            var pointScript = point.AddComponent<LinePointScript>();
+            pointScript.selected = new Color(0, 0.6f, 1, 1);
+            On(point, EventTriggerType.PointerDown, pointScript, nameof(LinePointScript.Select));
+            On(point, EventTriggerType.BeginDrag, pointScript, nameof(LinePointScript.Drag));
+            On(point, EventTriggerType.EndDrag, pointScript, nameof(LinePointScript.Drop));
+            On(point, EventTriggerType.PointerEnter, pointScript, nameof(LinePointScript.Hover));
+            On(point, EventTriggerType.PointerExit, pointScript, nameof(LinePointScript.Exit));
+            return (line, point);
+        }
+
+        /// <summary>
+        /// The text box: a clear Button whose click selects it, the input field over the whole box
+        /// (its Image is the highlight, clear until set), the border and the scale points.
+        /// </summary>
+        static GameObject TextBoxPrefab()
+        {
+            var box = Prefab("TextBoxPrefab");
+            box.tag = "TextBox";
+            box.AddComponent<Image>().color = Color.clear;
+            var button = box.AddComponent<Button>();
+            var script = box.AddComponent<TextBoxScript>();
+            button.onClick.AddPersistentListener(script, nameof(TextBoxScript.TextBoxClick));
+
+            var field = Stretched("InputField", box.transform);
+            field.AddComponent<Image>().color = Color.clear;
+            var input = field.AddComponent<TMP_InputField>();
+            input.textComponent = Stretched("Text", field.transform).AddComponent<TextMeshProUGUI>();
+            input.textComponent.color = Color.black;
+            var placeholder = Stretched("Placeholder", field.transform).AddComponent<TextMeshProUGUI>();
+            placeholder.text = "Enter text...";
+            input.placeholder = placeholder;
+            input.textViewport = (RectTransform)field.transform;
+
+            var border = Stretched("Border", box.transform);
+            border.AddComponent<Image>();
+            border.SetActive(false);
+            var points = Stretched("ScalePoints", box.transform);
+            foreach (var (name, x, y) in new[] { ("TopLeft", 0f, 1f), ("TopRight", 1f, 1f), ("BottomRight", 1f, 0f), ("BottomLeft", 0f, 0f) })
+            {
+                var rect = (RectTransform)Ui(name, points.transform).transform;
+                rect.anchorMin = rect.anchorMax = new Vector2(x, y);
+                rect.sizeDelta = new Vector2(7.5f, 7.5f);
+                rect.gameObject.AddComponent<Image>();
+            }
+            points.SetActive(false);
+            SetField(script, "textBoxField", input);
+            SetField(script, "scalePoints", points);
+            SetField(script, "borderObject", border);
+            return box;
+        }
+
+        /// <summary>
+        /// SaveManager.PlotBasePrefab (tag Plot): LineGenerator with its outline (no positions yet),
+        /// the fill's MeshRenderer in a child, the rotation handle and orbit, and MeshClickHandler;
+        /// and the plot point: RectTransform, Image, Button, MoveWithGridScript.
+        /// </summary>
+        static (GameObject, GameObject) PlotPrefabs(Material defaultLine)
+        {
+            var plot = Prefab("PlotBase");
+            plot.tag = "Plot";
+            var renderer = plot.AddComponent<LineRenderer>();
+            renderer.positionCount = 0;
+            renderer.material = defaultLine;
+            renderer.startColor = renderer.endColor = Color.black;
+            var generator = plot.AddComponent<LineGenerator>();
+            var handler = plot.AddComponent<MeshClickHandler>();
+            handler.lineGenerator = generator;
+            var fill = Ui("Fill", plot.transform).AddComponent<MeshRenderer>();
+            fill.material = new Material("PlotFill") { color = new Color(0.5f, 0.8f, 0.5f, 0.5f) };
+            var button = Ui("RotationButton", plot.transform);
+            ((RectTransform)button.transform).sizeDelta = new Vector2(10, 10);
+            button.AddComponent<Image>();
+            button.SetActive(false);
+            On(button, EventTriggerType.BeginDrag, generator, nameof(LineGenerator.RotateDrag));
+            On(button, EventTriggerType.EndDrag, generator, nameof(LineGenerator.RotateDrop));
+            var orbit = Ui("RotationOrbit", plot.transform);
+            orbit.AddComponent<Image>();
+            orbit.SetActive(false);
+            SetField(generator, "lr", renderer);
+            SetField(generator, "rotationButton", button);
+            SetField(generator, "rotationOrbit", orbit);
+
+            var point = Prefab("PlotPoint");
+            ((RectTransform)point.transform).sizeDelta = new Vector2(10, 10);
+            point.AddComponent<Image>();
+            point.AddComponent<Button>();
+            var move = point.AddComponent<MoveWithGridScript>();
+            move.selected = new Color(0, 0.6f, 1, 1);
+            On(point, EventTriggerType.PointerDown, move, nameof(MoveWithGridScript.Selected));
+            On(point, EventTriggerType.Deselect, move, nameof(MoveWithGridScript.Deselect));
+            On(point, EventTriggerType.BeginDrag, move, nameof(MoveWithGridScript.Drag));
+            On(point, EventTriggerType.EndDrag, move, nameof(MoveWithGridScript.Drop));
+            On(point, EventTriggerType.PointerEnter, move, nameof(MoveWithGridScript.Hover));
+            On(point, EventTriggerType.PointerExit, move, nameof(MoveWithGridScript.HoverExit));
+            return (plot, point);
+        }
+
+        /// <summary>Toolbar.LockPlotOption: the lock switch is a Button whose Image shows the lock state.</summary>
+        static void LockPlotOption()
+        {
+            var toolbar = (Toolbar)singletons[typeof(Toolbar)];
+            var option = Ui("LockPlotOption", toolbar.transform);
+            option.AddComponent<Image>();
+            option.AddComponent<Button>().onClick.AddPersistentListener(toolbar, nameof(Toolbar.LockPlot));
+            toolbar.LockPlotOption = option;
+            toolbar.lockprompt = Ui("lockprompt", option.transform).AddComponent<TextMeshProUGUI>();
+        }
+
+        /// <summary>
+        /// The dimension bracket (also stretched into the line and used as the label's area):
+        /// RectTransform, Image and DimensionHandler; and the label (tag Dimension): TextInputScript
+        /// with its input field and border, and MoveObject.
+        /// </summary>
+        static (GameObject, GameObject) DimensionPrefabs()
+        {
+            var bracket = Prefab("Bracket");
+            ((RectTransform)bracket.transform).sizeDelta = new Vector2(1, 10);
+            bracket.AddComponent<Image>().color = Color.black;
+            var handler = bracket.AddComponent<DimensionHandler>();
+            On(bracket, EventTriggerType.PointerDown, handler, nameof(DimensionHandler.Select));
+            On(bracket, EventTriggerType.Deselect, handler, nameof(DimensionHandler.Deselect));
+            On(bracket, EventTriggerType.PointerEnter, handler, nameof(DimensionHandler.Hover));
+            On(bracket, EventTriggerType.PointerExit, handler, nameof(DimensionHandler.HoverExit));
+
+            var label = Prefab("DimensionText");
+            label.tag = "Dimension";
+            ((RectTransform)label.transform).sizeDelta = new Vector2(40, 12);
+            label.AddComponent<Image>().color = Color.clear;
+            var input = label.AddComponent<TMP_InputField>();
+            input.textComponent = Stretched("Text", label.transform).AddComponent<TextMeshProUGUI>();
+            input.textComponent.fontSize = 8;
+            input.textComponent.color = Color.black;
+            var placeholder = Stretched("Placeholder", label.transform).AddComponent<TextMeshProUGUI>();
+            placeholder.text = "Text";
+            input.placeholder = placeholder;
+            input.textViewport = (RectTransform)label.transform;
+            var script = label.AddComponent<TextInputScript>();
+            var move = label.AddComponent<MoveObject>();
+            script.inputField = input;
+            script.moveobj = move;
+            script.border = Stretched("Border", label.transform);
+            script.border.AddComponent<Image>();
+            // DimensionTool and SaveManager give the label its area; until then it is bounded by itself.
+            move.Area = label;
+            On(label, EventTriggerType.PointerDown, script, nameof(TextInputScript.Select));
+            On(label, EventTriggerType.Deselect, script, nameof(TextInputScript.Deselect));
+            On(label, EventTriggerType.BeginDrag, move, nameof(MoveObject.Drag), true);
+            On(label, EventTriggerType.EndDrag, move, nameof(MoveObject.Drop));
+            return (bracket, label);
+        }
+
+        /// <summary>
+        /// A road piece named as RoadTool and SaveManager match it: RoadScript with its graphic, outline,
+        /// move prompt and two scale points, RotationScript, and one direct child per end with
+        /// SnapPointScript and a box collider tagged SnapPoint.
+        /// </summary>
+        static GameObject RoadPrefab(string name, Vector2[] snaps)
+        {
+            var road = Prefab(name);
+            road.tag = "Road";
+            ((RectTransform)road.transform).sizeDelta = new Vector2(80, 80);
+            var script = road.AddComponent<RoadScript>();
+            var rotation = road.AddComponent<RotationScript>();
+            script.code = "";
+            var graphic = Stretched("Graphic", road.transform);
+            graphic.AddComponent<Image>().color = new Color(0.5f, 0.5f, 0.5f, 1);
+            script.RoadGraphics = new System.Collections.Generic.List<GameObject> { graphic };
+            script.Outline = Stretched("Outline", road.transform);
+            script.Outline.AddComponent<Image>();
+            script.Outline.SetActive(false);
+            script.MovePrompt = Ui("MovePrompt", road.transform);
+            script.MovePrompt.AddComponent<Image>();
+            script.ScalePoints = Stretched("ScalePoints", road.transform);
+            script.Right = (RectTransform)Ui("Right", script.ScalePoints.transform).transform;
+            script.Left = (RectTransform)Ui("Left", script.ScalePoints.transform).transform;
+            script.SnapPoints = new System.Collections.Generic.List<SnapPointScript>();
+            for (int i = 0; i < snaps.Length; i++)
+            {
+                var snap = Ui("SnapPoint" + (i + 1), road.transform);
+                snap.tag = "SnapPoint";
+                snap.transform.localPosition = snaps[i];
+                ((RectTransform)snap.transform).sizeDelta = new Vector2(10, 10);
+                snap.AddComponent<BoxCollider2D>().size = new Vector2(10, 10);
+                script.SnapPoints.Add(snap.AddComponent<SnapPointScript>());
+                if (i == 0) script.SnapPoint = snap.transform;
+            }
+            RotationHandle(road, rotation);
+            On(road, EventTriggerType.PointerDown, script, nameof(RoadScript.Select));
+            On(road, EventTriggerType.BeginDrag, script, nameof(RoadScript.Drag));
+            On(road, EventTriggerType.EndDrag, script, nameof(RoadScript.NoDrag));
+            On(road, EventTriggerType.PointerEnter, script, nameof(RoadScript.Hover));
+            On(road, EventTriggerType.PointerExit, script, nameof(RoadScript.HoverExit));
+            return road;
+        }
+
+        /// <summary>A UI child that fills its parent's rect.</summary>
+        static GameObject Stretched(string name, Transform parent)
+        {
+            var go = Ui(name, parent);
+            var rect = (RectTransform)go.transform;
+            rect.anchorMin = Vector2.zero;
+            rect.anchorMax = new Vector2(1, 1);
+            rect.sizeDelta = Vector2.zero;
+            return go;
+        }
+
+        /// <summary>Adds a persistent call to the object's EventTrigger entry for the event, as the Inspector does.</summary>
+        static void On(GameObject go, EventTriggerType type, Object target, string method, object argument = null)
+        {
+            var trigger = go.GetComponent<EventTrigger>() ?? go.AddComponent<EventTrigger>();
+            var entry = trigger.triggers.Find(e => e.eventID == type);
+            if (entry == null)
+            {
+                entry = new EventTrigger.Entry { eventID = type };
+                trigger.triggers.Add(entry);
+            }
+            entry.callback.AddPersistentListener(target, method, argument);
+        }
+    }
+}
