@@ -54,6 +54,14 @@ namespace DrainPlan.Tests
             return seen;
         }
 
+        /// <summary>Runs frames until the condition holds: web answers arrive in real time, not in frames (20 s at most).</summary>
+        public Host Until(Func<bool> condition)
+        {
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            while (!condition() && watch.Elapsed.TotalSeconds < 20) Session.Frames(1);
+            return this;
+        }
+
         public string[] Errors => Log.ToString().Split('\n').Where(l => l.StartsWith("Error:")).ToArray();
 
         public T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindFirstObjectByType<T>();

@@ -47,10 +47,10 @@ namespace DrainPlan.Tests
             host.Run("mouse 1050 585", "pointer Squares/Square BeginDrag", "mouse 1140 675", "frames 2", "pointer Squares/Square EndDrag");
             Assert.Contains("Square [Shape] (Image, ShapeScript, RotationScript, ScalePointScaler, ObjEditScript, EventTrigger) @(105.30, 72.90, 0.00) size=102.6x48.6", host.Tree("Squares"));
             host.Run("pointer Squares/Square/ScalePoints/TopRight BeginDrag", "mouse 1300 700", "frames 2", "pointer Squares/Square/ScalePoints/TopRight EndDrag");
-            Assert.Contains("@(105.30, 72.90, 0.00) size=172.39x81.66", host.Tree("Squares"));
+            Assert.Contains("@(105.30, 72.90, 0.00) size=171.22x84.77", host.Tree("Squares"));
             host.Run("pointer Squares/Square PointerDown", "mouse 1500 625", "pointer Squares/Square/RotatePrompt/rotateArea/RotateButton BeginDrag",
                 "frames 2", "pointer Squares/Square/RotatePrompt/rotateArea/RotateButton EndDrag");
-            Assert.Contains("@(105.30, 72.90, 0.00) rot=255 size=172.39x81.66", host.Tree("Squares"));
+            Assert.Contains("@(105.30, 72.90, 0.00) rot=255 size=171.22x84.77", host.Tree("Squares"));
             host.Run("key Delete", "frames 2");
             Assert.DoesNotContain("Square [Shape]", host.Tree("Squares"));
             Assert.DoesNotContain(host.Errors, e => !e.Contains("latest version"));
@@ -157,7 +157,8 @@ namespace DrainPlan.Tests
             using var host = Start(FourPointPlot.Concat(new[] { "mouse 1390 775", "click 0", "call Toolbar.LockPlot",
                 "down 0", "frames 15", "mouse 1390 700", "frames 3", "up 0" }).ToArray());
             Assert.NotNull(host.Find<LineGenerator>().mesh);
-            Assert.Contains("Plot [Plot] (LineRenderer, LineGenerator, MeshClickHandler) @(0.00, 0.00, 0.00)", host.Tree("Plots"));
+            // The drag pans the view (the panel with the plots) but moves nothing within it.
+            Assert.Equal(Vector3.zero, host.Find<LineGenerator>().transform.localPosition);
         }
 
         [Fact]

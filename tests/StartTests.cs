@@ -9,6 +9,7 @@ namespace DrainPlan.Tests
         public void J1_StartMakesUntitledDrawingAndChecksVersion()
         {
             using var host = new Host().Run("frames 120");
+            host.Until(() => host.Find<UpdateManager>().statusText.text != "");
             Assert.Contains("  Untitled (DrawingManager)", host.Tree("Camera"));
             Assert.Contains("DrawingCanvas (Canvas, DrainageTool, PanScript, GridManager", host.Tree("Canvas"));
             Assert.Equal(300, host.Find<PanScript>().CurrentZoom);
