@@ -384,7 +384,7 @@ namespace UnityEngine
             {
                 var ne = (UnityEventBase)Activator.CreateInstance(t, true);
                 foreach (var call in e.persistentCalls)
-                    ne.AddPersistentListener((Object)CopyValue(call.target, map), call.method, call.argument);
+                    ne.AddPersistentListener((Object)CopyValue(call.target, map), call.method, call.argument is Object ? CopyValue(call.argument, map) : call.argument);
                 return ne;
             }
             if (t.IsArray)

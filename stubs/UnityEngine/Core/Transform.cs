@@ -156,6 +156,11 @@ namespace UnityEngine
                 m_AnchorMin = o.m_AnchorMin; m_AnchorMax = o.m_AnchorMax; m_Pivot = o.m_Pivot; m_SizeDelta = o.m_SizeDelta;
             }
             base.CopyFrom(other);
+            // The copy is not parented yet: its anchored position is the original's, not worked out from no parent.
+            if (other is RectTransform r)
+            {
+                m_AnchoredPosition = r.m_AnchoredPosition;
+            }
         }
 
         Vector2 Keep(Action change)
