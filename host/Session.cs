@@ -180,6 +180,10 @@ namespace DrainPlan.Host
             if (go.GetComponent<LineRenderer>() is LineRenderer line && line.positionCount > 0)
                 sb.Append(" points=").Append(string.Join(" ", Enumerable.Range(0, line.positionCount).Select(i => line.GetPosition(i))));
             if (go.GetComponent<RawImage>() is RawImage raw && raw.texture != null) sb.Append(Picture(raw));
+            if (go.GetComponent<Camera>() is Camera cam) sb.Append(" zoom=").Append(cam.orthographicSize.ToString("0.##", CultureInfo.InvariantCulture));
+            if (go.GetComponent<Slider>() is Slider slider) sb.Append(" value=").Append(slider.value.ToString("0.##", CultureInfo.InvariantCulture));
+            if (go.GetComponent<Toggle>() is Toggle toggle) sb.Append(toggle.isOn ? " on" : " off");
+            if (go.GetComponent<MeshRenderer>() is MeshRenderer mesh) sb.Append(" material=").Append(mesh.assigned?.name).Append(mesh.enabled ? "" : " hidden");
             string text = go.GetComponent<TMP_InputField>()?.text ?? go.GetComponent<TMP_Text>()?.text;
             if (!string.IsNullOrEmpty(text)) sb.Append(" text=\"").Append(text.Replace("\n", "\\n")).Append('"');
             sb.AppendLine();

@@ -3,8 +3,8 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// The drawing's grid. The grid area is this object's rect (or GridArea without a RectTransform),
-/// split into SquaresY squares from bottom to top: 200 is the fine grid and 100 the normal one.
+/// The drawing's grid. The grid area is this object's rect, split into SquaresY squares from
+/// bottom to top: 200 is the fine grid and 100 the normal one.
 /// The square pattern or dots are the material on mshrenderer; the guide lines, one every
 /// GuideInterval squares, are made as children of GridLines. Each frame the cursor follows the
 /// mouse, snapped while snapping is on: the default mode snaps to the grid line crossings, the
@@ -16,9 +16,6 @@ public class GridManager : MonoBehaviour
     public float SquaresY = 200;
     public bool GridState = true;
     public bool isSqaure = true;
-
-    [Header("Grid Area")]
-    [SerializeField] private Vector2 gridArea = new Vector2(1000, 1000);
 
     [Header("Guide Lines")]
     [SerializeField] private GameObject gridLines;
@@ -99,20 +96,11 @@ public class GridManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Works out the square size from SquaresY, e.g. a 1000 high area with 200 squares gives 5.
+    /// Works out the square size from SquaresY, e.g. a 1080 high area with 200 squares gives 5.4.
     /// </summary>
     public void SetGridSquares()
     {
-        RectTransform rectTransform = GetComponent<RectTransform>();
-        if (rectTransform != null)
-        {
-            area = rectTransform.rect;
-        }
-        else
-        {
-            area = new Rect(-gridArea.x / 2, -gridArea.y / 2, gridArea.x, gridArea.y);
-        }
-
+        area = GetComponent<RectTransform>().rect;
         squareSize = area.height / SquaresY;
     }
 
@@ -158,11 +146,7 @@ public class GridManager : MonoBehaviour
         line.name = "GuideLine";
         line.transform.position = transform.TransformPoint(localCentre);
 
-        RectTransform rectTransform = line.GetComponent<RectTransform>();
-        if (rectTransform != null)
-        {
-            rectTransform.sizeDelta = size;
-        }
+        line.GetComponent<RectTransform>().sizeDelta = size;
 
         guideLines.Add(line);
     }

@@ -4,14 +4,14 @@ using UnityEngine.UI;
 /// <summary>
 /// The layer toggles: each shows or hides one layer of the drawing, the parent objects that the
 /// tools put their objects under. The parents are looked up from the tools each time, as
-/// MenuManager does, since every new drawing brings its own. A switched toggle is applied on the
-/// next frame; ToggleLines applies the lines toggle at once.
+/// PanScript.FocusDrawing does. The drainage layer is the chambers with their lines and defects.
+/// A switched toggle is applied on the next frame; ToggleLines applies the drainage toggle to the
+/// lines at once.
 /// </summary>
 public class LayerScript : MonoBehaviour
 {
     [Header("Layer Toggles")]
-    [SerializeField] private Toggle chambersToggle;
-    [SerializeField] private Toggle linesToggle;
+    [SerializeField] private Toggle drainageToggle;
     [SerializeField] private Toggle shapesToggle;
     [SerializeField] private Toggle textToggle;
     [SerializeField] private Toggle plotsToggle;
@@ -49,27 +49,25 @@ public class LayerScript : MonoBehaviour
     }
 
     /// <summary>
-    /// Shows the drainage layers (chambers and lines) again, for a drainage tool.
+    /// Shows the drainage layer again, for a drainage tool.
     /// </summary>
     public void ResetDrainageToggle()
     {
-        chambersToggle.isOn = true;
-        linesToggle.isOn = true;
+        drainageToggle.isOn = true;
         ApplyAll();
     }
 
     public void ToggleLines()
     {
         DrainageTool drainageTool = FindFirstObjectByType<DrainageTool>();
-        Show(linesToggle, drainageTool.lineparent, drainageTool.DefectParent);
+        Show(drainageToggle, drainageTool.lineparent, drainageTool.DefectParent);
     }
 
     private Toggle[] Toggles()
     {
         return new Toggle[]
         {
-            chambersToggle, linesToggle, shapesToggle, textToggle, plotsToggle, dimensionsToggle,
-            environmentToggle
+            drainageToggle, shapesToggle, textToggle, plotsToggle, dimensionsToggle, environmentToggle
         };
     }
 
@@ -82,8 +80,7 @@ public class LayerScript : MonoBehaviour
         AssetTool assetTool = FindFirstObjectByType<AssetTool>();
         RoadTool roadTool = FindFirstObjectByType<RoadTool>();
 
-        Show(chambersToggle, drainageTool.dotparent);
-        Show(linesToggle, drainageTool.lineparent, drainageTool.DefectParent);
+        Show(drainageToggle, drainageTool.dotparent, drainageTool.lineparent, drainageTool.DefectParent);
         Show(shapesToggle, shapeTool.SquareParent, shapeTool.CircleParent, shapeTool.LineParent);
         Show(textToggle, shapeTool.TextParent);
         Show(plotsToggle, plotTool.ParentPlots);
@@ -98,17 +95,11 @@ public class LayerScript : MonoBehaviour
         }
     }
 
-    /// <summary>
-    /// Missing parents are skipped.
-    /// </summary>
     private void Show(Toggle toggle, params Transform[] layers)
     {
         foreach (Transform layer in layers)
         {
-            if (layer != null)
-            {
-                layer.gameObject.SetActive(toggle.isOn);
-            }
+            layer.gameObject.SetActive(toggle.isOn);
         }
     }
 }

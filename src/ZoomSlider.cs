@@ -23,8 +23,7 @@ public class ZoomSlider : MonoBehaviour
 
     void Update()
     {
-        // Each new drawing brings its own PanScript, so it is looked up again once the old one
-        // is gone.
+        // The panel's PanScript is looked up until it is found.
         if (panner == null)
         {
             panner = FindFirstObjectByType<PanScript>();

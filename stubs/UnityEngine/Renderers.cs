@@ -45,6 +45,9 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>The material as assigned, for the host's tree (reading does not make a copy).</summary>
+        internal Material assigned => m_Material;
+
         public bool receiveShadows
         {
             get => m_ReceiveShadows;

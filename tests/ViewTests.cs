@@ -1,0 +1,186 @@
+using System.Linq;
+using DrainPlan.Host;
+using UnityEngine;
+using Xunit;
+
+namespace DrainPlan.Tests
+{
+    public class ViewTests
+    {
+        static readonly string[] Start = { "frames 120", "pointer PenCanvas PointerEnter" };
+
+        // A foul run FW0 (-113.4, 145.8), FW1 (0, 145.8), FW2 (113.4, 145.8).
+        static readonly string[] FoulRun =
+        {
+            "call Toolbar.FoulLine", "mouse 760 800", "click 0", "mouse 960 800", "click 0", "mouse 1160 800", "click 0", "key Return", "frames 20",
+        };
+
+        static string Readout(Host host) => host.Find<Toolbar>().TextCoordinates.text;
+
+        static string[] Errors(Host host) => host.Errors.Where(e => !e.Contains("fetching latest version")).ToArray();
+
+        [Fact]
+        public void J14_WheelAndSliderZoomWithinBoundsArrowsAndDragPan()
+        {
+            using var host = new Host().Run(Start).Run("scroll 1", "scroll 1", "key KeypadMinus");
+            Assert.Contains("zoom=275", host.Tree("Camera"));
+            Assert.Contains("value=275", host.Tree("ZoomSlider"));
+
+            // At zoom 300 the arrows pan 5 units a frame; the panel moves against the key.
+            host.Run("slider ZoomSlider 300", "hold RightArrow", "frames 9", "release RightArrow", "hold UpArrow", "frames 3", "release UpArrow");
+            Assert.Contains("DrawingCanvas (Canvas, DrainageTool, PanScript, GridManager, MeshRenderer) @(-50.00, -20.00, 0.00)", host.Tree("DrawingCanvas"));
+            host.Run("mouse 1000 600");
+            Assert.Equal("X [70.20] Y [54.00]", Readout(host));
+
+            // A held press drags the panel with the mouse: 180 px at zoom 300 is 100 units.
+            host.Run("mouse 960 540", "down 0", "frames 10", "mouse 1140 540", "up 0");
+            Assert.Contains("@(50.00, -20.00, 1.00)", host.Tree("DrawingCanvas"));
+
+            host.Run("slider ZoomSlider 60", "scroll 1", "call Toolbar.CenterCam");
+            Assert.Contains("zoom=50", host.Tree("Camera"));
+            Assert.Contains("@(0.00, 0.00, 0.00)", host.Tree("DrawingCanvas"));
+            host.Run("call Toolbar.TargetCanvas");
+            Assert.Contains("zoom=723", host.Tree("Camera"));
+            Assert.Empty(Errors(host));
+        }
+
+        [Fact]
+        public void J14_ButtonZoomIsClampedOnlyOnceTheCanvasOrSliderIsHovered()
+        {
+            using var host = new Host().Run("frames 120", "slider ZoomSlider 1000", "call Toolbar.ZoomOut", "call Toolbar.ZoomOut", "scroll 1");
+            var pan = host.Find<PanScript>();
+            Assert.Equal(1002, pan.CurrentZoom);
+            Assert.Contains("zoom=1000", host.Tree("Camera"));
+
+            host.Run("pointer ZoomSlider PointerEnter");
+            Assert.Equal(1000, pan.CurrentZoom);
+            host.Run("scroll 1");
+            Assert.Equal(975, pan.CurrentZoom);
+        }
+
+        [Fact]
+        public void J14_FocusDrawingFramesTheChambers()
+        {
+            using var host = new Host().Run(Start).Run("call Toolbar.FoulLine", "mouse 760 800", "click 0", "mouse 1160 400", "click 0", "key Return",
+                "frames 20", "call Toolbar.FocusDrawing", "frames 1");
+            // Chambers at (-113.4, 145.8) and (113.4, -75.6): their middle comes to the origin, zoom is half the larger side plus 50.
+            Assert.Contains("@(0.00, -35.10, 0.00)", host.Tree("DrawingCanvas"));
+            Assert.Contains("zoom=163", host.Tree("Camera"));
+        }
+
+        [Fact]
+        public void J15_FineDotGridWithSnapOffLetsTheCursorFollowTheMouse()
+        {
+            using var host = new Host().Run(Start).Run("call GridSettings.SetNormalGrid", "mouse 1003 611");
+            Assert.Equal("X [21.60] Y [43.20]", Readout(host));
+            Assert.Contains("GuideLine @(-864.00, 0.00, 0.00)", host.Tree("GridLines"));
+
+            host.Run("call GridSettings.SetFineGrid", "call GridSettings.SetDotGrid", "call GridSettings.SnapToggle", "mouse 1003 611");
+            Assert.Equal("X [23.89] Y [39.44]", Readout(host));
+            var canvas = host.Tree("DrawingCanvas");
+            Assert.Contains("MeshRenderer) @(0.00, 0.00, 0.00) size=1920x1080 material=DotGrid", canvas);
+            Assert.DoesNotContain("GridLines", canvas);
+            Assert.Contains("text=\"Snap Off\"", host.Tree("GridSettings/GridsnapToggle"));
+            Assert.Equal(200, host.Find<GridManager>().SquaresY);
+
+            host.Run("call GridSettings.SnapToggle", "mouse 1003 612");
+            Assert.Equal("X [21.60] Y [37.80]", Readout(host));
+        }
+
+        [Fact]
+        public void J15_SmallFittingsSnapToTheMiddleOfASquare()
+        {
+            using var host = new Host().Run(Start).Run("call Toolbar.AddGully", "frames 20", "mouse 1003 611");
+            Assert.Equal("X [24.30] Y [40.50]", Readout(host));
+            host.Run("key Escape", "frames 20", "mouse 1003 612");
+            Assert.Equal("X [21.60] Y [37.80]", Readout(host));
+        }
+
+        [Fact]
+        public void J15_GridAndGuideTogglesHideAndShowTheirParts()
+        {
+            using var host = new Host().Run(Start).Run("call GridSettings.ToggleGrid", "call GridSettings.ToggleGuide");
+            var canvas = host.Tree("DrawingCanvas");
+            Assert.Contains("material=SquareGrid (Instance) hidden", canvas);
+            Assert.DoesNotContain("GuideLine", canvas);
+            Assert.Contains("text=\"Guide Off\"", host.Tree("GridSettings/GridGuideToggle"));
+
+            host.Run("call GridSettings.ToggleGrid", "call GridSettings.ToggleGuide");
+            canvas = host.Tree("DrawingCanvas");
+            Assert.DoesNotContain("hidden", canvas);
+            Assert.Contains("GuideLine", canvas);
+        }
+
+        [Fact]
+        public void J16_BoxSelectTwoChambersDeleteThemAndHideTheDrainageLayer()
+        {
+            using var host = new Host().Run(Start).Run(FoulRun).Run("call SelectionManager.SelectionMode", "mouse 700 900", "down 0", "mouse 1000 700",
+                "up 0");
+            Assert.Equal(new[] { "FW0", "FW1" }, host.Find<SelectionManager>().Selected.Select(s => s.name));
+            Assert.DoesNotContain("ZoomSelect", host.Tree("DrawingCanvas"));
+            host.Run("key Delete", "frames 2");
+            var chambers = host.Tree("Chambers");
+            Assert.DoesNotContain("FW0", chambers);
+            Assert.DoesNotContain("FW1", chambers);
+            Assert.Contains("FW2", chambers);
+
+            host.Run("toggle LayerScript/drainageToggle off");
+            Assert.DoesNotContain("Chambers", host.Tree("DrawingCanvas"));
+            // A drainage tool shows the layer again.
+            host.Run("call Toolbar.StormLine");
+            Assert.Contains("FW2", host.Tree("DrawingCanvas"));
+            Assert.Contains("drainageToggle (Image, Toggle) @(0.00, 0.00, 0.00) size=100x100 on", host.Tree("LayerScript"));
+            Assert.Empty(Errors(host));
+        }
+
+        [Fact]
+        public void J16_HiddenLayersAreNotBoxSelected()
+        {
+            using var host = new Host().Run(Start).Run(FoulRun).Run("toggle LayerScript/drainageToggle off", "call SelectionManager.SelectionMode",
+                "mouse 700 900", "down 0", "mouse 1000 700", "up 0");
+            Assert.Empty(host.Find<SelectionManager>().Selected);
+        }
+
+        [Fact]
+        public void J16_ZoomToolZoomsToTheBoxAndRightClickResets()
+        {
+            using var host = new Host().Run(Start).Run("call SelectionManager.ZoomTool", "mouse 1060 640", "down 0", "mouse 1380 820", "up 0", "frames 1");
+            Assert.True(host.Find<CursorManager>().isZoomMode);
+            // A box 320 px wide (177.8 units) centred at (1220, 730): zoom 177.8 / (16/9), the box centre to the middle.
+            Assert.Contains("zoom=100", host.Tree("Camera"));
+            Assert.Contains("@(-144.44, -105.56, 0.00)", host.Tree("DrawingCanvas"));
+            host.Run("click 1");
+            Assert.Contains("zoom=1000", host.Tree("Camera"));
+            Assert.Contains("@(0.00, 0.00, 0.00)", host.Tree("DrawingCanvas"));
+        }
+
+        [Fact]
+        public void J16_CtrlDCopiesNoChamberButPastesAShapeAtTheCursor()
+        {
+            using var host = new Host().Run(Start).Run(FoulRun).Run("call Chambers/FW0:ChamberProperties.ChamberSelect", "hold LeftControl",
+                "key D", "release LeftControl", "frames 20");
+            var select = host.Find<ObjectSelectManager>();
+            Assert.Equal("FW0", select.Selected.name);
+            Assert.Null(select.CopyTarget);
+            Assert.Equal(3, Session.Path("Chambers").transform.childCount);
+
+            // A 100 x 40 shape; the paste puts its top-left corner at the cursor.
+            var shape = new GameObject("Square", true) { tag = "Shape" };
+            shape.transform.SetParent(Session.Path("Squares").transform, false);
+            ((RectTransform)shape.transform).sizeDelta = new Vector2(100, 40);
+            select.SetTarget(shape);
+            host.Run("mouse 1003 611", "hold LeftControl", "key D", "release LeftControl", "frames 20");
+            Assert.Contains("  Square [Shape] @(0.00, 0.00, 0.00) size=100x40\n  Square [Shape] @(71.60, 17.80, 0.00) size=100x40", host.Tree("Squares"));
+        }
+
+        [Fact]
+        public void MenusOpenOneAtATime()
+        {
+            using var host = new Host().Run("frames 2", "call MenuScript.File", "call MenuScript.View");
+            Assert.Contains("ViewMenu", host.Tree("MenuScript"));
+            Assert.DoesNotContain("FileMenu", host.Tree("MenuScript"));
+            host.Run("call MenuScript.View");
+            Assert.DoesNotContain("Menu ", host.Tree("MenuScript"));
+        }
+    }
+}
