@@ -164,13 +164,13 @@ namespace DrainPlan.Tests
             Assert.Null(select.CopyTarget);
             Assert.Equal(3, Session.Path("Chambers").transform.childCount);
 
-            // A 100 x 40 shape; the paste puts its top-left corner at the cursor.
-            var shape = new GameObject("Square", true) { tag = "Shape" };
-            shape.transform.SetParent(Session.Path("Squares").transform, false);
-            ((RectTransform)shape.transform).sizeDelta = new Vector2(100, 40);
-            select.SetTarget(shape);
-            host.Run("mouse 1003 611", "hold LeftControl", "key D", "release LeftControl", "frames 20");
-            Assert.Contains("  Square [Shape] @(0.00, 0.00, 0.00) size=100x40\n  Square [Shape] @(71.60, 17.80, 0.00) size=100x40", host.Tree("Squares"));
+            // A drawn square, selected by a click on it; the paste puts its top-left corner at the cursor.
+            host.Run("call Toolbar.Square", "mouse 960 540", "down 0", "mouse 1140 630", "frames 2", "up 0", "frames 2",
+                "pointer PenCanvas PointerExit", "pointer Squares/Square PointerDown", "mouse 1003 611", "hold LeftControl", "key D",
+                "release LeftControl", "frames 20");
+            var squares = host.Tree("Squares");
+            Assert.Contains("ObjEditScript, EventTrigger) @(51.30, 24.30, 0.00) size=102.6x48.6", squares);
+            Assert.Contains("ObjEditScript, EventTrigger) @(72.90, 13.50, 0.00) size=102.6x48.6", squares);
         }
 
         [Fact]
