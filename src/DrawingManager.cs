@@ -132,10 +132,9 @@ public class DrawingManager : MonoBehaviour
 
         RectTransform rectTransform = overlayImage.gameObject.GetComponent<RectTransform>();  
 
-        // The top value is written into offsetMin.y, where GetBgRectSize reads bottom, so a Get
-        // then Set round trip is symmetric only when top equals bottom.
-        Vector2 offsetMin = new Vector2(left, top);
-        Vector2 offsetMax = new Vector2(-right, -bottom);
+        // The inverse of GetBgRectSize: bottom goes back into offsetMin.y and top into offsetMax.y.
+        Vector2 offsetMin = new Vector2(left, -bottom);
+        Vector2 offsetMax = new Vector2(-right, top);
 
         // Apply to the custom RectTransform
         rectTransform.offsetMin = offsetMin;

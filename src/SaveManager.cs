@@ -1449,15 +1449,8 @@ public class SaveManager : MonoBehaviour
                     {
 
 
-                        // Position is set in world space, then the local z is forced to 1. Only x
-                        // and y of the saved value matter.
-                        drawing.drawingpos.z = 0;
-                        Vector3 newpos = drawing.drawingpos;
-                        newpos.z = 0;
-                        panner.gameObject.transform.position = newpos;
-                        Vector3 newlocalpos = panner.gameObject.transform.localPosition;
-                        newlocalpos.z = 1;
-                        panner.gameObject.transform.localPosition = newlocalpos;
+                        // The panel's saved local position is restored as its local position.
+                        panner.gameObject.transform.localPosition = drawing.drawingpos;
                         // Zero means the file stored no zoom.
                         if (drawing.drawingZoom != 0)
                         {
@@ -1876,6 +1869,12 @@ public class SaveManager : MonoBehaviour
                 Chamber.Branchpoint = true;
             }
 
+            // The saved sewer type is restored; a chamber type below may set it again.
+            if (Enum.TryParse(IncomingdotInfo.Sewertype, out ChamberProperties.SewerType sewertype))
+            {
+                Chamber.SetSewerType(sewertype);
+            }
+
             string chambertype = IncomingdotInfo.chambertype;
 
 
@@ -2029,9 +2028,8 @@ public class SaveManager : MonoBehaviour
             {
                 Chamber.AttachPointB.transform.localPosition = IncomingdotInfo.AttachPosB;
             }
-            // The reference font style starts from Bold, so reference text loads bold even when
-            // isRefbold is false. The IL style starts from Normal.
-            FontStyles Reffontstyles = FontStyles.Bold;
+            // Both font styles start from Normal and take the stored bold, italic and underline.
+            FontStyles Reffontstyles = FontStyles.Normal;
 
             FontStyles ILfontstyles = FontStyles.Normal;
 
@@ -2232,7 +2230,7 @@ public class SaveManager : MonoBehaviour
                 refoverlayProperties.Reference.gameObject.transform.localPosition = overlaydata.reftextpos;
 
 
-                refTransform.sizeDelta = (Vector2)overlaydata.reftextscale;
+                refoverlayProperties.Reference.GetComponent<RectTransform>().sizeDelta = (Vector2)overlaydata.reftextscale;
 
                 // A size of 0 means not stored, so the prefab size is kept.
                 if (overlaydata.reftextsize != 0)

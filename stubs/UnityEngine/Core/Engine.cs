@@ -176,6 +176,8 @@ namespace UnityEngine
         internal static void Quit()
         {
             foreach (var b in Running()) Send(b, "OnApplicationQuit");
+            // Unity writes the preferences to disk when the player quits.
+            PlayerPrefs.Save();
         }
 
         internal static void QueueDestroy(Object obj)

@@ -1,0 +1,77 @@
+// The host's scene, files part (J18-J20): the File menu with its Save, Save As and Open buttons, the
+// recent drawings list with its row prefab, the pipe label prefab that SaveManager loads, the title block
+// rows and grid switches that a loaded drawing sets, and the chamber label's end of edit that names the chamber.
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace DrainPlan.Host
+{
+    public static partial class SceneBuilder
+    {
+        static partial void BuildFiles()
+        {
+            var menus = singletons[typeof(MenuManager)];
+            var fileMenu = Ui("FileMenu", canvas);
+            Set<MenuManager>("FileMenu", fileMenu);
+            Set<MenuScript>("FileMenu", fileMenu);
+            foreach (var (name, method) in new[] { ("Save", "Save"), ("SaveAs", "SaveAs"), ("Open", "Load") })
+                Placeholder(typeof(Button), name, fileMenu.transform).GetComponent<Button>().onClick.AddPersistentListener(menus, method);
+
+            var recent = singletons[typeof(RecentDrawingScript)];
+            Set<RecentDrawingScript>("LogParent", Ui("RecentDrawings", recent.transform));
+            Set<RecentDrawingScript>("RDFieldPrefab", RecentRow());
+
+            // The pipe labels that a loaded run gets are the ones its overlays make.
+            var line = (GameObject)Field(typeof(SaveManager), "LinePrefab").GetValue(singletons[typeof(SaveManager)]);
+            Set<SaveManager>("refprefab", line.GetComponentInChildren<AddOverlayToLineRenderer>().ReferencePrefab);
+
+            var titleBlock = singletons[typeof(TitleBlockScript)];
+            Set<TitleBlockScript>("TitleblockParent", Ui("Blocks", titleBlock.transform));
+            Set<TitleBlockScript>("prefab", BlockRow());
+            singletons[typeof(LegendScript)].gameObject.tag = "Legend";
+
+            // The grid type that a drawing starts with (saved with it; a file without one loads the square grid).
+            Set<OverlayManager>("gridType", "Square");
+
+            // A loaded drawing sets the grid's snap, show and guide switches (unless the view part made them).
+            var grid = singletons[typeof(GridSettings)];
+            foreach (var name in new[] { "GridsnapToggle", "GridShowToggle", "GridGuideToggle" })
+                if (Field(typeof(GridSettings), name).GetValue(grid) == null)
+                    Set<GridSettings>(name, Placeholder(typeof(Button), name, grid.transform));
+
+            // A chamber takes its label's text as its name (the label's end of edit), as a loaded chamber does.
+            var chamber = (GameObject)Field(typeof(SaveManager), "DotPrefab").GetValue(singletons[typeof(SaveManager)]);
+            var label = chamber.transform.Find("ReferenceText").GetComponent<PropertiesScript>();
+            label.RefInputField.onEndEdit.AddPersistentListener(label, "SetChamberObjName");
+        }
+
+        /// <summary>A recent drawing (RecentDrawingScript.RDFieldPrefab): a button that opens its file, with the drawing's name.</summary>
+        static GameObject RecentRow()
+        {
+            var row = Prefab("RDField");
+            ((RectTransform)row.transform).sizeDelta = new Vector2(300, 30);
+            row.AddComponent<Image>();
+            var button = row.AddComponent<Button>();
+            button.onClick.AddPersistentListener(row.AddComponent<RDFieldBttn>(), "LoadDrawing");
+            Ui("Text", row.transform).AddComponent<TextMeshProUGUI>();
+            return row;
+        }
+
+        /// <summary>A title block row (TitleBlockScript.prefab): header and content fields with placeholders, and its menu.</summary>
+        static GameObject BlockRow()
+        {
+            var row = Prefab("Block");
+            var rect = (RectTransform)row.transform;
+            rect.sizeDelta = new Vector2(80, 30);
+            var block = row.AddComponent<BlockScript>();
+            block.HeaderText = (TMP_InputField)Placeholder(typeof(TMP_InputField), "Header", row.transform);
+            block.ContentText = (TMP_InputField)Placeholder(typeof(TMP_InputField), "Content", row.transform);
+            block.rect = rect;
+            var menu = Ui("ManageBlockMenu", row.transform);
+            menu.SetActive(false);
+            block.ManageBlockMenu = menu;
+            return row;
+        }
+    }
+}
