@@ -1,6 +1,7 @@
 // The host's scene, files part (J18-J20): the File menu with its Save, Save As and Open buttons, the
-// recent drawings list with its row prefab, the pipe label prefab that SaveManager loads, the title block
-// rows and grid switches that a loaded drawing sets, and the chamber label's end of edit that names the chamber.
+// recent drawings list with its row prefab, the pipe label prefab that SaveManager loads, the grid switches
+// that a loaded drawing sets, and the chamber label's end of edit that names the chamber. (The title block
+// rows that a drawing loads are the export part's.)
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -26,11 +27,6 @@ namespace DrainPlan.Host
             var line = (GameObject)Field(typeof(SaveManager), "LinePrefab").GetValue(singletons[typeof(SaveManager)]);
             Set<SaveManager>("refprefab", line.GetComponentInChildren<AddOverlayToLineRenderer>().ReferencePrefab);
 
-            var titleBlock = singletons[typeof(TitleBlockScript)];
-            Set<TitleBlockScript>("TitleblockParent", Ui("Blocks", titleBlock.transform));
-            Set<TitleBlockScript>("prefab", BlockRow());
-            singletons[typeof(LegendScript)].gameObject.tag = "Legend";
-
             // The grid type that a drawing starts with (saved with it; a file without one loads the square grid).
             Set<OverlayManager>("gridType", "Square");
 
@@ -55,22 +51,6 @@ namespace DrainPlan.Host
             var button = row.AddComponent<Button>();
             button.onClick.AddPersistentListener(row.AddComponent<RDFieldBttn>(), "LoadDrawing");
             Ui("Text", row.transform).AddComponent<TextMeshProUGUI>();
-            return row;
-        }
-
-        /// <summary>A title block row (TitleBlockScript.prefab): header and content fields with placeholders, and its menu.</summary>
-        static GameObject BlockRow()
-        {
-            var row = Prefab("Block");
-            var rect = (RectTransform)row.transform;
-            rect.sizeDelta = new Vector2(80, 30);
-            var block = row.AddComponent<BlockScript>();
-            block.HeaderText = (TMP_InputField)Placeholder(typeof(TMP_InputField), "Header", row.transform);
-            block.ContentText = (TMP_InputField)Placeholder(typeof(TMP_InputField), "Content", row.transform);
-            block.rect = rect;
-            var menu = Ui("ManageBlockMenu", row.transform);
-            menu.SetActive(false);
-            block.ManageBlockMenu = menu;
             return row;
         }
     }
