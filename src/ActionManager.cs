@@ -87,24 +87,197 @@ public class ActionManager : MonoBehaviour
 
     public void Undo()
     {
+        if (ActionList.Count > 0)
+        {
+            ActionInfo action = ActionList[ActionList.Count - 1];
+            ActionList.Remove(action);
+            RedoList.Add(UndoRedoStep(action, true));
+        }
+        UpdateButtons();
     }
     public void Redo()
     {
+        if (RedoList.Count > 0)
+        {
+            ActionInfo action = RedoList[RedoList.Count - 1];
+            RedoList.Remove(action);
+            ActionList.Add(UndoRedoStep(action, false));
+        }
+        UpdateButtons();
     }
     public void AddAction(GameObject obj, string _title = null)
     {
+        RecordAction("Add", obj, null, _title);
     }
     public void RemoveAction(GameObject obj)
     {
+        RecordAction("Remove", obj, null, null);
     }
     public void MoveAction(GameObject obj)
     {
+        RecordAction("Move", obj, null, null);
     }
     public void EditAction(GameObject obj)
     {
+        RecordAction("Edit", obj, null, null);
     }
     public void InputTextAction(string Text, GameObject obj)
     {
+        RecordAction("InputText", obj, Text, null);
+    }
+
+    /// <summary>
+    /// Records the object's state before (Remove, Move, Edit, InputText) or after (Add) a change. A
+    /// new action ends what could be redone.
+    /// </summary>
+    void RecordAction(string type, GameObject obj, string text, string title)
+    {
+        ActionInfo action = new ActionInfo(type, obj.tag, SaveObjectData(obj, text), obj);
+        if (title != null)
+        {
+            action.title = title;
+        }
+        ActionList.Add(action);
+        RedoList.Clear();
+        UpdateButtons();
+    }
+
+    /// <summary>
+    /// Undoes or redoes one action and returns its entry for the other list, holding the state the
+    /// object has now. An Add undone or a Remove redone takes the object away; the reverse rebuilds
+    /// it from the snapshot; Move, Edit and InputText put the snapshot back on the object.
+    /// </summary>
+    ActionInfo UndoRedoStep(ActionInfo action, bool isUndoCall)
+    {
+        GameObject obj = FindObjectByCode(action.JsonData, action.objectTag);
+        ActionInfo other = new ActionInfo(action.ActionType, action.objectTag, obj != null ? SaveObjectData(obj, null) : action.JsonData, obj);
+        other.title = action.title;
+        if ((action.ActionType == "Add" && isUndoCall) || (action.ActionType == "Remove" && !isUndoCall))
+        {
+            if (obj != null)
+            {
+                TakeAway(obj);
+            }
+        }
+        else if (action.objectTag == "Shape")
+        {
+            other.obj = LoadShapeFromData(action.JsonData, obj);
+        }
+        else if (action.objectTag == "Asset")
+        {
+            other.obj = LoadAssetFromData(action.JsonData, obj);
+        }
+        else if (action.objectTag == "TextBox")
+        {
+            other.obj = LoadTextFromData(action.JsonData, obj);
+        }
+        else if (obj != null && action.ActionType != "Add" && action.ActionType != "Remove")
+        {
+            other.obj = LoadDotFromData(action.JsonData, obj);
+        }
+        else
+        {
+            other.obj = LoadDrainageFromData(action.JsonData, obj, isUndoCall);
+            if (CurrentLC != null)
+            {
+                CurrentLC.RebuildOverlays();
+            }
+        }
+        return other;
+    }
+
+    /// <summary>
+    /// A chamber's snapshot carries its line when it is that line's only dot, so the line is rebuilt
+    /// with it; the chambers after it go back on that line (CurrentLC).
+    /// </summary>
+    string SaveObjectData(GameObject obj, string text)
+    {
+        if (obj.tag == "Shape")
+        {
+            return SaveShapeData(obj);
+        }
+        if (obj.tag == "Asset")
+        {
+            return SaveAssetData(obj);
+        }
+        if (obj.tag == "TextBox")
+        {
+            return SaveTextData(obj, text);
+        }
+        lineController line = ActionLine(obj.GetComponent<ChamberProperties>());
+        return SaveDrainageData(obj, line != null && line.dots.Count == 1 ? line.gameObject : null);
+    }
+
+    /// <summary>
+    /// The line a chamber was last put on: the last of its LineControllers (a branch start or a
+    /// chamber a run ends on), or its own line while Start has not listed it yet.
+    /// </summary>
+    lineController ActionLine(ChamberProperties chamber)
+    {
+        if (chamber.LineControllers.Count > 0)
+        {
+            return chamber.LineControllers[chamber.LineControllers.Count - 1];
+        }
+        return chamber.line;
+    }
+
+    /// <summary>
+    /// Takes a chamber off the line it was last put on and destroys it unless it stays on another
+    /// line; a line left without dots goes too. When the dot left alone on the line is a chamber
+    /// that was there before (a branch start), its own action is undone with it.
+    /// </summary>
+    void TakeAway(GameObject obj)
+    {
+        ChamberProperties chamber = obj.GetComponent<ChamberProperties>();
+        if (chamber == null)
+        {
+            Destroy(obj);
+            return;
+        }
+        lineController line = ActionLine(chamber);
+        chamber.LineControllers.Remove(line);
+        if (chamber.LineControllers.Count == 0)
+        {
+            Destroy(obj);
+        }
+        if (line == null)
+        {
+            return;
+        }
+        line.dots.Remove(chamber);
+        line.ThisLineRenderer.positionCount = line.dots.Count;
+        CurrentLC = line;
+        if (line.dots.Count == 0)
+        {
+            Destroy(line.gameObject);
+            return;
+        }
+        line.RebuildOverlays();
+        if (line.dots.Count == 1 && line.dots[0].LineControllers.Count > 1)
+        {
+            StartCoroutine(CallUndo());
+        }
+    }
+
+    void UpdateButtons()
+    {
+        currentIndex = ActionList.Count;
+        if (ActionList.Count > 0)
+        {
+            UndoredoScript.ShowUndo();
+        }
+        else
+        {
+            UndoredoScript.HideUndo();
+        }
+        if (RedoList.Count > 0)
+        {
+            UndoredoScript.ShowRedo();
+        }
+        else
+        {
+            UndoredoScript.HideRedo();
+        }
     }
 
     /// <summary>
@@ -496,11 +669,9 @@ public class ActionManager : MonoBehaviour
                 ReferenceScript refori = newref.GetComponentInChildren<ReferenceScript>();
                 RectTransform reftextrect = refori.gameObject.GetComponent<RectTransform>();
                 refori.gameObject.transform.localPosition = reflist.refobjposition;
-                // reftextrect is assigned twice. The reftextscale value written second is the one
-                // that remains.
                 reftextrect.sizeDelta = reflist.refobjscale;
                 refori.Reference.gameObject.transform.localPosition = reflist.reftextpos;
-                reftextrect.sizeDelta = reflist.reftextscale;
+                refori.Reference.gameObject.GetComponent<RectTransform>().sizeDelta = reflist.reftextscale;
                 // A font size of 0 is treated as not saved, so the prefab's size is kept.
                 if (reflist.reftextsize != 0)
                 {
