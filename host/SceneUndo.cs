@@ -1,6 +1,6 @@
 // The undo part of the scene (J17): the undo and redo buttons, whose OnClick calls UndoRedoButtonScript's
-// UndoClick and RedoClick and which ActionManager keeps as well, and the pipe label prefab with which
-// ActionManager rebuilds a line's labels (the one the line's overlays make).
+// UndoClick and RedoClick and which ActionManager keeps as well. (SaveManager.refprefab, with which
+// ActionManager rebuilds a line's labels, is set by the files part.)
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -19,9 +19,6 @@ namespace DrainPlan.Host
             Set<UndoRedoButtonScript>("RedoAttn", redo);
             Set<ActionManager>("UndoBttn", undo);
             Set<ActionManager>("RedoBttn", redo);
-
-            var save = (SaveManager)singletons[typeof(SaveManager)];
-            Set<SaveManager>("refprefab", save.LinePrefab.GetComponent<lineController>().AddOverlaysScript.ReferencePrefab);
         }
     }
 }
