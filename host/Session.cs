@@ -178,7 +178,12 @@ namespace DrainPlan.Host
             if (t.rotation.eulerAngles.z != 0) sb.Append(" rot=").Append(t.rotation.eulerAngles.z.ToString("0.#", CultureInfo.InvariantCulture));
             if (t is RectTransform rt) sb.Append(" size=").Append(rt.rect.width.ToString("0.##", CultureInfo.InvariantCulture)).Append('x').Append(rt.rect.height.ToString("0.##", CultureInfo.InvariantCulture));
             if (go.GetComponent<LineRenderer>() is LineRenderer line && line.positionCount > 0)
+            {
                 sb.Append(" points=").Append(string.Join(" ", Enumerable.Range(0, line.positionCount).Select(i => line.GetPosition(i))));
+                sb.Append(" colour=#").Append(ColorUtility.ToHtmlStringRGB(line.startColor));
+                if (line.sharedMaterial != null) sb.Append(" material=").Append(line.sharedMaterial.name);
+            }
+            if (go.GetComponent<Image>() is Image image && image.sprite != null) sb.Append(" sprite=").Append(image.sprite.name);
             if (go.GetComponent<RawImage>() is RawImage raw && raw.texture != null) sb.Append(Picture(raw));
             string text = go.GetComponent<TMP_InputField>()?.text ?? go.GetComponent<TMP_Text>()?.text;
             if (!string.IsNullOrEmpty(text)) sb.Append(" text=\"").Append(text.Replace("\n", "\\n")).Append('"');

@@ -4,7 +4,9 @@ using UnityEngine.UI;
 
 /// <summary>
 /// A defect label on a pipe: Textbox holds the TMP_InputField with the text, TextBoxFill the
-/// Image behind it. Drainline is the pipe the label belongs to. Colours are given as "#RRGGBB".
+/// Image behind it, sized to the text as it is typed. Drainline is the pipe the label belongs to:
+/// the label keeps its place along the pipe when the pipe's points move. Colours are given as
+/// "#RRGGBB".
 /// </summary>
 public class DefectScript : MonoBehaviour
 {
@@ -14,6 +16,11 @@ public class DefectScript : MonoBehaviour
     [SerializeField] private float padding = 4;
 
     private LineRenderer drainline;
+    // The label's place on the pipe (none yet: -1): the segment, how far along it (0..1) and its end points then.
+    private int segment = -1;
+    private float along;
+    private Vector3 segmentStart;
+    private Vector3 segmentEnd;
 
     public GameObject Textbox => textbox;
     public GameObject TextBoxFill => textBoxFill;
@@ -22,6 +29,48 @@ public class DefectScript : MonoBehaviour
     {
         get { return drainline; }
         set { drainline = value; }
+    }
+
+    void Start()
+    {
+        textbox.GetComponent<TMP_InputField>().onValueChanged.AddListener(text => UpdateSize());
+        UpdateSize();
+    }
+
+    /// <summary>
+    /// When the segment's end points have moved since the last frame, the label goes to the same
+    /// place along it; then its place is noted again on the nearest segment.
+    /// </summary>
+    void LateUpdate()
+    {
+        if (drainline == null || drainline.positionCount < 2)
+            return;
+
+        if (segment >= 0 && segment < drainline.positionCount - 1)
+        {
+            Vector3 start = drainline.GetPosition(segment);
+            Vector3 end = drainline.GetPosition(segment + 1);
+            if (start != segmentStart || end != segmentEnd)
+                transform.position = Vector3.Lerp(start, end, along);
+        }
+
+        float nearest = float.MaxValue;
+        for (int i = 0; i < drainline.positionCount - 1; i++)
+        {
+            Vector3 start = drainline.GetPosition(i);
+            Vector3 end = drainline.GetPosition(i + 1);
+            float length = Vector3.Distance(start, end);
+            float t = length > 0 ? Mathf.Clamp01(Vector3.Dot(transform.position - start, end - start) / (length * length)) : 0;
+            float distance = Vector3.Distance(transform.position, Vector3.Lerp(start, end, t));
+            if (distance < nearest)
+            {
+                nearest = distance;
+                segment = i;
+                along = t;
+                segmentStart = start;
+                segmentEnd = end;
+            }
+        }
     }
 
     public string GetBoxColourAsHex()
@@ -36,11 +85,12 @@ public class DefectScript : MonoBehaviour
     }
 
     /// <summary>
-    /// Fits the fill to the text with padding on each side.
+    /// Fits the box and its fill to the text with padding on each side.
     /// </summary>
     public void UpdateSize()
     {
-        Vector2 size = textbox.GetComponent<TMP_InputField>().textComponent.GetPreferredValues();
-        textBoxFill.GetComponent<RectTransform>().sizeDelta = size + new Vector2(2 * padding, 2 * padding);
+        Vector2 size = textbox.GetComponent<TMP_InputField>().textComponent.GetPreferredValues() + new Vector2(2 * padding, 2 * padding);
+        textbox.GetComponent<RectTransform>().sizeDelta = size;
+        textBoxFill.GetComponent<RectTransform>().sizeDelta = size;
     }
 }

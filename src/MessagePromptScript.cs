@@ -32,9 +32,8 @@ public class MessagePromptScript : MonoBehaviour
             {
                 // Clear the queue and display the new message immediately
                 messageQueue.Clear();
-                // Stopping all coroutines also kills DisplayNextMessage without resetting
-                // isDisplayingMessage, so later queued messages do not start a new runner.
                 StopAllCoroutines();
+                isDisplayingMessage = false;
                 MessagePrompt.gameObject.SetActive(false);
                 DisplayMessage(message);
             }

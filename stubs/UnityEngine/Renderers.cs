@@ -45,6 +45,9 @@ namespace UnityEngine
             }
         }
 
+        // The assigned material, read without making a copy (the host's tree shows it).
+        internal Material sharedMaterial => m_Material;
+
         public bool receiveShadows
         {
             get => m_ReceiveShadows;
