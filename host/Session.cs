@@ -178,12 +178,17 @@ namespace DrainPlan.Host
             if (t.rotation.eulerAngles.z != 0) sb.Append(" rot=").Append(t.rotation.eulerAngles.z.ToString("0.#", CultureInfo.InvariantCulture));
             if (t is RectTransform rt) sb.Append(" size=").Append(rt.rect.width.ToString("0.##", CultureInfo.InvariantCulture)).Append('x').Append(rt.rect.height.ToString("0.##", CultureInfo.InvariantCulture));
             if (go.GetComponent<LineRenderer>() is LineRenderer line && line.positionCount > 0)
+            {
                 sb.Append(" points=").Append(string.Join(" ", Enumerable.Range(0, line.positionCount).Select(i => line.GetPosition(i))));
+                sb.Append(" colour=#").Append(ColorUtility.ToHtmlStringRGB(line.startColor));
+                if (line.sharedMaterial != null) sb.Append(" material=").Append(line.sharedMaterial.name);
+            }
+            if (go.GetComponent<Image>() is Image image && image.sprite != null) sb.Append(" sprite=").Append(image.sprite.name);
             if (go.GetComponent<RawImage>() is RawImage raw && raw.texture != null) sb.Append(Picture(raw));
             if (go.GetComponent<Camera>() is Camera cam) sb.Append(" zoom=").Append(cam.orthographicSize.ToString("0.##", CultureInfo.InvariantCulture));
             if (go.GetComponent<Slider>() is Slider slider) sb.Append(" value=").Append(slider.value.ToString("0.##", CultureInfo.InvariantCulture));
             if (go.GetComponent<Toggle>() is Toggle toggle) sb.Append(toggle.isOn ? " on" : " off");
-            if (go.GetComponent<MeshRenderer>() is MeshRenderer mesh) sb.Append(" material=").Append(mesh.assigned?.name).Append(mesh.enabled ? "" : " hidden");
+            if (go.GetComponent<MeshRenderer>() is MeshRenderer mesh) sb.Append(" material=").Append(mesh.sharedMaterial?.name).Append(mesh.enabled ? "" : " hidden");
             string text = go.GetComponent<TMP_InputField>()?.text ?? go.GetComponent<TMP_Text>()?.text;
             if (!string.IsNullOrEmpty(text)) sb.Append(" text=\"").Append(text.Replace("\n", "\\n")).Append('"');
             sb.AppendLine();

@@ -46,7 +46,7 @@ namespace UnityEngine
         }
 
         /// <summary>The material as assigned, for the host's tree (reading does not make a copy).</summary>
-        internal Material assigned => m_Material;
+        internal Material sharedMaterial => m_Material;
 
         public bool receiveShadows
         {
