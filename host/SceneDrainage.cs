@@ -158,7 +158,6 @@ namespace DrainPlan.Host
             var line = Prefab("Line");
             var renderer = line.AddComponent<LineRenderer>();
             renderer.startWidth = renderer.endWidth = 3;
-            renderer.material = new Material("LineMaterial");
             var controller = line.AddComponent<lineController>();
             controller.ThisLineRenderer = renderer;
 

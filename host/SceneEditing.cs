@@ -186,6 +186,8 @@ namespace DrainPlan.Host
             types.DashDottedType = Row("DashDot.Line");
             foreach (var name in new[] { "DefaultSprite", "DashedSprite", "DotteddSprite", "DashDotteddSprite" }) SetField(types, name, Sprite.Blank(name));
             foreach (var name in new[] { "DefaultLine", "DashedLine", "DottedLine", "DashDotLine" }) SetField(types, name, new Material(name));
+            // A new run is drawn with the default line type's material.
+            ((SaveManager)singletons[typeof(SaveManager)]).LinePrefab.GetComponent<LineRenderer>().material = types.DefaultLine;
         }
 
         /// <summary>

@@ -25,7 +25,7 @@ namespace DrainPlan.Tests
 
         /// <summary>Where the chambers are and the points their pipe runs through, as the tree shows them.</summary>
         static string Drainage(Host host) => string.Join("\n", (host.Tree("Chambers") + host.Tree("Lines")).Split('\n')
-            .Where(l => l.Contains("[Chamber]") || l.Contains("lineController")).Select(l => l.Substring(l.IndexOf('@'))));
+            .Where(l => l.Contains("[Chamber]") || l.Contains("lineController")).Select(l => l.Substring(l.IndexOf('@')).Split(" colour=")[0]));
 
         static string[] Errors(Host host) => host.Errors.Where(e => !e.Contains("fetching latest version")).ToArray();
 
