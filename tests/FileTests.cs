@@ -42,9 +42,34 @@ namespace DrainPlan.Tests
         static readonly string[] Labels = new[] { ("FW0", "MH1"), ("FW1", "MH2"), ("FW2", "B1"), ("FW3", "MH3"), ("SW0", "S1"), ("SW1", "S2") }
             .SelectMany(l => Label(l.Item1, l.Item2)).Concat(new[] { "mouse 1500 900", "click 0", "frames 5" }).ToArray();
 
-        /// <summary>What the tree shows of the drawing, leaving out the label fields' empty placeholders.</summary>
+        // A defect on the pipe MH1-MH2, a square, a line shape, a text box, a plot, a bush, a road, a dimension along the
+        // square's top with its length typed, and a circle filled green (left selected).
+        static readonly string[] Objects =
+        {
+            "pointer PenCanvas PointerExit", "pointer Lines/line:3/Overlays/Overlay[1] PointerDown 1", "pointer Lines/line:3/Overlays/Overlay[1] PointerUp 1",
+            "pointer PropertiesManager/LineProperties/AddDefect PointerClick", "pointer PenCanvas PointerEnter", "mouse 860 780", "frames 2", "click 0",
+            "type Defect(Clone)/Textbox Root intrusion", "call PropertiesManager.CloseAll",
+            "call Toolbar.Square", "mouse 1300 300", "down 0", "mouse 1480 390", "frames 2", "up 0",
+            "call Toolbar.Line", "mouse 300 300", "click 0", "mouse 400 300", "click 0", "mouse 400 400", "click 0", "key Return",
+            "call Toolbar.TextBox", "mouse 300 600", "down 0", "mouse 480 660", "frames 2", "up 0", "type TextBoxes/TextBox/InputField Site entrance",
+            "mouse 1500 150", "click 0",
+            "call Toolbar.Plottool", "mouse 1300 700", "click 0", "mouse 1480 700", "click 0", "mouse 1480 850", "click 0", "key Return",
+            "call Toolbar.AddBush", "mouse 300 900", "frames 2", "click 0", "key Return",
+            "call Toolbar.Road_Straight", "mouse 600 150", "frames 2", "click 0", "key Return",
+            "call Toolbar.DimensionTool", "pointer PenCanvas PointerExit", "pointer Squares/Square/ScalePoints/TopLeft PointerClick",
+            "pointer Squares/Square/ScalePoints/TopRight PointerClick", "type Dimensions/Dimension/Text 10.26 m",
+            "call Toolbar.Circle", "pointer PenCanvas PointerEnter", "mouse 1550 300", "down 0", "mouse 1640 390", "frames 2", "up 0", "pointer PenCanvas PointerExit",
+            "pointer Circles/Circle PointerDown", "call ShapeEditorScript.SetInfilColour", "type ColorSelector/hexInputField #00FF00", "frames 10",
+            "call ColorSelector.SelectColor", "frames 5",
+        };
+
+        /// <summary>
+        /// What the tree shows of the drawing, leaving out the label fields' empty placeholders and the points of line
+        /// shapes and plots: their renderers' points show where they are, and a loaded one is named after its prefab copy
+        /// (a loaded line point also keeps the prefab's size).
+        /// </summary>
         static string Shown(Host host, string path) =>
-            string.Join("\n", host.Tree(path).Split('\n').Where(l => !l.Contains("Placeholder")));
+            string.Join("\n", host.Tree(path).Split('\n').Where(l => !new[] { "Placeholder", "LinePointScript", "MoveWithGridScript" }.Any(l.Contains)));
 
         static ChamberProperties Chamber(string name) => Session.Path("Chambers/" + name).GetComponent<ChamberProperties>();
 
@@ -76,21 +101,21 @@ namespace DrainPlan.Tests
         {
             string path = Path.Combine(folder, "site.drainage"), png = Path.Combine(folder, "site.png");
             File.WriteAllBytes(png, new Texture2D(64, 32).EncodeToPNG());
-            string saved, chambers, lines, view;
+            string saved, drawing, view;
             using (var host = new Host().Run(Start).Run("dialog " + png, "call Toolbar.AddReferenceImage", "call OverlaySettings.ResetPosition",
                 "slider ImageOpacitySlider 0.6", "call GridSettings.SetDotGrid", "slider GridSlider 0.4", "call GridSettings.ToggleGuide",
-                "hold RightArrow", "frames 10", "release RightArrow", "frames 30").Run(Runs).Run(Labels))
+                "hold RightArrow", "frames 10", "release RightArrow", "frames 30").Run(Runs).Run(Labels).Run(Objects))
             {
                 host.Run("type Chambers/MH1/ReferenceText/ILInputField IL 23.50", "dialog " + path, "call MenuManager.SaveAs");
                 saved = File.ReadAllText(path);
-                (chambers, lines, view) = (Shown(host, "Chambers"), Shown(host, "Lines"), host.Tree("Camera") + host.Tree("DrawingCanvas").Split('\n')[0]);
+                (drawing, view) = (AsLoaded(Shown(host, "DrawingCanvas")), host.Tree("Camera"));
             }
 
-            using var opened = new Host().Run("frames 2", "dialog " + path, "call MenuManager.Load", "frames 60");
-            Assert.Equal(chambers, Shown(opened, "Chambers"));
-            // A loaded pipe label's box is fitted to its area once it is shown (80 high), as the program does.
-            Assert.Equal(lines.Replace("x20\n", "x80\n"), Shown(opened, "Lines"));
-            Assert.Equal(view, opened.Tree("Camera") + opened.Tree("DrawingCanvas").Split('\n')[0]);
+            // The circle is selected again, as it was when saved (its scale points and rotation ring show).
+            using var opened = new Host().Run("frames 2", "dialog " + path, "call MenuManager.Load", "frames 60", "pointer Circles/Circle PointerDown");
+            Assert.Equal(drawing, Shown(opened, "DrawingCanvas"));
+            Assert.Equal(view, opened.Tree("Camera"));
+            Assert.Equal("00FF00", Session.Path("Circles/Circle").GetComponent<ShapeScript>().GetInfilColourAsHex());
             Assert.True(Chamber("MH2").FMH_Circle_Style && Chamber("MH3").outfall_style && Chamber("S2").RWP_Style && Chamber("B1").isBend);
             Assert.True(Chamber("B1").ChamberFoul && Chamber("S1").ChamberStorm);
             Assert.Equal(FontStyles.Normal, Chamber("MH1").ReferenceInputField.textComponent.fontStyle);
@@ -99,12 +124,20 @@ namespace DrainPlan.Tests
 
             // A cancelled open leaves the drawing as it is.
             opened.Run("dialog", "call MenuManager.Load", "frames 30");
-            Assert.Equal(chambers, Shown(opened, "Chambers"));
+            Assert.Equal(drawing, Shown(opened, "DrawingCanvas"));
 
             opened.Run("call MenuManager.Save");
             Assert.Equal(Settled(saved), Settled(File.ReadAllText(path)));
             Assert.DoesNotContain(opened.Errors, e => !e.Contains("fetching latest version"));
         }
+
+        /// <summary>
+        /// The drawn tree as the loaded drawing shows it: a pipe label's box is fitted to its area once it is shown (80
+        /// high), a loaded text box keeps its prefab copy's name, and a loaded dimension label gets no DragScriptWorld
+        /// (the tool adds one).
+        /// </summary>
+        static string AsLoaded(string tree) =>
+            tree.Replace("x20\n", "x80\n").Replace("TextBox [TextBox]", "TextBoxPrefab(Clone) [TextBox]").Replace(", DragScriptWorld, EventTrigger)", ")");
 
         /// <summary>
         /// The file without what the program itself redoes on opening: pipe label boxes are fitted anew, and a drawing
