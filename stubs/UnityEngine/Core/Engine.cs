@@ -38,7 +38,7 @@ namespace UnityEngine
         {
             if (--loading > 0) return;
             foreach (var go in objects.ToArray())
-                if (!go.isAsset && !go.destroyed && go.activeInHierarchy) Wake(go, false);
+                if (!go.isAsset && !go.destroyed && go.activeInHierarchy) Wake(go);
         }
 
         internal static void MarkAsset(GameObject go)
@@ -97,7 +97,7 @@ namespace UnityEngine
             }
         }
 
-        static void Wake(GameObject root, bool includeInactiveCheck)
+        static void Wake(GameObject root)
         {
             var list = new List<Behaviour>();
             root.CollectInChildren(list, false);
@@ -133,7 +133,7 @@ namespace UnityEngine
         internal static void ActiveChanged(GameObject go, bool nowActive)
         {
             if (loading > 0 || go.isAsset) return;
-            if (nowActive) Wake(go, true);
+            if (nowActive) Wake(go);
             else Sleep(go);
         }
 
@@ -293,7 +293,7 @@ namespace UnityEngine
 
         // ---- Instantiate ----
 
-        internal static T Instantiate<T>(T original, Transform parent, bool unused, bool setWorld, Vector3 position, Quaternion rotation) where T : Object
+        internal static T Instantiate<T>(T original, Transform parent, bool setWorld, Vector3 position, Quaternion rotation) where T : Object
         {
             if (original is Component comp)
             {
@@ -327,7 +327,7 @@ namespace UnityEngine
                 root.transform.rotation = rotation;
             }
             loading--;
-            if (loading == 0 && !root.isAsset && root.activeInHierarchy) Wake(root, false);
+            if (loading == 0 && !root.isAsset && root.activeInHierarchy) Wake(root);
             return map;
         }
 

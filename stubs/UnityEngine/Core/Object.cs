@@ -35,12 +35,12 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
         {
-            return Engine.Instantiate(original, parent, false, true, position, rotation);
+            return Engine.Instantiate(original, parent, true, position, rotation);
         }
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
-            return Engine.Instantiate(original, parent, false, false, default, default);
+            return Engine.Instantiate(original, parent, false, default, default);
         }
 
         public static T FindFirstObjectByType<T>() where T : Object => Engine.Find<T>();
