@@ -30,11 +30,8 @@ namespace DrainPlan.Host
             overlayImage.offsetMin = Vector2.zero;
             overlayImage.offsetMax = Vector2.zero;
             var input = overlayImage.GetComponent<RawImageInput>();
-            var trigger = overlayImage.gameObject.AddComponent<EventTrigger>();
-            Listen(trigger, EventTriggerType.BeginDrag, input, "OnBeginDrag");
-            Listen(trigger, EventTriggerType.EndDrag, input, "OnEndDrag");
-            Listen(trigger, EventTriggerType.PointerEnter, input, "OnHover");
-            Listen(trigger, EventTriggerType.PointerExit, input, "OnHoverExit");
+            Trigger(overlayImage.gameObject, input, (EventTriggerType.BeginDrag, "OnBeginDrag"), (EventTriggerType.EndDrag, "OnEndDrag"),
+                (EventTriggerType.PointerEnter, "OnHover"), (EventTriggerType.PointerExit, "OnHoverExit"));
 
             var overlay = singletons[typeof(OverlayManager)];
             var settings = singletons[typeof(OverlaySettings)];
@@ -118,13 +115,6 @@ namespace DrainPlan.Host
             var row = (RectTransform)Ui(name, panel).transform;
             row.sizeDelta = new Vector2(100, height);
             return row;
-        }
-
-        static void Listen(EventTrigger trigger, EventTriggerType type, Object target, string method)
-        {
-            var entry = new EventTrigger.Entry { eventID = type };
-            entry.callback.AddPersistentListener(target, method);
-            trigger.triggers.Add(entry);
         }
     }
 }

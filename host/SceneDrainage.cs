@@ -280,17 +280,5 @@ namespace DrainPlan.Host
             rect.anchorMax = new Vector2(1, 1);
             rect.sizeDelta = Vector2.zero;
         }
-
-        /// <summary>An EventTrigger on the object whose entries call methods of target, as wired in the Inspector.</summary>
-        static void Trigger(GameObject go, Object target, params (EventTriggerType type, string method)[] entries)
-        {
-            var trigger = go.AddComponent<EventTrigger>();
-            foreach (var (type, method) in entries)
-            {
-                var entry = new EventTrigger.Entry { eventID = type };
-                entry.callback.AddPersistentListener(target, method);
-                trigger.triggers.Add(entry);
-            }
-        }
     }
 }

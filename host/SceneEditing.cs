@@ -34,10 +34,7 @@ namespace DrainPlan.Host
         static void ChamberEvents(GameObject chamber)
         {
             var props = chamber.GetComponent<ChamberProperties>();
-            var trigger = props.Chamber.GetComponent<EventTrigger>();
-            Listen(trigger, EventTriggerType.PointerDown, props, "ChamberSelect");
-            Listen(trigger, EventTriggerType.BeginDrag, props, "Drag");
-            Listen(trigger, EventTriggerType.EndDrag, props, "Drop");
+            Trigger(props.Chamber, props, (EventTriggerType.PointerDown, "ChamberSelect"), (EventTriggerType.BeginDrag, "Drag"), (EventTriggerType.EndDrag, "Drop"));
             Trigger(props.rotateButton.gameObject, props, (EventTriggerType.PointerEnter, "RotateHover"), (EventTriggerType.PointerExit, "RotateHoverExit"),
                 (EventTriggerType.BeginDrag, "RotateDrag"), (EventTriggerType.EndDrag, "RotateDrop"));
 

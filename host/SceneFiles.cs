@@ -1,7 +1,7 @@
 // The host's scene, files part (J18-J20): the File menu with its Save, Save As and Open buttons, the
-// recent drawings list with its row prefab, the pipe label prefab that SaveManager loads, the grid switches
-// that a loaded drawing sets, and the chamber label's end of edit that names the chamber. (The title block
-// rows that a drawing loads are the export part's.)
+// recent drawings list with its row prefab, the pipe label prefab that SaveManager loads and the grid
+// switches that a loaded drawing sets. (The title block rows that a drawing loads are the export part's;
+// the chamber label's end of edit that names the chamber is the editing part's.)
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -35,11 +35,6 @@ namespace DrainPlan.Host
             foreach (var name in new[] { "GridsnapToggle", "GridShowToggle", "GridGuideToggle" })
                 if (Field(typeof(GridSettings), name).GetValue(grid) == null)
                     Set<GridSettings>(name, Placeholder(typeof(Button), name, grid.transform));
-
-            // A chamber takes its label's text as its name (the label's end of edit), as a loaded chamber does.
-            var chamber = (GameObject)Field(typeof(SaveManager), "DotPrefab").GetValue(singletons[typeof(SaveManager)]);
-            var label = chamber.transform.Find("ReferenceText").GetComponent<PropertiesScript>();
-            label.RefInputField.onEndEdit.AddPersistentListener(label, "SetChamberObjName");
         }
 
         /// <summary>A recent drawing (RecentDrawingScript.RDFieldPrefab): a button that opens its file, with the drawing's name.</summary>

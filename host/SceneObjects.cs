@@ -442,18 +442,5 @@ namespace DrainPlan.Host
             rect.sizeDelta = Vector2.zero;
             return go;
         }
-
-        /// <summary>Adds a persistent call to the object's EventTrigger entry for the event, as the Inspector does.</summary>
-        static void On(GameObject go, EventTriggerType type, Object target, string method, object argument = null)
-        {
-            var trigger = go.GetComponent<EventTrigger>() ?? go.AddComponent<EventTrigger>();
-            var entry = trigger.triggers.Find(e => e.eventID == type);
-            if (entry == null)
-            {
-                entry = new EventTrigger.Entry { eventID = type };
-                trigger.triggers.Add(entry);
-            }
-            entry.callback.AddPersistentListener(target, method, argument);
-        }
     }
 }
