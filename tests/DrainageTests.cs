@@ -17,8 +17,6 @@ namespace DrainPlan.Tests
 
         static ChamberProperties Chamber(string path) => Session.Path("Chambers/" + path).GetComponent<ChamberProperties>();
 
-        static string[] Errors(Host host) => host.Errors.Where(e => !e.Contains("fetching latest version")).ToArray();
-
         [Fact]
         public void J3_FoulRunOfThreeChambersWithABend()
         {
@@ -33,7 +31,7 @@ namespace DrainPlan.Tests
             var line = Chamber("FW3").line;
             Assert.Equal(host.Find<LineOptions>().DefaultFoul, line.ThisLineRenderer.startColor);
             Assert.False(host.Find<Toolbar>().linemode);
-            Assert.Empty(Errors(host));
+            Assert.Empty(host.Faults);
         }
 
         [Fact]
@@ -55,7 +53,7 @@ namespace DrainPlan.Tests
             Assert.Single(host.Tree("Chambers").Trim().Split('\n'));
             Assert.Single(host.Tree("Lines").Trim().Split('\n'));
             Assert.False(host.Find<Toolbar>().linemode);
-            Assert.Empty(Errors(host));
+            Assert.Empty(host.Faults);
         }
 
         [Fact]
@@ -71,7 +69,7 @@ namespace DrainPlan.Tests
             Assert.Equal(-48.6f, branch.dots[1].transform.position.y, 2);
             Assert.True(branch.isbranched && branch.arrowlinerenderer.flipDirection && branch.dots[1].SMH_Square_Style);
             Assert.Equal(host.Find<LineOptions>().DefaultStorm, branch.ThisLineRenderer.startColor);
-            Assert.Empty(Errors(host));
+            Assert.Empty(host.Faults);
         }
 
         [Fact]
@@ -105,7 +103,7 @@ namespace DrainPlan.Tests
             Assert.True(blind.ChamberBlind && blind.none_style);
             Assert.Equal(61.11f, blind.transform.position.x, 2);
             Assert.Contains(blind.LineControllers, l => l != core && l.dots.Last() == blind && l.blindline);
-            Assert.Empty(Errors(host));
+            Assert.Empty(host.Faults);
         }
 
         [Fact]
@@ -126,7 +124,7 @@ namespace DrainPlan.Tests
             Assert.Contains("    0 [Aco] (ChamberProperties)", tree);
             Assert.DoesNotContain("(ghost)", tree);
             Assert.Single(Chamber("Aco/0").line.dots);
-            Assert.Empty(Errors(host));
+            Assert.Empty(host.Faults);
         }
 
         [Fact]

@@ -32,8 +32,6 @@ namespace DrainPlan.Tests
 
         static lineController Line(string name) => Session.Path("Lines/" + name).GetComponent<lineController>();
 
-        static string[] Errors(Host host) => host.Errors.Where(e => !e.Contains("fetching latest version")).ToArray();
-
         [Fact]
         public void J6_ChamberRestyledLabelledRotatedMovedAndDeleted()
         {
@@ -65,7 +63,7 @@ namespace DrainPlan.Tests
             host.Run(Press("Chambers/FW2/Chamber")).Run("key Delete", "frames 20");
             Assert.Equal(new[] { "FW0", "G1" }, chamber.line.dots.Select(d => d.name));
             Assert.DoesNotContain("FW2", host.Tree("Chambers"));
-            Assert.Empty(Errors(host));
+            Assert.Empty(host.Faults);
         }
 
         [Fact]
@@ -99,7 +97,7 @@ namespace DrainPlan.Tests
             host.Run(Press("Line(Clone)/Overlays/Overlay[1]")).Run("key Delete", "frames 20");
             Assert.Single(host.Find<DrainageTool>().lineparent.transform.Cast<Transform>());
             // Only the code's own log of a clean-up on the segment the line type replaced.
-            Assert.Equal(new[] { "Error: lineController component not found on LineRenderer's game object." }, Errors(host));
+            Assert.Equal(new[] { "Error: lineController component not found on LineRenderer's game object." }, host.Faults);
         }
 
         [Fact]

@@ -34,8 +34,6 @@ namespace DrainPlan.Tests
         // The export's size by the machine's memory (MenuManager.ExportDrawing), landscape.
         static (int, int) Landscape => SystemInfo.systemMemorySize < 4096 ? (1920, 1080) : (3840, 2160);
 
-        static string[] Errors(Host host) => host.Errors.Where(e => !e.Contains("fetching latest version")).ToArray();
-
         [Fact]
         public void J23_ExportModeWithTitleBlockLegendAndLogoWritesThePng()
         {
@@ -64,7 +62,7 @@ namespace DrainPlan.Tests
             Assert.False(menu.ExportModeMenu.activeSelf);
             Assert.Null(host.Find<Camera>().targetTexture);
             Assert.True(menu.FileButton.interactable);
-            Assert.Empty(Errors(host));
+            Assert.Empty(host.Faults);
         }
 
         [Fact]
@@ -83,7 +81,7 @@ namespace DrainPlan.Tests
             host.Run("pointer ManageBlockMenu/Remove PointerClick");
             Assert.Equal(2, titleBlock.blocks.Count);
             Assert.Equal(1, Session.Path("Blocks").transform.childCount);
-            Assert.Empty(Errors(host));
+            Assert.Empty(host.Faults);
         }
 
         [Fact]
@@ -106,7 +104,7 @@ namespace DrainPlan.Tests
 
             host.Run("pointer ExportButton PointerClick", "pointer ExportButton PointerClick");
             Assert.False(host.Find<MenuManager>().ExportModeMenu.activeSelf);
-            Assert.Empty(Errors(host));
+            Assert.Empty(host.Faults);
         }
     }
 }

@@ -128,7 +128,7 @@ namespace DrainPlan.Tests
 
             opened.Run("call MenuManager.Save");
             Assert.Equal(Settled(saved), Settled(File.ReadAllText(path)));
-            Assert.DoesNotContain(opened.Errors, e => !e.Contains("fetching latest version"));
+            Assert.Empty(opened.Faults);
         }
 
         /// <summary>

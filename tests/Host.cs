@@ -64,6 +64,9 @@ namespace DrainPlan.Tests
 
         public string[] Errors => Log.ToString().Split('\n').Where(l => l.StartsWith("Error:")).ToArray();
 
+        /// <summary>The errors but the version check's (no version service in these tests).</summary>
+        public string[] Faults => Errors.Where(e => !e.Contains("fetching latest version")).ToArray();
+
         public T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindFirstObjectByType<T>();
 
         public void Dispose()

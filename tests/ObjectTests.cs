@@ -53,7 +53,7 @@ namespace DrainPlan.Tests
             Assert.Contains("@(105.30, 72.90, 0.00) rot=255 size=171.22x84.77", host.Tree("Squares"));
             host.Run("key Delete", "frames 2");
             Assert.DoesNotContain("Square [Shape]", host.Tree("Squares"));
-            Assert.DoesNotContain(host.Errors, e => !e.Contains("latest version"));
+            Assert.Empty(host.Faults);
         }
 
         [Fact]
@@ -96,7 +96,7 @@ namespace DrainPlan.Tests
             Assert.True(host.Find<Toolbar>().PlotDeleteCheck.activeSelf);
             host.Run("call Toolbar.PlotConfirmDelete", "frames 2");
             Assert.DoesNotContain("Plot [Plot]", host.Tree("Plots"));
-            Assert.DoesNotContain(host.Errors, e => !e.Contains("latest version"));
+            Assert.Empty(host.Faults);
         }
 
         [Fact]
@@ -135,7 +135,7 @@ namespace DrainPlan.Tests
             Assert.Contains("Road_Straight [Road] (RoadScript, RotationScript, EventTrigger) @(108.00, -108.00, 0.00) rot=285", host.Tree("Roads"));
             host.Run("key Delete", "frames 2");
             Assert.Single(host.Tree("Roads").Split('\n'), l => l.StartsWith("  Road_Straight [Road]"));
-            Assert.DoesNotContain(host.Errors, e => !e.Contains("latest version"));
+            Assert.Empty(host.Faults);
         }
 
         [Fact]

@@ -27,8 +27,6 @@ namespace DrainPlan.Tests
         static string Drainage(Host host) => string.Join("\n", (host.Tree("Chambers") + host.Tree("Lines")).Split('\n')
             .Where(l => l.Contains("[Chamber]") || l.Contains("lineController")).Select(l => l.Substring(l.IndexOf('@')).Split(" colour=")[0]));
 
-        static string[] Errors(Host host) => host.Errors.Where(e => !e.Contains("fetching latest version")).ToArray();
-
         [Fact]
         public void J17_ZTakesARunAndASquareAwayInReverseAndYPutsThemBack()
         {
@@ -63,7 +61,7 @@ namespace DrainPlan.Tests
             Assert.False(buttons.RedoAttn.interactable);
             host.Run(Y);
             Assert.Equal(square, host.Tree("Squares"));
-            Assert.Empty(Errors(host));
+            Assert.Empty(host.Faults);
         }
 
         [Fact]
@@ -89,7 +87,7 @@ namespace DrainPlan.Tests
             Assert.Equal("@(-113.40, -135.00, 0.00) size=100x100\n@(0.00, -135.00, 0.00) size=100x100\n"
                 + "@(-113.40, -135.00, 0.00) size=100x100 points=(-113.40, -135.00, 0.00) (0.00, -135.00, 0.00)", Drainage(host));
             Assert.Same(line, host.Find<ChamberProperties>().line);
-            Assert.Empty(Errors(host));
+            Assert.Empty(host.Faults);
         }
 
         [Fact]
@@ -114,7 +112,7 @@ namespace DrainPlan.Tests
             Assert.True(branch.isbranched && branch.arrowlinerenderer.flipDirection);
             Assert.Equal(ColorUtility.ToHtmlStringRGB(host.Find<LineOptions>().DefaultStorm), branch.GetLineColorAsHEX());
             Assert.Equal(5, host.Find<ActionManager>().ActionList.Count);
-            Assert.Empty(Errors(host));
+            Assert.Empty(host.Faults);
         }
 
         [Fact]
@@ -137,7 +135,7 @@ namespace DrainPlan.Tests
             Assert.Equal(text.Replace("  TextBox [", "  TextBoxPrefab(Clone) ["), host.Tree("TextBoxes"));
             Assert.Equal(bush, host.Tree("Bushes"));
             Assert.Equal("Bush", host.Find<AssetTool>().BushParent.GetChild(0).GetComponent<Image>().sprite.name);
-            Assert.Empty(Errors(host));
+            Assert.Empty(host.Faults);
         }
     }
 }

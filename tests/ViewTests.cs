@@ -17,8 +17,6 @@ namespace DrainPlan.Tests
 
         static string Readout(Host host) => host.Find<Toolbar>().TextCoordinates.text;
 
-        static string[] Errors(Host host) => host.Errors.Where(e => !e.Contains("fetching latest version")).ToArray();
-
         [Fact]
         public void J14_WheelAndSliderZoomWithinBoundsArrowsAndDragPan()
         {
@@ -41,7 +39,7 @@ namespace DrainPlan.Tests
             Assert.Contains("@(0.00, 0.00, 0.00)", host.Tree("DrawingCanvas"));
             host.Run("call Toolbar.TargetCanvas");
             Assert.Contains("zoom=723", host.Tree("Camera"));
-            Assert.Empty(Errors(host));
+            Assert.Empty(host.Faults);
         }
 
         [Fact]
@@ -130,7 +128,7 @@ namespace DrainPlan.Tests
             host.Run("call Toolbar.StormLine");
             Assert.Contains("FW2", host.Tree("DrawingCanvas"));
             Assert.Contains("drainageToggle (Image, Toggle) @(0.00, 0.00, 0.00) size=100x100 on", host.Tree("LayerScript"));
-            Assert.Empty(Errors(host));
+            Assert.Empty(host.Faults);
         }
 
         [Fact]
