@@ -24,6 +24,7 @@ namespace DrainPlan.Host
             this.output = output;
             Engine.Reset();
             Input.Reset();
+            ExecuteEvents.currentSelectedGameObject = null;
             SFB.StandaloneFileBrowser.Answers.Clear();
             Application.QuitRequested = false;
             Engine.BeginLoad();
@@ -70,7 +71,7 @@ namespace DrainPlan.Host
             {
                 case "frames": Frames(int.Parse(args[0])); break;
                 case "mouse": Input.MoveMouse(Number(args[0]), Number(args[1])); Frames(1); break;
-                case "down": Input.Button(int.Parse(args[0]), true); Frames(1); break;
+                case "down": Input.Button(int.Parse(args[0]), true); PressOnSurface(int.Parse(args[0])); Frames(1); break;
                 case "up": Input.Button(int.Parse(args[0]), false); Frames(1); break;
                 case "click": Run("down " + args[0]); Run("up " + args[0]); break;
                 case "scroll": Input.Scroll(Number(args[0])); Frames(1); break;
@@ -84,9 +85,11 @@ namespace DrainPlan.Host
                 case "pointer":
                     var type = Enum.Parse<EventTriggerType>(args[1]);
                     int button = args.Length > 2 ? int.Parse(args[2]) : 0;
+                    var target = Path(args[0]);
                     // The event system raises a press or release on an object in the frame the button changes.
                     if (type == EventTriggerType.PointerDown || type == EventTriggerType.PointerUp) Input.Button(button, type == EventTriggerType.PointerDown);
-                    ExecuteEvents.Send(Path(args[0]), type, Pointer(button));
+                    if (type == EventTriggerType.PointerDown) ExecuteEvents.Press(target, Pointer(button));
+                    ExecuteEvents.Send(target, type, Pointer(button));
                     Frames(1);
                     break;
                 case "dialog": SFB.StandaloneFileBrowser.Answers.Enqueue(rest); break;
@@ -94,6 +97,13 @@ namespace DrainPlan.Host
                 case "quit": Quit(); break;
                 default: output.WriteLine($"Error: unknown command '{command}'"); break;
             }
+        }
+
+        /// <summary>A mouse press over the drawing surface (PenCanvas, which is no Selectable) deselects the selected object.</summary>
+        static void PressOnSurface(int button)
+        {
+            var surface = UnityEngine.Object.FindFirstObjectByType<PenCanvas>();
+            if (surface != null && surface.ishovering) ExecuteEvents.Press(surface.gameObject, Pointer(button));
         }
 
         static float Number(string s) => float.Parse(s, CultureInfo.InvariantCulture);

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.EventSystems (event data, handlers, EventTrigger) (DrainPlan runs without Unity).
+// Stand-in for Unity's UnityEngine.EventSystems (event data, handlers, EventTrigger, the selected object) (DrainPlan runs without Unity).
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -34,6 +34,11 @@ namespace UnityEngine.EventSystems
     public interface IDragHandler
     {
         void OnDrag(PointerEventData eventData);
+    }
+
+    public interface IDeselectHandler
+    {
+        void OnDeselect(BaseEventData eventData);
     }
 
     public enum EventTriggerType
@@ -92,10 +97,30 @@ namespace UnityEngine.EventSystems
 
     /// <summary>
     /// Delivers a pointer event to one GameObject the way the event system does: only to an active
-    /// object, only to its enabled components, in component order.
+    /// object, only to its enabled components, in component order. Keeps the selected object as
+    /// EventSystem.currentSelectedGameObject does.
     /// </summary>
     internal static class ExecuteEvents
     {
+        internal static GameObject currentSelectedGameObject;
+
+        /// <summary>
+        /// A press on target, as the input module takes it before the press itself: the object selected
+        /// before gets Deselect unless it is the one pressed, and a Selectable pressed with the left button
+        /// is selected.
+        /// </summary>
+        internal static void Press(GameObject target, PointerEventData data)
+        {
+            if (target == currentSelectedGameObject)
+                return;
+            GameObject previous = currentSelectedGameObject;
+            currentSelectedGameObject = null;
+            Send(previous, EventTriggerType.Deselect, data);
+            Selectable selectable = target.GetComponent<Selectable>();
+            if (selectable != null && selectable.IsActiveAndInteractable() && data.button == PointerEventData.InputButton.Left)
+                currentSelectedGameObject = target;
+        }
+
         internal static void Send(GameObject target, EventTriggerType type, PointerEventData data)
         {
             if (target == null || !target.activeInHierarchy)
@@ -124,6 +149,8 @@ namespace UnityEngine.EventSystems
                     down.OnPointerDown(data);
                 if (type == EventTriggerType.Drag && component is IDragHandler drag)
                     drag.OnDrag(data);
+                if (type == EventTriggerType.Deselect && component is IDeselectHandler deselect)
+                    deselect.OnDeselect(data);
             }
         }
     }
