@@ -227,8 +227,10 @@ namespace DrainPlan.Host
             var segment = Prefab("LineSegment");
             var segmentScript = segment.AddComponent<LineSegmentScript>();
             segmentScript.Image = segment.AddComponent<Image>();
+            segment.AddComponent<Button>();
             segmentScript.highlightCol = new Color(0, 0.6f, 1, 0.5f);
             On(segment, EventTriggerType.PointerClick, segmentScript, nameof(LineSegmentScript.SelectLine));
+            On(segment, EventTriggerType.Deselect, segmentScript, nameof(LineSegmentScript.DeselectLine));
             On(segment, EventTriggerType.PointerEnter, segmentScript, nameof(LineSegmentScript.Hover));
             On(segment, EventTriggerType.PointerExit, segmentScript, nameof(LineSegmentScript.HoverExit));
             controller.lineSegmentPrefab = segment;
@@ -355,6 +357,7 @@ namespace DrainPlan.Host
             var bracket = Prefab("Bracket");
             ((RectTransform)bracket.transform).sizeDelta = new Vector2(1, 10);
             bracket.AddComponent<Image>().color = Color.black;
+            bracket.AddComponent<Button>();
             var handler = bracket.AddComponent<DimensionHandler>();
             On(bracket, EventTriggerType.PointerDown, handler, nameof(DimensionHandler.Select));
             On(bracket, EventTriggerType.Deselect, handler, nameof(DimensionHandler.Deselect));
@@ -398,6 +401,7 @@ namespace DrainPlan.Host
             var road = Prefab(name);
             road.tag = "Road";
             ((RectTransform)road.transform).sizeDelta = new Vector2(80, 80);
+            road.AddComponent<Button>();
             var script = road.AddComponent<RoadScript>();
             var rotation = road.AddComponent<RotationScript>();
             script.code = "";
@@ -425,6 +429,7 @@ namespace DrainPlan.Host
             }
             RotationHandle(road, rotation);
             On(road, EventTriggerType.PointerDown, script, nameof(RoadScript.Select));
+            On(road, EventTriggerType.Deselect, script, nameof(RoadScript.Deselect));
             On(road, EventTriggerType.BeginDrag, script, nameof(RoadScript.Drag));
             On(road, EventTriggerType.EndDrag, script, nameof(RoadScript.NoDrag));
             On(road, EventTriggerType.PointerEnter, script, nameof(RoadScript.Hover));

@@ -37,7 +37,9 @@ namespace DrainPlan.Tests
             Assert.Equal(2, host.Tree("LineShapes").Split('\n').Count(l => l.Contains("LineSegment")));
 
             var shape = DrainPlan.Host.Session.Path("Squares/Square").GetComponent<ShapeScript>();
-            host.Run(new[] { "pointer PenCanvas PointerExit", "pointer Squares/Square PointerDown" }
+            const string segment = "LineShapes/LineShape(Clone)/LineButtons/LineSegment(Clone)";
+            host.Run(new[] { "pointer PenCanvas PointerExit", $"pointer {segment} PointerDown", $"pointer {segment} PointerUp", $"pointer {segment} PointerClick",
+                "pointer Squares/Square PointerDown" }
                 .Concat(PickColour("SetOutLineColour", "#FF0000")).Concat(PickColour("SetInfilColour", "#00FF00")).ToArray());
             Assert.Equal("FF0000", shape.GetOutLineColourAsHex());
             Assert.Equal("00FF00", shape.GetInfilColourAsHex());
@@ -53,6 +55,8 @@ namespace DrainPlan.Tests
             Assert.Contains("@(105.30, 72.90, 0.00) rot=255 size=171.22x84.77", host.Tree("Squares"));
             host.Run("key Delete", "frames 2");
             Assert.DoesNotContain("Square [Shape]", host.Tree("Squares"));
+            // The line shape pressed before the square was deselected by that press, so it stays.
+            Assert.Contains("LineSegment", host.Tree("LineShapes"));
             Assert.Empty(host.Faults);
         }
 
@@ -92,8 +96,11 @@ namespace DrainPlan.Tests
             Assert.True(plot.islocked);
             Assert.All(plot.lineGenerator.Points, p => Assert.False(p.GetComponent<Image>().enabled));
             Assert.DoesNotContain("RotationButton", host.Tree("Plots"));
-            host.Run("call Toolbar.UnlockPlot", "mouse 1388 696", "click 0", "key Delete");
+            host.Run("call Toolbar.UnlockPlot", "pointer PenCanvas PointerExit", "pointer Plots/Plot/Point PointerDown", "pointer Plots/Plot/Point PointerUp",
+                "pointer PenCanvas PointerEnter", "mouse 1388 696", "click 0", "key Delete");
             Assert.True(host.Find<Toolbar>().PlotDeleteCheck.activeSelf);
+            // The point pressed before the click in the plot was deselected by it, so Delete took no point.
+            Assert.Equal(4, plot.lineGenerator.Points.Count);
             host.Run("call Toolbar.PlotConfirmDelete", "frames 2");
             Assert.DoesNotContain("Plot [Plot]", host.Tree("Plots"));
             Assert.Empty(host.Faults);
@@ -105,14 +112,18 @@ namespace DrainPlan.Tests
             using var host = Start(new[] { "call Toolbar.Square" }.Concat(Drag(960, 540, 1140, 630)).Concat(new[] {
                 "call Toolbar.DimensionTool", "pointer PenCanvas PointerExit",
                 "pointer Squares/Square/ScalePoints/TopLeft PointerClick", "pointer Squares/Square/ScalePoints/TopRight PointerClick",
-                "type Dimensions/Dimension/Text 10.26 m" }).ToArray());
+                "type Dimensions/Dimension/Text 10.26 m", "pointer Dimensions/Dimension/Text PointerDown", "pointer Dimensions/Dimension/Text PointerUp",
+                "pointer PenCanvas PointerEnter", "mouse 700 900", "click 0" }).ToArray());
             var tree = host.Tree("Dimensions");
-            Assert.Contains("B1 (Image, DimensionHandler, EventTrigger) @(0.00, 63.60, 0.00) size=1x10", tree);
-            Assert.Contains("B2 (Image, DimensionHandler, EventTrigger) @(102.60, 63.60, 0.00) size=1x10", tree);
-            Assert.Contains("Line (Image, DimensionHandler, EventTrigger) @(51.30, 63.60, 0.00) size=102.6x1", tree);
+            Assert.Contains("B1 (Image, Button, DimensionHandler, EventTrigger) @(0.00, 63.60, 0.00) size=1x10", tree);
+            Assert.Contains("B2 (Image, Button, DimensionHandler, EventTrigger) @(102.60, 63.60, 0.00) size=1x10", tree);
+            Assert.Contains("Line (Image, Button, DimensionHandler, EventTrigger) @(51.30, 63.60, 0.00) size=102.6x1", tree);
             Assert.Contains("Text [Dimension] (Image, TMP_InputField, TextInputScript, MoveObject, EventTrigger, DragScriptWorld, EventTrigger) @(51.30, 73.60, 0.00) size=28x10.74 text=\"10.26 m\"", tree);
-            Assert.Contains("Area (Image, DimensionHandler, EventTrigger) @(51.30, 73.60, 0.00) size=102.6x100", tree);
+            Assert.Contains("Area (Image, Button, DimensionHandler, EventTrigger) @(51.30, 73.60, 0.00) size=102.6x100", tree);
             Assert.False(host.Find<DimensionTool>().isDimensionTool);
+            // The label, pressed, then a click on the drawing surface: it is deselected and leaves the plots clickable.
+            Assert.DoesNotContain("Border", tree);
+            Assert.False(host.Find<PlotTool>().PlotInteractOverride);
         }
 
         [Fact]
@@ -132,8 +143,12 @@ namespace DrainPlan.Tests
                 "pointer Roads/Road_Straight BeginDrag", "mouse 1060 440", "frames 3", "up 0", "pointer Roads/Road_Straight EndDrag",
                 "pointer Roads/Road_Straight PointerDown", "mouse 1300 386", "pointer Roads/Road_Straight/RotatePrompt/rotateArea/RotateButton BeginDrag",
                 "frames 2", "pointer Roads/Road_Straight/RotatePrompt/rotateArea/RotateButton EndDrag");
-            Assert.Contains("Road_Straight [Road] (RoadScript, RotationScript, EventTrigger) @(108.00, -108.00, 0.00) rot=285", host.Tree("Roads"));
-            host.Run("key Delete", "frames 2");
+            Assert.Contains("Road_Straight [Road] (Button, RoadScript, RotationScript, EventTrigger) @(108.00, -108.00, 0.00) rot=285", host.Tree("Roads"));
+            host.Run("pointer PenCanvas PointerEnter", "mouse 500 300", "click 0");
+            // A click on the drawing surface deselects the road: no outline, move or rotate prompt.
+            Assert.DoesNotContain("Outline", host.Tree("Roads"));
+            Assert.DoesNotContain("Prompt", host.Tree("Roads"));
+            host.Run("pointer PenCanvas PointerExit", "pointer Roads/Road_Straight PointerDown", "key Delete", "frames 2");
             Assert.Single(host.Tree("Roads").Split('\n'), l => l.StartsWith("  Road_Straight [Road]"));
             Assert.Empty(host.Faults);
         }
