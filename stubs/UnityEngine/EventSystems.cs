@@ -36,11 +36,6 @@ namespace UnityEngine.EventSystems
         void OnDrag(PointerEventData eventData);
     }
 
-    public interface IDeselectHandler
-    {
-        void OnDeselect(BaseEventData eventData);
-    }
-
     public enum EventTriggerType
     {
         PointerEnter = 0,
@@ -149,8 +144,6 @@ namespace UnityEngine.EventSystems
                     down.OnPointerDown(data);
                 if (type == EventTriggerType.Drag && component is IDragHandler drag)
                     drag.OnDrag(data);
-                if (type == EventTriggerType.Deselect && component is IDeselectHandler deselect)
-                    deselect.OnDeselect(data);
             }
         }
     }
