@@ -213,6 +213,8 @@ public class DrainageTool : MonoBehaviour
     /// </summary>
     public void AddDot()
     {
+        // The chamber styles clear isOutfall, so it is read before a style is set.
+        bool isOutfallLine = isOutfall;
         // A branch or continuation from a soakaway or septic tank first inserts a hidden
         // style-less start point at the ghost position, at index 0. The line then begins outside
         // the tank shape and not at its centre.
@@ -315,7 +317,7 @@ public class DrainageTool : MonoBehaviour
             {
                 ChamberProperties chamber = Instantiate(ChamberPrefab, grid.cursor.transform.position, Quaternion.identity, dotparent).GetComponent<ChamberProperties>();
                 CurrentLine.Addpoint(chamber);
-                SetStyle(chamber);
+                SetStyle(chamber, isOutfallLine);
                 actionmanager.AddAction(chamber.gameObject);
             }
 
@@ -362,7 +364,7 @@ public class DrainageTool : MonoBehaviour
                 // with the ghost's style.
                 chamber.GetComponent<ChamberProperties>().SMH_Square();
 
-                SetStyle(chamber);
+                SetStyle(chamber, isOutfallLine);
                 actionmanager.AddAction(chamber.gameObject);
             }
 
@@ -402,7 +404,7 @@ public class DrainageTool : MonoBehaviour
             {
                 ChamberProperties chamber = Instantiate(ChamberPrefab, grid.cursor.transform.position, Quaternion.identity, dotparent).GetComponent<ChamberProperties>();
                 CurrentLine.Addpoint(chamber);
-                SetStyle(chamber);
+                SetStyle(chamber, isOutfallLine);
                 actionmanager.AddAction(chamber.gameObject);
             }
 
@@ -1570,7 +1572,7 @@ public class DrainageTool : MonoBehaviour
     /// adding this to fix style reset
     /// </summary>
     /// <param name="dot"></param>
-    private void SetStyle(ChamberProperties dot)
+    private void SetStyle(ChamberProperties dot, bool isOutfallLine)
     {
         if (dot != null)
         {
@@ -1633,7 +1635,7 @@ public class DrainageTool : MonoBehaviour
             }
 
             // An outfall ends the line once it has a second dot.
-            if (isOutfall)
+            if (isOutfallLine)
             {
                 if (CurrentLine.dots.Count > 1)
                 {

@@ -124,6 +124,11 @@ namespace DrainPlan.Tests
             Assert.Contains("    0 [Aco] (ChamberProperties)", tree);
             Assert.DoesNotContain("(ghost)", tree);
             Assert.Single(Chamber("Aco/0").line.dots);
+
+            // An outfall run ends at its second dot.
+            host.Run("call Toolbar.AddOutfall", "mouse 760 800", "click 0", "mouse 960 800", "click 0", "mouse 960 650", "click 0", "frames 20");
+            var outfall = host.Find<DrainageTool>().lineparent.transform.Cast<Transform>().Last().GetComponent<lineController>();
+            Assert.True(outfall.dots.Count == 2 && outfall.dots[0].outfall_style && !host.Find<Toolbar>().linemode);
             Assert.Empty(host.Faults);
         }
 
