@@ -1172,6 +1172,11 @@ public class DrainageTool : MonoBehaviour
         {
             CurrentLine.isDrainLine = true;
         }
+
+        // The renderer gets its positions now, not at its first LateUpdate: the overlays its Start
+        // builds keep their lengths, which the rebuild reads to hide the arrows of short pipes.
+        for (int i = 0; i < dots.Count; i++)
+            CurrentLine.ThisLineRenderer.SetPosition(i, dots[i].transform.position);
         isoverlayhover = false;
 
         //----------------Reference Handler------------------

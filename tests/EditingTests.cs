@@ -78,6 +78,8 @@ namespace DrainPlan.Tests
             Assert.True(pipe.arrowlinerenderer.flipDirection);
             Assert.True(pipe.arrowlinerenderer.arrows.All(a => (a.transform.rotation * Vector3.right).x < -0.99f));
             Assert.Contains("text=\"150Ø  PVC  12.5M\"", host.Tree("Lines/Segment/References"));
+            // The run left after the recoloured segment, a new line, shows its arrows.
+            Assert.Contains("Arrow (Image)", host.Tree("Line(Clone)/Arrows"));
 
             host.Run(Press("Lines/Segment/Overlays/Overlay[1]", 1)).Run($"pointer {LinePanel}LineTypeScript/CurrentLineType PointerClick",
                 $"pointer {LinePanel}LineTypeScript/ScrollView/Content/Dashed.Line/Line PointerClick", "frames 90");
