@@ -119,6 +119,7 @@ public class PropertiesManager : MonoBehaviour
 
             if (colorBlock.normalColor != currentColor)
                 SetChamberColor(chamber, currentColor);
+            chamberColorMode = false;
         }
         CloseChamberProperties();
         CloseLineProperties();

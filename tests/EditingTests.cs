@@ -43,8 +43,10 @@ namespace DrainPlan.Tests
 
             host.Run($"pointer {Panel}StormStyles/gully PointerClick", "frames 15", $"type {Panel}ILField IL 23.40",
                 "pointer FW1/ReferenceText/ReferenceInputField Select", "type FW1/ReferenceText/ReferenceInputField G1",
-                $"pointer {Panel}ChamberColour PointerClick").Run(Pick("#0000FF")).Run("call PropertiesManager.CloseAll");
+                $"pointer {Panel}ChamberColour PointerClick").Run(Pick("#0000FF"))
+                .Run($"pointer {Panel}ChamberColour PointerClick", "type ColorSelector/hexInputField #FF0000", "frames 10", $"pointer {Panel}Close PointerClick", "frames 5");
             Assert.True(chamber.gully_style);
+            // Closing the panel undoes the red preview that was never selected.
             Assert.Equal(new Color(0, 0, 1, 1), chamber.ChamberColor);
             Assert.Equal(("G1", "G1", "IL 23.40"), (chamber.name, chamber.ReferenceInputField.text, chamber.ILInputField.text));
             Assert.Same(chamber.ReferenceInputField, host.Find<TextEditorScript>().CurrentInputField);
