@@ -215,8 +215,9 @@ public class ChamberProperties : MonoBehaviour
         // Deselect guards against a destroyed this.
         pencanvas.OnPenCanvasLeftClickEvent += Deselect;
 
-        // An Aco item with no line creates its own line through the drain tool.
-        if (gameObject.tag == "Aco" && line == null){
+        // An Aco item with no line creates its own line through the drain tool, unless it is being
+        // opened: LoadLines gives it its saved line.
+        if (gameObject.tag == "Aco" && line == null && !FindFirstObjectByType<SaveManager>().isLoading){
             Draintool.CreateLine(this);
         }
 

@@ -1331,10 +1331,6 @@ public class SaveManager : MonoBehaviour
 
         bool isnew = true;
 
-        // Set here and reset at the end of the try block. Dots and lines are still being created
-        // over later frames at that point.
-        isLoading = true;
-
         try
         {
             this.filePath = _loadPath;
@@ -1689,9 +1685,6 @@ public class SaveManager : MonoBehaviour
             CleanUpLines();
 
 
-            isLoading = false;
-
-
         }
         catch (FileNotFoundException ex)
         {
@@ -1731,10 +1724,13 @@ public class SaveManager : MonoBehaviour
         totalItems = DotListData.Count + LineListData.Count;
         itemsProcessed = 0;
 
+        // Set while the dots and lines are created, over later frames: an opened Aco gets its saved line.
+        isLoading = true;
         yield return StartCoroutine(LoadDots(DotListData));
 
 
         yield return StartCoroutine(LoadLines(LineListData));
+        isLoading = false;
 
 
         promptscript.SendPrompt("Loading Progress: 100%", true);

@@ -101,7 +101,13 @@ namespace DrainPlan.Tests
         {
             string path = Path.Combine(folder, "site.drainage"), png = Path.Combine(folder, "site.png");
             File.WriteAllBytes(png, new Texture2D(64, 32).EncodeToPNG());
-            string saved, drawing, view;
+            string saved, drawing, view, aco = Path.Combine(folder, "aco.drainage");
+
+            // An Aco channel opens with the one run it was saved with.
+            using (new Host().Run(Start).Run("call Toolbar.AddAco", "frames 20", "mouse 1400 800", "frames 2", "click 0", "key Return", "dialog " + aco, "call MenuManager.SaveAs")) { }
+            using (new Host().Run("frames 2", "dialog " + aco, "call MenuManager.Load", "frames 60"))
+                Assert.Single(Session.Path("Lines").transform.Cast<Transform>());
+
             using (var host = new Host().Run(Start).Run("dialog " + png, "call Toolbar.AddReferenceImage", "call OverlaySettings.ResetPosition",
                 "slider ImageOpacitySlider 0.6", "call GridSettings.SetDotGrid", "slider GridSlider 0.4", "call GridSettings.ToggleGuide",
                 "hold RightArrow", "frames 10", "release RightArrow", "frames 30").Run(Runs).Run(Labels).Run(Objects))
