@@ -5,9 +5,9 @@ using UnityEngine.UI;
 
 /// <summary>
 /// The title block's legend: one entry per kind of drainage line and chamber that the drawing holds,
-/// named as the drawing names them (lineController.LineType, ChamberProperties.GetChamberType) and
-/// coloured as it colours them. Entries stack downwards and the legend takes their height, so the
-/// title block stacks it like any block.
+/// named as the drawing names them (lineController.LineType, ChamberProperties.GetChamberType, an
+/// Aco by its tag) and coloured as it colours them. Entries stack downwards and the legend takes
+/// their height, so the title block stacks it like any block.
 /// </summary>
 public class LegendScript : MonoBehaviour
 {
@@ -32,11 +32,15 @@ public class LegendScript : MonoBehaviour
 
         foreach (Transform child in drainTool.dotparent)
         {
-            ChamberProperties chamber = child.GetComponent<ChamberProperties>();
+            // An Aco has its ChamberProperties on its Point child, shown once the Aco is placed (one
+            // being placed has no entry), and no chamber type: its tag names it.
+            ChamberProperties chamber = child.GetComponentInChildren<ChamberProperties>();
+            if (chamber == null) continue;
+            string kind = chamber.gameObject.tag == "Aco" ? "Aco" : chamber.GetChamberType();
             // Bends and hidden start points are drawn without a symbol, so they have no entry.
-            if (chamber.GetChamberType() != "None")
+            if (kind != "None")
             {
-                AddEntry(chamber.GetChamberType(), chamber.ChamberStyle.sprite, chamber.ChamberColor);
+                AddEntry(kind, chamber.ChamberStyle.sprite, chamber.ChamberColor);
             }
         }
 

@@ -40,7 +40,7 @@ namespace DrainPlan.Tests
             using var host = new Host();
             string logo = Path.Combine(host.Data, "logo.png"), png = Path.Combine(host.Data, "plan.png");
             File.WriteAllBytes(logo, new Texture2D(40, 20).EncodeToPNG());
-            host.Run(FoulRun).Run("pointer ExportButton PointerClick", "frames 2");
+            host.Run(FoulRun).Run("call Toolbar.AddAco", "frames 20", "mouse 1400 500", "frames 2", "click 0", "pointer ExportButton PointerClick", "frames 2");
             var menu = host.Find<MenuManager>();
             Assert.Same(menu.cameraViewTexture, host.Find<Camera>().targetTexture);
             Assert.False(menu.FileButton.interactable);
@@ -48,7 +48,7 @@ namespace DrainPlan.Tests
 
             host.Run(Row("Block1", "Add")).Run("type Blocks/Block2/HeaderText Drawn by", "dialog " + logo, "pointer LogoButton PointerClick");
             string tree = host.Tree("TitleBlockScript");
-            foreach (var text in new[] { "Site Address", "Client", "\"Drawn by\"", "Revision", "Date", "Foul\"", "FMH.Square\"" })
+            foreach (var text in new[] { "Site Address", "Client", "\"Drawn by\"", "Revision", "Date", "Foul\"", "FMH.Square\"", "Aco\"" })
                 Assert.Contains(text, tree);
             Assert.Equal(new[] { "Site Address", "Block1", "Block2", "Block3", "Block4", "LegendScript" },
                 host.Find<TitleBlockScript>().blocks.Select(b => b.name));
