@@ -43,8 +43,10 @@ namespace DrainPlan.Tests
 
             host.Run($"pointer {Panel}StormStyles/gully PointerClick", "frames 15", $"type {Panel}ILField IL 23.40",
                 "pointer FW1/ReferenceText/ReferenceInputField Select", "type FW1/ReferenceText/ReferenceInputField G1",
-                $"pointer {Panel}ChamberColour PointerClick").Run(Pick("#0000FF")).Run("call PropertiesManager.CloseAll");
+                $"pointer {Panel}ChamberColour PointerClick").Run(Pick("#0000FF"))
+                .Run($"pointer {Panel}ChamberColour PointerClick", "type ColorSelector/hexInputField #FF0000", "frames 10", $"pointer {Panel}Close PointerClick", "frames 5");
             Assert.True(chamber.gully_style);
+            // Closing the panel undoes the red preview that was never selected.
             Assert.Equal(new Color(0, 0, 1, 1), chamber.ChamberColor);
             Assert.Equal(("G1", "G1", "IL 23.40"), (chamber.name, chamber.ReferenceInputField.text, chamber.ILInputField.text));
             Assert.Same(chamber.ReferenceInputField, host.Find<TextEditorScript>().CurrentInputField);
@@ -78,6 +80,8 @@ namespace DrainPlan.Tests
             Assert.True(pipe.arrowlinerenderer.flipDirection);
             Assert.True(pipe.arrowlinerenderer.arrows.All(a => (a.transform.rotation * Vector3.right).x < -0.99f));
             Assert.Contains("text=\"150Ø  PVC  12.5M\"", host.Tree("Lines/Segment/References"));
+            // The run left after the recoloured segment, a new line, shows its arrows.
+            Assert.Contains("Arrow (Image)", host.Tree("Line(Clone)/Arrows"));
 
             host.Run(Press("Lines/Segment/Overlays/Overlay[1]", 1)).Run($"pointer {LinePanel}LineTypeScript/CurrentLineType PointerClick",
                 $"pointer {LinePanel}LineTypeScript/ScrollView/Content/Dashed.Line/Line PointerClick", "frames 90");
