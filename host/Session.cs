@@ -24,6 +24,7 @@ namespace DrainPlan.Host
             this.output = output;
             Engine.Reset();
             Input.Reset();
+            PlayerPrefs.Reload();
             SFB.StandaloneFileBrowser.Answers.Clear();
             Application.QuitRequested = false;
             Engine.BeginLoad();

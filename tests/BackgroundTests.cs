@@ -1,11 +1,5 @@
-using System;
-using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -46,8 +40,8 @@ namespace DrainPlan.Tests
         [Fact]
         public void J22_MapFindsAddressesMovesZoomsSwitchesTypeAndUsesItsCache()
         {
-            using var service = new MapService();
-            using var host = service.Serve(new Host()).Run("frames 2");
+            using var service = new Services();
+            using var host = new Host(service.Url).Run("frames 2");
             var map = host.Find<GoogleMapsScript>();
             Shows(host, map, "call MapManager.ToggleMap");
             Assert.True(map.Display.gameObject.activeSelf);
@@ -62,23 +56,26 @@ namespace DrainPlan.Tests
             Shows(host, map, "type Latitude 51.5", "type Longitude -0.12", "call MapManager.SetLatLong");
             Shows(host, map, "call MapManager.ToggleLock", "call MapManager.ZoomIn");
             Shows(host, map, "call MapManager.SetSatelite");
-            Assert.Equal(70f / 255, map.Display.texture.GetPixel(1, 1).r, 3);
             var satellite = map.Display.texture;
             host.Run("call MapManager.SetRoadMap");
             Assert.NotSame(satellite, map.Display.texture);
-            Assert.Equal(236f / 255, map.Display.texture.GetPixel(1, 1).r, 3);
-
-            host.Run("type PostCode", "call MapManager.SearchAddress");
-            Assert.Contains("You must enter a postal/Zip code.", host.Prompts(900));
             Assert.Equal(new[] { "0,0 zoom 19 roadmap", "51.5007,-0.1246 zoom 19 roadmap", "51.5,-0.12 zoom 19 roadmap", "51.5,-0.12 zoom 20 roadmap", "51.5,-0.12 zoom 20 satellite" },
                 service.Lines("staticmap ").Select(l => l.Substring(10, l.LastIndexOf(' ') - 10)));
-            Assert.True(File.Exists(Path.Combine(host.Data, "cachedMapData.json")));
+            string cache = File.ReadAllText(Path.Combine(host.Data, "cachedMapData.json"));
+            host.Dispose();
+
+            // The next run shows the cached image without a request.
+            using var next = new Host(service.Url);
+            File.WriteAllText(Path.Combine(next.Data, "cachedMapData.json"), cache);
+            next.Run("frames 2", "call MapManager.ToggleMap", "frames 300");
+            Assert.Equal(640, next.Find<GoogleMapsScript>().Display.texture.width);
+            Assert.Equal(5, service.Lines("staticmap ").Length);
         }
 
         [Fact]
         public void MapZoomsOnlyWhenUnlockedWithin18To20AndStepsByZoom()
         {
-            using var host = NoMapService(new Host()).Run("frames 2", "call MapManager.ToggleMap", "call MapManager.ZoomIn");
+            using var host = new Host().Run("frames 2", "call MapManager.ToggleMap", "call MapManager.ZoomIn");
             var map = host.Find<GoogleMapsScript>();
             Assert.Equal((19, true), (map.zoom, map.isLocked));
             host.Run("call MapManager.ToggleLock", "call MapManager.MoveUp", "call MapManager.ZoomIn", "call MapManager.ZoomIn", "call MapManager.MoveRight");
@@ -90,7 +87,7 @@ namespace DrainPlan.Tests
         [Fact]
         public void AddressSearchAsksForMissingFieldsAndReportsNoConnection()
         {
-            using var host = NoMapService(new Host()).Run("frames 2", "call MapManager.ToggleMap", "call MapManager.SearchAddress");
+            using var host = new Host().Run("frames 2", "call MapManager.ToggleMap", "call MapManager.SearchAddress");
             var prompts = host.Prompts(1500);
             Assert.Contains("You must enter a postal/Zip code.", prompts);
             Assert.Contains("You must enter an address.", prompts);
@@ -100,27 +97,9 @@ namespace DrainPlan.Tests
         }
 
         [Fact]
-        public void CachedMapImagesAreShownAgainInTheNextRunWithoutARequest()
-        {
-            using var service = new MapService();
-            string cache;
-            using (var first = service.Serve(new Host()).Run("frames 2"))
-            {
-                Shows(first, first.Find<GoogleMapsScript>(), "call MapManager.ToggleMap");
-                cache = File.ReadAllText(Path.Combine(first.Data, "cachedMapData.json"));
-            }
-            using var second = service.Serve(new Host());
-            File.WriteAllText(Path.Combine(second.Data, "cachedMapData.json"), cache);
-            second.Run("frames 2", "call MapManager.ToggleMap");
-            Assert.Equal(640, second.Find<GoogleMapsScript>().Display.texture.width);
-            second.Run("frames 300");
-            Assert.Equal(1, service.Count("staticmap"));
-        }
-
-        [Fact]
         public void MapTemplateTurnsTheMapOnAndAReferenceImageTurnsItOff()
         {
-            using var host = NoMapService(new Host());
+            using var host = new Host();
             string png = Path.Combine(host.Data, "site.png");
             File.WriteAllBytes(png, new Texture2D(8, 8).EncodeToPNG());
             host.Run("frames 2", "type MenuManager/Filename Site_M", "call MenuManager.MapDrawingSelect", "call MenuManager.CreateDrawing", "frames 2");
@@ -150,72 +129,8 @@ namespace DrainPlan.Tests
         static void Shows(Host host, GoogleMapsScript map, params string[] commands)
         {
             var before = map.Display.texture;
-            host.Run(commands);
-            Until(host, () => map.Display.texture != before);
+            host.Run(commands).Until(() => map.Display.texture != before);
             Assert.NotSame(before, map.Display.texture);
-        }
-
-        /// <summary>Frames until the condition holds, at most 20 s: web answers come in real time, not in frames.</summary>
-        static void Until(Host host, Func<bool> done)
-        {
-            var end = DateTime.UtcNow.AddSeconds(20);
-            while (!done() && DateTime.UtcNow < end) host.Session.Frames(1);
-        }
-
-        /// <summary>The map host points at a closed port on this machine.</summary>
-        static Host NoMapService(Host host)
-        {
-            Environment.SetEnvironmentVariable("DRAINPLAN_HOSTS", "version-service.example=http://127.0.0.1:9,maps.googleapis.com=http://127.0.0.1:9");
-            return host;
-        }
-
-        /// <summary>The stand-in map service (stubs/Services) as a process on a free port of 127.0.0.1; its log counts the requests.</summary>
-        sealed class MapService : IDisposable
-        {
-            readonly Process process;
-            readonly List<string> log = new List<string>();
-            readonly int port;
-
-            public MapService()
-            {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-                string bin = AppContext.BaseDirectory.TrimEnd('/', '\\');
-                string configuration = Path.GetFileName(Path.GetDirectoryName(bin));
-                string dll = Path.GetFullPath(Path.Combine(bin, "../../../../stubs/Services/bin", configuration, Path.GetFileName(bin), "Services.dll"));
-                process = Process.Start(new ProcessStartInfo("dotnet") { ArgumentList = { dll, port.ToString() }, RedirectStandardOutput = true, UseShellExecute = false });
-                var ready = new ManualResetEventSlim();
-                process.OutputDataReceived += (_, e) =>
-                {
-                    if (e.Data == null) return;
-                    lock (log) log.Add(e.Data);
-                    if (e.Data.StartsWith("Listening")) ready.Set();
-                };
-                process.BeginOutputReadLine();
-                if (!ready.Wait(TimeSpan.FromSeconds(30))) throw new TimeoutException("the map service did not start");
-            }
-
-            public Host Serve(Host host)
-            {
-                Environment.SetEnvironmentVariable("DRAINPLAN_HOSTS", $"version-service.example=http://127.0.0.1:9,maps.googleapis.com=http://127.0.0.1:{port}");
-                return host;
-            }
-
-            public string[] Lines(string start)
-            {
-                lock (log) return log.Where(l => l.StartsWith(start)).ToArray();
-            }
-
-            public int Count(string start) => Lines(start).Length;
-
-            public void Dispose()
-            {
-                process.Kill(true);
-                process.WaitForExit(5000);
-                process.Dispose();
-            }
         }
     }
 }

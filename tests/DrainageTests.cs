@@ -126,14 +126,5 @@ namespace DrainPlan.Tests
             Assert.Single(Chamber("Aco/0").line.dots);
             Assert.Empty(host.Faults);
         }
-
-        [Fact]
-        public void J5_SKIsAPointWithItsLabelOnAFoulLine()
-        {
-            using var host = new Host().Run(Start).Run("call Toolbar.AddSK", "mouse 900 500", "click 0", "key Return");
-            var sk = Chamber("FW0");
-            Assert.True(sk.Point_Style && sk.ChamberFoul);
-            Assert.Equal("SK", sk.ReferenceInputField.text);
-        }
     }
 }

@@ -78,8 +78,8 @@ namespace DrainPlan.Tests
         {
             string path = Path.Combine(folder, "site.drainage");
             using var host = new Host().Run(Start).Run("call Toolbar.FoulLine", "mouse 760 800", "click 0", "mouse 960 800", "click 0", "key Return",
-                "frames 20", "hold LeftControl", "key S", "release LeftControl", "call MenuScript.File", "dialog", "pointer FileMenu/SaveAs PointerClick");
-            // Ctrl+S needs the licence, and a cancelled dialog writes nothing and renames nothing.
+                "frames 20", "call MenuScript.File", "dialog", "pointer FileMenu/SaveAs PointerClick");
+            // A cancelled dialog writes nothing and renames nothing.
             Assert.Empty(Directory.GetFiles(folder));
             Assert.Equal("Untitled", host.Find<DrawingManager>().FileName);
 
@@ -94,6 +94,11 @@ namespace DrainPlan.Tests
             Assert.Equal(path, host.Find<DrawingManager>().FilePath);
             Assert.Contains("site (Image, Button, RDFieldBttn)", host.Tree("RecentDrawings"));
             Assert.Contains(path, File.ReadAllText(Path.Combine(host.Data, "recentDrawings.json")));
+
+            // Ctrl+S needs the licence: after a change it leaves the file as it was and opens no save dialog.
+            host.Run("call GridSettings.SetDotGrid", "dialog " + Path.Combine(folder, "other.drainage"), "hold LeftControl", "key S", "release LeftControl");
+            Assert.Equal(JsonUtility.ToJson(saved, true), File.ReadAllText(path));
+            Assert.Single(Directory.GetFiles(folder));
         }
 
         [Fact]

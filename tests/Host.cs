@@ -1,9 +1,13 @@
 // Runs the program as the host does (same scene, same commands) inside a test, with its own data folder.
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using DrainPlan.Host;
-using UnityEngine;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -17,13 +21,12 @@ namespace DrainPlan.Tests
         public readonly string Data = Path.Combine(Path.GetTempPath(), "drainplan-test-" + Guid.NewGuid().ToString("N"));
         public readonly Session Session;
 
-        public Host()
+        /// <summary>The web services are the stand-in ones at <paramref name="services"/>; by default a closed port on this machine.</summary>
+        public Host(string services = "http://127.0.0.1:9")
         {
             Directory.CreateDirectory(Data);
             Environment.SetEnvironmentVariable("DRAINPLAN_DATA", Data);
-            // No version service in these tests: its host points at a closed port on this machine.
-            Environment.SetEnvironmentVariable("DRAINPLAN_HOSTS", "version-service.example=http://127.0.0.1:9");
-            PlayerPrefs.Reload();
+            Environment.SetEnvironmentVariable("DRAINPLAN_HOSTS", $"version-service.example={services},maps.googleapis.com={services}");
             Console.SetOut(Log);
             Session = new Session(Log);
         }
@@ -74,6 +77,48 @@ namespace DrainPlan.Tests
             Session.Quit();
             Console.SetOut(console);
             try { Directory.Delete(Data, true); } catch (IOException) { }
+        }
+    }
+
+    /// <summary>The stand-in services (stubs/Services) on a free port of 127.0.0.1: the map services, and the version
+    /// service answering from its folder of release zips. Its log holds the requests.</summary>
+    public sealed class Services : IDisposable
+    {
+        readonly Process process;
+        readonly List<string> log = new List<string>();
+        public readonly string Releases = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "drainplan-releases-" + Guid.NewGuid().ToString("N"))).FullName;
+        public readonly string Url;
+
+        public Services()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            string port = ((IPEndPoint)probe.LocalEndpoint).Port.ToString();
+            probe.Stop();
+            Url = "http://127.0.0.1:" + port;
+            process = Process.Start(new ProcessStartInfo("dotnet") { ArgumentList = { Path.Combine(AppContext.BaseDirectory, "Services.dll"), port, Releases }, RedirectStandardOutput = true });
+            var ready = new ManualResetEventSlim();
+            process.OutputDataReceived += (_, e) =>
+            {
+                if (e.Data == null) return;
+                lock (log) log.Add(e.Data);
+                if (e.Data.StartsWith("Listening")) ready.Set();
+            };
+            process.BeginOutputReadLine();
+            if (!ready.Wait(TimeSpan.FromSeconds(30))) throw new TimeoutException("the stand-in services did not start");
+        }
+
+        public string[] Lines(string start)
+        {
+            lock (log) return log.Where(l => l.StartsWith(start)).ToArray();
+        }
+
+        public void Dispose()
+        {
+            process.Kill(true);
+            process.WaitForExit(5000);
+            process.Dispose();
+            Directory.Delete(Releases, true);
         }
     }
 }

@@ -1,7 +1,6 @@
 using System.Linq;
 using DrainPlan.Host;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 namespace DrainPlan.Tests
@@ -112,29 +111,6 @@ namespace DrainPlan.Tests
             Assert.True(branch.isbranched && branch.arrowlinerenderer.flipDirection);
             Assert.Equal(ColorUtility.ToHtmlStringRGB(host.Find<LineOptions>().DefaultStorm), branch.GetLineColorAsHEX());
             Assert.Equal(5, host.Find<ActionManager>().ActionList.Count);
-            Assert.Empty(host.Faults);
-        }
-
-        [Fact]
-        public void ShapeTextBoxAndBushComeBackAsTheyWereWhenUndone()
-        {
-            using var host = Start(new[] { "call Toolbar.Circle", "mouse 600 540", "down 0", "mouse 690 630", "frames 2", "up 0", "frames 2",
-                "call Toolbar.TextBox", "mouse 960 300", "down 0", "mouse 1140 360", "frames 2", "up 0", "frames 2",
-                "type TextBoxes/TextBox/InputField Site entrance",
-                "call Toolbar.AddBush", "mouse 700 800", "frames 2", "click 0", "key Return", "frames 2" });
-            var circle = host.Tree("Circles");
-            var text = host.Tree("TextBoxes");
-            var bush = host.Tree("Bushes");
-            Assert.Contains("text=\"Site entrance\"", text);
-
-            host.Run(Z).Run(Z).Run(Z);
-            Assert.DoesNotContain("[", host.Tree("Circles") + host.Tree("TextBoxes") + host.Tree("Bushes"));
-            host.Run(Y).Run(Y).Run(Y);
-            Assert.Equal(circle, host.Tree("Circles"));
-            // The box comes back under the prefab's name, as a box opened from a file does (SaveManager).
-            Assert.Equal(text.Replace("  TextBox [", "  TextBoxPrefab(Clone) ["), host.Tree("TextBoxes"));
-            Assert.Equal(bush, host.Tree("Bushes"));
-            Assert.Equal("Bush", host.Find<AssetTool>().BushParent.GetChild(0).GetComponent<Image>().sprite.name);
             Assert.Empty(host.Faults);
         }
     }

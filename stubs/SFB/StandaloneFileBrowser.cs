@@ -1,6 +1,5 @@
 // Stand-in for the StandaloneFileBrowser (SFB) file dialogs (DrainPlan runs without Unity or a desktop).
 using System.Collections.Generic;
-using UnityEngine;
 
 namespace SFB
 {
@@ -27,29 +26,28 @@ namespace SFB
         /// <summary>The chosen path in an array, or an empty array when cancelled.</summary>
         public static string[] OpenFilePanel(string title, string directory, string extension, bool multiselect)
         {
-            string path = Answer(title);
+            string path = Answer();
             return path == "" ? new string[0] : new[] { path };
         }
 
         /// <summary>The chosen path, or "" when cancelled.</summary>
         public static string SaveFilePanel(string title, string directory, string defaultName, string extension)
         {
-            return Answer(title);
+            return Answer();
         }
 
         public static string SaveFilePanel(string title, string directory, string defaultName, ExtensionFilter[] extensions)
         {
-            return Answer(title);
+            return Answer();
         }
 
-        private static string Answer(string title)
+        private static string Answer()
         {
             string path = Answers.Count > 0 ? Answers.Dequeue() : null;
             if (string.IsNullOrEmpty(path))
             {
                 path = "";
             }
-            Debug.Log("Dialog '" + title + "' -> " + (path == "" ? "cancelled" : path));
             return path;
         }
     }

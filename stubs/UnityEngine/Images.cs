@@ -37,12 +37,6 @@ namespace UnityEngine
             pixels = new byte[width * height * 4];
         }
 
-        internal Color GetPixel(int x, int y)
-        {
-            int i = (y * width + x) * 4;
-            return new Color(pixels[i] / 255f, pixels[i + 1] / 255f, pixels[i + 2] / 255f, pixels[i + 3] / 255f);
-        }
-
         internal void PutPixel(int x, int y, Color color)
         {
             int i = (y * width + x) * 4;

@@ -4,12 +4,8 @@ namespace UnityEngine
 {
     public sealed class Animator : Behaviour
     {
-        // Name of the state last started with Play (null before any).
-        internal string CurrentState { get; private set; }
-
         public void Play(string stateName)
         {
-            CurrentState = stateName;
         }
     }
 
