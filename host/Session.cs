@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -54,7 +55,8 @@ namespace DrainPlan.Host
             if (line.Length == 0 || line.StartsWith("#")) return;
             var parts = line.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
             string rest = parts.Length > 1 ? parts[1].Trim() : "";
-            var args = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            // Words; a part in double quotes (a path with a space in a name) keeps its spaces.
+            var args = Regex.Matches(rest, "(?:\"[^\"]*\"|\\S)+").Select(m => m.Value).ToArray();
             try
             {
                 Execute(parts[0], rest, args);
@@ -79,7 +81,11 @@ namespace DrainPlan.Host
                 case "hold": Input.Press(Enum.Parse<KeyCode>(args[0])); Frames(1); break;
                 case "release": Input.Release(Enum.Parse<KeyCode>(args[0])); Frames(1); break;
                 case "call": Call(args[0], args.Length > 1 ? rest.Substring(args[0].Length).Trim() : null); Frames(1); break;
-                case "type": Path(args[0]).GetComponent<TMP_InputField>().Type(rest.Substring(args[0].Length).TrimStart()); Frames(1); break;
+                case "type":
+                    if (!Path(args[0]).GetComponent<TMP_InputField>().Type(rest.Substring(args[0].Length).TrimStart()))
+                        output.WriteLine($"Error: '{args[0]}' is inactive or not interactable: it takes no text");
+                    Frames(1);
+                    break;
                 case "toggle": Path(args[0]).GetComponent<Toggle>().isOn = args[1] == "on"; Frames(1); break;
                 case "slider": Path(args[0]).GetComponent<Slider>().value = Number(args[1]); Frames(1); break;
                 case "pointer":
@@ -102,10 +108,10 @@ namespace DrainPlan.Host
         static PointerEventData Pointer(int button) =>
             new PointerEventData { position = Input.mousePosition, button = (PointerEventData.InputButton)button };
 
-        /// <summary>Finds a live object by a path of names from a root; the first name may also be any object's.</summary>
+        /// <summary>Finds a live object by a path of names from a root; the first name may also be any object's. Quotes are left out.</summary>
         public static GameObject Path(string path)
         {
-            var names = path.Split('/');
+            var names = path.Replace("\"", "").Split('/');
             var starts = Engine.SceneObjects.Where(o => o.name == names[0]).OrderBy(o => o.transform.parent != null).ThenBy(o => o.id);
             foreach (var start in starts)
             {
