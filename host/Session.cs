@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -25,6 +26,7 @@ namespace DrainPlan.Host
             Engine.Reset();
             Input.Reset();
             ExecuteEvents.currentSelectedGameObject = null;
+            PlayerPrefs.Reload();
             SFB.StandaloneFileBrowser.Answers.Clear();
             Application.QuitRequested = false;
             Engine.BeginLoad();
@@ -54,7 +56,8 @@ namespace DrainPlan.Host
             if (line.Length == 0 || line.StartsWith("#")) return;
             var parts = line.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
             string rest = parts.Length > 1 ? parts[1].Trim() : "";
-            var args = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            // Words; a part in double quotes (a path with a space in a name) keeps its spaces.
+            var args = Regex.Matches(rest, "(?:\"[^\"]*\"|\\S)+").Select(m => m.Value).ToArray();
             try
             {
                 Execute(parts[0], rest, args);
@@ -111,10 +114,10 @@ namespace DrainPlan.Host
         static PointerEventData Pointer(int button) =>
             new PointerEventData { position = Input.mousePosition, button = (PointerEventData.InputButton)button };
 
-        /// <summary>Finds a live object by a path of names from a root; the first name may also be any object's.</summary>
+        /// <summary>Finds a live object by a path of names from a root; the first name may also be any object's. Quotes are left out.</summary>
         public static GameObject Path(string path)
         {
-            var names = path.Split('/');
+            var names = path.Replace("\"", "").Split('/');
             var starts = Engine.SceneObjects.Where(o => o.name == names[0]).OrderBy(o => o.transform.parent != null).ThenBy(o => o.id);
             foreach (var start in starts)
             {
