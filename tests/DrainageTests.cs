@@ -94,8 +94,8 @@ namespace DrainPlan.Tests
         public void J4_BlindConnectionOntoAPipe()
         {
             using var host = new Host().Run(Start).Run(StormRun).Run("call Toolbar.StormLine", "mouse 1060 700", "click 0", "mouse 1070 310",
-                "pointer Lines/line:2/Overlays/Overlay[2] PointerEnter", "pointer Lines/line:2/Overlays/Overlay[2] PointerDown", "frames 20", "up 0",
-                "pointer Lines/line:2/Overlays/Overlay[2] PointerExit", "frames 20");
+                "pointer Lines/line:2/Overlays/Overlay[2] PointerEnter", "pointer Lines/line:2/Overlays/Overlay[2] PointerDown", "frames 20", "up 0", "frames 20",
+                "pointer Lines/line:2/Overlays/Overlay[3] PointerEnter", "pointer Lines/line:2/Overlays/Overlay[3] PointerExit", "frames 20");
 
             var core = Chamber("SW0").line;
             var blind = core.dots[2];

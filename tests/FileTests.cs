@@ -40,7 +40,8 @@ namespace DrainPlan.Tests
                 $"call Chambers/{text}:ChamberProperties.HideRefs" };
 
         static readonly string[] Labels = new[] { ("FW0", "MH1"), ("FW1", "MH2"), ("FW2", "B1"), ("FW3", "MH3"), ("SW0", "S1"), ("SW1", "S2") }
-            .SelectMany(l => Label(l.Item1, l.Item2)).Concat(new[] { "mouse 1500 900", "click 0", "frames 5" }).ToArray();
+            .SelectMany(l => Label(l.Item1, l.Item2)).Concat(new[] { "call Chambers/MH1:ChamberProperties.ChamberSelect", "frames 2",
+                "type Chambers/MH1/ReferenceText/ILInputField IL 23.50", "mouse 1500 900", "click 0", "frames 5" }).ToArray();
 
         // A defect on the pipe MH1-MH2, a square, a line shape, a text box, a plot, a bush, a road, a dimension along the
         // square's top with its length typed, and a circle filled green (left selected).
@@ -117,7 +118,7 @@ namespace DrainPlan.Tests
                 "slider ImageOpacitySlider 0.6", "call GridSettings.SetDotGrid", "slider GridSlider 0.4", "call GridSettings.ToggleGuide",
                 "hold RightArrow", "frames 10", "release RightArrow", "frames 30").Run(Runs).Run(Labels).Run(Objects))
             {
-                host.Run("type Chambers/MH1/ReferenceText/ILInputField IL 23.50", "dialog " + path, "call MenuManager.SaveAs");
+                host.Run("dialog " + path, "call MenuManager.SaveAs");
                 saved = File.ReadAllText(path);
                 (drawing, view) = (AsLoaded(Shown(host, "DrawingCanvas")), host.Tree("Camera"));
             }
@@ -129,7 +130,7 @@ namespace DrainPlan.Tests
             Assert.Equal("00FF00", Session.Path("Circles/Circle").GetComponent<ShapeScript>().GetInfilColourAsHex());
             Assert.True(Chamber("MH2").FMH_Circle_Style && Chamber("MH3").outfall_style && Chamber("S2").RWP_Style && Chamber("B1").isBend);
             Assert.True(Chamber("B1").ChamberFoul && Chamber("S1").ChamberStorm);
-            Assert.Equal(FontStyles.Normal, Chamber("MH1").ReferenceInputField.textComponent.fontStyle);
+            Assert.Equal((FontStyles.Normal, "IL 23.50"), (Chamber("MH1").ReferenceInputField.textComponent.fontStyle, Chamber("MH1").ILInputField.text));
             Assert.True(opened.Find<GridManager>().isDot && !opened.Find<GridManager>().GridLines.activeSelf);
             Assert.Equal(0.4f, opened.Find<OverlayManager>().GridOpacity, 3);
 
