@@ -77,7 +77,7 @@ namespace DrainPlan.Host
             ((RectTransform)display.transform).sizeDelta = new Vector2(1280, 1280);
             display.AddComponent<RawImage>().texture = new Texture2D(4, 4);
             display.SetActive(false);
-            Set<GoogleMapsScript>("display", display);
+            Set<GoogleMapsScript>("Display", display);
 
             var map = singletons[typeof(MapManager)];
             var options = Ui("MapOptions", map.transform);

@@ -223,8 +223,8 @@ namespace DrainPlan.Host
             input.textComponent.color = Color.black;
             input.placeholder = Ui("Placeholder", box.transform).AddComponent<TextMeshProUGUI>();
             input.textViewport = (RectTransform)box.transform;
-            SetField(script, "textbox", box);
-            SetField(script, "textBoxFill", fill);
+            SetField(script, "Textbox", box);
+            SetField(script, "TextBoxFill", fill);
             return defect;
         }
     }

@@ -284,9 +284,9 @@ namespace DrainPlan.Host
                 rect.gameObject.AddComponent<Image>();
             }
             points.SetActive(false);
-            SetField(script, "textBoxField", input);
-            SetField(script, "scalePoints", points);
-            SetField(script, "borderObject", border);
+            SetField(script, "TextBoxField", input);
+            SetField(script, "ScalePoints", points);
+            SetField(script, "border", border);
             return box;
         }
 

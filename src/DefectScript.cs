@@ -11,29 +11,20 @@ using UnityEngine.UI;
 public class DefectScript : MonoBehaviour
 {
     [Header("Label")]
-    [SerializeField] private GameObject textbox;
-    [SerializeField] private GameObject textBoxFill;
+    public GameObject Textbox;
+    public GameObject TextBoxFill;
     [SerializeField] private float padding = 4;
 
-    private LineRenderer drainline;
+    [System.NonSerialized] public LineRenderer Drainline;
     // The label's place on the pipe (none yet: -1): the segment, how far along it (0..1) and its end points then.
     private int segment = -1;
     private float along;
     private Vector3 segmentStart;
     private Vector3 segmentEnd;
 
-    public GameObject Textbox => textbox;
-    public GameObject TextBoxFill => textBoxFill;
-
-    public LineRenderer Drainline
-    {
-        get { return drainline; }
-        set { drainline = value; }
-    }
-
     void Start()
     {
-        textbox.GetComponent<TMP_InputField>().onValueChanged.AddListener(text => UpdateSize());
+        Textbox.GetComponent<TMP_InputField>().onValueChanged.AddListener(text => UpdateSize());
         UpdateSize();
     }
 
@@ -43,22 +34,22 @@ public class DefectScript : MonoBehaviour
     /// </summary>
     void LateUpdate()
     {
-        if (drainline == null || drainline.positionCount < 2)
+        if (Drainline == null || Drainline.positionCount < 2)
             return;
 
-        if (segment >= 0 && segment < drainline.positionCount - 1)
+        if (segment >= 0 && segment < Drainline.positionCount - 1)
         {
-            Vector3 start = drainline.GetPosition(segment);
-            Vector3 end = drainline.GetPosition(segment + 1);
+            Vector3 start = Drainline.GetPosition(segment);
+            Vector3 end = Drainline.GetPosition(segment + 1);
             if (start != segmentStart || end != segmentEnd)
                 transform.position = Vector3.Lerp(start, end, along);
         }
 
         float nearest = float.MaxValue;
-        for (int i = 0; i < drainline.positionCount - 1; i++)
+        for (int i = 0; i < Drainline.positionCount - 1; i++)
         {
-            Vector3 start = drainline.GetPosition(i);
-            Vector3 end = drainline.GetPosition(i + 1);
+            Vector3 start = Drainline.GetPosition(i);
+            Vector3 end = Drainline.GetPosition(i + 1);
             float length = Vector3.Distance(start, end);
             float t = length > 0 ? Mathf.Clamp01(Vector3.Dot(transform.position - start, end - start) / (length * length)) : 0;
             float distance = Vector3.Distance(transform.position, Vector3.Lerp(start, end, t));
@@ -75,12 +66,12 @@ public class DefectScript : MonoBehaviour
 
     public string GetBoxColourAsHex()
     {
-        return "#" + ColorUtility.ToHtmlStringRGB(textBoxFill.GetComponent<Image>().color);
+        return "#" + ColorUtility.ToHtmlStringRGB(TextBoxFill.GetComponent<Image>().color);
     }
 
     public string GetTextColorAsHex()
     {
-        TMP_Text text = textbox.GetComponent<TMP_InputField>().textComponent;
+        TMP_Text text = Textbox.GetComponent<TMP_InputField>().textComponent;
         return "#" + ColorUtility.ToHtmlStringRGB(text.color);
     }
 
@@ -89,8 +80,8 @@ public class DefectScript : MonoBehaviour
     /// </summary>
     public void UpdateSize()
     {
-        Vector2 size = textbox.GetComponent<TMP_InputField>().textComponent.GetPreferredValues() + new Vector2(2 * padding, 2 * padding);
-        textbox.GetComponent<RectTransform>().sizeDelta = size;
-        textBoxFill.GetComponent<RectTransform>().sizeDelta = size;
+        Vector2 size = Textbox.GetComponent<TMP_InputField>().textComponent.GetPreferredValues() + new Vector2(2 * padding, 2 * padding);
+        Textbox.GetComponent<RectTransform>().sizeDelta = size;
+        TextBoxFill.GetComponent<RectTransform>().sizeDelta = size;
     }
 }

@@ -18,7 +18,7 @@ public class GoogleMapsScript : MonoBehaviour
     public enum MapType { Roadmap, Satellite, Hybrid }
 
     [Header("Display")]
-    [SerializeField] private RawImage display;
+    public RawImage Display;
 
     [Header("Map")]
     public MapType mapType = MapType.Roadmap;
@@ -33,8 +33,6 @@ public class GoogleMapsScript : MonoBehaviour
 
     private const string StaticMapUrl = "https://maps.googleapis.com/maps/api/staticmap";
     private const string GeocodeUrl = "https://maps.googleapis.com/maps/api/geocode/json";
-
-    public RawImage Display => display;
 
     /// <summary>
     /// Asks for a square image of mapSize pixels (640 is the largest the service gives).
@@ -68,7 +66,7 @@ public class GoogleMapsScript : MonoBehaviour
                 yield break;
             }
 
-            display.texture = texture;
+            Display.texture = texture;
             FindFirstObjectByType<MapManager>().SaveCurrentMapImage(mapLat, mapLon, mapZoom, type.ToString());
         }
     }
@@ -113,12 +111,12 @@ public class GoogleMapsScript : MonoBehaviour
 
     public Texture GetMapAsTexture()
     {
-        return display.texture;
+        return Display.texture;
     }
 
     public bool IsEnabled()
     {
-        return display.gameObject.activeSelf;
+        return Display.gameObject.activeSelf;
     }
 
     public void LockMap()
@@ -177,9 +175,9 @@ public class GoogleMapsScript : MonoBehaviour
 
     public void SetMapOpacity(float opacity)
     {
-        Color colour = display.color;
+        Color colour = Display.color;
         colour.a = opacity;
-        display.color = colour;
+        Display.color = colour;
     }
 
     // The parts of the geocoding answer that are read.

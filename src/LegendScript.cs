@@ -15,9 +15,7 @@ public class LegendScript : MonoBehaviour
     public GameObject EntryPrefab;
     public RectTransform EntryParent;
 
-    private readonly List<GameObject> legendList = new List<GameObject>();
-
-    public List<GameObject> LegendList => legendList;
+    public List<GameObject> LegendList = new List<GameObject>();
 
     public void ConfigureLegend()
     {
@@ -45,7 +43,7 @@ public class LegendScript : MonoBehaviour
         }
 
         float entryHeight = EntryPrefab.GetComponent<RectTransform>().sizeDelta.y;
-        EntryParent.sizeDelta = new Vector2(EntryParent.sizeDelta.x, legendList.Count * entryHeight);
+        EntryParent.sizeDelta = new Vector2(EntryParent.sizeDelta.x, LegendList.Count * entryHeight);
     }
 
     /// <summary>
@@ -53,7 +51,7 @@ public class LegendScript : MonoBehaviour
     /// </summary>
     private void AddEntry(string kind, Sprite symbol, Color colour)
     {
-        if (string.IsNullOrEmpty(kind) || legendList.Exists(entry => entry.name == kind))
+        if (string.IsNullOrEmpty(kind) || LegendList.Exists(entry => entry.name == kind))
         {
             return;
         }
@@ -67,8 +65,8 @@ public class LegendScript : MonoBehaviour
         newEntry.GetComponentInChildren<TextMeshProUGUI>().text = kind;
 
         RectTransform rect = newEntry.GetComponent<RectTransform>();
-        rect.anchoredPosition = new Vector2(0, -legendList.Count * rect.sizeDelta.y);
+        rect.anchoredPosition = new Vector2(0, -LegendList.Count * rect.sizeDelta.y);
 
-        legendList.Add(newEntry);
+        LegendList.Add(newEntry);
     }
 }

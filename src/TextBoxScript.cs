@@ -13,9 +13,9 @@ public class TextBoxScript : MonoBehaviour
     public string code = "";
 
     [Header("Parts")]
-    [SerializeField] private TMP_InputField textBoxField;
-    [SerializeField] private GameObject scalePoints;
-    [SerializeField] private GameObject borderObject;
+    public TMP_InputField TextBoxField;
+    public GameObject ScalePoints;
+    public GameObject border;
 
     [Header("Text")]
     [SerializeField] private float fontSizePerHeight = 0.5f;
@@ -24,10 +24,6 @@ public class TextBoxScript : MonoBehaviour
     private const int codeLength = 25;
 
     private PenCanvas penCanvas;
-
-    public TMP_InputField TextBoxField => textBoxField;
-    public GameObject ScalePoints => scalePoints;
-    public GameObject border => borderObject;
 
     /// <summary>
     /// A box without a code gets a random one, as chambers do; a code set on load is kept.
@@ -49,7 +45,7 @@ public class TextBoxScript : MonoBehaviour
 
     void Start()
     {
-        textBoxField.onValueChanged.AddListener(OnTextChanged);
+        TextBoxField.onValueChanged.AddListener(OnTextChanged);
         penCanvas = FindFirstObjectByType<PenCanvas>();
         penCanvas.OnPenCanvasLeftClickEvent += Deselect;
     }
@@ -69,17 +65,17 @@ public class TextBoxScript : MonoBehaviour
 
     public void TextBoxClick()
     {
-        borderObject.SetActive(true);
-        scalePoints.SetActive(true);
-        textBoxField.ActivateInputField();
-        FindFirstObjectByType<TextEditorScript>().SendInputField(textBoxField);
+        border.SetActive(true);
+        ScalePoints.SetActive(true);
+        TextBoxField.ActivateInputField();
+        FindFirstObjectByType<TextEditorScript>().SendInputField(TextBoxField);
     }
 
     public void Deselect()
     {
-        borderObject.SetActive(false);
-        scalePoints.SetActive(false);
-        textBoxField.DeactivateInputField();
+        border.SetActive(false);
+        ScalePoints.SetActive(false);
+        TextBoxField.DeactivateInputField();
     }
 
     /// <summary>
@@ -88,14 +84,14 @@ public class TextBoxScript : MonoBehaviour
     public void SetTextFontsize()
     {
         float height = GetComponent<RectTransform>().sizeDelta.y;
-        textBoxField.textComponent.fontSize = height * fontSizePerHeight;
+        TextBoxField.textComponent.fontSize = height * fontSizePerHeight;
     }
 
     public void PlaceHolderMargins()
     {
         Vector4 margins = new Vector4(margin, margin, margin, margin);
-        textBoxField.textComponent.margin = margins;
-        TMP_Text placeholder = textBoxField.placeholder as TMP_Text;
+        TextBoxField.textComponent.margin = margins;
+        TMP_Text placeholder = TextBoxField.placeholder as TMP_Text;
         if (placeholder != null)
         {
             placeholder.margin = margins;
@@ -111,7 +107,7 @@ public class TextBoxScript : MonoBehaviour
         RectTransform rectTransform = GetComponent<RectTransform>();
         Vector2 size = rectTransform.sizeDelta;
         PlaceHolderMargins();
-        Vector2 needed = textBoxField.textComponent.GetPreferredValues();
+        Vector2 needed = TextBoxField.textComponent.GetPreferredValues();
         rectTransform.sizeDelta = new Vector2(Mathf.Max(size.x, needed.x), Mathf.Max(size.y, needed.y));
     }
 
@@ -122,32 +118,32 @@ public class TextBoxScript : MonoBehaviour
 
     public float GetFontSize()
     {
-        return textBoxField.textComponent.fontSize;
+        return TextBoxField.textComponent.fontSize;
     }
 
     public string GetHexColor()
     {
-        return "#" + ColorUtility.ToHtmlStringRGB(textBoxField.textComponent.color);
+        return "#" + ColorUtility.ToHtmlStringRGB(TextBoxField.textComponent.color);
     }
 
     public float GetTextAlpha()
     {
-        return textBoxField.textComponent.color.a;
+        return TextBoxField.textComponent.color.a;
     }
 
     public bool HasBold()
     {
-        return (textBoxField.textComponent.fontStyle & FontStyles.Bold) != 0;
+        return (TextBoxField.textComponent.fontStyle & FontStyles.Bold) != 0;
     }
 
     public bool HasItalic()
     {
-        return (textBoxField.textComponent.fontStyle & FontStyles.Italic) != 0;
+        return (TextBoxField.textComponent.fontStyle & FontStyles.Italic) != 0;
     }
 
     public bool HasUnderline()
     {
-        return (textBoxField.textComponent.fontStyle & FontStyles.Underline) != 0;
+        return (TextBoxField.textComponent.fontStyle & FontStyles.Underline) != 0;
     }
 
     public bool HasHighlight()
@@ -170,6 +166,6 @@ public class TextBoxScript : MonoBehaviour
 
     private Image Highlight()
     {
-        return textBoxField.gameObject.GetComponent<Image>();
+        return TextBoxField.gameObject.GetComponent<Image>();
     }
 }
