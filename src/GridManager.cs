@@ -18,48 +18,32 @@ public class GridManager : MonoBehaviour
     public bool isSqaure = true;
 
     [Header("Guide Lines")]
-    [SerializeField] private GameObject gridLines;
-    [SerializeField] private GameObject guideLinePrefab;
-    [SerializeField] private int guideInterval = 10;
-    [SerializeField] private float guideWidth = 1;
+    public GameObject GridLines;
+    public GameObject guideLinePrefab;
+    public int guideInterval = 10;
+    public float guideWidth = 1;
 
     [Header("Objects")]
-    [SerializeField] private GameObject cursorObject;
-    [SerializeField] private MeshRenderer gridRenderer;
+    public GameObject cursor;
+    public MeshRenderer mshrenderer;
 
-    private bool gridGuide = true;
-    private bool dotGrid;
+    public bool GridGuide = true;
+    public bool isDot;
+    /// <summary>
+    /// The mouse in world space, not snapped.
+    /// </summary>
+    public Vector3 worldPosition;
+
     private bool snapOn = true;
     private bool squareSnap;
     private Rect area;
     private float squareSize;
-    private Vector3 mouseWorldPosition;
-    private readonly List<GameObject> guideLines = new List<GameObject>();
+    private List<GameObject> guideLines = new List<GameObject>();
 
-    public GameObject cursor => cursorObject;
-    public GameObject GridLines => gridLines;
-    public MeshRenderer mshrenderer => gridRenderer;
     /// <summary>
     /// The current drawing's overlay image (DrawingManager.overlayImage).
     /// </summary>
     public RawImage overlayImage => FindFirstObjectByType<DrawingManager>().overlayImage;
-
-    /// <summary>
-    /// The mouse in world space, not snapped.
-    /// </summary>
-    public Vector3 worldPosition => mouseWorldPosition;
-
-    public bool GridGuide
-    {
-        get { return gridGuide; }
-        set { gridGuide = value; }
-    }
-
-    public bool isDot
-    {
-        get { return dotGrid; }
-        set { dotGrid = value; }
-    }
 
     void Awake()
     {
@@ -70,18 +54,18 @@ public class GridManager : MonoBehaviour
 
     void Update()
     {
-        mouseWorldPosition = Camera.main.ScreenToWorldPoint(Input.mousePosition);
+        worldPosition = Camera.main.ScreenToWorldPoint(Input.mousePosition);
 
         // Snapping is worked out in the grid's own space, so it follows the drawing when it pans.
-        Vector3 local = transform.InverseTransformPoint(mouseWorldPosition);
+        Vector3 local = transform.InverseTransformPoint(worldPosition);
         if (snapOn)
         {
             local = Snap(local);
         }
 
         Vector3 target = transform.TransformPoint(local);
-        target.z = cursorObject.transform.position.z;
-        cursorObject.transform.position = target;
+        target.z = cursor.transform.position.z;
+        cursor.transform.position = target;
     }
 
     /// <summary>
@@ -110,7 +94,7 @@ public class GridManager : MonoBehaviour
     /// </summary>
     public void UpdateGrid()
     {
-        gridRenderer.material.mainTextureScale = new Vector2(area.width / squareSize, SquaresY);
+        mshrenderer.material.mainTextureScale = new Vector2(area.width / squareSize, SquaresY);
     }
 
     /// <summary>
@@ -142,7 +126,7 @@ public class GridManager : MonoBehaviour
 
     private void AddGuideLine(Vector3 localCentre, Vector2 size)
     {
-        GameObject line = Instantiate(guideLinePrefab, gridLines.transform);
+        GameObject line = Instantiate(guideLinePrefab, GridLines.transform);
         line.name = "GuideLine";
         line.transform.position = transform.TransformPoint(localCentre);
 
@@ -176,7 +160,7 @@ public class GridManager : MonoBehaviour
     /// </summary>
     public void ToggleGrid()
     {
-        gridRenderer.enabled = GridState;
+        mshrenderer.enabled = GridState;
     }
 
     /// <summary>
@@ -184,7 +168,7 @@ public class GridManager : MonoBehaviour
     /// </summary>
     public void ToggleGuide()
     {
-        gridLines.SetActive(gridGuide);
+        GridLines.SetActive(GridGuide);
     }
 
     /// <summary>

@@ -13,51 +13,33 @@ using UnityEngine.UI;
 public class HelperTextScript : MonoBehaviour
 {
     [Header("Key Icons")]
-    [SerializeField] private Sprite arrowButtons;
-    [SerializeField] private Sprite deleteKey;
-    [SerializeField] private Sprite duplicate;
-    [SerializeField] private Sprite enterKey;
-    [SerializeField] private Sprite leftMouseButton;
-    [SerializeField] private Sprite middleMouseButton;
-    [SerializeField] private Sprite rightMouseButton;
-    [SerializeField] private Sprite rKey;
-    [SerializeField] private Sprite rotateKey;
-    [SerializeField] private Sprite shift;
-    [SerializeField] private Sprite spaceBar;
+    public Sprite ArrowButtons;
+    public Sprite DeleteKey;
+    public Sprite Duplicate;
+    public Sprite EnterKey;
+    public Sprite LeftMouseButton;
+    public Sprite MiddleMouseButton;
+    public Sprite RightMouseButton;
+    public Sprite Rkey;
+    public Sprite RotateKey;
+    public Sprite Shift;
+    public Sprite SpaceBar;
 
     [Header("Rows")]
-    [SerializeField] private GameObject rowPrefab;
-    [SerializeField] private Transform rowParent;
+    public GameObject rowPrefab;
+    public Transform rowParent;
 
     [Header("Colours")]
-    [SerializeField] private Color normalColor = Color.white;
-    [SerializeField] private Color highlightColor = Color.yellow;
-    [SerializeField] private float flashTime = 0.25f;
+    public Color normalColor = Color.white;
+    public Color highlightColor = Color.yellow;
+    public float flashTime = 0.25f;
 
-    private readonly List<GameObject> rows = new List<GameObject>();
-    private bool isActive = true;
-
-    public Sprite ArrowButtons => arrowButtons;
-    public Sprite DeleteKey => deleteKey;
-    public Sprite Duplicate => duplicate;
-    public Sprite EnterKey => enterKey;
-    public Sprite LeftMouseButton => leftMouseButton;
-    public Sprite MiddleMouseButton => middleMouseButton;
-    public Sprite RightMouseButton => rightMouseButton;
-    public Sprite Rkey => rKey;
-    public Sprite RotateKey => rotateKey;
-    public Sprite Shift => shift;
-    public Sprite SpaceBar => spaceBar;
-
-    public bool active
-    {
-        get { return isActive; }
-        set { isActive = value; }
-    }
+    private List<GameObject> rows = new List<GameObject>();
+    public bool active = true;
 
     public void AddHelpText<T>(T prompts) where T : IEnumerable<KeyValuePair<Sprite, string>>
     {
-        if (!isActive)
+        if (!active)
         {
             return;
         }
@@ -78,7 +60,7 @@ public class HelperTextScript : MonoBehaviour
 
     public void ClearHelpTexts()
     {
-        if (isActive)
+        if (active)
         {
             RemoveRows();
         }

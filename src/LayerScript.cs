@@ -11,12 +11,12 @@ using UnityEngine.UI;
 public class LayerScript : MonoBehaviour
 {
     [Header("Layer Toggles")]
-    [SerializeField] private Toggle drainageToggle;
-    [SerializeField] private Toggle shapesToggle;
-    [SerializeField] private Toggle textToggle;
-    [SerializeField] private Toggle plotsToggle;
-    [SerializeField] private Toggle dimensionsToggle;
-    [SerializeField] private Toggle environmentToggle;
+    public Toggle drainageToggle;
+    public Toggle shapesToggle;
+    public Toggle textToggle;
+    public Toggle plotsToggle;
+    public Toggle dimensionsToggle;
+    public Toggle environmentToggle;
 
     /// <summary>
     /// The toggle states last applied, in the order of Toggles(); null until the first apply.
@@ -75,17 +75,12 @@ public class LayerScript : MonoBehaviour
     {
         DrainageTool drainageTool = FindFirstObjectByType<DrainageTool>();
         ShapeTool shapeTool = FindFirstObjectByType<ShapeTool>();
-        PlotTool plotTool = FindFirstObjectByType<PlotTool>();
-        DimensionTool dimensionTool = FindFirstObjectByType<DimensionTool>();
-        AssetTool assetTool = FindFirstObjectByType<AssetTool>();
-        RoadTool roadTool = FindFirstObjectByType<RoadTool>();
-
         Show(drainageToggle, drainageTool.dotparent, drainageTool.lineparent, drainageTool.DefectParent);
         Show(shapesToggle, shapeTool.SquareParent, shapeTool.CircleParent, shapeTool.LineParent);
         Show(textToggle, shapeTool.TextParent);
-        Show(plotsToggle, plotTool.ParentPlots);
-        Show(dimensionsToggle, dimensionTool.DimensionParent);
-        Show(environmentToggle, assetTool.BushParent, roadTool.RoadParent);
+        Show(plotsToggle, FindFirstObjectByType<PlotTool>().ParentPlots);
+        Show(dimensionsToggle, FindFirstObjectByType<DimensionTool>().DimensionParent);
+        Show(environmentToggle, FindFirstObjectByType<AssetTool>().BushParent, FindFirstObjectByType<RoadTool>().RoadParent);
 
         Toggle[] toggles = Toggles();
         applied = new bool[toggles.Length];

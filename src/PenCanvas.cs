@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -10,15 +9,13 @@ using UnityEngine;
 /// </summary>
 public class PenCanvas : MonoBehaviour
 {
-    public event Action OnPenCanvasLeftClickEvent;
+    public System.Action OnPenCanvasLeftClickEvent;
 
-    private bool hovering;
-
-    public bool ishovering => hovering;
+    public bool ishovering;
 
     void Update()
     {
-        if (hovering && Input.GetMouseButtonDown(0))
+        if (ishovering && Input.GetMouseButtonDown(0))
         {
             OnPenCanvasLeftClickEvent?.Invoke();
         }
@@ -26,12 +23,12 @@ public class PenCanvas : MonoBehaviour
 
     public void PointerEnter()
     {
-        hovering = true;
+        ishovering = true;
     }
 
     public void PointerExit()
     {
-        hovering = false;
+        ishovering = false;
     }
 
     /// <summary>

@@ -13,9 +13,9 @@ using UnityEngine.UI;
 public class PlotTool : MonoBehaviour
 {
     [Header("Plots")]
-    [SerializeField] private Transform parentPlots;
-    [SerializeField] private GameObject plotBasePrefab;
-    [SerializeField] private GameObject pointPrefab;
+    public Transform ParentPlots;
+    public GameObject plotBasePrefab;
+    public GameObject pointPrefab;
 
     [Header("State")]
     public bool PlotCreate;
@@ -27,8 +27,6 @@ public class PlotTool : MonoBehaviour
     private PenCanvas pencanvas;
     private Toolbar toolbar;
     private HelperTextScript helperText;
-
-    public Transform ParentPlots => parentPlots;
 
     public bool isPlotToolActive => PlotCreate;
 
@@ -78,7 +76,7 @@ public class PlotTool : MonoBehaviour
     {
         if (currentPlot == null)
         {
-            GameObject plot = Instantiate(plotBasePrefab, new Vector3(0, 0, 0), Quaternion.identity, parentPlots.transform);
+            GameObject plot = Instantiate(plotBasePrefab, new Vector3(0, 0, 0), Quaternion.identity, ParentPlots.transform);
             plot.name = "Plot";
             currentPlot = plot.GetComponent<LineGenerator>();
         }
@@ -91,7 +89,6 @@ public class PlotTool : MonoBehaviour
         point.transform.localPosition = position;
 
         currentPlot.Points.Add(point);
-        currentPlot.LR.positionCount += 1;
         point.GetComponent<RectTransform>().sizeDelta = point.GetComponent<RectTransform>().sizeDelta * 1.5f;
 
         ColorBlock colours = point.GetComponent<Button>().colors;
@@ -108,7 +105,6 @@ public class PlotTool : MonoBehaviour
         {
             GameObject last = points[points.Count - 1];
             points.Remove(last);
-            currentPlot.LR.positionCount--;
             Destroy(last);
             currentPlot.GenerateMesh();
         }

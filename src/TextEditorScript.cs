@@ -9,15 +9,9 @@ using UnityEngine;
 public class TextEditorScript : MonoBehaviour
 {
     [Header("Panel")]
-    [SerializeField] private GameObject editorPanel;
+    public GameObject editorPanel;
 
-    private TMP_InputField currentInputField;
-
-    public TMP_InputField CurrentInputField
-    {
-        get { return currentInputField; }
-        set { currentInputField = value; }
-    }
+    public TMP_InputField CurrentInputField;
 
     void Start()
     {
@@ -26,13 +20,13 @@ public class TextEditorScript : MonoBehaviour
 
     public void SendInputField(TMP_InputField inputField)
     {
-        currentInputField = inputField;
+        CurrentInputField = inputField;
         editorPanel.SetActive(true);
     }
 
     public void CloseTab()
     {
         editorPanel.SetActive(false);
-        currentInputField = null;
+        CurrentInputField = null;
     }
 }

@@ -11,9 +11,7 @@ public class ZoomSlider : MonoBehaviour
 {
     private Slider slider;
     private PanScript panner;
-    private bool hovering;
-
-    public bool isHovering => hovering;
+    public bool isHovering;
 
     void Start()
     {
@@ -36,12 +34,12 @@ public class ZoomSlider : MonoBehaviour
 
     public void PointerEnter()
     {
-        hovering = true;
+        isHovering = true;
     }
 
     public void PointerExit()
     {
-        hovering = false;
+        isHovering = false;
     }
 
     private void SetZoom(float value)
