@@ -317,9 +317,9 @@ namespace DrainPlan.Host
             var orbit = Ui("RotationOrbit", plot.transform);
             orbit.AddComponent<Image>();
             orbit.SetActive(false);
-            SetField(generator, "lr", renderer);
-            SetField(generator, "rotationButton", button);
-            SetField(generator, "rotationOrbit", orbit);
+            generator.LR = renderer;
+            generator.RotationButton = button;
+            generator.RotationOrbit = orbit;
 
             var point = Prefab("PlotPoint");
             ((RectTransform)point.transform).sizeDelta = new Vector2(10, 10);

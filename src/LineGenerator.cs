@@ -4,50 +4,33 @@ using UnityEngine;
 /// <summary>
 /// A plot's outline and fill. The outline LR runs through Points in order and closes into a loop;
 /// it follows the points every frame. A disabled LR means the plot has no outline. The fill is the
-/// MeshRenderer below this object: its material colour is the infill colour, and GenerateMesh fills
-/// the polygon into mesh (triangles in this object's space). Fewer than three points give no fill.
+/// MeshRenderer below this object: its material colour is the infill colour, and GenerateMesh shows
+/// it, with mesh set, from three points up. Fewer than three points give no fill.
 /// While selected, RotationButton sits above the plot; dragging it turns the plot about its centre
 /// in 15° steps (1° with Shift), with RotationOrbit shown around the plot.
 /// </summary>
 public class LineGenerator : MonoBehaviour
 {
     [Header("Outline")]
-    [SerializeField] private LineRenderer lr;
-    [SerializeField] private List<GameObject> points = new List<GameObject>();
+    public LineRenderer LR;
+    public List<GameObject> Points = new List<GameObject>();
 
     [Header("Rotation")]
-    [SerializeField] private GameObject rotationButton;
-    [SerializeField] private GameObject rotationOrbit;
-    [SerializeField] private float rotationButtonGap = 15;
-
-    private bool keepMeshColour;
-    private PlotMesh fillMesh;
-    private bool rotating;
-    private PanScript panScript;
-
-    public LineRenderer LR => lr;
-    public List<GameObject> Points => points;
-    public GameObject RotationButton => rotationButton;
-    public GameObject RotationOrbit => rotationOrbit;
-    public UnityEngine.Object mesh => fillMesh;
+    public GameObject RotationButton;
+    public GameObject RotationOrbit;
+    public float rotationButtonGap = 15;
 
     /// <summary>
     /// Set when the user picks the infill colour, so the fill keeps that colour.
     /// </summary>
-    public bool KeepMeshColour
-    {
-        get { return keepMeshColour; }
-        set { keepMeshColour = value; }
-    }
-
+    public bool KeepMeshColour;
     /// <summary>
-    /// The filled polygon: vertices in the plot's space and three vertex indices per triangle.
+    /// The fill: null with fewer than three points.
     /// </summary>
-    private class PlotMesh : UnityEngine.Object
-    {
-        public Vector3[] vertices;
-        public int[] triangles;
-    }
+    public Object mesh;
+
+    private bool rotating;
+    private PanScript panScript;
 
     void Start()
     {
@@ -62,7 +45,7 @@ public class LineGenerator : MonoBehaviour
             Rotate();
         }
         UpdateOutline();
-        if (rotationButton.activeSelf || rotationOrbit.activeSelf)
+        if (RotationButton.activeSelf || RotationOrbit.activeSelf)
         {
             PlaceRotationHandles();
         }
@@ -76,89 +59,18 @@ public class LineGenerator : MonoBehaviour
     {
         UpdateOutline();
 
-        fillMesh = null;
-        if (points.Count >= 3)
-        {
-            List<Vector3> vertices = new List<Vector3>();
-            foreach (GameObject point in points)
-            {
-                vertices.Add(transform.InverseTransformPoint(point.transform.position));
-            }
-            fillMesh = new PlotMesh { vertices = vertices.ToArray(), triangles = Triangulate(vertices) };
-        }
-        GetComponentInChildren<MeshRenderer>().enabled = fillMesh != null;
+        mesh = Points.Count >= 3 ? new Object() : null;
+        GetComponentInChildren<MeshRenderer>().enabled = mesh != null;
     }
 
     private void UpdateOutline()
     {
-        lr.positionCount = points.Count;
-        for (int i = 0; i < points.Count; i++)
+        LR.positionCount = Points.Count;
+        for (int i = 0; i < Points.Count; i++)
         {
-            lr.SetPosition(i, points[i].transform.position);
+            LR.SetPosition(i, Points[i].transform.position);
         }
-        lr.loop = true;
-    }
-
-    /// <summary>
-    /// Ear clipping: cuts off one convex corner with no other point inside it at a time, so
-    /// concave plots fill correctly. Points in a straight line give no triangle.
-    /// </summary>
-    private static int[] Triangulate(List<Vector3> polygon)
-    {
-        List<int> triangles = new List<int>();
-        List<int> corners = new List<int>();
-        float area = 0;
-        for (int i = 0; i < polygon.Count; i++)
-        {
-            corners.Add(i);
-            Vector3 a = polygon[i];
-            Vector3 b = polygon[(i + 1) % polygon.Count];
-            area += a.x * b.y - b.x * a.y;
-        }
-        // Corners are clipped counter-clockwise, so a clockwise outline is walked backwards.
-        if (area < 0)
-        {
-            corners.Reverse();
-        }
-
-        bool clipped = true;
-        while (corners.Count >= 3 && clipped)
-        {
-            clipped = false;
-            for (int i = 0; i < corners.Count && !clipped; i++)
-            {
-                int a = corners[(i + corners.Count - 1) % corners.Count];
-                int b = corners[i];
-                int c = corners[(i + 1) % corners.Count];
-                if (Cross(polygon[a], polygon[b], polygon[c]) <= 0)
-                {
-                    continue;
-                }
-                bool empty = true;
-                foreach (int p in corners)
-                {
-                    if (p != a && p != b && p != c && Cross(polygon[a], polygon[b], polygon[p]) >= 0
-                        && Cross(polygon[b], polygon[c], polygon[p]) >= 0 && Cross(polygon[c], polygon[a], polygon[p]) >= 0)
-                    {
-                        empty = false;
-                    }
-                }
-                if (empty)
-                {
-                    triangles.Add(a);
-                    triangles.Add(b);
-                    triangles.Add(c);
-                    corners.RemoveAt(i);
-                    clipped = true;
-                }
-            }
-        }
-        return triangles.ToArray();
-    }
-
-    private static float Cross(Vector3 a, Vector3 b, Vector3 c)
-    {
-        return (b.x - a.x) * (c.y - a.y) - (b.y - a.y) * (c.x - a.x);
+        LR.loop = true;
     }
 
     /// <summary>
@@ -166,17 +78,17 @@ public class LineGenerator : MonoBehaviour
     /// </summary>
     private Vector3 Centre(out float radius)
     {
-        Vector2 min = points[0].transform.position;
+        Vector2 min = Points[0].transform.position;
         Vector2 max = min;
-        foreach (GameObject point in points)
+        foreach (GameObject point in Points)
         {
             min = Vector2.Min(min, point.transform.position);
             max = Vector2.Max(max, point.transform.position);
         }
         Vector3 centre = (Vector3)((min + max) * 0.5f);
-        centre.z = points[0].transform.position.z;
+        centre.z = Points[0].transform.position.z;
         radius = 0;
-        foreach (GameObject point in points)
+        foreach (GameObject point in Points)
         {
             radius = Mathf.Max(radius, Vector3.Distance(centre, point.transform.position));
         }
@@ -189,23 +101,23 @@ public class LineGenerator : MonoBehaviour
     /// </summary>
     private void PlaceRotationHandles()
     {
-        if (points.Count == 0)
+        if (Points.Count == 0)
         {
             return;
         }
         Vector3 centre = Centre(out float radius);
         float orbit = radius + rotationButtonGap;
-        rotationButton.transform.position = centre + new Vector3(0, orbit, 0);
-        rotationButton.transform.rotation = Quaternion.identity;
-        rotationOrbit.transform.position = centre;
-        rotationOrbit.GetComponent<RectTransform>().sizeDelta = new Vector2(orbit * 2, orbit * 2);
+        RotationButton.transform.position = centre + new Vector3(0, orbit, 0);
+        RotationButton.transform.rotation = Quaternion.identity;
+        RotationOrbit.transform.position = centre;
+        RotationOrbit.GetComponent<RectTransform>().sizeDelta = new Vector2(orbit * 2, orbit * 2);
     }
 
     public void RotateDrag()
     {
         panScript.InteractingObj = gameObject;
         rotating = true;
-        rotationOrbit.SetActive(true);
+        RotationOrbit.SetActive(true);
     }
 
     public void RotateDrop()
@@ -215,7 +127,7 @@ public class LineGenerator : MonoBehaviour
             panScript.InteractingObj = null;
         }
         rotating = false;
-        rotationOrbit.SetActive(false);
+        RotationOrbit.SetActive(false);
     }
 
     /// <summary>
@@ -224,7 +136,7 @@ public class LineGenerator : MonoBehaviour
     /// </summary>
     private void Rotate()
     {
-        if (points.Count == 0)
+        if (Points.Count == 0)
         {
             return;
         }
@@ -254,10 +166,10 @@ public class LineGenerator : MonoBehaviour
         Vector3 closest = mouse;
         float closestDistance = float.MaxValue;
 
-        for (int i = 0; i < points.Count; i++)
+        for (int i = 0; i < Points.Count; i++)
         {
-            Vector3 a = points[i].transform.position;
-            Vector3 b = points[(i + 1) % points.Count].transform.position;
+            Vector3 a = Points[i].transform.position;
+            Vector3 b = Points[(i + 1) % Points.Count].transform.position;
             Vector3 edge = b - a;
             mouse.z = a.z;
 
@@ -282,25 +194,25 @@ public class LineGenerator : MonoBehaviour
 
     public bool IsOutline()
     {
-        return lr.enabled;
+        return LR.enabled;
     }
 
     public void SetOutLine(bool outline)
     {
-        lr.enabled = outline;
+        LR.enabled = outline;
     }
 
     public string GetOutLineColour()
     {
-        return "#" + ColorUtility.ToHtmlStringRGBA(lr.startColor);
+        return "#" + ColorUtility.ToHtmlStringRGBA(LR.startColor);
     }
 
     public void SetOutLineColourFromHex(string hex)
     {
         if (ColorUtility.TryParseHtmlString(hex, out Color colour))
         {
-            lr.startColor = colour;
-            lr.endColor = colour;
+            LR.startColor = colour;
+            LR.endColor = colour;
         }
     }
 
