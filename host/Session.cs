@@ -172,13 +172,6 @@ namespace DrainPlan.Host
             output.Write(sb.ToString());
         }
 
-        public static string Describe(GameObject go)
-        {
-            var sb = new StringBuilder();
-            Describe(go, 0, sb);
-            return sb.ToString();
-        }
-
         static void Describe(GameObject go, int depth, StringBuilder sb)
         {
             if (!go.activeInHierarchy) return;

@@ -22,7 +22,7 @@ static partial class Program
         routes["/maps/api/geocode/json"] = Geocode;
     }
 
-    /// <summary>center=lat,lon&amp;zoom=Z&amp;size=WxH&amp;scale=S&amp;maptype=roadmap|satellite|hybrid: a PNG of W*S x H*S pixels.</summary>
+    /// <summary>center=lat,lon&amp;zoom=Z&amp;size=WxH&amp;maptype=roadmap|satellite|hybrid: a PNG of W x H pixels.</summary>
     static void StaticMap(HttpListenerContext context)
     {
         var query = context.Request.QueryString;
@@ -32,9 +32,8 @@ static partial class Program
             Answer(context, 400, "text/plain", Encoding.UTF8.GetBytes("center, zoom and size are required"));
             return;
         }
-        int scale = query["scale"] == "2" ? 2 : 1;
-        int width = int.Parse(size[0], CultureInfo.InvariantCulture) * scale;
-        int height = int.Parse(size[1], CultureInfo.InvariantCulture) * scale;
+        int width = int.Parse(size[0], CultureInfo.InvariantCulture);
+        int height = int.Parse(size[1], CultureInfo.InvariantCulture);
         int zoom = int.Parse(query["zoom"], CultureInfo.InvariantCulture);
         byte[] colour = (query["maptype"] ?? "roadmap") switch
         {
@@ -80,12 +79,7 @@ static partial class Program
                     new
                     {
                         formatted_address = entry["address"].GetString() + ", " + entry["postcode"].GetString() + ", " + entry["country"].GetString(),
-                        geometry = new
-                        {
-                            location = new { lat = entry["lat"].GetDouble(), lng = entry["lng"].GetDouble() },
-                            location_type = "ROOFTOP",
-                        },
-                        types = new[] { "street_address" },
+                        geometry = new { location = new { lat = entry["lat"].GetDouble(), lng = entry["lng"].GetDouble() } },
                     },
                 },
                 status = "OK",

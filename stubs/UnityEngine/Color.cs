@@ -1,6 +1,5 @@
 // Stand-in for Unity's UnityEngine.Color and UnityEngine.ColorUtility (DrainPlan runs without Unity).
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 
 namespace UnityEngine
@@ -107,16 +106,6 @@ namespace UnityEngine
 
     public static class ColorUtility
     {
-        static readonly Dictionary<string, string> Named = new Dictionary<string, string>
-        {
-            { "red", "FF0000" }, { "cyan", "00FFFF" }, { "blue", "0000FF" }, { "darkblue", "0000A0" },
-            { "lightblue", "ADD8E6" }, { "purple", "800080" }, { "yellow", "FFFF00" }, { "lime", "00FF00" },
-            { "fuchsia", "FF00FF" }, { "white", "FFFFFF" }, { "silver", "C0C0C0" }, { "grey", "808080" },
-            { "black", "000000" }, { "orange", "FFA500" }, { "brown", "A52A2A" }, { "maroon", "800000" },
-            { "green", "008000" }, { "olive", "808000" }, { "navy", "000080" }, { "teal", "008080" },
-            { "aqua", "00FFFF" }, { "magenta", "FF00FF" },
-        };
-
         public static string ToHtmlStringRGB(Color color) =>
             string.Format("{0:X2}{1:X2}{2:X2}", Color.ToByte(color.r), Color.ToByte(color.g), Color.ToByte(color.b));
 
@@ -124,18 +113,13 @@ namespace UnityEngine
             string.Format("{0:X2}{1:X2}{2:X2}{3:X2}", Color.ToByte(color.r), Color.ToByte(color.g),
                 Color.ToByte(color.b), Color.ToByte(color.a));
 
-        // Accepts "#RGB", "#RGBA", "#RRGGBB", "#RRGGBBAA" or one of Unity's colour names.
+        // Accepts "#RGB", "#RGBA", "#RRGGBB" or "#RRGGBBAA".
         public static bool TryParseHtmlString(string htmlString, out Color color)
         {
             color = new Color(0f, 0f, 0f, 0f);
-            if (string.IsNullOrEmpty(htmlString))
+            if (string.IsNullOrEmpty(htmlString) || htmlString[0] != '#')
                 return false;
-
-            string hex;
-            if (htmlString[0] == '#')
-                hex = htmlString.Substring(1);
-            else if (!Named.TryGetValue(htmlString.ToLowerInvariant(), out hex))
-                return false;
+            string hex = htmlString.Substring(1);
 
             // Short forms repeat each digit: "#F80" is "#FF8800".
             if (hex.Length == 3 || hex.Length == 4)

@@ -98,19 +98,12 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
-        internal int depth;
-        internal int samples = 1;
-
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : base(width, height)
         {
-            this.depth = depth;
         }
 
         /// <summary>Multisampling has no effect: nothing is drawn.</summary>
-        public int antiAliasing
-        {
-            set { samples = value; }
-        }
+        public int antiAliasing = 1;
 
         /// <summary>The texture that ReadPixels reads from.</summary>
         public static RenderTexture active { get; set; }
@@ -233,13 +226,11 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Keeps the colours, keywords and texture scale that src reads and writes; nothing is drawn.</summary>
+    /// <summary>Keeps the colours that src reads and writes; nothing is drawn.</summary>
     public class Material : Object
     {
         [SerializeField] private List<string> colorNames = new List<string>();
         [SerializeField] private List<Color> colorValues = new List<Color>();
-        [SerializeField] private List<string> keywords = new List<string>();
-        [SerializeField] private Vector2 textureScale = new Vector2(1f, 1f);
 
         /// <summary>A material made by the host; "_Color" starts white, as in Unity's shaders.</summary>
         internal Material(string name)
@@ -253,8 +244,7 @@ namespace UnityEngine
             name = source.name;
             colorNames.AddRange(source.colorNames);
             colorValues.AddRange(source.colorValues);
-            keywords.AddRange(source.keywords);
-            textureScale = source.textureScale;
+            mainTextureScale = source.mainTextureScale;
         }
 
         public Color color
@@ -263,12 +253,7 @@ namespace UnityEngine
             set { SetColor("_Color", value); }
         }
 
-        public Vector2 mainTextureScale
-        {
-            set { textureScale = value; }
-        }
-
-        internal Vector2 MainTextureScale => textureScale;
+        public Vector2 mainTextureScale = new Vector2(1f, 1f);
 
         public void SetColor(string name, Color value)
         {
@@ -293,15 +278,6 @@ namespace UnityEngine
 
         public void EnableKeyword(string keyword)
         {
-            if (!keywords.Contains(keyword))
-            {
-                keywords.Add(keyword);
-            }
-        }
-
-        internal bool IsKeywordEnabled(string keyword)
-        {
-            return keywords.Contains(keyword);
         }
     }
 }

@@ -13,15 +13,13 @@ namespace UnityEngine
     /// <summary>
     /// Writes and reads objects as JSON by Unity's serialization rules: public or [SerializeField]
     /// instance fields (base classes first), not [NonSerialized], static or readonly. Supported field
-    /// types are primitives, strings, enums (as numbers), [Serializable] classes and structs (Vector3,
-    /// Color... included), Rect, List&lt;T&gt; and T[] of those; Unity object references are written as
+    /// types are int, float, bool, strings, enums (as numbers), [Serializable] classes and structs (Vector3,
+    /// Color... included), List&lt;T&gt; and T[] of those; Unity object references are written as
     /// {"instanceID":0}. Anything else is left out.
     /// </summary>
     public static class JsonUtility
     {
-        const int MaxDepth = 10; // Unity's serialization depth limit for nested classes
         static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
-        static readonly string[] RectFields = { "x", "y", "width", "height" };
 
         public static string ToJson(object obj)
         {
@@ -32,7 +30,7 @@ namespace UnityEngine
         {
             if (obj == null) return "";
             StringBuilder sb = new StringBuilder();
-            WriteObject(sb, obj, obj.GetType(), prettyPrint, 0, 0);
+            WriteObject(sb, obj, obj.GetType(), prettyPrint, 0);
             return sb.ToString();
         }
 
@@ -87,7 +85,7 @@ namespace UnityEngine
 
         static bool IsSimple(Type t)
         {
-            return (t.IsPrimitive && t != typeof(IntPtr) && t != typeof(UIntPtr)) || t == typeof(string) || t.IsEnum;
+            return t == typeof(int) || t == typeof(float) || t == typeof(bool) || t == typeof(string) || t.IsEnum;
         }
 
         static bool IsUnityObject(Type t)
@@ -120,13 +118,6 @@ namespace UnityEngine
             return e != null && ElementType(e) == null && !e.IsArray && (IsSimple(e) || IsUnityObject(e) || IsCustom(e));
         }
 
-        // Nested classes (not structs) count towards the depth limit, which stops cycles.
-        static bool TooDeep(Type t, int depth)
-        {
-            Type e = ElementType(t) ?? t;
-            return depth >= MaxDepth && !e.IsValueType && IsCustom(e);
-        }
-
         static object NewInstance(Type t)
         {
             bool hasDefaultConstructor = t.IsValueType
@@ -137,21 +128,20 @@ namespace UnityEngine
 
         // ---- writing ----
 
-        static void WriteObject(StringBuilder sb, object obj, Type type, bool pretty, int indent, int depth)
+        static void WriteObject(StringBuilder sb, object obj, Type type, bool pretty, int indent)
         {
             sb.Append('{');
             bool first = true;
             foreach (FieldInfo f in SerializedFields(type))
             {
-                if (TooDeep(f.FieldType, depth)) continue;
                 WriteKey(sb, f.Name, first, pretty, indent + 1);
-                WriteValue(sb, f.GetValue(obj), f.FieldType, pretty, indent + 1, depth);
+                WriteValue(sb, f.GetValue(obj), f.FieldType, pretty, indent + 1);
                 first = false;
             }
             Close(sb, '}', first, pretty, indent);
         }
 
-        static void WriteValue(StringBuilder sb, object value, Type t, bool pretty, int indent, int depth)
+        static void WriteValue(StringBuilder sb, object value, Type t, bool pretty, int indent)
         {
             if (t == typeof(string))
             {
@@ -166,20 +156,11 @@ namespace UnityEngine
                 float f = (float)value;
                 sb.Append(Real(float.IsFinite(f), f.ToString("R", Inv)));
             }
-            else if (t == typeof(double))
-            {
-                double d = (double)value;
-                sb.Append(Real(double.IsFinite(d), d.ToString("R", Inv)));
-            }
-            else if (t == typeof(char))
-            {
-                sb.Append((int)(char)value);
-            }
             else if (t.IsEnum)
             {
                 sb.Append(Convert.ToString(Convert.ChangeType(value, Enum.GetUnderlyingType(t)), Inv));
             }
-            else if (t.IsPrimitive)
+            else if (t == typeof(int))
             {
                 sb.Append(Convert.ToString(value, Inv));
             }
@@ -188,18 +169,6 @@ namespace UnityEngine
                 sb.Append('{');
                 WriteKey(sb, "instanceID", true, pretty, indent + 1);
                 sb.Append('0');
-                Close(sb, '}', false, pretty, indent);
-            }
-            else if (t == typeof(Rect))
-            {
-                Rect r = (Rect)value;
-                float[] values = { r.x, r.y, r.width, r.height };
-                sb.Append('{');
-                for (int i = 0; i < values.Length; i++)
-                {
-                    WriteKey(sb, RectFields[i], i == 0, pretty, indent + 1);
-                    WriteValue(sb, values[i], typeof(float), pretty, indent + 1, depth);
-                }
                 Close(sb, '}', false, pretty, indent);
             }
             else if (ElementType(t) != null)
@@ -212,14 +181,14 @@ namespace UnityEngine
                 {
                     if (i > 0) sb.Append(',');
                     if (pretty) NewLine(sb, indent + 1);
-                    WriteValue(sb, list[i], ElementType(t), pretty, indent + 1, depth);
+                    WriteValue(sb, list[i], ElementType(t), pretty, indent + 1);
                 }
                 Close(sb, ']', count == 0, pretty, indent);
             }
             else
             {
                 // A null nested class is written as a default instance, as Unity does.
-                WriteObject(sb, value ?? NewInstance(t), t, pretty, indent, t.IsValueType ? depth : depth + 1);
+                WriteObject(sb, value ?? NewInstance(t), t, pretty, indent);
             }
         }
 
@@ -304,35 +273,11 @@ namespace UnityEngine
             {
                 if (kind != JsonValueKind.Number) return current;
                 if (t == typeof(float)) return (float)v.GetDouble();
-                if (t == typeof(double)) return v.GetDouble();
-                if (t == typeof(ulong)) return v.TryGetUInt64(out ulong u) ? u : (ulong)v.GetDouble();
                 long n = v.TryGetInt64(out long l) ? l : (long)v.GetDouble(); // 3.0 reads as 3
                 if (t.IsEnum) return Enum.ToObject(t, n);
-                switch (Type.GetTypeCode(t))
-                {
-                    case TypeCode.SByte: return (sbyte)n;
-                    case TypeCode.Byte: return (byte)n;
-                    case TypeCode.Int16: return (short)n;
-                    case TypeCode.UInt16: return (ushort)n;
-                    case TypeCode.Char: return (char)n;
-                    case TypeCode.Int32: return (int)n;
-                    case TypeCode.UInt32: return (uint)n;
-                    default: return n;
-                }
+                return (int)n;
             }
             if (IsUnityObject(t)) return current; // references cannot be restored from JSON
-            if (t == typeof(Rect))
-            {
-                if (kind != JsonValueKind.Object) return current;
-                Rect r = (Rect)current;
-                float[] values = { r.x, r.y, r.width, r.height };
-                for (int i = 0; i < values.Length; i++)
-                {
-                    if (v.TryGetProperty(RectFields[i], out JsonElement p) && p.ValueKind == JsonValueKind.Number)
-                        values[i] = (float)p.GetDouble();
-                }
-                return new Rect(values[0], values[1], values[2], values[3]);
-            }
             Type e = ElementType(t);
             if (e != null)
             {

@@ -1,6 +1,5 @@
 // Stand-in for Unity's Application, SystemInfo, Debug, Screen, Cursor, Gizmos and Time (DrainPlan runs without Unity).
 using System;
-using System.Collections.Generic;
 using System.IO;
 
 namespace UnityEngine
@@ -13,9 +12,6 @@ namespace UnityEngine
 
     public static class Application
     {
-        /// <summary>Every url given to OpenURL, in order (no browser is opened).</summary>
-        internal static List<string> OpenedUrls = new List<string>();
-
         /// <summary>Set by Quit; the engine then runs OnApplicationQuit and stops.</summary>
         internal static bool QuitRequested;
 
@@ -45,7 +41,6 @@ namespace UnityEngine
 
         public static void OpenURL(string url)
         {
-            OpenedUrls.Add(url);
             Debug.Log("OpenURL: " + url);
         }
 
@@ -66,29 +61,24 @@ namespace UnityEngine
 
     public static class Debug
     {
-        /// <summary>Raised for each message with its type ("Log", "Warning" or "Error") and text.</summary>
-        internal static event Action<string, string> Logged;
-
         public static void Log(object message)
         {
-            Write("Log", "", message);
+            Write("", message);
         }
 
         public static void LogWarning(object message)
         {
-            Write("Warning", "Warning: ", message);
+            Write("Warning: ", message);
         }
 
         public static void LogError(object message)
         {
-            Write("Error", "Error: ", message);
+            Write("Error: ", message);
         }
 
-        private static void Write(string type, string prefix, object message)
+        private static void Write(string prefix, object message)
         {
-            string text = message == null ? "Null" : message.ToString();
-            Console.Out.WriteLine(prefix + text);
-            Logged?.Invoke(type, text);
+            Console.Out.WriteLine(prefix + (message == null ? "Null" : message.ToString()));
         }
     }
 

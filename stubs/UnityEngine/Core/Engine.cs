@@ -17,8 +17,6 @@ namespace UnityEngine
         static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
         static int loading;
 
-        internal static int FrameCount { get; private set; }
-
         /// <summary>Whether a coroutine is still running (the updater's player runs until none is).</summary>
         internal static bool HasCoroutines => running.Count > 0;
 
@@ -28,7 +26,6 @@ namespace UnityEngine
             pendingDestroy.Clear();
             running.Clear();
             loading = 0;
-            FrameCount = 0;
         }
 
         /// <summary>While loading (building the scene or its prefabs) no engine message is sent.</summary>
@@ -160,7 +157,6 @@ namespace UnityEngine
         internal static void Frame()
         {
             Time.Advance();
-            FrameCount++;
             foreach (var b in Running())
                 if (!b.started && Live(b.go) && b.enabled && !b.destroyed) { b.started = true; Send(b, "Start"); }
             foreach (var b in Running())
