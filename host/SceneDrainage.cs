@@ -15,14 +15,11 @@ namespace DrainPlan.Host
         static partial void BuildDrainage()
         {
             var chamber = ChamberPrefab();
-            Set<DrainageTool>("ChamberPrefab", chamber);
-            Set<SaveManager>("DotPrefab", chamber);
+            Share<DrainageTool>("ChamberPrefab", "DotPrefab", chamber);
             var line = LinePrefab();
-            Set<DrainageTool>("lineprefab", line);
-            Set<SaveManager>("LinePrefab", line);
+            Share<DrainageTool>("lineprefab", "LinePrefab", line);
             var aco = AcoPrefab();
-            Set<DrainageFeature>("AcoPrefab", aco);
-            Set<SaveManager>("AcoPrefab", aco);
+            Share<DrainageFeature>("AcoPrefab", "AcoPrefab", aco);
 
             var ghost = Prefab("GhostMH_prefab");
             ghost.AddComponent<Image>().color = new Color(1, 1, 1, 0.5f);

@@ -20,8 +20,7 @@ namespace DrainPlan.Host
             LineColourOptions();
 
             var defect = DefectPrefab();
-            Set<PropertiesManager>("DefectPrefab", defect);
-            Set<SaveManager>("DefectPrefab", defect);
+            Share<PropertiesManager>("DefectPrefab", "DefectPrefab", defect);
             // The tool's defect parent is the one SaveManager saves and loads.
             Set<DrainageTool>("DefectParent", ((SaveManager)singletons[typeof(SaveManager)]).DefectParent);
         }

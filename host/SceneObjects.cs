@@ -21,34 +21,24 @@ namespace DrainPlan.Host
 
             var square = ShapePrefab("Square", 4);
             var circle = ShapePrefab("Circle", 1);
-            Set<ShapeTool>("SquarePrefab", square);
-            Set<SaveManager>("SquarePrefab", square);
-            Set<ShapeTool>("CirclePrefab", circle);
-            Set<SaveManager>("CirclePrefab", circle);
+            Share<ShapeTool>("SquarePrefab", "SquarePrefab", square);
+            Share<ShapeTool>("CirclePrefab", "CirclePrefab", circle);
 
             var (lineBase, linePoint) = LineShapePrefabs(lineMaterials[0]);
-            Set<ShapeTool>("LineBasePrefab", lineBase);
-            Set<SaveManager>("LineBasePrefab", lineBase);
-            Set<ShapeTool>("PointPrefab", linePoint);
-            Set<SaveManager>("LinePointPrefab", linePoint);
+            Share<ShapeTool>("LineBasePrefab", "LineBasePrefab", lineBase);
+            Share<ShapeTool>("PointPrefab", "LinePointPrefab", linePoint);
 
-            var textBox = TextBoxPrefab();
-            Set<ShapeTool>("TextBoxPrefab", textBox);
-            Set<SaveManager>("TextBoxPrefab", textBox);
+            Share<ShapeTool>("TextBoxPrefab", "TextBoxPrefab", TextBoxPrefab());
 
             var (plot, plotPoint) = PlotPrefabs(lineMaterials[0]);
-            Set<PlotTool>("plotBasePrefab", plot);
-            Set<SaveManager>("PlotBasePrefab", plot);
-            Set<PlotTool>("pointPrefab", plotPoint);
-            Set<SaveManager>("PointPrefab", plotPoint);
+            Share<PlotTool>("plotBasePrefab", "PlotBasePrefab", plot);
+            Share<PlotTool>("pointPrefab", "PointPrefab", plotPoint);
             save.PlotParent.gameObject.AddComponent<PlotManager>();
             LockPlotOption();
 
             var (bracket, dimensionText) = DimensionPrefabs();
-            Set<DimensionTool>("BracketPrefab", bracket);
-            Set<SaveManager>("BracketPrefab", bracket);
-            Set<DimensionTool>("TextInputPrefab", dimensionText);
-            Set<SaveManager>("TextPrefab_Dim", dimensionText);
+            Share<DimensionTool>("BracketPrefab", "BracketPrefab", bracket);
+            Share<DimensionTool>("TextInputPrefab", "TextPrefab_Dim", dimensionText);
             Set<DimensionTool>("Plotparent", save.PlotParent);
             Set<DimensionTool>("SquareParent", save.SquareParent);
             Set<DimensionTool>("LineParent", save.LineShapeParent);
@@ -57,10 +47,8 @@ namespace DrainPlan.Host
             var bush = ShapePrefab("AssetPrefab", 1);
             bush.tag = "Asset";
             bush.GetComponent<Image>().sprite = null;
-            Set<AssetTool>("AssetPrefab", bush);
-            Set<SaveManager>("AssetPrefab", bush);
-            Set<AssetTool>("Bush", bushSprite);
-            Set<SaveManager>("BushSprite", bushSprite);
+            Share<AssetTool>("AssetPrefab", "AssetPrefab", bush);
+            Share<AssetTool>("Bush", "BushSprite", bushSprite);
 
             foreach (var (name, toolField, saveField, snaps) in new[]
             {
@@ -71,11 +59,7 @@ namespace DrainPlan.Host
                 ("Cross_Intersection_Road", "Cross_Intersection_Road", "Road_CrossRoad",
                     new[] { new Vector2(0, 40), new Vector2(0, -40), new Vector2(40, 0), new Vector2(-40, 0) }),
             })
-            {
-                var road = RoadPrefab(name, snaps);
-                Set<RoadTool>(toolField, road);
-                Set<SaveManager>(saveField, road);
-            }
+                Share<RoadTool>(toolField, saveField, RoadPrefab(name, snaps));
         }
 
         /// <summary>
@@ -163,8 +147,7 @@ namespace DrainPlan.Host
                 rect.sizeDelta = new Vector2(7.5f, 7.5f);
                 go.AddComponent<Image>();
                 go.AddComponent<Button>().onClick.AddPersistentListener(script, nameof(ShapeScript.SelectPoint), go);
-                On(go, EventTriggerType.BeginDrag, edit, nameof(ObjEditScript.ScaleDrag));
-                On(go, EventTriggerType.EndDrag, edit, nameof(ObjEditScript.ScaleDrop));
+                Trigger(go, edit, (EventTriggerType.BeginDrag, "ScaleDrag"), (EventTriggerType.EndDrag, "ScaleDrop"));
                 return rect;
             }
             script.TopLeft = Point("TopLeft", 0, 1);
@@ -177,12 +160,9 @@ namespace DrainPlan.Host
             script.Left = Point("Left", 0, 0.5f);
 
             RotationHandle(shape, rotation);
-            On(shape, EventTriggerType.PointerDown, script, nameof(ShapeScript.Select));
+            Trigger(shape, script, (EventTriggerType.PointerDown, "Select"), (EventTriggerType.BeginDrag, "Drag"), (EventTriggerType.EndDrag, "NoDrag"),
+                (EventTriggerType.PointerEnter, "Hover"), (EventTriggerType.PointerExit, "HoverExit"));
             On(shape, EventTriggerType.PointerDown, rotation, nameof(RotationScript.EnableRotate));
-            On(shape, EventTriggerType.BeginDrag, script, nameof(ShapeScript.Drag));
-            On(shape, EventTriggerType.EndDrag, script, nameof(ShapeScript.NoDrag));
-            On(shape, EventTriggerType.PointerEnter, script, nameof(ShapeScript.Hover));
-            On(shape, EventTriggerType.PointerExit, script, nameof(ShapeScript.HoverExit));
             return shape;
         }
 
@@ -199,10 +179,8 @@ namespace DrainPlan.Host
             rotation.RotatePrompt = prompt;
             rotation.rotateArea = area;
             rotation.Button = handle;
-            On(handle, EventTriggerType.BeginDrag, rotation, nameof(RotationScript.RotateDrag));
-            On(handle, EventTriggerType.EndDrag, rotation, nameof(RotationScript.RotateDrop));
-            On(handle, EventTriggerType.PointerEnter, rotation, nameof(RotationScript.RotateHover));
-            On(handle, EventTriggerType.PointerExit, rotation, nameof(RotationScript.RotateHoverExit));
+            Trigger(handle, rotation, (EventTriggerType.BeginDrag, "RotateDrag"), (EventTriggerType.EndDrag, "RotateDrop"),
+                (EventTriggerType.PointerEnter, "RotateHover"), (EventTriggerType.PointerExit, "RotateHoverExit"));
         }
 
         /// <summary>
@@ -214,10 +192,7 @@ namespace DrainPlan.Host
         {
             var line = Prefab("LineShape");
             line.tag = "LineShape";
-            var renderer = line.AddComponent<LineRenderer>();
-            renderer.positionCount = 0;
-            renderer.material = defaultLine;
-            renderer.startColor = renderer.endColor = Color.black;
+            var renderer = BlackLine(line, defaultLine);
             var controller = line.AddComponent<LineDrawController>();
             controller.lr = renderer;
             controller.Points = new System.Collections.Generic.List<GameObject>();
@@ -229,10 +204,8 @@ namespace DrainPlan.Host
             segmentScript.Image = segment.AddComponent<Image>();
             segment.AddComponent<Button>();
             segmentScript.highlightCol = new Color(0, 0.6f, 1, 0.5f);
-            On(segment, EventTriggerType.PointerClick, segmentScript, nameof(LineSegmentScript.SelectLine));
-            On(segment, EventTriggerType.Deselect, segmentScript, nameof(LineSegmentScript.DeselectLine));
-            On(segment, EventTriggerType.PointerEnter, segmentScript, nameof(LineSegmentScript.Hover));
-            On(segment, EventTriggerType.PointerExit, segmentScript, nameof(LineSegmentScript.HoverExit));
+            Trigger(segment, segmentScript, (EventTriggerType.PointerClick, "SelectLine"), (EventTriggerType.Deselect, "DeselectLine"),
+                (EventTriggerType.PointerEnter, "Hover"), (EventTriggerType.PointerExit, "HoverExit"));
             controller.lineSegmentPrefab = segment;
 
             var point = Prefab("LinePoint");
@@ -241,12 +214,18 @@ namespace DrainPlan.Host
             point.AddComponent<Button>();
             var pointScript = point.AddComponent<LinePointScript>();
             pointScript.selected = new Color(0, 0.6f, 1, 1);
-            On(point, EventTriggerType.PointerDown, pointScript, nameof(LinePointScript.Select));
-            On(point, EventTriggerType.BeginDrag, pointScript, nameof(LinePointScript.Drag));
-            On(point, EventTriggerType.EndDrag, pointScript, nameof(LinePointScript.Drop));
-            On(point, EventTriggerType.PointerEnter, pointScript, nameof(LinePointScript.Hover));
-            On(point, EventTriggerType.PointerExit, pointScript, nameof(LinePointScript.Exit));
+            Trigger(point, pointScript, (EventTriggerType.PointerDown, "Select"), (EventTriggerType.BeginDrag, "Drag"), (EventTriggerType.EndDrag, "Drop"),
+                (EventTriggerType.PointerEnter, "Hover"), (EventTriggerType.PointerExit, "Exit"));
             return (line, point);
+        }
+
+        /// <summary>A black LineRenderer in the default line material, with no points yet.</summary>
+        static LineRenderer BlackLine(GameObject go, Material material)
+        {
+            var renderer = go.AddComponent<LineRenderer>();
+            renderer.material = material;
+            renderer.startColor = renderer.endColor = Color.black;
+            return renderer;
         }
 
         /// <summary>
@@ -299,10 +278,7 @@ namespace DrainPlan.Host
         {
             var plot = Prefab("PlotBase");
             plot.tag = "Plot";
-            var renderer = plot.AddComponent<LineRenderer>();
-            renderer.positionCount = 0;
-            renderer.material = defaultLine;
-            renderer.startColor = renderer.endColor = Color.black;
+            var renderer = BlackLine(plot, defaultLine);
             var generator = plot.AddComponent<LineGenerator>();
             var handler = plot.AddComponent<MeshClickHandler>();
             handler.lineGenerator = generator;
@@ -312,8 +288,7 @@ namespace DrainPlan.Host
             ((RectTransform)button.transform).sizeDelta = new Vector2(10, 10);
             button.AddComponent<Image>();
             button.SetActive(false);
-            On(button, EventTriggerType.BeginDrag, generator, nameof(LineGenerator.RotateDrag));
-            On(button, EventTriggerType.EndDrag, generator, nameof(LineGenerator.RotateDrop));
+            Trigger(button, generator, (EventTriggerType.BeginDrag, "RotateDrag"), (EventTriggerType.EndDrag, "RotateDrop"));
             var orbit = Ui("RotationOrbit", plot.transform);
             orbit.AddComponent<Image>();
             orbit.SetActive(false);
@@ -327,12 +302,8 @@ namespace DrainPlan.Host
             point.AddComponent<Button>();
             var move = point.AddComponent<MoveWithGridScript>();
             move.selected = new Color(0, 0.6f, 1, 1);
-            On(point, EventTriggerType.PointerDown, move, nameof(MoveWithGridScript.Selected));
-            On(point, EventTriggerType.Deselect, move, nameof(MoveWithGridScript.Deselect));
-            On(point, EventTriggerType.BeginDrag, move, nameof(MoveWithGridScript.Drag));
-            On(point, EventTriggerType.EndDrag, move, nameof(MoveWithGridScript.Drop));
-            On(point, EventTriggerType.PointerEnter, move, nameof(MoveWithGridScript.Hover));
-            On(point, EventTriggerType.PointerExit, move, nameof(MoveWithGridScript.HoverExit));
+            Trigger(point, move, (EventTriggerType.PointerDown, "Selected"), (EventTriggerType.Deselect, "Deselect"), (EventTriggerType.BeginDrag, "Drag"),
+                (EventTriggerType.EndDrag, "Drop"), (EventTriggerType.PointerEnter, "Hover"), (EventTriggerType.PointerExit, "HoverExit"));
             return (plot, point);
         }
 
@@ -359,10 +330,8 @@ namespace DrainPlan.Host
             bracket.AddComponent<Image>().color = Color.black;
             bracket.AddComponent<Button>();
             var handler = bracket.AddComponent<DimensionHandler>();
-            On(bracket, EventTriggerType.PointerDown, handler, nameof(DimensionHandler.Select));
-            On(bracket, EventTriggerType.Deselect, handler, nameof(DimensionHandler.Deselect));
-            On(bracket, EventTriggerType.PointerEnter, handler, nameof(DimensionHandler.Hover));
-            On(bracket, EventTriggerType.PointerExit, handler, nameof(DimensionHandler.HoverExit));
+            Trigger(bracket, handler, (EventTriggerType.PointerDown, "Select"), (EventTriggerType.Deselect, "Deselect"), (EventTriggerType.PointerEnter, "Hover"),
+                (EventTriggerType.PointerExit, "HoverExit"));
 
             var label = Prefab("DimensionText");
             label.tag = "Dimension";
@@ -384,8 +353,7 @@ namespace DrainPlan.Host
             script.border.AddComponent<Image>();
             // DimensionTool and SaveManager give the label its area; until then it is bounded by itself.
             move.Area = label;
-            On(label, EventTriggerType.PointerDown, script, nameof(TextInputScript.Select));
-            On(label, EventTriggerType.Deselect, script, nameof(TextInputScript.Deselect));
+            Trigger(label, script, (EventTriggerType.PointerDown, "Select"), (EventTriggerType.Deselect, "Deselect"));
             On(label, EventTriggerType.BeginDrag, move, nameof(MoveObject.Drag), true);
             On(label, EventTriggerType.EndDrag, move, nameof(MoveObject.Drop));
             return (bracket, label);
@@ -428,12 +396,8 @@ namespace DrainPlan.Host
                 if (i == 0) script.SnapPoint = snap.transform;
             }
             RotationHandle(road, rotation);
-            On(road, EventTriggerType.PointerDown, script, nameof(RoadScript.Select));
-            On(road, EventTriggerType.Deselect, script, nameof(RoadScript.Deselect));
-            On(road, EventTriggerType.BeginDrag, script, nameof(RoadScript.Drag));
-            On(road, EventTriggerType.EndDrag, script, nameof(RoadScript.NoDrag));
-            On(road, EventTriggerType.PointerEnter, script, nameof(RoadScript.Hover));
-            On(road, EventTriggerType.PointerExit, script, nameof(RoadScript.HoverExit));
+            Trigger(road, script, (EventTriggerType.PointerDown, "Select"), (EventTriggerType.Deselect, "Deselect"), (EventTriggerType.BeginDrag, "Drag"),
+                (EventTriggerType.EndDrag, "NoDrag"), (EventTriggerType.PointerEnter, "Hover"), (EventTriggerType.PointerExit, "HoverExit"));
             return road;
         }
 
