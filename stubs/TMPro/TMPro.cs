@@ -24,34 +24,10 @@ namespace TMPro
 
     public abstract class TMP_Text : Graphic
     {
-        [SerializeField] private string m_text = string.Empty;
-        [SerializeField] private float m_fontSize = 36f;
-        [SerializeField] private FontStyles m_fontStyle = FontStyles.Normal;
-        [SerializeField] private Vector4 m_margin;   // left, top, right, bottom
-
-        public string text
-        {
-            get { return m_text; }
-            set { m_text = value; }
-        }
-
-        public float fontSize
-        {
-            get { return m_fontSize; }
-            set { m_fontSize = value; }
-        }
-
-        public FontStyles fontStyle
-        {
-            get { return m_fontStyle; }
-            set { m_fontStyle = value; }
-        }
-
-        public Vector4 margin
-        {
-            internal get { return m_margin; }
-            set { m_margin = value; }
-        }
+        public string text = string.Empty;
+        public float fontSize = 36f;
+        public FontStyles fontStyle = FontStyles.Normal;
+        public Vector4 margin;   // left, top, right, bottom
 
         /// <summary>
         /// Size the text needs, from a fixed glyph box: each character is half the font size wide and
@@ -59,12 +35,12 @@ namespace TMPro
         /// </summary>
         public Vector2 GetPreferredValues()
         {
-            string[] lines = (m_text ?? string.Empty).Split('\n');
+            string[] lines = (text ?? string.Empty).Split('\n');
             int longest = 0;
             foreach (string line in lines)
                 longest = Math.Max(longest, line.Length);
-            float width = longest * m_fontSize * 0.5f + m_margin.x + m_margin.z;
-            float height = lines.Length * m_fontSize * 1.2f + m_margin.y + m_margin.w;
+            float width = longest * fontSize * 0.5f + margin.x + margin.z;
+            float height = lines.Length * fontSize * 1.2f + margin.y + margin.w;
             return new Vector2(width, height);
         }
     }
@@ -75,13 +51,7 @@ namespace TMPro
 
     public class TMP_Dropdown : Selectable
     {
-        [SerializeField] private int m_Value;
-
-        public int value
-        {
-            get { return m_Value; }
-            internal set { m_Value = value; }
-        }
+        public int value;
     }
 
     public class TMP_InputField : Selectable
@@ -96,9 +66,9 @@ namespace TMPro
         {
         }
 
-        [SerializeField] private TMP_Text m_TextComponent;
-        [SerializeField] private Graphic m_Placeholder;
-        [SerializeField] private RectTransform m_TextViewport;
+        public TMP_Text textComponent;
+        public Graphic placeholder;
+        public RectTransform textViewport;
         [SerializeField] private string m_Text = string.Empty;
         [SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
         [SerializeField] private SubmitEvent m_OnEndEdit = new SubmitEvent();
@@ -113,24 +83,6 @@ namespace TMPro
         public bool isFocused
         {
             get { return m_IsFocused; }
-        }
-
-        public TMP_Text textComponent
-        {
-            get { return m_TextComponent; }
-            internal set { m_TextComponent = value; }
-        }
-
-        public Graphic placeholder
-        {
-            get { return m_Placeholder; }
-            internal set { m_Placeholder = value; }
-        }
-
-        public RectTransform textViewport
-        {
-            get { return m_TextViewport; }
-            internal set { m_TextViewport = value; }
         }
 
         public OnChangeEvent onValueChanged
@@ -151,8 +103,8 @@ namespace TMPro
             if (m_Text == value)
                 return;
             m_Text = value;
-            if (m_TextComponent != null)
-                m_TextComponent.text = m_Text;
+            if (textComponent != null)
+                textComponent.text = m_Text;
             m_OnValueChanged.Invoke(m_Text);
         }
 

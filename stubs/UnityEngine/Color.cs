@@ -7,10 +7,7 @@ namespace UnityEngine
     [Serializable]
     public struct Color
     {
-        public float r;
-        public float g;
-        public float b;
-        public float a;
+        public float r, g, b, a;
 
         public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
 

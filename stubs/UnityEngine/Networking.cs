@@ -11,20 +11,8 @@ namespace UnityEngine
     /// <summary>Work running in the background; coroutines wait until isDone.</summary>
     public class AsyncOperation
     {
-        private volatile bool done;
-        private volatile float fraction;
-
-        public float progress
-        {
-            get { return fraction; }
-            internal set { fraction = value; }
-        }
-
-        public bool isDone
-        {
-            get { return done; }
-            internal set { done = value; }
-        }
+        public volatile float progress;
+        public volatile bool isDone;
     }
 }
 

@@ -7,10 +7,7 @@ namespace UnityEngine
     [Serializable]
     public struct Quaternion
     {
-        public float x;
-        public float y;
-        public float z;
-        public float w;
+        public float x, y, z, w;
 
         internal Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
 

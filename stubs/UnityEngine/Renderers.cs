@@ -9,19 +9,13 @@ namespace UnityEngine
 {
     public class Renderer : Component
     {
-        [SerializeField] bool m_Enabled = true;
         [SerializeField] Material m_Material;
-        [SerializeField] bool m_ReceiveShadows = true;
-        [SerializeField] ShadowCastingMode m_ShadowCastingMode = ShadowCastingMode.On;
+        public bool enabled = true;
+        public bool receiveShadows = true;
+        public ShadowCastingMode shadowCastingMode = ShadowCastingMode.On;
 
         // True once m_Material is this renderer's own copy.
         [NonSerialized] bool materialIsInstance;
-
-        public bool enabled
-        {
-            get => m_Enabled;
-            set => m_Enabled = value;
-        }
 
         // Reading gives the renderer its own copy of the assigned material the first time,
         // so changes to it affect this renderer only.
@@ -47,18 +41,6 @@ namespace UnityEngine
 
         /// <summary>The material as assigned, for the host's tree (reading does not make a copy).</summary>
         internal Material sharedMaterial => m_Material;
-
-        public bool receiveShadows
-        {
-            get => m_ReceiveShadows;
-            set => m_ReceiveShadows = value;
-        }
-
-        public ShadowCastingMode shadowCastingMode
-        {
-            get => m_ShadowCastingMode;
-            set => m_ShadowCastingMode = value;
-        }
     }
 
     public enum LineTextureMode
@@ -70,15 +52,15 @@ namespace UnityEngine
     public sealed class LineRenderer : Renderer
     {
         [SerializeField] List<Vector3> m_Positions = new List<Vector3>();
-        [SerializeField] bool m_Loop;
-        [SerializeField] Color m_StartColor = Color.white;
-        [SerializeField] Color m_EndColor = Color.white;
-        [SerializeField] float m_StartWidth = 1f;
-        [SerializeField] float m_EndWidth = 1f;
-        [SerializeField] int m_NumCapVertices;
-        [SerializeField] int m_NumCornerVertices;
-        [SerializeField] LineTextureMode m_TextureMode = LineTextureMode.Stretch;
-        [SerializeField] Vector2 m_TextureScale = new Vector2(1f, 1f);
+        public bool loop;
+        public Color startColor = Color.white;
+        public Color endColor = Color.white;
+        public float startWidth = 1f;
+        public float endWidth = 1f;
+        public int numCapVertices;
+        public int numCornerVertices;
+        public LineTextureMode textureMode = LineTextureMode.Stretch;
+        public Vector2 textureScale = new Vector2(1f, 1f);
 
         // Growing adds points at the origin; shrinking drops points from the end.
         public int positionCount
@@ -92,60 +74,6 @@ namespace UnityEngine
                 while (m_Positions.Count < count)
                     m_Positions.Add(Vector3.zero);
             }
-        }
-
-        public bool loop
-        {
-            get => m_Loop;
-            set => m_Loop = value;
-        }
-
-        public Color startColor
-        {
-            get => m_StartColor;
-            set => m_StartColor = value;
-        }
-
-        public Color endColor
-        {
-            get => m_EndColor;
-            set => m_EndColor = value;
-        }
-
-        public float startWidth
-        {
-            get => m_StartWidth;
-            set => m_StartWidth = value;
-        }
-
-        public float endWidth
-        {
-            get => m_EndWidth;
-            set => m_EndWidth = value;
-        }
-
-        public int numCapVertices
-        {
-            get => m_NumCapVertices;
-            set => m_NumCapVertices = value;
-        }
-
-        public int numCornerVertices
-        {
-            get => m_NumCornerVertices;
-            set => m_NumCornerVertices = value;
-        }
-
-        public LineTextureMode textureMode
-        {
-            get => m_TextureMode;
-            set => m_TextureMode = value;
-        }
-
-        public Vector2 textureScale
-        {
-            get => m_TextureScale;
-            set => m_TextureScale = value;
         }
 
         // Like Unity, an index out of range logs an error instead of throwing.
@@ -198,12 +126,6 @@ namespace UnityEngine.U2D
 {
     public class SpriteShapeRenderer : Renderer
     {
-        [SerializeField] Color m_Color = Color.white;
-
-        public Color color
-        {
-            get => m_Color;
-            set => m_Color = value;
-        }
+        public Color color = Color.white;
     }
 }

@@ -6,20 +6,8 @@ namespace UnityEngine.UI
 {
     public abstract class Graphic : MonoBehaviour
     {
-        [SerializeField] private Color m_Color = Color.white;
-        [SerializeField] private bool m_RaycastTarget = true;
-
-        public Color color
-        {
-            get { return m_Color; }
-            set { m_Color = value; }
-        }
-
-        public bool raycastTarget
-        {
-            internal get { return m_RaycastTarget; }
-            set { m_RaycastTarget = value; }
-        }
+        public Color color = Color.white;
+        public bool raycastTarget = true;
 
         public RectTransform rectTransform
         {
@@ -29,31 +17,13 @@ namespace UnityEngine.UI
 
     public class Image : Graphic
     {
-        [SerializeField] private Sprite m_Sprite;
-
-        public Sprite sprite
-        {
-            get { return m_Sprite; }
-            set { m_Sprite = value; }
-        }
+        public Sprite sprite;
     }
 
     public class RawImage : Graphic
     {
-        [SerializeField] private Texture m_Texture;
-        [SerializeField] private Rect m_UVRect = new Rect(0f, 0f, 1f, 1f);
-
-        public Texture texture
-        {
-            get { return m_Texture; }
-            set { m_Texture = value; }
-        }
-
-        public Rect uvRect
-        {
-            get { return m_UVRect; }
-            set { m_UVRect = value; }
-        }
+        public Texture texture;
+        public Rect uvRect = new Rect(0f, 0f, 1f, 1f);
     }
 
     public class Text : Graphic
@@ -70,17 +40,11 @@ namespace UnityEngine.UI
     [Serializable]
     public struct ColorBlock
     {
-        [SerializeField] private Color m_NormalColor;
-        [SerializeField] private Color m_HighlightedColor;
-        [SerializeField] private Color m_PressedColor;
-        [SerializeField] private Color m_SelectedColor;
-        [SerializeField] private Color m_DisabledColor;
-
-        public Color normalColor { get { return m_NormalColor; } set { m_NormalColor = value; } }
-        public Color highlightedColor { get { return m_HighlightedColor; } set { m_HighlightedColor = value; } }
-        public Color pressedColor { internal get { return m_PressedColor; } set { m_PressedColor = value; } }
-        public Color selectedColor { internal get { return m_SelectedColor; } set { m_SelectedColor = value; } }
-        public Color disabledColor { get { return m_DisabledColor; } set { m_DisabledColor = value; } }
+        public Color normalColor;
+        public Color highlightedColor;
+        public Color pressedColor;
+        public Color selectedColor;
+        public Color disabledColor;
 
         // Unity's defaults: white, 245/255 grey, 200/255 grey, 245/255 grey, 200/255 grey at 128/255 alpha.
         internal static ColorBlock defaultColorBlock
@@ -89,11 +53,11 @@ namespace UnityEngine.UI
             {
                 return new ColorBlock
                 {
-                    m_NormalColor = new Color(1f, 1f, 1f, 1f),
-                    m_HighlightedColor = new Color(245f / 255f, 245f / 255f, 245f / 255f, 1f),
-                    m_PressedColor = new Color(200f / 255f, 200f / 255f, 200f / 255f, 1f),
-                    m_SelectedColor = new Color(245f / 255f, 245f / 255f, 245f / 255f, 1f),
-                    m_DisabledColor = new Color(200f / 255f, 200f / 255f, 200f / 255f, 128f / 255f)
+                    normalColor = new Color(1f, 1f, 1f, 1f),
+                    highlightedColor = new Color(245f / 255f, 245f / 255f, 245f / 255f, 1f),
+                    pressedColor = new Color(200f / 255f, 200f / 255f, 200f / 255f, 1f),
+                    selectedColor = new Color(245f / 255f, 245f / 255f, 245f / 255f, 1f),
+                    disabledColor = new Color(200f / 255f, 200f / 255f, 200f / 255f, 128f / 255f)
                 };
             }
         }
@@ -101,15 +65,9 @@ namespace UnityEngine.UI
 
     public class Selectable : MonoBehaviour
     {
-        [SerializeField] private ColorBlock m_Colors = ColorBlock.defaultColorBlock;
+        public ColorBlock colors = ColorBlock.defaultColorBlock;
         [SerializeField] private Graphic m_TargetGraphic;
-        [SerializeField] private bool m_Interactable = true;
-
-        public ColorBlock colors
-        {
-            get { return m_Colors; }
-            set { m_Colors = value; }
-        }
+        public bool interactable = true;
 
         // Unset, it is the Graphic on the same object, as the Editor fills it in when the component is added.
         public Graphic targetGraphic
@@ -121,12 +79,6 @@ namespace UnityEngine.UI
                 return m_TargetGraphic;
             }
             internal set { m_TargetGraphic = value; }
-        }
-
-        public bool interactable
-        {
-            internal get { return m_Interactable; }
-            set { m_Interactable = value; }
         }
 
         public Image image
@@ -143,7 +95,7 @@ namespace UnityEngine.UI
         // Unity's IsActive() && IsInteractable(): what a pointer event needs to act on this control.
         internal bool IsActiveAndInteractable()
         {
-            return enabled && gameObject.activeInHierarchy && m_Interactable;
+            return enabled && gameObject.activeInHierarchy && interactable;
         }
     }
 
@@ -218,17 +170,11 @@ namespace UnityEngine.UI
         {
         }
 
-        [SerializeField] private Direction m_Direction = Direction.LeftToRight;
+        public Direction direction = Direction.LeftToRight;
         [SerializeField] private float m_MinValue = 0f;
         [SerializeField] private float m_MaxValue = 1f;
         [SerializeField] private float m_Value;
         [SerializeField] private SliderEvent m_OnValueChanged = new SliderEvent();
-
-        public Direction direction
-        {
-            get { return m_Direction; }
-            internal set { m_Direction = value; }
-        }
 
         // Changing a bound clamps the value again (and reports a change), as Unity does.
         internal float minValue
@@ -277,24 +223,12 @@ namespace UnityEngine.UI
 
     public class ScrollRect : MonoBehaviour
     {
-        [SerializeField] private RectTransform m_Content;
-
-        public RectTransform content
-        {
-            get { return m_Content; }
-            internal set { m_Content = value; }
-        }
+        public RectTransform content;
     }
 
     public class Shadow : MonoBehaviour
     {
-        [SerializeField] private Color m_EffectColor = new Color(0f, 0f, 0f, 0.5f);
-
-        public Color effectColor
-        {
-            internal get { return m_EffectColor; }
-            set { m_EffectColor = value; }
-        }
+        public Color effectColor = new Color(0f, 0f, 0f, 0.5f);
     }
 
     public class Outline : Shadow
