@@ -146,10 +146,10 @@ public class BlockScript : MonoBehaviour {
         // Find the index of the current key and determine the next key
         int currentIndex = titleblockscript.blocks.IndexOf(gameObject);
         // "Next" is the lower index, wrapping; from index 0 it goes to Count-2, e.g. 3 of 5, not
-        // 4.
+        // 4, or to itself when it is the only one.
         int nextIndex = (currentIndex - 1 + titleblockscript.blocks.Count) % titleblockscript.blocks.Count;
         if (currentIndex == 0) {
-            nextIndex = titleblockscript.blocks.IndexOf(titleblockscript.blocks[titleblockscript.blocks.Count - 2]);
+            nextIndex = titleblockscript.blocks.IndexOf(titleblockscript.blocks[Mathf.Max(titleblockscript.blocks.Count - 2, 0)]);
         }
 
 
@@ -167,9 +167,9 @@ public class BlockScript : MonoBehaviour {
         // Find the index of the current key and determine the previous key
         int currentIndex = titleblockscript.blocks.IndexOf(gameObject);
         // "Previous" is the higher index; from Count-2 it wraps to 0, so the last entry is skipped
-        // both ways.
+        // both ways (an only entry goes to itself).
         int nextIndex = (currentIndex + 1 + titleblockscript.blocks.Count) % titleblockscript.blocks.Count;
-        if (currentIndex == titleblockscript.blocks.IndexOf(titleblockscript.blocks[titleblockscript.blocks.Count - 2])) {
+        if (currentIndex == titleblockscript.blocks.IndexOf(titleblockscript.blocks[Mathf.Max(titleblockscript.blocks.Count - 2, 0)])) {
             nextIndex = titleblockscript.blocks.IndexOf(titleblockscript.blocks[0]);
         }
 

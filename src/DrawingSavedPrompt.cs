@@ -20,8 +20,8 @@ public class DrawingSavedPrompt : MonoBehaviour
         Prompt.SetActive(true);
 
         prompt_text.text = "'"+filename + "' Saved Successfully";
-        // Coroutines started earlier are not stopped, so a save within 2 seconds of another can be
-        // hidden early by the older timer.
+        // The earlier timer is stopped, so a save within 2 seconds of another still shows for 2 seconds.
+        StopAllCoroutines();
         StartCoroutine(DisablePrompt());
     }
 

@@ -1318,6 +1318,7 @@ public class SaveManager : MonoBehaviour
         catch (System.Exception ex)
         {
             Debug.LogError("Error saving file: " + ex.Message);
+            promptscript.SendPrompt("Unable To Save '" + fileName + "'!", true);
         }
     }
 

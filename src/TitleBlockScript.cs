@@ -40,10 +40,10 @@ public class TitleBlockScript : MonoBehaviour
     public void AddBlock(GameObject currentBlock)
     {
 
-        float xPos = currentBlock.transform.localPosition.x;
-        // The new block starts one block height above the one it is added after; Repositionblocks
-        // then restacks them all.
-        float yPos = currentBlock.transform.localPosition.y + currentBlock.GetComponent<RectTransform>().sizeDelta.y;
+        float xPos = currentBlock != null ? currentBlock.transform.localPosition.x : 0;
+        // The new block starts one block height above the one it is added after (at the origin
+        // without one); Repositionblocks then restacks them all.
+        float yPos = currentBlock != null ? currentBlock.transform.localPosition.y + currentBlock.GetComponent<RectTransform>().sizeDelta.y : 0;
         Vector3 position = new Vector3(xPos, yPos);
         int index = 0;
 

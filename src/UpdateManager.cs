@@ -284,8 +284,6 @@ public class UpdateManager : MonoBehaviour
                 {
                     FileName = updaterExePath,
                     Arguments = arguments,
-                    RedirectStandardOutput = true,
-                    RedirectStandardError = true,
                     UseShellExecute = false,
                     CreateNoWindow = true
                 };
@@ -293,19 +291,6 @@ public class UpdateManager : MonoBehaviour
                 // Start the Updater process
                 System.Diagnostics.Process process = new System.Diagnostics.Process { StartInfo = startInfo };
                 process.Start();
-
-                // Read output and error streams
-                string output = process.StandardOutput.ReadToEnd();
-                string error = process.StandardError.ReadToEnd();
-
-                // Log the output and errors
-                Debug.Log("Standard Output: " + output);
-                UnityEngine.Debug.LogError("Standard Error: " + error);
-
-                // Wait for the process to exit
-                process.WaitForExit();
-
-                Debug.Log("Updater process exited with code: " + process.ExitCode);
 
                 // Quit the current application to ensure the updater can replace files
                 if (Application.platform == RuntimePlatform.OSXPlayer)

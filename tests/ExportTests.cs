@@ -106,5 +106,22 @@ namespace DrainPlan.Tests
             Assert.False(host.Find<MenuManager>().ExportModeMenu.activeSelf);
             Assert.Empty(host.Faults);
         }
+
+        [Fact]
+        public void TabAndShiftTabInTheOnlyBlockLeftStayInIt()
+        {
+            // A drawing saved before export mode was entered keeps no title block: opening it brings the default rows
+            // back without the legend, so all but one can be removed.
+            string path = Path.Combine(Path.GetTempPath(), "drainplan-blocks-" + Guid.NewGuid().ToString("N") + ".drainage");
+            using var host = new Host().Run(FoulRun).Run("dialog " + path, "call MenuManager.SaveAs", "call MenuManager.InitExportMode",
+                "call MenuManager.InitExportMode", "dialog " + path, "call MenuManager.Load", "frames 60", "call MenuManager.InitExportMode");
+            File.Delete(path);
+            host.Run(Row("Block1", "Remove")).Run(Row("Block1", "Remove")).Run(Row("Date", "Remove"));
+            Assert.Equal(new[] { "Site Address" }, host.Find<TitleBlockScript>().blocks.Select(b => b.name));
+            host.Run("call \"Blocks/Site Address/ContentText\":TMP_InputField.ActivateInputField", "key Tab",
+                "call \"Blocks/Site Address/HeaderText\":TMP_InputField.ActivateInputField", "hold LeftShift", "key Tab", "release LeftShift");
+            Assert.True(host.Find<BlockScript>().ContentText.isFocused);
+            Assert.Empty(host.Faults);
+        }
     }
 }

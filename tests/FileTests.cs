@@ -103,6 +103,13 @@ namespace DrainPlan.Tests
         }
 
         [Fact]
+        public void SaveAsThatCannotWriteSaysSo()
+        {
+            using var host = new Host().Run(Start).Run(FoulRun).Run("dialog " + Path.Combine(folder, "gone", "site.drainage"), "call MenuManager.SaveAs");
+            Assert.Contains("Unable To Save 'site'!", host.Prompts());
+        }
+
+        [Fact]
         public void J19_OpenRestoresWhatWasSaved()
         {
             string path = Path.Combine(folder, "site.drainage"), png = Path.Combine(folder, "site.png");
