@@ -58,12 +58,13 @@ public class DimensionTool : MonoBehaviour
     }
     /// <summary>
     /// Shows every selectable point in red (faint at rest, solid when pressed or selected) so the
-    /// user can pick two. It also resets the pick counter, so an earlier half-finished pick starts
-    /// over, though Positions itself is not cleared here.
+    /// user can pick two. It also resets the pick counter and Positions, so an earlier
+    /// half-finished pick starts over.
     /// </summary>
     public void ShowAllPoints()
     {
         dimcount = 0;
+        Positions.Clear();
         foreach (Transform plotObj in Plotparent.transform)
         {
             LineGenerator Line = plotObj.GetComponentInChildren<LineGenerator>();

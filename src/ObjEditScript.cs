@@ -147,8 +147,8 @@ public class ObjEditScript : MonoBehaviour
         
         if (isDragging)
         {
-            // Offset is measured from where the cursor was at drag start, so the object moves
-            // rigidly with the cursor in local space.
+            // Offset is measured from where the cursor was at drag start (or at the last mesh
+            // rebuild, which moves the base on), so the object moves rigidly with the cursor.
             Vector3 delta = grid.cursor.transform.localPosition - initialCursorPos;//calculate delta,nd then add it to board
             transform.localPosition = previousPosition + delta;
             if (transform.parent.gameObject.GetComponent<LineGenerator>() != null)
@@ -156,6 +156,7 @@ public class ObjEditScript : MonoBehaviour
                 if (transform.localPosition!=previousPosition){
                     transform.parent.gameObject.GetComponent<LineGenerator>().GenerateMesh();
                     previousPosition = transform.localPosition;
+                    initialCursorPos = grid.cursor.transform.localPosition;
                 }     
             }
         }

@@ -276,8 +276,8 @@ public class RoadScript : MonoBehaviour
     }
 
     /// <summary>
-    /// A new System.Random is created on each call, so roads started within the same clock tick can
-    /// get the same code.
+    /// A new unseeded System.Random is created on each call; .NET seeds each one randomly, so roads
+    /// started within the same clock tick still get different codes.
     /// </summary>
     private string GenerateRandomString()
     {

@@ -149,14 +149,15 @@ public class RoadTool : MonoBehaviour
         }
     }
     /// <summary>
-    /// An unknown or empty CurrentType leaves the committed road as RoadObj and creates no new
-    /// preview.
+    /// The committed road is released from RoadObj, so it stays in the scene. An unknown or empty
+    /// CurrentType creates no new preview.
     /// </summary>
     public void PlaceRoad()
     {
         HelpText.HighlightPrompt(HelpText.LeftMouseButton, true);
         UnSnapRoad(false);
         SetRoadAplha(1f);
+        RoadObj = null;
         if (CurrentType == "Straight")
         {
             CreateRoad(Straight_Road);
@@ -183,9 +184,9 @@ public class RoadTool : MonoBehaviour
     {
         if (RoadObj != null)
         {
-            // The previous object is only released here, not destroyed; once placed it stays in
-            // the scene.
-            RoadObj = null;
+            // A preview still held here was never placed (PlaceRoad releases placed roads), so
+            // it is destroyed rather than left translucent in the scene.
+            Destroy(RoadObj);
         }
 
         RoadObj = Instantiate(prefab, TargetPos, Quaternion.identity, RoadParent.transform);

@@ -133,6 +133,7 @@ public class RotationScript : MonoBehaviour
         SetShellOpacity(0.2f);
         RotateShell.enabled = false;
         messagePrompt.ClearPrompt();
+        helpText.ClearHelpTexts();
         cursorManager.Default();
     }
 
@@ -149,7 +150,8 @@ public class RotationScript : MonoBehaviour
 
     public void RotateHoverExit()
     {
-        if (panScript.InteractingObj == gameObject)
+        // During a drag the pan lock is kept until the drop.
+        if (panScript.InteractingObj == gameObject && !isDragging)
         {
             panScript.InteractingObj = null;
         }

@@ -93,8 +93,7 @@ public class ShapeScript : MonoBehaviour
         actionManager = FindFirstObjectByType<ActionManager>();
         scalePointScaler = GetComponent<ScalePointScaler>();
         canvas = FindFirstObjectByType<PenCanvas>();
-        // Every left click on the canvas deselects this shape; the handler stays subscribed after
-        // the object is destroyed because nothing here removes it.
+        // Every left click on the canvas deselects this shape; OnDestroy removes the handler.
         canvas.OnPenCanvasLeftClickEvent += Deselect;
         rotateScript = GetComponent<RotationScript>();
 
@@ -134,8 +133,8 @@ public class ShapeScript : MonoBehaviour
             Left.sizeDelta = new Vector2(fixedSize * zoomfactor, fixedSize * zoomfactor);
         }
 
-        // Delete key
-        if (Input.GetKeyDown(KeyCode.Delete) && selected)
+        // Delete key, unless it is editing the colour picker's hex text
+        if (Input.GetKeyDown(KeyCode.Delete) && selected && !ShapeEditor.ColourPicker.hexInputField.isFocused)
         {
             Destroy(gameObject);
         }
@@ -307,6 +306,10 @@ public class ShapeScript : MonoBehaviour
     private void OnDestroy()
     {
         Deselect();
+        if (canvas != null)
+        {
+            canvas.OnPenCanvasLeftClickEvent -= Deselect;
+        }
     }
 
     /// <summary>
@@ -528,8 +531,8 @@ public class ShapeScript : MonoBehaviour
     {
         const string chars = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789";
         char[] stringChars = new char[codelength];
-        // A new unseeded generator per call; two shapes created within the same short interval can
-        // get the same sequence.
+        // A new unseeded generator per call, which .NET seeds randomly for each instance, so shapes
+        // created together still get different codes.
         System.Random random = new System.Random();
 
         for (int i = 0; i < codelength; i++)

@@ -93,13 +93,14 @@ public class ShapeTool : MonoBehaviour
     }
 
     /// <summary>
-    /// Records the last created object with the action manager, then leaves draw mode.
+    /// Records the last created object with the action manager, once, then leaves draw mode.
     /// </summary>
     public void EndDraw()
     {
         if (lastobject != null)
             if (actionManager != null)
                 actionManager.AddAction(lastobject, null);
+        lastobject = null;
         DrawMode = false;
         AllowDraw = false;
         toolbar.EditFocusExit();
