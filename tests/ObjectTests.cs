@@ -199,5 +199,43 @@ namespace DrainPlan.Tests
             host.Run("call ColorSelector.SelectColor", "call ShapeEditorScript.RevertColor");
             Assert.Equal("#000000FF", line.GetColAsHex());
         }
+
+        [Fact]
+        public void DimensionPickCancelledWithReturnStartsOverWhenTheToolIsReopened()
+        {
+            using var host = Start(new[] { "call Toolbar.Square" }.Concat(Drag(960, 540, 1140, 630)).Concat(new[] {
+                "call Toolbar.DimensionTool", "pointer PenCanvas PointerExit", "pointer Squares/Square/ScalePoints/TopLeft PointerClick", "key Return",
+                "call Toolbar.DimensionTool", "pointer Squares/Square/ScalePoints/BottomLeft PointerClick",
+                "pointer Squares/Square/ScalePoints/BottomRight PointerClick" }).ToArray());
+            Assert.Contains("Line (Image, Button, DimensionHandler, EventTrigger) @(51.30, 15.00, 0.00) size=102.6x1", host.Tree("Dimensions"));
+        }
+
+        [Fact]
+        public void ChoosingARoadTypeAgainLeavesNoUnplacedPreviewBehind()
+        {
+            using var host = Start("call Toolbar.Road_Straight", "mouse 960 540", "frames 2", "click 0",
+                "call Toolbar.Road_Bend_90", "call Toolbar.Road_Bend_90", "key Return", "frames 2");
+            Assert.Single(host.Tree("Roads").Split('\n'), l => l.Contains("[Road]"));
+        }
+
+        [Fact]
+        public void RotatingAShapeHoldsTheViewAfterThePointerLeavesTheHandle()
+        {
+            const string handle = "Squares/Square/RotatePrompt/rotateArea/RotateButton";
+            using var host = Start(new[] { "call Toolbar.Square" }.Concat(Drag(960, 540, 1140, 630)).Concat(new[] {
+                "pointer PenCanvas PointerExit", "pointer Squares/Square PointerDown", "mouse 1500 625", $"pointer {handle} PointerEnter",
+                $"pointer {handle} BeginDrag", $"pointer {handle} PointerExit", "pointer PenCanvas PointerEnter",
+                "hold RightArrow", "frames 5", "release RightArrow", $"pointer {handle} EndDrag" }).ToArray());
+            Assert.Equal(Vector3.zero, host.Find<PanScript>().transform.localPosition);
+        }
+
+        [Fact]
+        public void DeleteTypedInTheHexFieldKeepsTheSelectedShape()
+        {
+            using var host = Start(new[] { "call Toolbar.Square" }.Concat(Drag(960, 540, 1140, 630)).Concat(new[] {
+                "pointer PenCanvas PointerExit", "pointer Squares/Square PointerDown", "call ShapeEditorScript.SetOutLineColour",
+                "call ColorSelector/hexInputField:TMP_InputField.ActivateInputField", "key Delete", "frames 2" }).ToArray());
+            Assert.Contains("Square [Shape]", host.Tree("Squares"));
+        }
     }
 }

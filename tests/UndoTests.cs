@@ -113,5 +113,13 @@ namespace DrainPlan.Tests
             Assert.Equal(5, host.Find<ActionManager>().ActionList.Count);
             Assert.Empty(host.Faults);
         }
+
+        [Fact]
+        public void ALineShapeDrawnAfterASquareLeavesOneStepToUndo()
+        {
+            using var host = Start(Square).Run("call Toolbar.Line", "mouse 700 300", "click 0", "mouse 800 300", "click 0", "key Return").Run(Z);
+            Assert.DoesNotContain("Square [Shape]", host.Tree("Squares"));
+            Assert.False(host.Find<UndoRedoButtonScript>().UndoBttn.interactable);
+        }
     }
 }
