@@ -156,7 +156,7 @@ public class DrainScript : MonoBehaviour
         if (panScript.InteractingObj == gameObject) { panScript.InteractingObj = null; }
         Dragging = false;
 
-        recttransform.pivot = new Vector2(0.5f, 0.5f);
+        recttransform.pivot = OriginalPivot;
 
         cursorManager.Default();
         grid.DefaultSnapMode();

@@ -39,8 +39,8 @@ public class DrainageFeature : MonoBehaviour
     }
 
     /// <summary>
-    /// The short wait lets the click that chose the tool finish before snapping and edit focus
-    /// change.
+    /// The short wait lets the click that chose the tool finish before edit focus changes; the
+    /// ghost has set square snapping already.
     /// </summary>
     IEnumerator EditMode()
     {
@@ -62,9 +62,10 @@ public class DrainageFeature : MonoBehaviour
         if (isAcoSelected)
         {
             // Return leaves the tool and restores the toolbar and snap mode, and destroys any
-            // ghost not yet placed.
+            // ghost not yet placed. It stops an EditMode still waiting, which would set them again.
             if (Input.GetKeyDown(KeyCode.Return))
             {
+                StopAllCoroutines();
                 isAcoSelected = false;
                 iscreated = false;
                 isPlacingObject = false;
@@ -115,6 +116,9 @@ public class DrainageFeature : MonoBehaviour
     private void CreateGhostOBJ(GameObject prefab)
     {
         iscreated = true;
+        // A placed channel's point ends its own one-dot line, which resets snapping, so each new
+        // ghost sets square snapping again.
+        grid.SnapToSquareMode();
         Obj = Instantiate(prefab, grid.cursor.transform.localPosition,
                           Quaternion.identity, DrainsParent.transform);
 
@@ -139,7 +143,6 @@ public class DrainageFeature : MonoBehaviour
         if (script != null) { 
             // Showing the connection point only after placing keeps drains from joining a ghost.
             script.Point.SetActive(true);
-            grid.DefaultSnapMode();
         }
     }
 

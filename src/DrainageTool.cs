@@ -938,8 +938,9 @@ public class DrainageTool : MonoBehaviour
     }
 
     /// <summary>
-    /// Restarts drawing as a storm drain line starting at point. The point's old line controllers
-    /// are all replaced, and clicks stay off until the next mouse press.
+    /// Restarts drawing as a storm drain line starting at point, on its line or on a new one when it
+    /// has none. The point's old line controllers are all replaced, and clicks stay off until the
+    /// next mouse press.
     /// </summary>
     public void StartStormDrain(ChamberProperties point)
     {
@@ -952,6 +953,10 @@ public class DrainageTool : MonoBehaviour
         if (point.line != null)
         {
             CurrentLine = point.line;
+        }
+        else
+        {
+            CurrentLine = Instantiate(lineprefab, point.transform.position, Quaternion.identity, lineparent).GetComponent<lineController>();
         }
         CurrentLine.SetColor(StormColour);
         Drawing = true;

@@ -82,13 +82,15 @@ public class GhostMH : MonoBehaviour
 
                 // Point fittings such as gullies, pipes and outfalls show the ghost only as the
                 // line's first dot.
+                bool showGhost = true;
                 if (Draintool.isSinkGully || Draintool.isRWP || Draintool.isSVP || Draintool.isgully || Draintool.isOutfall || Draintool.isSK || Draintool.isWC)
                 {
                     if (Draintool.CurrentLine != null)
                     {
                         // For point fittings the ghost is only shown before the line's first dot
                         // has been placed.
-                        GhostMH_.SetActive(Draintool.CurrentLine.dots.Count < 1);
+                        showGhost = Draintool.CurrentLine.dots.Count < 1;
+                        GhostMH_.SetActive(showGhost);
                     }
                 }
                 // The arrow texture is tiled with a negative x scale in branch mode, which mirrors
@@ -100,7 +102,7 @@ public class GhostMH : MonoBehaviour
                 if (!Draintool.Blind && !Draintool.ChamberHovering && !Draintool.isoverlayhover) //if currently not using the blind draw and the chamber is not hovering 
                 {
                     GhostMH_.transform.localPosition = grid.cursor.transform.localPosition;       //copy the cursor position and use it as root position for ghost style object
-                    Show();
+                    if (showGhost) Show();
                 }
                 else
                 {
@@ -188,9 +190,9 @@ public class GhostMH : MonoBehaviour
             if (Draintool.isOutfall)
             {
                 // An outfall always connects from the branched chamber in branch mode, otherwise
-                // from the previous dot, overriding every anchor chosen above. This assumes the
-                // chosen one is not null.
-                CurrentDot = Draintool.BranchMode ? Draintool.BranchedChamber.transform.position : Draintool.PreviousDot.transform.position;
+                // from the previous dot when there is one, overriding every anchor chosen above.
+                // Branch mode assumes the branched chamber is not null.
+                CurrentDot = Draintool.BranchMode ? Draintool.BranchedChamber.transform.position : Draintool.PreviousDot != null ? Draintool.PreviousDot.transform.position : CurrentDot;
             }
 
             if (CurrentStyle == "FIC_Rect" || CurrentStyle == "SIC_Rect")

@@ -61,12 +61,13 @@ public class LinePointScript : MonoBehaviour
         {
             DoubleClickAction();
             isClicking = false;
+            // Stops the pending reset, so it cannot clear the flag of the next first click early.
+            StopAllCoroutines();
         }
         else
         {
             isClicking = true;
-            // Each first click starts its own reset coroutine, and these are never stopped. A
-            // coroutine left over from an earlier click can clear the flag early.
+            // Each first click starts its own reset coroutine; a double click stops it.
             StartCoroutine(ResetClickState());
         }
 

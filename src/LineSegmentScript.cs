@@ -102,6 +102,8 @@ public class LineSegmentScript : MonoBehaviour
         foreach (Transform child in transform.parent.transform)
         {
             LineSegmentScript ls = child.gameObject.GetComponent<LineSegmentScript>();
+            // Every segment of the line shares the selection, so leaving any of them keeps it lit.
+            ls.isSelected = ishightlight;
             if (ishightlight)
             {
                 ls.SetClicked();
