@@ -131,5 +131,36 @@ namespace DrainPlan.Tests
             Assert.True(outfall.dots.Count == 2 && outfall.dots[0].outfall_style && !host.Find<Toolbar>().linemode);
             Assert.Empty(host.Faults);
         }
+
+        [Fact]
+        public void J5_PlacedFittingHidesTheGhostAndEachAcoSnapsToTheSquares()
+        {
+            using var host = new Host().Run(Start).Run("call Toolbar.AddGully", "mouse 1360 450", "click 0", "mouse 1200 500", "frames 2");
+            Assert.False(host.Find<GhostMH>().GhostMH_.activeSelf);
+            host.Run("key Return", "call Toolbar.AddAco", "frames 20", "mouse 1400 800", "frames 2", "click 0", "mouse 1400 700", "frames 2", "click 0", "key Return");
+            Assert.Contains("  Aco [Aco] (Image, Button, DrainScript, MoveObject) @(245.70, 89.10, 0.00)", host.Tree("Chambers"));
+        }
+
+        [Fact]
+        public void J4_OutfallKeyOnABranchTurnedDownstreamFromAnOpenedChamber()
+        {
+            string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.Guid.NewGuid().ToString("N") + ".drainage");
+            using (new Host().Run(Start).Run(StormRun).Run("dialog " + file, "call MenuManager.SaveAs")) { }
+            using var host = new Host().Run("frames 120", "dialog " + file, "call MenuManager.Load", "frames 60", "pointer PenCanvas PointerEnter",
+                "pointer Chamber PointerEnter", "frames 15", "call Toolbar.StartBranch", "pointer Chamber PointerExit", "mouse 960 450", "key Space", "key O");
+            System.IO.File.Delete(file);
+            Assert.Empty(host.Faults);
+        }
+
+        [Fact]
+        public void J9_LeavingAnotherSegmentOfASelectedLineShapeKeepsItLit()
+        {
+            const string buttons = "LineShapes/LineShape(Clone)/LineButtons";
+            using var host = new Host().Run(Start).Run("call Toolbar.Line", "mouse 700 300", "click 0", "mouse 800 300", "click 0", "mouse 800 400", "click 0",
+                "key Return", "pointer PenCanvas PointerExit", $"pointer {buttons}/LineSegment(Clone) PointerClick");
+            Session.Path(buttons).transform.GetChild(1).name = "Second";
+            host.Run($"pointer {buttons}/Second PointerEnter", $"pointer {buttons}/Second PointerExit");
+            Assert.NotEqual(0, Session.Path(buttons + "/LineSegment(Clone)").GetComponent<LineSegmentScript>().Image.color.a);
+        }
     }
 }
