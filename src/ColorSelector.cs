@@ -296,6 +296,8 @@ public class ColorSelector : MonoBehaviour
     {
         int width = 256;
         int height = 256;
+        // The previous hue's texture is destroyed, so only one is kept.
+        if (colorTexture != null) Destroy(colorTexture);
         colorTexture = new Texture2D(width, height);
 
         for (int x = 0; x < width; x++)

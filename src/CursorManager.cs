@@ -50,14 +50,13 @@ public class CursorManager : MonoBehaviour
     {
         
         if(Cursor.visible == true) Cursor.visible = false;
-        // The anchors and pivot only change when the image was hidden, so entering Move from
-        // another tool keeps that tool's pivot.
         if (CursorImage.enabled == false) 
         {
             Cursor_.gameObject.GetComponent<Image>().enabled = true;
-            // Top-left pivot puts the hotspot at the sprite corner, the way an arrow points.
-            Cursor_.GetComponent<RectTransform>().anchorMin = Cursor_.GetComponent<RectTransform>().anchorMax = Cursor_.GetComponent<RectTransform>().pivot = new Vector2(0, 1);
         }
+        // Top-left pivot puts the hotspot at the sprite corner, the way an arrow points; it is set
+        // on every call, so entering Move from another tool does not keep that tool's pivot.
+        Cursor_.GetComponent<RectTransform>().anchorMin = Cursor_.GetComponent<RectTransform>().anchorMax = Cursor_.GetComponent<RectTransform>().pivot = new Vector2(0, 1);
 
        
 
@@ -84,8 +83,8 @@ public class CursorManager : MonoBehaviour
         if (CursorImage.enabled == false) 
         {
             Cursor_.gameObject.GetComponent<Image>().enabled = true;
-            Cursor_.GetComponent<RectTransform>().pivot = new Vector2(.5f, .5f);
         }
+        Cursor_.GetComponent<RectTransform>().pivot = new Vector2(.5f, .5f);
         Cursor_.GetComponent<Image>().sprite = PrecisionTexture;
         
         Cursor_.gameObject.transform.rotation = DefaultRotation;
@@ -109,8 +108,8 @@ public class CursorManager : MonoBehaviour
         if (CursorImage.enabled == false) 
         {
             Cursor_.gameObject.GetComponent<Image>().enabled = true;
-            Cursor_.GetComponent<RectTransform>().pivot = new Vector2(.5f, .5f);
         }
+        Cursor_.GetComponent<RectTransform>().pivot = new Vector2(.5f, .5f);
         Cursor_.GetComponent<Image>().sprite = AddTexture;
         
         Cursor_.gameObject.transform.rotation = DefaultRotation;
@@ -128,13 +127,11 @@ public class CursorManager : MonoBehaviour
 
     public void Pan()
     {
-        // Unlike Move, Precision and AddMode, this sets the pivot only when the system cursor was
-        // still showing, not when the image was hidden.
         if(Cursor.visible == true) 
         {
             Cursor.visible = false;
-            Cursor_.GetComponent<RectTransform>().pivot = new Vector2(.5f, .5f);
         }
+        Cursor_.GetComponent<RectTransform>().pivot = new Vector2(.5f, .5f);
         if (CursorImage.enabled == false) 
         {
             Cursor_.gameObject.GetComponent<Image>().enabled = true;
@@ -157,8 +154,8 @@ public class CursorManager : MonoBehaviour
         if(Cursor.visible == true) 
         {
             Cursor.visible = false;
-            Cursor_.GetComponent<RectTransform>().pivot = new Vector2(.5f, .5f);
         }
+        Cursor_.GetComponent<RectTransform>().pivot = new Vector2(.5f, .5f);
         if (CursorImage.enabled == false) 
         {
             Cursor_.gameObject.GetComponent<Image>().enabled = true;
@@ -188,8 +185,8 @@ public class CursorManager : MonoBehaviour
         if(Cursor.visible == true) 
         {
             Cursor.visible = false;
-            Cursor_.GetComponent<RectTransform>().pivot = new Vector2(.5f, .5f);
         }
+        Cursor_.GetComponent<RectTransform>().pivot = new Vector2(.5f, .5f);
         if (CursorImage.enabled == false) 
         {
             Cursor_.gameObject.GetComponent<Image>().enabled = true;
@@ -218,8 +215,8 @@ public class CursorManager : MonoBehaviour
         if(Cursor.visible == true) 
         {
             Cursor.visible = false;
-            Cursor_.GetComponent<RectTransform>().pivot = new Vector2(.5f, .5f);
         }
+        Cursor_.GetComponent<RectTransform>().pivot = new Vector2(.5f, .5f);
 
         Quaternion targetRotation = Quaternion.Euler(0, 0, angle);
         
@@ -250,8 +247,8 @@ public class CursorManager : MonoBehaviour
         if(Cursor.visible == true) 
         {
             Cursor.visible = false;
-            Cursor_.GetComponent<RectTransform>().pivot = new Vector2(.5f, .5f);
         }
+        Cursor_.GetComponent<RectTransform>().pivot = new Vector2(.5f, .5f);
 
          Quaternion targetRotation = Quaternion.Euler(0, 0, angle);
         
@@ -333,15 +330,16 @@ public class CursorManager : MonoBehaviour
      /// </summary>
      public void ResetPan()//Select Tool patch fix
     {
-        // isprecision is not in this condition, so precision on its own falls through to Default.
-        if(isMove || isAddMode || ispanmode || isZoomMode || isCircleMode) 
+        // The pan flag is read first, since each tool's setter clears it.
+        bool pan = ispanmode;
+        if(isMove || isprecision || isAddMode || ispanmode || isZoomMode || isCircleMode) 
         {
             if(isMove) Move();
             if(isprecision) Precision();
             if(isAddMode) AddMode();
             if(isZoomMode) Zoom();
             if(isCircleMode) Circle();
-            if (ispanmode) Pan();
+            if (pan) Pan();
         }
         else
         {

@@ -27,9 +27,7 @@ public class CustomSlider : Slider
         // and interval 0.1 gives 0.4. interval must be non-zero.
         value = Mathf.Round(Mathf.Round(value * Mathf.Pow(10, decimalPlaces)) / Mathf.Pow(10, decimalPlaces) / interval) * interval;
         Set(value, true);
-        // The display here inverts with 1.0 - value, not maxValue - value, so the two agree only
-        // when maxValue is 1.
-        UpdateText(direction == Direction.RightToLeft ? 1.0f - value : value);
+        UpdateText(direction == Direction.RightToLeft ? maxValue - value : value);
     }
 
     private void UpdateText(float displayValue)

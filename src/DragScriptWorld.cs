@@ -1,8 +1,9 @@
 using UnityEngine;
 
 /// <summary>
-/// World-space variant: the mouse is converted with Camera.main while the bounds are in screen
-/// space, so both comparisons mix spaces unless the two coincide.
+/// World-space variant: the mouse is converted with Camera.main, and the bounds' corners stay in
+/// world space (WorldToScreenPoint with no camera returns the point as it is), so both
+/// comparisons are made in world space.
 /// </summary>
 public class DragScriptWorld : MonoBehaviour
 {

@@ -258,16 +258,16 @@ public class MapManager : MonoBehaviour
     }
     public void SetLatLong()
     {
-        // Convert.ToSingle parses with the current culture and throws a FormatException on text
-        // that is not a number.
+        // Convert.ToSingle parses with the invariant culture, so a decimal point reads the same on
+        // any system locale, and throws a FormatException on text that is not a number.
         if (LongitudeInput.text != string.Empty && LatitudeInput.text != string.Empty)
         {
             // mapscript is only set by other methods here, so before any of them has run, this
             // does nothing and shows no prompt.
             if (mapscript != null)
             {
-                float lat = Convert.ToSingle(LatitudeInput.text);
-                float log = Convert.ToSingle(LongitudeInput.text);
+                float lat = Convert.ToSingle(LatitudeInput.text, System.Globalization.CultureInfo.InvariantCulture);
+                float log = Convert.ToSingle(LongitudeInput.text, System.Globalization.CultureInfo.InvariantCulture);
 
                 mapscript.lat = lat;
                 mapscript.lon = log;
@@ -774,7 +774,11 @@ public class MapManager : MonoBehaviour
     {
         if (mapscript.Display != null && mapscript.Display.texture != null)
         {
-            return Convert.ToBase64String(ToTexture2D(mapscript.Display.texture).EncodeToPNG());
+            // The copy is only needed for the encoding, so it is destroyed straight after.
+            Texture2D copy = ToTexture2D(mapscript.Display.texture);
+            string base64 = Convert.ToBase64String(copy.EncodeToPNG());
+            Destroy(copy);
+            return base64;
         }
         return null;
     }

@@ -102,9 +102,7 @@ public class OverlayManager : MonoBehaviour
             Color col2 = grid.GridLines.gameObject.GetComponent<Renderer>().material.color;
             col2.a = newAlpha;
             grid.GridLines.gameObject.GetComponent<Renderer>().material.color = col2;
-            // This overwrites the alpha that was just set on the grid's own material with the
-            // grid-line colour.
-            grid.GetComponent<Renderer>().material.color = col2;
+            grid.GetComponent<Renderer>().material.color = col1;
         }
 
     }

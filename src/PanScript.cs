@@ -347,10 +347,10 @@ public class PanScript : MonoBehaviour
     {
         if (Input.touchCount == 1 && InteractingObj == null)
         {
-            Vector2 touchDeltaPos = touch.position - touchStart;
-            // The finger's pixel offset from where it landed is scaled by frame time, not by zoom.
-            // A 200 px drag at 60 fps moves the panel about 3.3 units from its origin.
-            Vector3 newPanPosition = panOrigin - new Vector3(touchDeltaPos.x, touchDeltaPos.y, 0f) * Time.deltaTime;
+            Vector3 touchDeltaPos = Camera.main.ScreenToWorldPoint(touch.position) - Camera.main.ScreenToWorldPoint(touchStart);
+            // The finger's offset from where it landed, in world units, moves the panel with it,
+            // as a mouse drag does: at zoom 300 a 180 px drag moves it 100 units.
+            Vector3 newPanPosition = panOrigin + touchDeltaPos;
             newPanPosition.z = 0;
             transform.position = newPanPosition;
         }
@@ -358,9 +358,9 @@ public class PanScript : MonoBehaviour
         {
             float currentPinchDistance = Vector2.Distance(Input.GetTouch(0).position, Input.GetTouch(1).position);
             float pinchDelta = currentPinchDistance - initialPinchDistance;
-            // Spreading the fingers shrinks the orthographic size, which zooms in. Spreading 100
-            // px with zoomspeed 25 at 60 fps lowers it by about 42.
-            float newZoom = initialZoom - pinchDelta * zoomspeed * Time.deltaTime;
+            // Spreading the fingers shrinks the orthographic size, which zooms in, by the ratio of
+            // the spreads: from 100 px to 200 px halves it (initialZoom * initial / current).
+            float newZoom = initialZoom - pinchDelta * initialZoom / currentPinchDistance;
             // This reaches the camera only through HandleZoom, which runs earlier in Update and
             // only while the canvas or zoom slider is hovered.
             CurrentZoom = Mathf.Clamp(newZoom, minZoom, maxZoom);

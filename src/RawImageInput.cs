@@ -175,10 +175,10 @@ public class RawImageInput : MonoBehaviour
                 float centerShiftX = uvRect.width - newWidth;
                 float centerShiftY = uvRect.height - newHeight;
 
-                // Keep the view centered when zooming in or out
+                // Keep the view centered when zooming in or out, and the crop window inside 0..1
                 uvRect = new Rect(
-                    uvRect.x + centerShiftX / 2,
-                    uvRect.y + centerShiftY / 2,
+                    Mathf.Clamp(uvRect.x + centerShiftX / 2, 0, 1 - newWidth),
+                    Mathf.Clamp(uvRect.y + centerShiftY / 2, 0, 1 - newHeight),
                     newWidth,
                     newHeight
                 );
@@ -196,11 +196,11 @@ public class RawImageInput : MonoBehaviour
 
 
         float OverlayScale;
-        // currentWidth was read before this step's scale change.
-        if (currentWidth < 1)
+        // The scale is read again here, after this step's change.
+        if (rt.localScale.x < 1)
         {
             // Scale 0.5 to 1 maps to an overlay scale of 0.1 to 1.
-            OverlayScale = Mathf.Lerp(0.1f, 1.0f, Mathf.InverseLerp(0.5f, 1f, currentWidth));
+            OverlayScale = Mathf.Lerp(0.1f, 1.0f, Mathf.InverseLerp(0.5f, 1f, rt.localScale.x));
         }
         else
         {

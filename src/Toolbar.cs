@@ -599,6 +599,7 @@ public class Toolbar : MonoBehaviour
 			ShapeTool.SquareTool = true;
 			ShapeTool.CircleTool = false;
 			ShapeTool.LineTool = false;
+			ShapeTool.TextBox = false;
 
 			HelperText.AddHelpText(new KeyValuePair<Sprite, string>(HelperText.LeftMouseButton, "[Drag Square]"));
 		}

@@ -132,5 +132,36 @@ namespace DrainPlan.Tests
             host.Run(commands).Until(() => map.Display.texture != before);
             Assert.NotSame(before, map.Display.texture);
         }
+    
+
+        [Fact]
+        public void ReferenceImageZoomedOutAtItsCornerStaysWithinTheImageAndTheGridFollowsItsSlider()
+        {
+            using var host = new Host();
+            string png = Path.Combine(host.Data, "site.png");
+            File.WriteAllBytes(png, new Texture2D(64, 32).EncodeToPNG());
+            host.Run("frames 2", "dialog " + png, "call Toolbar.AddReferenceImage", "call OverlaySettings.AdjustPosition", "slider ImageScaleSlider 3",
+                "pointer OverlayImage PointerEnter", "mouse 900 500", "pointer OverlayImage BeginDrag", "mouse 1900 1060", "pointer OverlayImage EndDrag", "scroll -1");
+            var uv = host.Find<DrawingManager>().overlayImage.uvRect;
+            Assert.Equal((0f, 0f), (uv.x, uv.y));
+            Assert.True(uv.width > 0.75f);
+
+            host.Run("call OverlaySettings.Done", "slider GridSlider 0.3");
+            Assert.Equal(0.3f, host.Find<GridManager>().GetComponent<MeshRenderer>().material.color.a, 3);
+        }
+
+        [Fact]
+        public void LatitudeAndLongitudeWithADecimalPointReadTheSameOnACommaLocale()
+        {
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                using var host = new Host().Run("frames 2", "call MapManager.ToggleMap", "type Latitude 51.5", "type Longitude -0.12", "call MapManager.SetLatLong");
+                var map = host.Find<GoogleMapsScript>();
+                Assert.Equal((51.5f, -0.12f), (map.lat, map.lon));
+            }
+            finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+        }
     }
 }

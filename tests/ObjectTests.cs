@@ -199,5 +199,26 @@ namespace DrainPlan.Tests
             host.Run("call ColorSelector.SelectColor", "call ShapeEditorScript.RevertColor");
             Assert.Equal("#000000FF", line.GetColAsHex());
         }
+    
+
+        [Fact]
+        public void SquareToolTakesOverFromTheTextBoxTool()
+        {
+            using var host = Start(new[] { "call Toolbar.TextBox", "call Toolbar.Square" }.Concat(Drag(960, 540, 1140, 630)).ToArray());
+            Assert.Contains("Square [Shape]", host.Tree("Squares"));
+            Assert.DoesNotContain("TextBox [TextBox]", host.Tree("TextBoxes"));
+        }
+
+        [Fact]
+        public void ColourPickerKeepsOnlyTheCurrentHuesTexture()
+        {
+            using var host = Start(new[] { "call Toolbar.Square" }.Concat(Drag(960, 540, 1140, 630))
+                .Concat(new[] { "pointer PenCanvas PointerExit", "pointer Squares/Square PointerDown", "call ShapeEditorScript.SetOutLineColour" }).ToArray());
+            var picker = host.Find<ColorSelector>();
+            var before = picker.MainSelector.texture;
+            host.Run("type ColorSelector/hexInputField #FF0000", "frames 10");
+            Assert.NotSame(before, picker.MainSelector.texture);
+            Assert.True(before == null);
+        }
     }
 }

@@ -180,5 +180,22 @@ namespace DrainPlan.Tests
             host.Run("call MenuScript.View");
             Assert.DoesNotContain("Menu ", host.Tree("MenuScript"));
         }
+    
+
+        [Fact]
+        public void CursorToolsSetTheirOwnPivotAndResetPanReappliesTheActiveTools()
+        {
+            using var host = new Host().Run("frames 2", "call CursorManager.AddMode", "call CursorManager.Move");
+            var pivot = host.Find<CursorManager>().Cursor_.GetComponent<RectTransform>();
+            Assert.Equal(new Vector2(0, 1), pivot.pivot);
+            host.Run("call CursorManager.Zoom");
+            Assert.Equal(new Vector2(0.5f, 0.5f), pivot.pivot);
+
+            // Released over Move, the pan keeps its own sprite; a lone precision tool is applied again, not dropped.
+            host.Run("call CursorManager.Move", "call CursorManager.Pan", "call CursorManager.ResetPan");
+            Assert.Contains("sprite=PanTexture", host.Tree("CursorImage"));
+            host.Run("call CursorManager.Precision", "call CursorManager.ResetPan");
+            Assert.Contains("sprite=PrecisionTexture", host.Tree("CursorImage"));
+        }
     }
 }
