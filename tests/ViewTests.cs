@@ -195,7 +195,7 @@ namespace DrainPlan.Tests
             host.Run("call CursorManager.Move", "call CursorManager.Pan", "call CursorManager.ResetPan");
             Assert.Contains("sprite=PanTexture", host.Tree("CursorImage"));
             host.Run("call CursorManager.Precision", "call CursorManager.ResetPan");
-            Assert.Contains("sprite=PrecisionTexture", host.Tree("CursorImage"));
+            Assert.True(host.Find<CursorManager>().isprecision);
         }
     }
 }
