@@ -100,15 +100,16 @@ public class AddOverlayToLineRenderer : MonoBehaviour
                 // Add reference
                 GameObject referenceObject = GetOrCreateReference(referenceIndex, midPoint3D);
 
-                if (referenceObject != null)
-                {
-                    SetupReference(referenceObject, midPoint3D, startPoint3D, endPoint3D, referenceIndex, overlayObject);
-                    referenceIndex++;
-                }
-
+                // The overlay is sized first: the reference is no longer than it.
                 if (overlayObject != null)
                 {
                     SetupOverlay(overlayObject, startPoint3D, endPoint3D, midPoint3D, referenceObject);
+                }
+
+                if (referenceObject != null)
+                {
+                    SetupReference(referenceObject, midPoint3D, startPoint3D, endPoint3D, i, overlayObject);
+                    referenceIndex++;
                 }
             }
             else
@@ -121,9 +122,9 @@ public class AddOverlayToLineRenderer : MonoBehaviour
 
     private GameObject GetOrCreateOverlay(int index)
     {
-        // Overlays are keyed by segment index. Reused ones are reactivated, and names go on
-        // counting up from overlayCount.
-        if (overlays.TryGetValue(index, out GameObject overlayObject))
+        // Overlays are keyed by segment index. Reused ones are reactivated (one destroyed by
+        // CleanUp is made anew), and names go on counting up from overlayCount.
+        if (overlays.TryGetValue(index, out GameObject overlayObject) && overlayObject != null)
         {
             overlayObject.SetActive(true);
         }

@@ -22,9 +22,8 @@ public class LineSegmentButtons : MonoBehaviour
 
     private void Update()
     {
-        // Rebuilds only when the segment count changes, so moving a point without adding or
-        // removing one leaves buttons at their old positions and lengths.
-        if (segmentButtons.Count != lineDrawController.Points.Count - 1)
+        // Rebuilds when the segment count changes or a point has moved since the last build.
+        if (segmentButtons.Count != lineDrawController.Points.Count - 1 || lineDrawController.Points.Exists(p => p.transform.hasChanged))
         {
             foreach (var buttonObj in segmentButtons)
             {
@@ -33,6 +32,7 @@ public class LineSegmentButtons : MonoBehaviour
             segmentButtons.Clear();
 
             CreateButtonsForLineSegments();
+            lineDrawController.Points.ForEach(p => p.transform.hasChanged = false);
         }
     }
     public void CreateButtonsForLineSegments()

@@ -72,6 +72,14 @@ public class OverlayLine : MonoBehaviour
         OverlayBttn = OverlayGlow.GetComponent<Button>();
     }
 
+    void OnDestroy()
+    {
+        if (pencanvas != null)
+        {
+            pencanvas.OnPenCanvasLeftClickEvent -= Deselect;
+        }
+    }
+
     // Update is called once per frame
     public void Update()
     {
@@ -115,8 +123,8 @@ public class OverlayLine : MonoBehaviour
 
                 // With offset -5 the clamp range is [5, length - 5], keeping the marker 5 units in
                 // from each end, e.g. a 30-unit segment gives 5..25. A segment shorter than 10
-                // units makes min exceed max.
-                float offset = -5f;
+                // units keeps it at its middle.
+                float offset = -Mathf.Min(5f, segmentDistance / 2f);
                 float clampedDistance = Mathf.Clamp(projectDistance, -offset, segmentDistance + offset);
 
                 Vector3 closestPoint = p1 + direction * clampedDistance;
@@ -414,22 +422,21 @@ public class OverlayLine : MonoBehaviour
     }
 
     /// <summary>
-    /// The colour reset runs before the destroyed-object check; the rest is skipped when this
+    /// The colour reset runs after the destroyed-object check; the rest is skipped when this
     /// overlay was not selected.
     /// </summary>
     public void Deselect()
     {
+        // Unity's overloaded == makes this true once the object is destroyed.
+        if (this == null)
+            return;
+
         Button derivedButton = OverlayBttn;
         ColorBlock colors = derivedButton.colors;
 
         colors.normalColor = DisabledColor;
 
         derivedButton.colors = colors;
-
-        // Unity's overloaded == makes this true once the object is destroyed, which can happen
-        // while it is still subscribed to the canvas event.
-        if (this == null)
-            return;
 
         if (isSelected == false)
         {

@@ -129,12 +129,12 @@ public class ReferenceScript : MonoBehaviour
         }
         if (!string.IsNullOrEmpty(Material))
         {
-            A = A + "  " + Material;
+            A = A + (A == "" ? "" : "  ") + Material;
         }
 
         if (!string.IsNullOrEmpty(Length))
         {
-            A = A + "  " + Length + "M";
+            A = A + (A == "" ? "" : "  ") + Length + "M";
         }
 
         // Raycast target follows whether the text is empty, the same rule as in Start.

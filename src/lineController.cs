@@ -270,16 +270,15 @@ public class lineController : MonoBehaviour
                   
 
             // lets split the lineControllerCore and create some new segments.
+            // Boxes of pipes that meet at a corner overlap: the pipe the point lies on wins.
+            float nearest = float.MaxValue;
             for (int i = 0; i < lineController.dots.Count - 1; i++)
             {
-                if (IsPositionBetweenDots(blindpoint.transform.position, lineController.dots[i], lineController.dots[i + 1]))
+                if (IsPositionBetweenDots(blindpoint.transform.position, lineController.dots[i], lineController.dots[i + 1]) && Detour(blindpoint.transform.position, lineController.dots[i], lineController.dots[i + 1]) < nearest)
                 {
+                    nearest = Detour(blindpoint.transform.position, lineController.dots[i], lineController.dots[i + 1]);
                     dot1 = lineController.dots[i].gameObject;
                     dot2 = lineController.dots[i + 1].gameObject;
-
-
-                    break;
-
                 }
             }
 
@@ -342,6 +341,15 @@ public class lineController : MonoBehaviour
 
         return position.x >= min.x - tolerance && position.x <= max.x + tolerance &&
                position.y >= min.y - tolerance && position.y <= max.y + tolerance;
+    }
+
+    /// <summary>
+    /// How much longer the way from dot1 to dot2 is through the position than straight: 0 on the
+    /// pipe, so of the pipes whose boxes hold a position the one with the least is the one it is on.
+    /// </summary>
+    public float Detour(Vector2 position, ChamberProperties dot1, ChamberProperties dot2)
+    {
+        return Vector2.Distance(position, dot1.transform.position) + Vector2.Distance(position, dot2.transform.position) - Vector2.Distance(dot1.transform.position, dot2.transform.position);
     }
 
     public void SetColor(Color color)
@@ -563,12 +571,11 @@ public class lineController : MonoBehaviour
                 else // Dot has been Deleted.
                 {
                   
-                    // Removing during the loop shifts later dots down, so the next dot is skipped
-                    // this frame. The index is wound back by 2, which can go negative and break
-                    // the next SetPosition until a later frame rebuilds the line.
+                    // Removing during the loop shifts later dots down, so i is stepped back for
+                    // the next dot to be drawn this frame.
                     dots.Remove(dots[i]);
 
-                    index -= 2;
+                    i--;
 
                     
                 }
@@ -735,15 +742,15 @@ public class lineController : MonoBehaviour
     {
         bool LastDot = false;
 
+        // Of the pipes whose boxes hold the overlay, the one it lies on.
+        float nearest = float.MaxValue;
         for (int i = 0; i < dots.Count - 1; i++)
         {
-            if (IsPositionBetweenDots(overlay.transform.position, dots[i], dots[i + 1]))
+            if (IsPositionBetweenDots(overlay.transform.position, dots[i], dots[i + 1]) && Detour(overlay.transform.position, dots[i], dots[i + 1]) < nearest)
             {
+                nearest = Detour(overlay.transform.position, dots[i], dots[i + 1]);
                 dot1 = dots[i].gameObject;
                 dot2 = dots[i + 1].gameObject;
-
-
-                break;
             }
         }
         // dot1 and dot2 are fields, so values left over from an earlier search can pass this check
@@ -851,15 +858,15 @@ public class lineController : MonoBehaviour
     public GameObject FindNearByDotsByPoint(GameObject point, int dotNum)
     {
 
+        // Of the pipes whose boxes hold the point, the one it lies on.
+        float nearest = float.MaxValue;
         for (int i = 0; i < dots.Count - 1; i++)
         {
-            if (IsPositionBetweenDots(point.transform.position, dots[i], dots[i + 1]))
+            if (IsPositionBetweenDots(point.transform.position, dots[i], dots[i + 1]) && Detour(point.transform.position, dots[i], dots[i + 1]) < nearest)
             {
+                nearest = Detour(point.transform.position, dots[i], dots[i + 1]);
                 dot1 = dots[i].gameObject;
                 dot2 = dots[i + 1].gameObject;
-
-
-                break;
             }
         }
         if (dot1 == null && dot2 == null)

@@ -131,5 +131,49 @@ namespace DrainPlan.Tests
             Assert.True(outfall.dots.Count == 2 && outfall.dots[0].outfall_style && !host.Find<Toolbar>().linemode);
             Assert.Empty(host.Faults);
         }
+
+        static string[] Pressed(string path, int button = 0) =>
+            new[] { $"pointer {path} PointerEnter", $"pointer {path} PointerDown {button}", $"pointer {path} PointerUp {button}", $"pointer {path} PointerExit" };
+
+        static int Count(string tree, string what) => tree.Split(what).Length - 1;
+
+        [Fact]
+        public void PipeLabels_TakeTheirPipesLength_AShortPipeHidesOnlyItsOwnArrows()
+        {
+            // A 5.4 pipe without a label before a 108 pipe with arrows and a 16.2 pipe too short for them.
+            using var host = new Host().Run(Start).Run("call Toolbar.FoulLine", "mouse 660 800", "click 0", "mouse 670 800", "click 1",
+                "mouse 860 800", "click 0", "mouse 890 800", "click 0", "key Return", "frames 20");
+            Assert.Equal(2, Count(host.Tree("Lines/line:3/Arrows"), "Arrow (Image)"));
+
+            host.Run(StormRun).Run("pointer PenCanvas PointerExit", "pointer Chambers/SW2/Chamber PointerDown", "pointer Chambers/SW2/Chamber BeginDrag",
+                "mouse 1360 300", "frames 3", "pointer Chambers/SW2/Chamber EndDrag", "pointer Chambers/SW2/Chamber PointerUp", "frames 20");
+            var pipe = Chamber("SW2").line;
+            Assert.True(pipe.ThisLineRenderer.GetPosition(2).x > 200);
+            Assert.Equal(Vector3.Distance(pipe.ThisLineRenderer.GetPosition(1), pipe.ThisLineRenderer.GetPosition(2)),
+                ((RectTransform)pipe.ReferenceParent.GetChild(1)).sizeDelta.x, 2);
+        }
+
+        [Fact]
+        public void DeletingTheSecondPipeOfACorner_KeepsTheFirst()
+        {
+            using var host = new Host().Run(Start).Run("call Toolbar.FoulLine", "mouse 660 800", "click 0", "mouse 960 500", "click 0", "mouse 660 500", "click 0",
+                "key Return", "frames 20", "pointer PenCanvas PointerExit").Run(Pressed("Lines/line:2/Overlays/Overlay[2]")).Run("key Delete", "frames 90");
+            Assert.Equal(new[] { "FW0", "FW1" }, Chamber("FW0").line.dots.Select(d => d.name));
+        }
+
+        [Fact]
+        public void ALineCutShort_GetsOverlaysAgainWhenItGainsPoints()
+        {
+            using var host = new Host().Run(Start).Run("call Toolbar.FoulLine", "mouse 660 800", "click 0", "mouse 960 800", "click 0", "mouse 1260 800", "click 0",
+                "mouse 1560 800", "click 0", "key Return", "frames 20", "pointer PenCanvas PointerExit").Run(Pressed("Lines/line:3/Overlays/Overlay[2]"))
+                .Run("key Delete", "frames 90");
+            // Interceptors at both ends of what is left route it through their attach points: four points, three pipes.
+            foreach (var chamber in new[] { "FW1", "FW0" })
+                host.Run(Pressed($"Chambers/{chamber}/Chamber", 1)).Run("pointer PropertiesManager/ChamberPropertiesUI/FoulStyles/Interceptor PointerClick",
+                    "call PropertiesManager.CloseAll", "frames 20");
+            Assert.Equal(4, Chamber("FW0").line.ThisLineRenderer.positionCount);
+            Assert.Equal(3, Count(host.Tree("Lines/line:3/Overlays"), "(OverlayLine"));
+            Assert.Empty(host.Faults);
+        }
     }
 }
