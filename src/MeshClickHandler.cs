@@ -106,8 +106,11 @@ public class MeshClickHandler : MonoBehaviour
         {
             Vector3 worldMousePos = GetWorldMousePosition();
 
-            // A click inside a plot that is already selected does nothing more here. Deselect
-            // ignores clicks inside the mesh, so the selection stays.
+            // A click inside a plot that is already selected only marks the press for dragging.
+            // Deselect ignores clicks inside the mesh, so the selection stays.
+            if (IsSelected && plotmanager.IsPointInMesh(worldMousePos, lineGenerator)){
+                initialClickInsideMesh = true;
+            }
             if (plotmanager.IsPointInMesh(worldMousePos, lineGenerator) && !IsSelected)
             {
                 // Only one plot at a time. Another plot's click is ignored until
@@ -255,15 +258,12 @@ public class MeshClickHandler : MonoBehaviour
             // Check if points are dragging to prevent shape movement while points are
             foreach (var linepoint in lineGenerator.Points)
             {
-                // While any vertex is being dragged on its own, the whole plot does not move. The
-                // pan claim below still happens.
+                // While any vertex is being dragged on its own, the whole plot does not move and
+                // makes no pan claim.
                 if (linepoint.GetComponent<MoveWithGridScript>().isDragging){
                     Passed = false;
                 }
             }
-
-            //PAN SCRIPT INFO
-            panScript.InteractingObj = this.gameObject;
 
             if (Passed){
                 Vector3 worldMousePos = GetWorldMousePosition();
@@ -280,6 +280,8 @@ public class MeshClickHandler : MonoBehaviour
                     // isPlotInteract stops other plots from starting a drag in the same press.
                     plottool.isPlotInteract = true;
                     isDragging = true;
+                    //PAN SCRIPT INFO: released with the drag on mouse up
+                    panScript.InteractingObj = this.gameObject;
                     cursorManager.Move();
 
                     HelperText.ClearHelpTexts();

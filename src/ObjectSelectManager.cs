@@ -127,8 +127,8 @@ public class ObjectSelectManager : MonoBehaviour
     {
         Vector2 pivotOffset = new Vector2(.5f - anchorX, .5f - anchorY);
         Vector3 adjustment = new Vector3(pivotOffset.x * rect.rect.width * rect.localScale.x, pivotOffset.y * rect.rect.height * rect.localScale.y, 0f);
-        // Rotation is taken from this manager's transform, not from the rect itself.
-        adjustment = Quaternion.Euler(0f, 0f, transform.eulerAngles.z) * adjustment;
+        // Rotation is taken from the rect itself, so a rotated item turns its offset with it.
+        adjustment = Quaternion.Euler(0f, 0f, rect.eulerAngles.z) * adjustment;
 
         rect.position += adjustment;
     }

@@ -41,8 +41,8 @@ public class PlotManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Only the first other active shape that contains the point is considered; its sibling order
-    /// alone decides the result.
+    /// Every other active shape that contains the point is considered; any one of them after
+    /// linegen in sibling order covers it.
     /// </summary>
     private bool IsPointInOtherMeshes(Vector3 worldPoint, LineGenerator linegen)
     {
@@ -68,8 +68,6 @@ public class PlotManager : MonoBehaviour
                         // rejected.
                         if (CompareSiblingOrder(linegen.transform, child))
                             return true;
-                        else
-                            return false;
                     }
                 }
             }

@@ -140,6 +140,7 @@ public class SelectionManager : MonoBehaviour
                 {
                     isDrawingSquare = true;
                     squareStartPosition = mouseWorldPosition;
+                    squareSize = Vector2.zero;
 
                     // Show square
                     pannelpannerscript.zoomSelect.SetActive(true);
@@ -341,7 +342,8 @@ public class SelectionManager : MonoBehaviour
         if (pencanvas != null)
         {
             // Subscribed on every box selection, so a later left click on the canvas deselects;
-            // repeated boxes add the handler again each time.
+            // removed first, so repeated boxes keep one handler.
+            pencanvas.OnPenCanvasLeftClickEvent -= Deselect;
             pencanvas.OnPenCanvasLeftClickEvent += Deselect;
         }
         Deselect();
@@ -382,11 +384,11 @@ public class SelectionManager : MonoBehaviour
                 }
             }
 
-            // Defects are added without any highlight and without an active check.
+            // Defects are added without any highlight, and only while shown.
             foreach (Transform defect in drainTools.DefectParent.transform)
             {
                 Vector3 chamberPosition = defect.transform.position;
-                if (chamberPosition.x >= min.x && chamberPosition.x <= max.x &&
+                if (defect.gameObject.activeInHierarchy && chamberPosition.x >= min.x && chamberPosition.x <= max.x &&
                     chamberPosition.y >= min.y && chamberPosition.y <= max.y)
                 {
                     if (!Selected.Contains(defect.gameObject))
@@ -486,12 +488,12 @@ public class SelectionManager : MonoBehaviour
 
             foreach (Transform Dimension in DimensionTool.DimensionParent.transform)
             {
-                // A dimension is added whole as soon as any one of its child points is inside the
-                // box.
+                // A dimension is added whole as soon as any one of its shown child points is inside
+                // the box.
                 foreach (Transform DimensionPoints in Dimension.transform)
                 {
                     Vector3 shapePosition = DimensionPoints.transform.position;
-                    if (shapePosition.x >= min.x && shapePosition.x <= max.x &&
+                    if (DimensionPoints.gameObject.activeInHierarchy && shapePosition.x >= min.x && shapePosition.x <= max.x &&
                         shapePosition.y >= min.y && shapePosition.y <= max.y)
                     {
                         if (!Selected.Contains(Dimension.gameObject))
