@@ -199,5 +199,16 @@ namespace DrainPlan.Tests
             host.Run("call ColorSelector.SelectColor", "call ShapeEditorScript.RevertColor");
             Assert.Equal("#000000FF", line.GetColAsHex());
         }
+
+        [Fact]
+        public void TopmostOfOverlappingPlotsTakesTheClickAndIsDraggedOnceSelected()
+        {
+            static string[] Square(int x, int y) => new[] { "call Toolbar.Plottool" }.Concat(Click(x, y)).Concat(Click(x + 180, y))
+                .Concat(Click(x + 180, y + 150)).Concat(Click(x, y + 150)).Concat(new[] { "key Return" }).ToArray();
+            using var host = Start(Square(1300, 700).Concat(Square(1340, 720)).Concat(Square(1360, 740)).Concat(Click(1420, 800))
+                .Concat(new[] { "down 0", "frames 15", "mouse 1420 725", "frames 3", "up 0" }).ToArray());
+            var plots = host.Tree("Plots").Split('\n').Where(l => l.Contains("Plot [Plot]")).Select(l => l.Split('@')[1].Split(" size")[0]);
+            Assert.Equal(new[] { "(0.00, 0.00, 0.00)", "(0.00, 0.00, 0.00)", "(0.00, -43.20, 0.00)" }, plots);
+        }
     }
 }

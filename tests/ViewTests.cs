@@ -134,9 +134,16 @@ namespace DrainPlan.Tests
         [Fact]
         public void J16_HiddenLayersAreNotBoxSelected()
         {
-            using var host = new Host().Run(Start).Run(FoulRun).Run("toggle LayerScript/drainageToggle off", "call SelectionManager.SelectionMode",
-                "mouse 700 900", "down 0", "mouse 1000 700", "up 0");
+            // A defect on FW0-FW1 and a dimension over a square's top edge (from 960 654 on screen), both in the box too.
+            using var host = new Host().Run(Start).Run(FoulRun).Run("pointer PenCanvas PointerExit", "pointer Lines/line:2/Overlays/Overlay[1] PointerDown 1",
+                "pointer Lines/line:2/Overlays/Overlay[1] PointerUp 1", "pointer LineProperties/AddDefect PointerClick", "pointer PenCanvas PointerEnter",
+                "mouse 860 780", "frames 2", "click 0", "call Toolbar.Square", "mouse 960 540", "down 0", "mouse 1140 630", "frames 2", "up 0", "frames 2",
+                "call Toolbar.DimensionTool", "pointer PenCanvas PointerExit", "pointer Squares/Square/ScalePoints/TopLeft PointerClick",
+                "pointer Squares/Square/ScalePoints/TopRight PointerClick", "pointer PenCanvas PointerEnter", "toggle LayerScript/drainageToggle off",
+                "toggle LayerScript/dimensionsToggle off", "call SelectionManager.SelectionMode", "mouse 700 900", "down 0", "mouse 1000 640", "up 0");
             Assert.Empty(host.Find<SelectionManager>().Selected);
+            Assert.Equal(1, Session.Path("Defects").transform.childCount);
+            Assert.Equal(1, Session.Path("Dimensions").transform.childCount);
         }
 
         [Fact]
@@ -179,6 +186,17 @@ namespace DrainPlan.Tests
             Assert.DoesNotContain("FileMenu", host.Tree("MenuScript"));
             host.Run("call MenuScript.View");
             Assert.DoesNotContain("Menu ", host.Tree("MenuScript"));
+        }
+
+        [Fact]
+        public void J16_CtrlDPastesARotatedShapeWithItsTopLeftCornerAtTheCursor()
+        {
+            using var host = new Host().Run(Start).Run("call Toolbar.Square", "mouse 960 540", "down 0", "mouse 1140 630", "frames 2", "up 0", "frames 2",
+                "pointer PenCanvas PointerExit", "pointer Squares/Square PointerDown", "mouse 1500 625", "pointer Squares/Square/RotatePrompt/rotateArea/RotateButton BeginDrag",
+                "frames 2", "pointer Squares/Square/RotatePrompt/rotateArea/RotateButton EndDrag", "pointer Squares/Square PointerDown", "mouse 1003 611",
+                "hold LeftControl", "key D", "release LeftControl", "frames 20");
+            // Turned 270 degrees, the corner (-51.3, 24.3) from the centre lies at (24.3, 51.3): the cursor (21.6, 37.8) less that.
+            Assert.Contains("ObjEditScript, EventTrigger) @(-2.70, -13.50, 0.00) rot=270 size=102.6x48.6", host.Tree("Squares"));
         }
     }
 }
