@@ -371,9 +371,8 @@ public class ChamberProperties : MonoBehaviour
                 if (AttachPointA != null){
                     AttachPointA.GetComponent<Image>().enabled = true;
                 }
-                // && binds tighter than ||, so HydroBrake enables point B without checking it for
-                // null.
-                if (HydroBrake_Style || Interceptor_Style && AttachPointB != null){
+                // Point B is shown only for HydroBrake and Interceptor.
+                if ((HydroBrake_Style || Interceptor_Style) && AttachPointB != null){
                     AttachPointB.GetComponent<Image>().enabled = true;
                 }
             }
@@ -1036,8 +1035,8 @@ public class ChamberProperties : MonoBehaviour
     /// <summary>
     /// The fitting is turned to follow the pipe. The first dot faces toward the next dot, the last
     /// dot faces away from the previous one, and a middle dot follows the direction from its
-    /// previous dot to its next dot. This block needs line to be set whenever both attach points
-    /// exist.
+    /// previous dot to its next dot. A chamber on no line yet (as a drawing opens) keeps its
+    /// rotation.
     /// </summary>
     public void HydroBrake(){
         float size = 300f;
@@ -1061,7 +1060,7 @@ public class ChamberProperties : MonoBehaviour
             AttachPointA.transform.localPosition = posA;
             AttachPointB.transform.localPosition = posB;
 
-			int index = line.dots.IndexOf(this);
+			int index = line != null ? line.dots.IndexOf(this) : -1;
 
 			if (index != -1){
             
@@ -1169,7 +1168,7 @@ public class ChamberProperties : MonoBehaviour
             AttachPointB.transform.localPosition = posB;
 
 
-			int index = line.dots.IndexOf(this);
+			int index = line != null ? line.dots.IndexOf(this) : -1;
 
 			if (index != -1){
             
@@ -1267,7 +1266,7 @@ public class ChamberProperties : MonoBehaviour
 
             AttachPointA.GetComponent<Image>().enabled = true;
 
-            int index = line.dots.IndexOf(this);
+            int index = line != null ? line.dots.IndexOf(this) : -1;
 
 			if (index != -1){
             
@@ -1360,7 +1359,7 @@ public class ChamberProperties : MonoBehaviour
             AttachPointB.transform.localPosition = posB;
             AttachPointA.GetComponent<Image>().enabled = true;
 
-            int index = line.dots.IndexOf(this);
+            int index = line != null ? line.dots.IndexOf(this) : -1;
 
 			if (index != -1){
             

@@ -51,13 +51,15 @@ public class ChamberStyleManager : MonoBehaviour {
     }
 
     public void HighlightKey(string Key, int _counter) {
-  
+        // A highlight still waiting from an earlier call is dropped, so only this key is shown.
+        StopAllCoroutines();
         StartCoroutine(HighlightKeyCoroutine(Key,_counter));
 
     }
 
     /// <summary>
-    /// Every call starts its own coroutine; each clears all keys, then highlights 0.1 s later.
+    /// Each call stops the previous one's coroutine and starts its own; it clears all keys, then
+    /// highlights 0.1 s later.
     /// </summary>
     IEnumerator HighlightKeyCoroutine(string _Key, int _counter) {
         UnHighlightAll();

@@ -792,6 +792,7 @@ public class PropertiesManager : MonoBehaviour
     /// <summary>
     /// The wait of 0.2 s lets the rebuilt segment create its reference before it is searched for.
     /// It reads dot1, dot2 and the saved text fields, so these must not change during the wait.
+    /// The still open panel then edits the rebuilt segment's reference and overlay.
     /// </summary>
     IEnumerator FindReference()
     {
@@ -800,6 +801,8 @@ public class PropertiesManager : MonoBehaviour
         currentReference = draintool.CurrentLine.FindReferenceBetweenDots(dot1.gameObject, dot2.gameObject);
         if (currentReference != null)
         {
+            CurrentLineSegment = currentReference;
+            tempOverlay = draintool.CurrentLine.AddOverlaysScript.overlays[0];
             ReferenceScript RF = currentReference.GetComponent<ReferenceScript>();
             if (RF != null)
             {

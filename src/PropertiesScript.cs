@@ -392,7 +392,8 @@ public class PropertiesScript : MonoBehaviour
 
         // Marks a chamber as hovered for the whole drag so line overlays skip chamber-blocked
         // actions; Drop clears it.
-        dt.ChamberHovering = true;
+        if (dt != null)
+            dt.ChamberHovering = true;
 
         helperTextScript.ClearHelpTexts();
     }
@@ -417,7 +418,8 @@ public class PropertiesScript : MonoBehaviour
             ILInputField.DeactivateInputField();
         }
 
-        dt.ChamberHovering = false;
+        if (dt != null)
+            dt.ChamberHovering = false;
     }
 
     public void SelectReferences()
@@ -496,8 +498,9 @@ public class PropertiesScript : MonoBehaviour
         thisBounds = GetWorldBounds(thisrect);
         areaBounds = GetWorldBounds(areaRectTransform);
         // The drag offset keeps the grab point under the cursor instead of snapping the label
-        // centre to it.
-        offset = gameObject.transform.position - mousePos; ;
+        // centre to it. It is taken as the drag starts, not while the label moves and is clamped.
+        if (!isDragging)
+            offset = gameObject.transform.position - mousePos; ;
     }
 
     // Function to get world bounds of a RectTransform
@@ -506,8 +509,8 @@ public class PropertiesScript : MonoBehaviour
         Vector3[] worldCorners = new Vector3[4];
         rectTransform.GetWorldCorners(worldCorners);
 
-        // With a null camera these are screen coordinates of the bottom-left and top-right
-        // corners, while Update clamps the world mouse position against them.
+        // With a null camera WorldToScreenPoint returns the point as it is, so these are the world
+        // bottom-left and top-right corners, the space of the world mouse position in Update.
         Vector2 min = RectTransformUtility.WorldToScreenPoint(null, worldCorners[0]);
         Vector2 max = RectTransformUtility.WorldToScreenPoint(null, worldCorners[2]);
 

@@ -80,6 +80,9 @@ namespace DrainPlan.Tests
             Assert.True(pipe.arrowlinerenderer.flipDirection);
             Assert.True(pipe.arrowlinerenderer.arrows.All(a => (a.transform.rotation * Vector3.right).x < -0.99f));
             Assert.Contains("text=\"150Ø  PVC  12.5M\"", host.Tree("Lines/Segment/References"));
+            // The panel left open edits the recoloured segment.
+            host.Run($"type {LinePanel}LengthField 13");
+            Assert.Contains("text=\"150Ø  PVC  13M\"", host.Tree("Lines/Segment/References"));
             // The run left after the recoloured segment, a new line, shows its arrows.
             Assert.Contains("Arrow (Image)", host.Tree("Line(Clone)/Arrows"));
 
@@ -196,6 +199,31 @@ namespace DrainPlan.Tests
                 .Run($"pointer {handle} PointerDown", $"pointer {handle} BeginDrag", "mouse 1100 900", $"pointer {handle} EndDrag", $"pointer {handle} PointerUp", "frames 400")
                 .Run(Press("Lines/line:1/Overlays/Overlay[1]", 1)).Run($"pointer {LinePanel}AddDefect PointerClick", "frames 20");
             Assert.Equal("[Edit Mode]", host.Find<MessagePromptScript>().prompt.text);
+        }
+
+        [Fact]
+        public void ALabelDraggedToItsAreaEdge_FollowsTheCursorBack()
+        {
+            const string label = "FW1/ReferenceText";
+            using var host = new Host().Run(FoulRun).Run(Press("Chambers/FW1/Chamber")).Run("mouse 960 1060", $"pointer {label} PointerDown",
+                $"pointer {label} BeginDrag", "mouse 1800 1060", "frames 3", "mouse 1060 1060", "frames 3", $"pointer {label} EndDrag");
+            // Held at the area's edge (x 300) at x 468.75, then let go 100 px (55.56) right of where it was picked up.
+            Assert.Equal(55.56f, Session.Path(label).transform.position.x, 2);
+        }
+
+        [Fact]
+        public void TankStyles_AreOpenedFromAFile()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "drainplan-tanks-" + System.Guid.NewGuid().ToString("N") + ".drainage");
+            string[] Style(string chamber, string tab, string style) => Press($"Chambers/{chamber}/Chamber", 1)
+                .Concat(new[] { $"pointer {Panel}{tab}Tab PointerClick", $"pointer {Panel}{tab}Styles/{style} PointerClick", "frames 15", "call PropertiesManager.CloseAll" }).ToArray();
+            using (new Host().Run(FoulRun.Take(9).Concat(new[] { "mouse 1560 800", "click 0" }).Concat(FoulRun.Skip(9)).ToArray()).Run(Style("FW0", "Storm", "Soakaway"))
+                .Run(Style("FW1", "Storm", "HydroBrake")).Run(Style("FW2", "Foul", "Interceptor")).Run(Style("FW3", "Foul", "SepticTank")).Run($"dialog {file}", "call MenuManager.SaveAs")) { }
+            using var host = new Host().Run("frames 120", $"dialog {file}", "call MenuManager.Load", "frames 30");
+            File.Delete(file);
+            Assert.Equal(new[] { "Soakaway", "HydroBrake", "Interceptor", "SepticTank" },
+                Session.Path("Chambers").transform.Cast<Transform>().Select(t => t.GetComponent<ChamberProperties>()).Select(c => c.GetStyleBool()));
+            Assert.Empty(host.Faults);
         }
     }
 }
