@@ -207,7 +207,7 @@ namespace DrainPlan.Tests
             const string label = "FW1/ReferenceText";
             using var host = new Host().Run(FoulRun).Run(Press("Chambers/FW1/Chamber")).Run("mouse 960 1060", $"pointer {label} PointerDown",
                 $"pointer {label} BeginDrag", "mouse 1800 1060", "frames 3", "mouse 1060 1060", "frames 3", $"pointer {label} EndDrag");
-            // Held at the area's edge (x 300) at x 468.75, then let go 100 px (55.56) right of where it was picked up.
+            // Clamped at the area's edge (x 300) with the cursor at x 468.75, then back with the cursor 100 px (55.56) right of the grab point.
             Assert.Equal(55.56f, Session.Path(label).transform.position.x, 2);
         }
 
@@ -222,7 +222,7 @@ namespace DrainPlan.Tests
             using var host = new Host().Run("frames 120", $"dialog {file}", "call MenuManager.Load", "frames 30");
             File.Delete(file);
             Assert.Equal(new[] { "Soakaway", "HydroBrake", "Interceptor", "SepticTank" },
-                Session.Path("Chambers").transform.Cast<Transform>().Select(t => t.GetComponent<ChamberProperties>()).Select(c => c.GetStyleBool()));
+                Session.Path("Chambers").transform.Cast<Transform>().Select(t => t.GetComponent<ChamberProperties>().GetStyleBool()));
             Assert.Empty(host.Faults);
         }
     }
