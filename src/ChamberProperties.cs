@@ -2320,12 +2320,12 @@ public class ChamberProperties : MonoBehaviour
     }
 
     /// <summary>
-    /// A new System.Random is created on each call. Chambers created together within the same tick
-    /// can get the same seed and so the same code.
+    /// A new System.Random is created on each call, seeded from a new Guid rather than the clock, so
+    /// chambers created together within the same tick still get different codes.
     /// </summary>
     public string GenerateRandomString(){
         char[] chars = new char[codelength];
-        System.Random random = new System.Random();
+        System.Random random = new System.Random(System.Guid.NewGuid().GetHashCode());
         string allowedChars = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789";
 
         for (int i = 0; i < codelength; i++){

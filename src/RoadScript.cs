@@ -276,13 +276,13 @@ public class RoadScript : MonoBehaviour
     }
 
     /// <summary>
-    /// A new unseeded System.Random is created on each call; .NET seeds each one randomly, so roads
-    /// started within the same clock tick still get different codes.
+    /// A new System.Random is created on each call, seeded from a new Guid rather than the clock, so
+    /// roads started within the same clock tick still get different codes.
     /// </summary>
     private string GenerateRandomString()
     {
         char[] chars = new char[codelength];
-        System.Random random = new System.Random();
+        System.Random random = new System.Random(System.Guid.NewGuid().GetHashCode());
 
         for (int i = 0; i < codelength; i++)
         {

@@ -531,9 +531,9 @@ public class ShapeScript : MonoBehaviour
     {
         const string chars = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789";
         char[] stringChars = new char[codelength];
-        // A new unseeded generator per call, which .NET seeds randomly for each instance, so shapes
-        // created together still get different codes.
-        System.Random random = new System.Random();
+        // A new generator per call, seeded from a new Guid rather than the clock, so shapes created
+        // together still get different codes.
+        System.Random random = new System.Random(System.Guid.NewGuid().GetHashCode());
 
         for (int i = 0; i < codelength; i++)
         {
