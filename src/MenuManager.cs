@@ -699,6 +699,9 @@ public class MenuManager : MonoBehaviour
 
         if (CurrentDrawing != null)
         {
+            // Hidden at once, so the lookups below find the new drawing's components and not those of
+            // the old one, which is destroyed only at the end of the frame.
+            CurrentDrawing.SetActive(false);
             Destroy(CurrentDrawing);
         }
 
@@ -751,6 +754,9 @@ public class MenuManager : MonoBehaviour
 
         if (CurrentDrawing != null)
         {
+            // Hidden at once, so the lookups below find the new drawing's components and not those of
+            // the old one, which is destroyed only at the end of the frame.
+            CurrentDrawing.SetActive(false);
             Destroy(CurrentDrawing);
         }
 
