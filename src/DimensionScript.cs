@@ -74,8 +74,8 @@ public class DimensionScript : MonoBehaviour
     private void SetObjectTransparency(GameObject obj, float amount)
     {
         Image OverlayImage = obj.gameObject.GetComponent<Image>();
-        Color temp = OverlayImage.color;
-        temp.a = amount;
-        OverlayImage.color = temp;
+        Color color = OverlayImage.color;
+        color.a = amount;
+        OverlayImage.color = color;
     }
 }
