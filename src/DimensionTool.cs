@@ -92,9 +92,9 @@ public class DimensionTool : MonoBehaviour
         // activated before its buttons can be clicked.
         foreach (Transform plotObj in SquareParent.transform)
         {
-            ShapeScript shapeSCript = plotObj.GetComponentInChildren<ShapeScript>();
-            shapeSCript.ScalePoints.SetActive(true);
-            foreach (Transform obj in shapeSCript.ScalePoints.transform)
+            ShapeScript shapeScript = plotObj.GetComponentInChildren<ShapeScript>();
+            shapeScript.ScalePoints.SetActive(true);
+            foreach (Transform obj in shapeScript.ScalePoints.transform)
             {
                 Button button = obj.gameObject.GetComponent<Button>();
 
@@ -164,9 +164,9 @@ public class DimensionTool : MonoBehaviour
         }
         foreach (Transform plotObj in SquareParent.transform)
         {
-            ShapeScript shapeSCript = plotObj.GetComponentInChildren<ShapeScript>();
-            shapeSCript.ScalePoints.SetActive(false);
-            foreach (Transform obj in shapeSCript.ScalePoints.transform)
+            ShapeScript shapeScript = plotObj.GetComponentInChildren<ShapeScript>();
+            shapeScript.ScalePoints.SetActive(false);
+            foreach (Transform obj in shapeScript.ScalePoints.transform)
             {
                 Button button = obj.gameObject.GetComponent<Button>();
 
@@ -350,7 +350,7 @@ public class DimensionTool : MonoBehaviour
         text.AddComponent<EventTrigger>();
         // TextInputPrefab must already carry a MoveObject; only DragScriptWorld and EventTrigger
         // are added here.
-        MoveObject Script = text.GetComponent<MoveObject>();
+        MoveObject moveObject = text.GetComponent<MoveObject>();
 
         // An invisible rectangle, the length of the line and 100 units tall, centred on the label,
         // that bounds where the label can be dragged.
@@ -363,7 +363,7 @@ public class DimensionTool : MonoBehaviour
         rectTransform.sizeDelta = new Vector2(lineWidth, 100);
         Area.transform.SetParent(parent.transform);
 
-        Script.Area = Area;
+        moveObject.Area = Area;
 
         return text;
     }
