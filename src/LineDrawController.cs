@@ -53,9 +53,9 @@ public class LineDrawController : MonoBehaviour
         // Shrinks the point and sets z to 0 so the renderer draws in the drawing plane.
         point.gameObject.GetComponent<RectTransform>().sizeDelta = new Vector2(5, 5);
 
-        Vector3 temp = point.transform.localPosition;
-        temp.z = 0f;
-        point.transform.localPosition = temp;
+        Vector3 localPosition = point.transform.localPosition;
+        localPosition.z = 0f;
+        point.transform.localPosition = localPosition;
 
         // The point image is hidden so it does not show in the loop gap; SetAllPoints shows the
         // points again.
@@ -180,9 +180,9 @@ public class LineDrawController : MonoBehaviour
     {
         for (int i = 0; i < Points.Count; i++)
         {
-            Vector3 temp = Points[i].transform.position;
-            temp.z = 0;
-            lr.SetPosition(i, temp);
+            Vector3 position = Points[i].transform.position;
+            position.z = 0;
+            lr.SetPosition(i, position);
         }
 
         if (Points.Count >= 1)
@@ -191,10 +191,10 @@ public class LineDrawController : MonoBehaviour
             // once drawing stops.
             if (active)
             {
-                Vector3 temp = grid.cursor.transform.position;
-                temp.z = 0;
+                Vector3 cursorPosition = grid.cursor.transform.position;
+                cursorPosition.z = 0;
                 lr.positionCount = Points.Count + 1;
-                lr.SetPosition(Points.Count, temp);
+                lr.SetPosition(Points.Count, cursorPosition);
             }
             else
             {
@@ -302,19 +302,19 @@ public class LineDrawController : MonoBehaviour
 
     public string GetColAsHex()
     {
-        string asd = "";
+        string hex = "";
         // Default lines keep colour in the vertex colours; dashed and dotted lines keep it in the
         // material's emission colour. Other types give an empty string.
         if (GetLineType() == "Default")
         {
-            asd = "#" + ColorUtility.ToHtmlStringRGBA(lr.startColor);
+            hex = "#" + ColorUtility.ToHtmlStringRGBA(lr.startColor);
         }
         else if (GetLineType() == "Dotted" || GetLineType() == "Dashed")
         {
             Color emissionColor = lr.material.GetColor("_EmissionColor");
-            asd = "#" + ColorUtility.ToHtmlStringRGBA(emissionColor);
+            hex = "#" + ColorUtility.ToHtmlStringRGBA(emissionColor);
         }
-        return asd;
+        return hex;
     }
 
     public void SetColFromHex(string hexColor)
@@ -362,10 +362,10 @@ public class LineDrawController : MonoBehaviour
         // Set Opacity
         if (GetLineType() == "Default")
         {
-            Color pessss = lr.startColor;
-            pessss.a = opacity;
-            lr.startColor = pessss;
-            lr.endColor = pessss;
+            Color colour = lr.startColor;
+            colour.a = opacity;
+            lr.startColor = colour;
+            lr.endColor = colour;
         }
         else if (GetLineType() == "Dotted" || GetLineType() == "Dashed")
         {
@@ -384,14 +384,14 @@ public class LineDrawController : MonoBehaviour
         }
     }
 
-    private void SetPoint(GameObject _Point, bool active)
+    private void SetPoint(GameObject point, bool active)
     {
         // Disable a point to make sure they lineRenderer looped gap is well connected.
-        if (_Point != null)
+        if (point != null)
         {
-            Image point = _Point.GetComponent<Image>();
-            point.raycastTarget = active;
-            point.enabled = active;
+            Image image = point.GetComponent<Image>();
+            image.raycastTarget = active;
+            image.enabled = active;
         }
     }
 
