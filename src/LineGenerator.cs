@@ -85,7 +85,7 @@ public class LineGenerator : MonoBehaviour
             min = Vector2.Min(min, point.transform.position);
             max = Vector2.Max(max, point.transform.position);
         }
-        Vector3 centre = (Vector3)((min + max) * 0.5f);
+        Vector3 centre = (min + max) * 0.5f;
         centre.z = Points[0].transform.position.z;
         radius = 0;
         foreach (GameObject point in Points)
