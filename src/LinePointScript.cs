@@ -121,15 +121,15 @@ public class LinePointScript : MonoBehaviour
         if (this.gameObject != null && allselected){
             LineDrawController linedraw_script = this.gameObject.GetComponentInParent<LineDrawController>();
             if (linedraw_script != null){
-                foreach (var points in linedraw_script.Points){
-                    if (points != null){
+                foreach (var point in linedraw_script.Points){
+                    if (point != null){
                         // Black at zero alpha makes the point's normal colour fully transparent.
                         Color deselectcolor = Color.black;
                         deselectcolor.a = 0f;
-                        var colorblock = points.GetComponent<Button>().colors;
+                        var colorblock = point.GetComponent<Button>().colors;
                         colorblock.normalColor = deselectcolor;
-                        points.GetComponent<Button>().colors = colorblock;
-                        points.GetComponent<LinePointScript>().isSelected = false; 
+                        point.GetComponent<Button>().colors = colorblock;
+                        point.GetComponent<LinePointScript>().isSelected = false; 
                     }
                 }
                 allselected = false;
