@@ -134,9 +134,9 @@ public class MeshClickHandler : MonoBehaviour
                             // The highlight colour at 0.65 alpha becomes the normal colour, so
                             // points stay visibly tinted while the plot is selected.
                             col.a = 0.65f; 
-                            ColorBlock colors1 = pointbutton.colors;
-                            colors1.normalColor = col;
-                            pointbutton.colors = colors1;
+                            ColorBlock colors = pointbutton.colors;
+                            colors.normalColor = col;
+                            pointbutton.colors = colors;
                         }
 
                         panScript.InteractingObj = this.gameObject;
@@ -145,7 +145,7 @@ public class MeshClickHandler : MonoBehaviour
                         IsSelected = true;
 
                         //Send points to Edit shapes after second mouseclick (Not First because highlighted color bug)
-                        this.StartCoroutine(delay());
+                        this.StartCoroutine(SendShapeAfterDelay());
                         toolbar.SetUnlock();
 
                         // Rotation is offered only for shapes with at least three points.
@@ -196,7 +196,7 @@ public class MeshClickHandler : MonoBehaviour
         toolbar.LockPlotOption.SetActive(false);
     }
 
-    private IEnumerator delay()
+    private IEnumerator SendShapeAfterDelay()
     {
         yield return new WaitForSeconds(0.2f);
         shape_editor.SendShape(this.gameObject);
@@ -223,9 +223,9 @@ public class MeshClickHandler : MonoBehaviour
                     // Transparent black hides the point tint again, undoing MeshClick's highlight.
                     Color col = Color.black;
                     col.a = 0;
-                    ColorBlock colors1 = pointbutton.colors;
-                    colors1.normalColor = col;
-                    pointbutton.colors = colors1;
+                    ColorBlock colors = pointbutton.colors;
+                    colors.normalColor = col;
+                    pointbutton.colors = colors;
                 }
 
                 IsSelected = false;
@@ -254,18 +254,18 @@ public class MeshClickHandler : MonoBehaviour
         // Dragging needs the press to have begun inside the mesh, and the plot must be unlocked.
         if (selectionManager.is_selecttool == true && !plottool.isPlotToolActive && !islocked && initialClickInsideMesh)
         {
-            bool Passed = true;
+            bool noPointDragging = true;
             // Check if points are dragging to prevent shape movement while points are
             foreach (var linepoint in lineGenerator.Points)
             {
                 // While any vertex is being dragged on its own, the whole plot does not move and
                 // makes no pan claim.
                 if (linepoint.GetComponent<MoveWithGridScript>().isDragging){
-                    Passed = false;
+                    noPointDragging = false;
                 }
             }
 
-            if (Passed){
+            if (noPointDragging){
                 Vector3 worldMousePos = GetWorldMousePosition();
                 if (plotmanager.IsPointInMesh(worldMousePos, lineGenerator))
                 {
