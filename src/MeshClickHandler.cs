@@ -319,8 +319,7 @@ public class MeshClickHandler : MonoBehaviour
         // The z value is the camera's distance to the z=0 plane, so the mouse ray is unprojected
         // onto that plane.
         mousePosition.z = -Camera.main.transform.position.z;
-        Vector3 worldMousePosition = Camera.main.ScreenToWorldPoint(mousePosition);
-        return worldMousePosition;
+        return Camera.main.ScreenToWorldPoint(mousePosition);
     }
 
 
