@@ -113,10 +113,10 @@ public class MoveWithGridScript : MonoBehaviour
                 new KeyValuePair<Sprite, string>(HelperText.DeleteKey, "[Delete]")
             );
         }
-        MeshClickHandler gameobject1 = gameObject.GetComponentInParent<MeshClickHandler>();
-        if (gameobject1 != null)
+        MeshClickHandler meshClickHandler = gameObject.GetComponentInParent<MeshClickHandler>();
+        if (meshClickHandler != null)
         {
-            gameobject1.IsSelected = false;
+            meshClickHandler.IsSelected = false;
         }
         // A second Selected call within doubleClickTimeThreshold (0.5 s) counts as a double click;
         // otherwise the flag is set and cleared later by ResetClickState.
@@ -164,11 +164,11 @@ public class MoveWithGridScript : MonoBehaviour
         HelperText.AddHelpText(
         new KeyValuePair<Sprite, string>(HelperText.DeleteKey, "[Delete Plot]")
         );
-        LineGenerator lr = gameObject.GetComponentInParent<LineGenerator>();
-        MeshClickHandler gameobject1 = gameObject.GetComponentInParent<MeshClickHandler>();
-        if (lr != null && gameobject1 != null)
+        LineGenerator lineGenerator = gameObject.GetComponentInParent<LineGenerator>();
+        MeshClickHandler meshClickHandler = gameObject.GetComponentInParent<MeshClickHandler>();
+        if (lineGenerator != null && meshClickHandler != null)
         {
-            foreach (GameObject point in lr.Points)
+            foreach (GameObject point in lineGenerator.Points)
             {
                 ColorBlock colors = point.GetComponent<Button>().colors;
 
@@ -178,7 +178,7 @@ public class MoveWithGridScript : MonoBehaviour
                 point.GetComponent<MoveWithGridScript>().isSelected = true;
             }
             allselected = true;
-            gameobject1.IsSelected = true;
+            meshClickHandler.IsSelected = true;
         }
     }
 
@@ -199,7 +199,7 @@ public class MoveWithGridScript : MonoBehaviour
                         panScript.InteractingObj = null;
                     }
                 }
-                MeshClickHandler gameobject1 = gameObject.GetComponentInParent<MeshClickHandler>();
+                MeshClickHandler meshClickHandler = gameObject.GetComponentInParent<MeshClickHandler>();
                 // Looks up the LineGenerator without a null check, so allselected must only be
                 // true under a LineGenerator parent, as DoubleClickAction ensures.
                 foreach (GameObject point in gameObject.GetComponentInParent<LineGenerator>().Points)
@@ -214,7 +214,7 @@ public class MoveWithGridScript : MonoBehaviour
                     point.GetComponent<MoveWithGridScript>().isSelected = false;
                 }
                 allselected = false;
-                gameobject1.IsSelected = false;
+                meshClickHandler.IsSelected = false;
             }
         }
     }
@@ -227,20 +227,20 @@ public class MoveWithGridScript : MonoBehaviour
             }
         }
         isSelected = false;
-        LineGenerator lr = gameObject.transform.parent.gameObject.GetComponent<LineGenerator>();
-        if (lr != null)
+        LineGenerator lineGenerator = gameObject.transform.parent.gameObject.GetComponent<LineGenerator>();
+        if (lineGenerator != null)
         {
-            foreach (GameObject point in lr.Points)
+            foreach (GameObject point in lineGenerator.Points)
             {
-                Button pointb = point.gameObject.GetComponent<Button>();
+                Button pointButton = point.gameObject.GetComponent<Button>();
                 Color colour = Color.black;
                 colour.a = 0f;
-                ColorBlock colors = pointb.colors;
+                ColorBlock colors = pointButton.colors;
                 colors.normalColor = colour;
-                pointb.colors = colors;
+                pointButton.colors = colors;
             }
             // The rotation button is hidden on any single-point deselect.
-            lr.RotationButton.SetActive(false);
+            lineGenerator.RotationButton.SetActive(false);
         }
         tb.LockPlotOption.SetActive(false);
         HelperText.ClearHelpTexts();
