@@ -8,7 +8,7 @@ using Ookii.Dialogs;
 public class ObjEditScript : MonoBehaviour
 {
     public GameObject ScalePoints;
-    private bool iselected;
+    private bool isSelected;
     private bool isDragging;
     private bool isScaling;
     private GridManager grid;
@@ -40,7 +40,7 @@ public class ObjEditScript : MonoBehaviour
         {
             ScalePoints.SetActive(false);
         }
-        iselected = false;
+        isSelected = false;
     }
 
     public void Select()
@@ -51,7 +51,7 @@ public class ObjEditScript : MonoBehaviour
         {
             if (selectionManager.is_selecttool)
             {
-                iselected = true;
+                isSelected = true;
                 objectSelectManager.Selected = gameObject;
                 if (ScalePoints != null)
                 {
@@ -62,9 +62,9 @@ public class ObjEditScript : MonoBehaviour
     }
     public void Deselect()
     {
-        if (iselected)
+        if (isSelected)
         {
-            iselected = false;
+            isSelected = false;
             // Only clears the shared selection if it still points at this object, so another
             // object's selection is left alone.
             if (objectSelectManager.Selected == gameObject)
@@ -131,7 +131,7 @@ public class ObjEditScript : MonoBehaviour
 
     public void Update()
     {
-        if (iselected)
+        if (isSelected)
         {
             if (Input.GetKeyDown(KeyCode.Delete)){
                 // An object whose handle is named "Button" lives under a wrapper, so the whole
@@ -162,8 +162,8 @@ public class ObjEditScript : MonoBehaviour
         }
         if (isScaling)
         {
-            Vector3 currentCursorScreenPos = grid.cursor.transform.position;//get world position of cursor
-            Vector3 directionToCursor = currentCursorScreenPos - transform.position;
+            Vector3 currentCursorWorldPos = grid.cursor.transform.position;//get world position of cursor
+            Vector3 directionToCursor = currentCursorWorldPos - transform.position;
             float distanceToCursor = directionToCursor.magnitude;//cal distance between obj and the cursor
             // Distance to the cursor is mapped onto 5 to 1000; for example 125 units gives 502.5,
             // and 250 or more gives 1000.
