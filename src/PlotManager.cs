@@ -24,8 +24,7 @@ public class PlotManager : MonoBehaviour
                 foreach (GameObject point in lineGenerator.Points)
                 {
                     // Use the point's world position
-                    Vector3 localPoint = point.transform.position;
-                    vertices.Add(localPoint);
+                    vertices.Add(point.transform.position);
                 }
 
                 // Vertices are built for every child, but only the child that is linegen itself
@@ -58,8 +57,7 @@ public class PlotManager : MonoBehaviour
                     foreach (GameObject point in lineGenerator.Points)
                     {
                         // Use the point's world position
-                        Vector3 localPoint = point.transform.position;
-                        vertices.Add(localPoint);
+                        vertices.Add(point.transform.position);
                     }
 
                     if (IsPointInPolygon(worldPoint, vertices))
