@@ -73,9 +73,9 @@ public class DimensionScript : MonoBehaviour
     /// </summary>
     private void SetObjectTransparency(GameObject obj, float amount)
     {
-        Image OverlayImage = obj.gameObject.GetComponent<Image>();
-        Color color = OverlayImage.color;
+        Image image = obj.gameObject.GetComponent<Image>();
+        Color color = image.color;
         color.a = amount;
-        OverlayImage.color = color;
+        image.color = color;
     }
 }
