@@ -73,9 +73,9 @@ public class DimensionScript : MonoBehaviour
     /// </summary>
     private void SetObjectTransparency(GameObject obj, float amount)
     {
-        Image OverlayImage = obj.gameObject.GetComponent<Image>();
-        Color temp = OverlayImage.color;
-        temp.a = amount;
-        OverlayImage.color = temp;
+        Image image = obj.gameObject.GetComponent<Image>();
+        Color color = image.color;
+        color.a = amount;
+        image.color = color;
     }
 }
