@@ -339,15 +339,15 @@ public class MapManager : MonoBehaviour
     }
     public void ToggleLock()
     {
-        Color neworange;
+        Color unlockedColour;
         // Unlocked controls use the dark colour #1D1D1D and locked ones the light #F3F3F3. Either
         // falls back to white if parsing fails.
-        if (ColorUtility.TryParseHtmlString("#1D1D1D", out neworange) == false)
-            neworange = Color.white;
+        if (ColorUtility.TryParseHtmlString("#1D1D1D", out unlockedColour) == false)
+            unlockedColour = Color.white;
 
-        Color neworange2;
-        if (ColorUtility.TryParseHtmlString("#F3F3F3", out neworange2) == false)
-            neworange2 = Color.white;
+        Color lockedColour;
+        if (ColorUtility.TryParseHtmlString("#F3F3F3", out lockedColour) == false)
+            lockedColour = Color.white;
 
         mapscript = FindFirstObjectByType<GoogleMapsScript>();
         if (mapscript != null)
@@ -358,12 +358,12 @@ public class MapManager : MonoBehaviour
                 mapscript.UnlockMap();
                 LockImage.sprite = UnLockedIcon;
 
-                UpNav.color = neworange;
-                RightNav.color = neworange;
-                DownNav.color = neworange;
-                LeftNav.color = neworange;
-                ZoomInBttn.gameObject.GetComponent<Image>().color = neworange;
-                ZoomOutBttn.gameObject.GetComponent<Image>().color = neworange;
+                UpNav.color = unlockedColour;
+                RightNav.color = unlockedColour;
+                DownNav.color = unlockedColour;
+                LeftNav.color = unlockedColour;
+                ZoomInBttn.gameObject.GetComponent<Image>().color = unlockedColour;
+                ZoomOutBttn.gameObject.GetComponent<Image>().color = unlockedColour;
                 UpNav.gameObject.GetComponent<Button>().interactable = true;
                 RightNav.gameObject.GetComponent<Button>().interactable = true;
                 DownNav.gameObject.GetComponent<Button>().interactable = true;
@@ -378,12 +378,12 @@ public class MapManager : MonoBehaviour
                 mapscript.LockMap();
                 LockImage.sprite = LockedIcon;
 
-                UpNav.color = neworange2;
-                RightNav.color = neworange2;
-                DownNav.color = neworange2;
-                LeftNav.color = neworange2;
-                ZoomInBttn.gameObject.GetComponent<Image>().color = neworange2;
-                ZoomOutBttn.gameObject.GetComponent<Image>().color = neworange2;
+                UpNav.color = lockedColour;
+                RightNav.color = lockedColour;
+                DownNav.color = lockedColour;
+                LeftNav.color = lockedColour;
+                ZoomInBttn.gameObject.GetComponent<Image>().color = lockedColour;
+                ZoomOutBttn.gameObject.GetComponent<Image>().color = lockedColour;
                 ZoomInBttn.interactable = false;
                 ZoomOutBttn.interactable = false;
                 UpNav.gameObject.GetComponent<Button>().interactable = false;
@@ -517,10 +517,10 @@ public class MapManager : MonoBehaviour
     {
         Debug.Log("Setting button");
         GoogleMapsButton.gameObject.GetComponentInChildren<TextMeshProUGUI>().text = "Reconnect Map";
-        Color neworange;
-        if (ColorUtility.TryParseHtmlString("#00A9FF", out neworange) == false)
-            neworange = Color.white;
-        GoogleMapsButton.gameObject.GetComponent<Image>().color = neworange;
+        Color reconnectColour;
+        if (ColorUtility.TryParseHtmlString("#00A9FF", out reconnectColour) == false)
+            reconnectColour = Color.white;
+        GoogleMapsButton.gameObject.GetComponent<Image>().color = reconnectColour;
         // Clearing ConnectionStatus makes the next ToggleMap hide the display first and then turn
         // the map back on.
         ConnectionStatus = false;
@@ -528,10 +528,10 @@ public class MapManager : MonoBehaviour
     public void SetToggleButtonNormal()
     {
         GoogleMapsButton.gameObject.GetComponentInChildren<TextMeshProUGUI>().text = "Google Maps";
-        Color neworange;
-        if (ColorUtility.TryParseHtmlString("#FFFFFF", out neworange) == false)
-            neworange = Color.white;
-        GoogleMapsButton.gameObject.GetComponent<Image>().color = neworange;
+        Color normalColour;
+        if (ColorUtility.TryParseHtmlString("#FFFFFF", out normalColour) == false)
+            normalColour = Color.white;
+        GoogleMapsButton.gameObject.GetComponent<Image>().color = normalColour;
     }
     public void Update()
     {
