@@ -267,18 +267,18 @@ public class MapManager : MonoBehaviour
             if (mapscript != null)
             {
                 float lat = Convert.ToSingle(LatitudeInput.text, System.Globalization.CultureInfo.InvariantCulture);
-                float log = Convert.ToSingle(LongitudeInput.text, System.Globalization.CultureInfo.InvariantCulture);
+                float lon = Convert.ToSingle(LongitudeInput.text, System.Globalization.CultureInfo.InvariantCulture);
 
                 mapscript.lat = lat;
-                mapscript.lon = log;
+                mapscript.lon = lon;
                 // A coordinate search always resets zoom to 19, inside the 18–20 range the move
                 // and zoom controls accept.
                 mapscript.zoom = 19;
 
                 mapscript.StartCoroutine(mapscript.GetGoogleMap());
 
-                string ms = string.Format("Searching for {0}, {1}", lat, log);
-                message.SendPrompt(ms, false);
+                string prompt = string.Format("Searching for {0}, {1}", lat, lon);
+                message.SendPrompt(prompt, false);
             }
         }
         else
