@@ -736,7 +736,6 @@ public class MapManager : MonoBehaviour
             cachedMapData.RemoveAt(0);
             Debug.Log("Removed old cached map image.");
         }
-        float Number = cachedMapData.Count;
         int size = GetTotalSizeOfCache();
         // The whole list is rewritten to disk on every save, not just the new entry.
         SaveCachedDataToFile();
@@ -757,7 +756,6 @@ public class MapManager : MonoBehaviour
             // MaxCachedImages are only trimmed on the next save, and only one per save.
             MapDataWrapper wrapper = JsonUtility.FromJson<MapDataWrapper>(json);
             cachedMapData = wrapper.MapDataList;
-            float Number = cachedMapData.Count;
             int size = GetTotalSizeOfCache();
         }
     }
