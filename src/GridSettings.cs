@@ -28,7 +28,7 @@ public class GridSettings : MonoBehaviour
     public Color Selected;
     public Color Disabled;
 
-    private ShapeTool plotTool;
+    private ShapeTool shapeTool;
 
     /// <summary>
     /// 200 is fine spacing and 100 is normal; this value becomes SquaresY.
@@ -193,10 +193,10 @@ public class GridSettings : MonoBehaviour
             grid.UpdateGrid();
             grid.AddGridPoints();
             
-            plotTool = FindFirstObjectByType<ShapeTool>();
+            shapeTool = FindFirstObjectByType<ShapeTool>();
             // The snap anchor scales with spacing: 0.04 × 200 = 8 for fine and 0.04 × 100 = 4 for
             // normal.
-            plotTool.AnchorFloat = 0.04f * size;
+            shapeTool.AnchorFloat = 0.04f * size;
         }
     }
 
