@@ -413,12 +413,10 @@ public class PanScript : MonoBehaviour
         {
             if (Input.GetMouseButton(2) || Input.GetMouseButton(0))
             {
-                Vector2 pos = (Vector2)Camera.main.ScreenToWorldPoint(Input.mousePosition);
-
                 // The button was just seen held, so this wait ends at once.
                 yield return new WaitUntil(() => Input.GetMouseButton(2) || Input.GetMouseButton(0));
 
-                Vector2 pos2 = (Vector2)Camera.main.ScreenToWorldPoint(Input.mousePosition);
+                Vector2 mousePos = (Vector2)Camera.main.ScreenToWorldPoint(Input.mousePosition);
                 // This is checked once per press, right after the 0.1 s wait above.
                 if (Time.time - dragStartTime >= dragThreshold)
                 {
@@ -433,7 +431,7 @@ public class PanScript : MonoBehaviour
                     tb.LockPlotOption.gameObject.SetActive(false);
                     // Offset from the panel to the cursor at drag start, used to keep the grab
                     // point under the cursor.
-                    panelOffset = (Vector2)gameObject.transform.position - pos2;
+                    panelOffset = (Vector2)gameObject.transform.position - mousePos;
                     if(!tb.EditPrompt.activeSelf || AllowPanOverride)
                     {
                         if (Input.GetMouseButton(0))
