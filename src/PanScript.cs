@@ -462,15 +462,15 @@ public class PanScript : MonoBehaviour
         {
             // Shows the grid cursor's local position to two decimals, so 3.14159 becomes "X
             // [3.14]".
-            float gridworldposX = grid.cursor.transform.localPosition.x;
-            float gridworldposY = grid.cursor.transform.localPosition.y;
+            float cursorX = grid.cursor.transform.localPosition.x;
+            float cursorY = grid.cursor.transform.localPosition.y;
 
             // Round to two decimal places
-            gridworldposX = Mathf.Round(gridworldposX * 100f) / 100f;
-            gridworldposY = Mathf.Round(gridworldposY * 100f) / 100f;
+            cursorX = Mathf.Round(cursorX * 100f) / 100f;
+            cursorY = Mathf.Round(cursorY * 100f) / 100f;
 
             // Format the string
-            string posText = $"X [{gridworldposX:F2}] Y [{gridworldposY:F2}]";
+            string posText = $"X [{cursorX:F2}] Y [{cursorY:F2}]";
 
             // Check if the reference to the TextCoordinates text component is not null
             if (tb.TextCoordinates != null)
@@ -504,10 +504,10 @@ public class PanScript : MonoBehaviour
     {
         // The target shifts the panel by minus the object's world position, bringing a point that
         // moves with the panel to the world origin.
-        Vector3 objpos = this.transform.position - obj.transform.position;
+        Vector3 target = this.transform.position - obj.transform.position;
         // With focusSmoothingSpeed 2000, t exceeds 1 at normal frame times (0.016 × 2000 = 32).
         // Lerp clamps it, so the move is immediate.
-        transform.position = Vector3.Lerp(transform.position, objpos, Time.deltaTime * focusSmoothingSpeed);
+        transform.position = Vector3.Lerp(transform.position, target, Time.deltaTime * focusSmoothingSpeed);
 
     }
 
@@ -612,8 +612,8 @@ public class PanScript : MonoBehaviour
         float zoomLevel = Mathf.Max(bounds.size.x, bounds.size.y) * 0.5f; // Adjust as needed
 
         // Add a margin to the zoom level
-        float marginMultiplier = 50;
-        zoomLevel += marginMultiplier;
+        float margin = 50;
+        zoomLevel += margin;
 
         // Round the zoom level
         zoomLevel = Mathf.Round(zoomLevel);
