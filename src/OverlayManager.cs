@@ -94,15 +94,15 @@ public class OverlayManager : MonoBehaviour
         {
             MeshRenderer mesh = grid.GetComponent<MeshRenderer>();
             GridOpacity = GridSlider.value;
-            Color col1 = mesh.material.color;
-            col1.a = GridOpacity;
-            mesh.material.color = col1;
+            Color gridColour = mesh.material.color;
+            gridColour.a = GridOpacity;
+            mesh.material.color = gridColour;
 
             float newAlpha = 1.0f - GridOpacity;
-            Color col2 = grid.GridLines.gameObject.GetComponent<Renderer>().material.color;
-            col2.a = newAlpha;
-            grid.GridLines.gameObject.GetComponent<Renderer>().material.color = col2;
-            grid.GetComponent<Renderer>().material.color = col1;
+            Color linesColour = grid.GridLines.gameObject.GetComponent<Renderer>().material.color;
+            linesColour.a = newAlpha;
+            grid.GridLines.gameObject.GetComponent<Renderer>().material.color = linesColour;
+            grid.GetComponent<Renderer>().material.color = gridColour;
         }
 
     }
