@@ -115,7 +115,7 @@ public class RawImageInput : MonoBehaviour
 
 
         // Scroll Up
-        float currentWidth = rt.localScale.x;
+        float currentScale = rt.localScale.x;
         Rect uvRect = rawImage.uvRect;
         // Zoom has two stages: RectTransform scale runs 0.5 to 1, then uvRect cropping runs 1 down
         // to 0.5.
@@ -123,11 +123,11 @@ public class RawImageInput : MonoBehaviour
         {
 
             // Zoom In
-            if (currentWidth < 1f)
+            if (currentScale < 1f)
             {
                 // Wider and Bigger
-                float newWidth = Mathf.Clamp(currentWidth + scroll * zoomSensitivity, 0.5f, 1f);
-                rt.localScale = new Vector3(newWidth, newWidth, 1);
+                float newScale = Mathf.Clamp(currentScale + scroll * zoomSensitivity, 0.5f, 1f);
+                rt.localScale = new Vector3(newScale, newScale, 1);
             }
             else
             {
@@ -161,8 +161,8 @@ public class RawImageInput : MonoBehaviour
             if (uvRect.width >= 1 && uvRect.height >= 1)
             {
                 // Zoom Out
-                float newWidth = Mathf.Clamp(currentWidth + scroll * zoomSensitivity, 0.5f, 1f);
-                rt.localScale = new Vector3(newWidth, newWidth, 1);
+                float newScale = Mathf.Clamp(currentScale + scroll * zoomSensitivity, 0.5f, 1f);
+                rt.localScale = new Vector3(newScale, newScale, 1);
             }
             else
             {
