@@ -954,12 +954,12 @@ public class Toolbar : MonoBehaviour
 			if(currlinegen != null)
 			{
 				currlinegen.RotationButton.SetActive(false);
-				foreach (GameObject gameObject in currlinegen.Points)
+				foreach (GameObject point in currlinegen.Points)
 				{
 					// Every point must carry an Image and a MoveWithGridScript, or this loop
 					// throws partway through.
-					gameObject.GetComponent<UnityEngine.UI.Image>().enabled = false;
-					gameObject.GetComponent<MoveWithGridScript>().enabled = false;
+					point.GetComponent<UnityEngine.UI.Image>().enabled = false;
+					point.GetComponent<MoveWithGridScript>().enabled = false;
 				}
 			}
 
@@ -994,11 +994,11 @@ public class Toolbar : MonoBehaviour
 
             if (currlinegen != null)
             {
-                foreach (GameObject gameObject in currlinegen.Points)
+                foreach (GameObject point in currlinegen.Points)
                 {
-                    gameObject.GetComponent<UnityEngine.UI.Image>().enabled = true;
-                    gameObject.GetComponent<MoveWithGridScript>().enabled = true;
-                    Button b = gameObject.gameObject.GetComponent<Button>();
+                    point.GetComponent<UnityEngine.UI.Image>().enabled = true;
+                    point.GetComponent<MoveWithGridScript>().enabled = true;
+                    Button b = point.gameObject.GetComponent<Button>();
                     Color c = Color.black;
                     c.a = 0;
                     ColorBlock colors = b.colors;
@@ -1101,10 +1101,10 @@ public class Toolbar : MonoBehaviour
 
 	public void ToggleAddons()
 	{
-		foreach (GameObject gameObject in Addons)
+		foreach (GameObject addon in Addons)
 		{
 			// Go through the children of each addon and make their images and texts fully opaque
-			foreach (Transform child in gameObject.transform)
+			foreach (Transform child in addon.transform)
 			{
 				var image = child.GetComponent<Image>();
 				if (image != null)
@@ -1129,10 +1129,10 @@ public class Toolbar : MonoBehaviour
 
     public void DeToggleAddons()
     {
-        foreach (GameObject gameObject in Addons)
+        foreach (GameObject addon in Addons)
         {
             // Go through the children of each addon and set the alpha of their images and texts to 50%
-            foreach (Transform child in gameObject.transform)
+            foreach (Transform child in addon.transform)
             {
                 var image = child.GetComponent<Image>();
                 if (image != null)
