@@ -340,11 +340,6 @@ public class Toolbar : MonoBehaviour
 
 	public void ContinueLinePrompt(GameObject chamber)
 	{
-		// The computed screen point is never read; only the two assignments below have an effect.
-		Vector3 _Holder = new Vector3();
-		_Holder = Camera.main.WorldToScreenPoint(chamber.transform.position);
-		_Holder.z = 0;
-
 		TheCurrentChamber = chamber.gameObject;
 		Draintool.ContinueDot = chamber.gameObject;
     }
