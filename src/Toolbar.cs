@@ -43,7 +43,7 @@ public class Toolbar : MonoBehaviour
     private HelperTextScript HelperText;
     private MapManager mapmgr;
     private ActionManager actionManager;
-    private ChamberStyleManager CMS;
+    private ChamberStyleManager chamberStyles;
     private ObjectSelectManager objectSelect;
 	private QuickPromptScript QuickPrompts;
 	public Button OverlayEditButton;
@@ -85,7 +85,7 @@ public class Toolbar : MonoBehaviour
     [HideInInspector]
     public bool continueLine;
     private string filters;
-    private bool editprompt;
+    private bool enterHintShown;
     public bool isdraintools;
     public GameObject AddLineToolTip;
     public GameObject ChamberPropertiesToolTipPrompt;
@@ -113,7 +113,7 @@ public class Toolbar : MonoBehaviour
         Prompt = FindFirstObjectByType<MessagePromptScript>();
         HelperText = FindFirstObjectByType<HelperTextScript>();
         actionManager = GetComponent<ActionManager>();
-        CMS = FindFirstObjectByType<ChamberStyleManager>();
+        chamberStyles = FindFirstObjectByType<ChamberStyleManager>();
 		QuickPrompts = FindFirstObjectByType<QuickPromptScript>();
         // ExitMenu runs before mapmgr is assigned here and uses QuickPrompts and propertiesmngr,
         // so those two must be found above this call.
@@ -210,10 +210,10 @@ public class Toolbar : MonoBehaviour
         Prompt.SendPrompt("[Edit Mode]", false);
         // The Enter hint is shown only the first time per Toolbar instance; "[Edit Mode]" is shown
         // on every call.
-        if (!editprompt)
+        if (!enterHintShown)
         {
             Prompt.SendPrompt("Press Enter to exit Edit Mode", false);
-            editprompt = true;
+            enterHintShown = true;
         }
 	}
 
@@ -232,7 +232,7 @@ public class Toolbar : MonoBehaviour
 		{
 			EnvironmentTools.SetActive(true);
         }
-        CMS.UnHighlightAll();
+        chamberStyles.UnHighlightAll();
     }
 
     /// <summary>
