@@ -1006,12 +1006,12 @@ public class Toolbar : MonoBehaviour
             {
                 Button lockbutton = LockPlotOption.GetComponent<Button>();
                 lockbutton.image.sprite = unlocked;
-                Color tempcolor = Color.white;
-                tempcolor.a = 0.3f;
+                Color unlockedColour = Color.white;
+                unlockedColour.a = 0.3f;
                 lockprompt.text = "Lock Plot";
 
                 ColorBlock colors = lockbutton.colors;
-                colors.normalColor = tempcolor;
+                colors.normalColor = unlockedColour;
                 lockbutton.colors = colors;
             }
 
@@ -1032,12 +1032,12 @@ public class Toolbar : MonoBehaviour
             islocked = false;
             Button lockbutton = LockPlotOption.GetComponent<Button>();
             lockbutton.image.sprite = unlocked;
-            Color tempcolor = Color.white;
-            tempcolor.a = 0.3f;
+            Color unlockedColour = Color.white;
+            unlockedColour.a = 0.3f;
             lockprompt.text = "Lock Plot";
 
             ColorBlock colors = lockbutton.colors;
-            colors.normalColor = tempcolor;
+            colors.normalColor = unlockedColour;
             lockbutton.colors = colors;
         }
     }
