@@ -13,7 +13,7 @@ public class RawImageInput : MonoBehaviour
     [Header("Zoom Sensitivity")]
     public float zoomSensitivity = 0.4f;
 
-    private Vector2 lastMousePosition;
+    private Vector2 lastCursorPosition;
     private bool isDragging;
     private GridManager grid;
     private CursorManager cursorManager;
@@ -56,7 +56,7 @@ public class RawImageInput : MonoBehaviour
         isDragging = true;
         // Drag positions come from the grid cursor's local position, not from screen mouse
         // coordinates.
-        lastMousePosition = grid.cursor.transform.localPosition;
+        lastCursorPosition = grid.cursor.transform.localPosition;
     }
 
     public void OnEndDrag()
@@ -87,7 +87,7 @@ public class RawImageInput : MonoBehaviour
 
     void HandleDragging()
     {
-        Vector2 delta = grid.cursor.transform.localPosition - (Vector3)lastMousePosition;
+        Vector2 delta = grid.cursor.transform.localPosition - (Vector3)lastCursorPosition;
         Vector2 panAmount = delta * panSensitivity;
 
         // Pixel movement becomes UV movement; e.g. delta 100 at sensitivity 0.5 over width 500
@@ -102,7 +102,7 @@ public class RawImageInput : MonoBehaviour
             rawImage.uvRect.height
         );
 
-        lastMousePosition = grid.cursor.transform.localPosition;
+        lastCursorPosition = grid.cursor.transform.localPosition;
     }
 
     void HandleZooming()
