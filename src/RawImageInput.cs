@@ -13,7 +13,7 @@ public class RawImageInput : MonoBehaviour
     [Header("Zoom Sensitivity")]
     public float zoomSensitivity = 0.4f;
 
-    private Vector2 lastMousePosition;
+    private Vector2 lastCursorPosition;
     private bool isDragging;
     private GridManager grid;
     private CursorManager cursorManager;
@@ -56,7 +56,7 @@ public class RawImageInput : MonoBehaviour
         isDragging = true;
         // Drag positions come from the grid cursor's local position, not from screen mouse
         // coordinates.
-        lastMousePosition = grid.cursor.transform.localPosition;
+        lastCursorPosition = grid.cursor.transform.localPosition;
     }
 
     public void OnEndDrag()
@@ -87,7 +87,7 @@ public class RawImageInput : MonoBehaviour
 
     void HandleDragging()
     {
-        Vector2 delta = grid.cursor.transform.localPosition - (Vector3)lastMousePosition;
+        Vector2 delta = grid.cursor.transform.localPosition - (Vector3)lastCursorPosition;
         Vector2 panAmount = delta * panSensitivity;
 
         // Pixel movement becomes UV movement; e.g. delta 100 at sensitivity 0.5 over width 500
@@ -102,7 +102,7 @@ public class RawImageInput : MonoBehaviour
             rawImage.uvRect.height
         );
 
-        lastMousePosition = grid.cursor.transform.localPosition;
+        lastCursorPosition = grid.cursor.transform.localPosition;
     }
 
     void HandleZooming()
@@ -115,7 +115,7 @@ public class RawImageInput : MonoBehaviour
 
 
         // Scroll Up
-        float currentWidth = rt.localScale.x;
+        float currentScale = rt.localScale.x;
         Rect uvRect = rawImage.uvRect;
         // Zoom has two stages: RectTransform scale runs 0.5 to 1, then uvRect cropping runs 1 down
         // to 0.5.
@@ -123,11 +123,11 @@ public class RawImageInput : MonoBehaviour
         {
 
             // Zoom In
-            if (currentWidth < 1f)
+            if (currentScale < 1f)
             {
                 // Wider and Bigger
-                float newWidth = Mathf.Clamp(currentWidth + scroll * zoomSensitivity, 0.5f, 1f);
-                rt.localScale = new Vector3(newWidth, newWidth, 1);
+                float newScale = Mathf.Clamp(currentScale + scroll * zoomSensitivity, 0.5f, 1f);
+                rt.localScale = new Vector3(newScale, newScale, 1);
             }
             else
             {
@@ -161,8 +161,8 @@ public class RawImageInput : MonoBehaviour
             if (uvRect.width >= 1 && uvRect.height >= 1)
             {
                 // Zoom Out
-                float newWidth = Mathf.Clamp(currentWidth + scroll * zoomSensitivity, 0.5f, 1f);
-                rt.localScale = new Vector3(newWidth, newWidth, 1);
+                float newScale = Mathf.Clamp(currentScale + scroll * zoomSensitivity, 0.5f, 1f);
+                rt.localScale = new Vector3(newScale, newScale, 1);
             }
             else
             {

@@ -43,7 +43,7 @@ public class Toolbar : MonoBehaviour
     private HelperTextScript HelperText;
     private MapManager mapmgr;
     private ActionManager actionManager;
-    private ChamberStyleManager CMS;
+    private ChamberStyleManager chamberStyles;
     private ObjectSelectManager objectSelect;
 	private QuickPromptScript QuickPrompts;
 	public Button OverlayEditButton;
@@ -85,7 +85,7 @@ public class Toolbar : MonoBehaviour
     [HideInInspector]
     public bool continueLine;
     private string filters;
-    private bool editprompt;
+    private bool enterHintShown;
     public bool isdraintools;
     public GameObject AddLineToolTip;
     public GameObject ChamberPropertiesToolTipPrompt;
@@ -113,7 +113,7 @@ public class Toolbar : MonoBehaviour
         Prompt = FindFirstObjectByType<MessagePromptScript>();
         HelperText = FindFirstObjectByType<HelperTextScript>();
         actionManager = GetComponent<ActionManager>();
-        CMS = FindFirstObjectByType<ChamberStyleManager>();
+        chamberStyles = FindFirstObjectByType<ChamberStyleManager>();
 		QuickPrompts = FindFirstObjectByType<QuickPromptScript>();
         // ExitMenu runs before mapmgr is assigned here and uses QuickPrompts and propertiesmngr,
         // so those two must be found above this call.
@@ -210,10 +210,10 @@ public class Toolbar : MonoBehaviour
         Prompt.SendPrompt("[Edit Mode]", false);
         // The Enter hint is shown only the first time per Toolbar instance; "[Edit Mode]" is shown
         // on every call.
-        if (!editprompt)
+        if (!enterHintShown)
         {
             Prompt.SendPrompt("Press Enter to exit Edit Mode", false);
-            editprompt = true;
+            enterHintShown = true;
         }
 	}
 
@@ -232,7 +232,7 @@ public class Toolbar : MonoBehaviour
 		{
 			EnvironmentTools.SetActive(true);
         }
-        CMS.UnHighlightAll();
+        chamberStyles.UnHighlightAll();
     }
 
     /// <summary>
@@ -340,11 +340,6 @@ public class Toolbar : MonoBehaviour
 
 	public void ContinueLinePrompt(GameObject chamber)
 	{
-		// The computed screen point is never read; only the two assignments below have an effect.
-		Vector3 _Holder = new Vector3();
-		_Holder = Camera.main.WorldToScreenPoint(chamber.transform.position);
-		_Holder.z = 0;
-
 		TheCurrentChamber = chamber.gameObject;
 		Draintool.ContinueDot = chamber.gameObject;
     }
@@ -954,12 +949,12 @@ public class Toolbar : MonoBehaviour
 			if(currlinegen != null)
 			{
 				currlinegen.RotationButton.SetActive(false);
-				foreach (GameObject gameObject in currlinegen.Points)
+				foreach (GameObject point in currlinegen.Points)
 				{
 					// Every point must carry an Image and a MoveWithGridScript, or this loop
 					// throws partway through.
-					gameObject.GetComponent<UnityEngine.UI.Image>().enabled = false;
-					gameObject.GetComponent<MoveWithGridScript>().enabled = false;
+					point.GetComponent<UnityEngine.UI.Image>().enabled = false;
+					point.GetComponent<MoveWithGridScript>().enabled = false;
 				}
 			}
 
@@ -994,11 +989,11 @@ public class Toolbar : MonoBehaviour
 
             if (currlinegen != null)
             {
-                foreach (GameObject gameObject in currlinegen.Points)
+                foreach (GameObject point in currlinegen.Points)
                 {
-                    gameObject.GetComponent<UnityEngine.UI.Image>().enabled = true;
-                    gameObject.GetComponent<MoveWithGridScript>().enabled = true;
-                    Button b = gameObject.gameObject.GetComponent<Button>();
+                    point.GetComponent<UnityEngine.UI.Image>().enabled = true;
+                    point.GetComponent<MoveWithGridScript>().enabled = true;
+                    Button b = point.gameObject.GetComponent<Button>();
                     Color c = Color.black;
                     c.a = 0;
                     ColorBlock colors = b.colors;
@@ -1011,12 +1006,12 @@ public class Toolbar : MonoBehaviour
             {
                 Button lockbutton = LockPlotOption.GetComponent<Button>();
                 lockbutton.image.sprite = unlocked;
-                Color tempcolor = Color.white;
-                tempcolor.a = 0.3f;
+                Color unlockedColour = Color.white;
+                unlockedColour.a = 0.3f;
                 lockprompt.text = "Lock Plot";
 
                 ColorBlock colors = lockbutton.colors;
-                colors.normalColor = tempcolor;
+                colors.normalColor = unlockedColour;
                 lockbutton.colors = colors;
             }
 
@@ -1037,12 +1032,12 @@ public class Toolbar : MonoBehaviour
             islocked = false;
             Button lockbutton = LockPlotOption.GetComponent<Button>();
             lockbutton.image.sprite = unlocked;
-            Color tempcolor = Color.white;
-            tempcolor.a = 0.3f;
+            Color unlockedColour = Color.white;
+            unlockedColour.a = 0.3f;
             lockprompt.text = "Lock Plot";
 
             ColorBlock colors = lockbutton.colors;
-            colors.normalColor = tempcolor;
+            colors.normalColor = unlockedColour;
             lockbutton.colors = colors;
         }
     }
@@ -1101,10 +1096,10 @@ public class Toolbar : MonoBehaviour
 
 	public void ToggleAddons()
 	{
-		foreach (GameObject gameObject in Addons)
+		foreach (GameObject addon in Addons)
 		{
 			// Go through the children of each addon and make their images and texts fully opaque
-			foreach (Transform child in gameObject.transform)
+			foreach (Transform child in addon.transform)
 			{
 				var image = child.GetComponent<Image>();
 				if (image != null)
@@ -1129,10 +1124,10 @@ public class Toolbar : MonoBehaviour
 
     public void DeToggleAddons()
     {
-        foreach (GameObject gameObject in Addons)
+        foreach (GameObject addon in Addons)
         {
             // Go through the children of each addon and set the alpha of their images and texts to 50%
-            foreach (Transform child in gameObject.transform)
+            foreach (Transform child in addon.transform)
             {
                 var image = child.GetComponent<Image>();
                 if (image != null)
