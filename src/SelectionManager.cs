@@ -10,7 +10,7 @@ using UnityEngine.UI;
 public class SelectionManager : MonoBehaviour
 {
     CursorManager cursorManager;
-    PanScript pannelpannerscript;
+    PanScript panScript;
     Grid grid;
     MessagePromptScript messagePromptScript;
     HelperTextScript helptext;
@@ -51,7 +51,7 @@ public class SelectionManager : MonoBehaviour
     public void StartUpSequence()
     {
         cursorManager = FindFirstObjectByType<CursorManager>();
-        pannelpannerscript = FindFirstObjectByType<PanScript>();
+        panScript = FindFirstObjectByType<PanScript>();
         grid = FindFirstObjectByType<Grid>();
         messagePromptScript = FindFirstObjectByType<MessagePromptScript>();
         helptext = FindFirstObjectByType<HelperTextScript>();
@@ -66,7 +66,7 @@ public class SelectionManager : MonoBehaviour
         SelectionModeIcon.color = DisabledColor;
         ZoomIcon.color = DisabledColor;
         SelectIcon.sprite = SelectSprite;
-        pannelpannerscript.isPanning = false;
+        panScript.isPanning = false;
         is_selecttool = true;
         isSelectionMode = false;
         is_zoomtool = false;
@@ -101,7 +101,7 @@ public class SelectionManager : MonoBehaviour
         SelectIcon.color = DisabledColor;
         SelectionModeIcon.color = DisabledColor;
         ZoomIcon.color = SelectedColor;
-        pannelpannerscript.isPanning = false;
+        panScript.isPanning = false;
         is_selecttool = false;
         isSelectionMode = false;
         is_zoomtool = true;
@@ -136,21 +136,21 @@ public class SelectionManager : MonoBehaviour
                 Vector2 mouseWorldPosition = Camera.main.ScreenToWorldPoint(Input.mousePosition);
 
                 // Check if within panels
-                if (pannelpannerscript.panelBounds.Contains(mouseWorldPosition))
+                if (panScript.panelBounds.Contains(mouseWorldPosition))
                 {
                     isDrawingSquare = true;
                     squareStartPosition = mouseWorldPosition;
                     squareSize = Vector2.zero;
 
                     // Show square
-                    pannelpannerscript.zoomSelect.SetActive(true);
+                    panScript.zoomSelect.SetActive(true);
                     // Setting the world position and then zeroing local z keeps the box on the
                     // canvas plane and not at the camera's depth.
-                    pannelpannerscript.zoomSelect.transform.position = squareStartPosition;
+                    panScript.zoomSelect.transform.position = squareStartPosition;
 
-                    Vector3 newPosition = pannelpannerscript.zoomSelect.transform.localPosition;
+                    Vector3 newPosition = panScript.zoomSelect.transform.localPosition;
                     newPosition.z = 0;
-                    pannelpannerscript.zoomSelect.transform.localPosition = newPosition;
+                    panScript.zoomSelect.transform.localPosition = newPosition;
                 }
 
             }
@@ -170,13 +170,13 @@ public class SelectionManager : MonoBehaviour
                     Vector2 squareCenter = squareStartPosition + (0.5f * squareSize);
 
                     // Update square size
-                    var rectTransform = pannelpannerscript.zoomSelect.GetComponent<RectTransform>();
+                    var rectTransform = panScript.zoomSelect.GetComponent<RectTransform>();
                     rectTransform.sizeDelta = new Vector2(width, height);
                     rectTransform.position = squareCenter;
 
-                    Vector3 newPosition = pannelpannerscript.zoomSelect.transform.localPosition;
+                    Vector3 newPosition = panScript.zoomSelect.transform.localPosition;
                     newPosition.z = 0;
-                    pannelpannerscript.zoomSelect.transform.localPosition = newPosition;
+                    panScript.zoomSelect.transform.localPosition = newPosition;
                 }
             }
             // When drag is released, finalize square
@@ -204,8 +204,8 @@ public class SelectionManager : MonoBehaviour
                     }
 
                     // Clean up square after zooming
-                    pannelpannerscript.zoomSelect.SetActive(false);	
-                    pannelpannerscript.zoomSelect.GetComponent<RectTransform>().sizeDelta = Vector2.zero;
+                    panScript.zoomSelect.SetActive(false);	
+                    panScript.zoomSelect.GetComponent<RectTransform>().sizeDelta = Vector2.zero;
                 }
             }
 
@@ -222,7 +222,7 @@ public class SelectionManager : MonoBehaviour
         }
         #endregion
 
-        if (pannelpannerscript.isPanning)
+        if (panScript.isPanning)
         {
             SetMoving();
         }
@@ -237,18 +237,18 @@ public class SelectionManager : MonoBehaviour
                 Vector2 mouseWorldPosition = Camera.main.ScreenToWorldPoint(Input.mousePosition);
 
                 // Check if within panels
-                if (pannelpannerscript.panelBounds.Contains(mouseWorldPosition))
+                if (panScript.panelBounds.Contains(mouseWorldPosition))
                 {
                     isDrawingSquare = true;
                     squareStartPosition = mouseWorldPosition;
 
                     // Show square
-                    pannelpannerscript.zoomSelect.SetActive(true);
-                    pannelpannerscript.zoomSelect.transform.position = squareStartPosition;
+                    panScript.zoomSelect.SetActive(true);
+                    panScript.zoomSelect.transform.position = squareStartPosition;
 
-                    Vector3 newPosition = pannelpannerscript.zoomSelect.transform.localPosition;
+                    Vector3 newPosition = panScript.zoomSelect.transform.localPosition;
                     newPosition.z = 0;
-                    pannelpannerscript.zoomSelect.transform.localPosition = newPosition;
+                    panScript.zoomSelect.transform.localPosition = newPosition;
                 }
 
             }
@@ -266,13 +266,13 @@ public class SelectionManager : MonoBehaviour
                     Vector2 squareCenter = squareStartPosition + (0.5f * squareSize);
 
                     // Update square size
-                    var rectTransform = pannelpannerscript.zoomSelect.GetComponent<RectTransform>();
+                    var rectTransform = panScript.zoomSelect.GetComponent<RectTransform>();
                     rectTransform.sizeDelta = new Vector2(width, height);
                     rectTransform.position = squareCenter;
 
-                    Vector3 newPosition = pannelpannerscript.zoomSelect.transform.localPosition;
+                    Vector3 newPosition = panScript.zoomSelect.transform.localPosition;
                     newPosition.z = 0;
-                    pannelpannerscript.zoomSelect.transform.localPosition = newPosition;
+                    panScript.zoomSelect.transform.localPosition = newPosition;
                 }
             }
             // When drag is released, finalize square
@@ -304,12 +304,12 @@ public class SelectionManager : MonoBehaviour
                     Vector2 cameraDelta = targetPan - currentCameraPosition;
                     // The panel is moved opposite the camera offset so the box centre lands at the
                     // screen centre.
-                    pannelpannerscript.gameObject.transform.position = (Vector2)pannelpannerscript.gameObject.transform.position - cameraDelta;
-                    pannelpannerscript.CurrentZoom = targetExtentX;
+                    panScript.gameObject.transform.position = (Vector2)panScript.gameObject.transform.position - cameraDelta;
+                    panScript.CurrentZoom = targetExtentX;
 
                     // Clean up square after zooming
-                    pannelpannerscript.zoomSelect.SetActive(false);
-                    pannelpannerscript.zoomSelect.GetComponent<RectTransform>().sizeDelta = Vector2.zero;
+                    panScript.zoomSelect.SetActive(false);
+                    panScript.zoomSelect.GetComponent<RectTransform>().sizeDelta = Vector2.zero;
                 }
             }
 
@@ -317,8 +317,8 @@ public class SelectionManager : MonoBehaviour
             // drawn.
             if (Input.GetMouseButtonDown(1))
             {
-                pannelpannerscript.CurrentZoom = 1000.0f;
-                pannelpannerscript.Center();
+                panScript.CurrentZoom = 1000.0f;
+                panScript.Center();
             }
         }
         #endregion
