@@ -195,12 +195,12 @@ public class SelectionManager : MonoBehaviour
                         squareSize = mouseWorldPosition - squareStartPosition;
 
                         // Handle min and max positions for zoom area
-                        Vector2 ZoomStart = new Vector2(squareStartPosition.x, squareStartPosition.y);
-                        Vector2 ZoomEnd = new Vector2(squareStartPosition.x + squareSize.x, squareStartPosition.y + squareSize.y);
+                        Vector2 selectStart = new Vector2(squareStartPosition.x, squareStartPosition.y);
+                        Vector2 selectEnd = new Vector2(squareStartPosition.x + squareSize.x, squareStartPosition.y + squareSize.y);
 
                         // The two corners may be in any order; GetAllObjectsWithinBounds sorts
                         // them into min and max.
-                        GetAllObjectsWithinBounds(ZoomStart, ZoomEnd);
+                        GetAllObjectsWithinBounds(selectStart, selectEnd);
                     }
 
                     // Clean up square after zooming
@@ -336,7 +336,7 @@ public class SelectionManager : MonoBehaviour
     /// Clears the old selection, then adds every visible item whose pivot or point lies inside the
     /// box, edges included; the list never holds duplicates.
     /// </summary>
-    private void GetAllObjectsWithinBounds(Vector2 SelectMin, Vector2 SelectMax)
+    private void GetAllObjectsWithinBounds(Vector2 cornerA, Vector2 cornerB)
     {
         pencanvas = FindFirstObjectByType<PenCanvas>();
         if (pencanvas != null)
@@ -355,8 +355,8 @@ public class SelectionManager : MonoBehaviour
 
         if (drainTools != null)
         {
-            Vector2 min = new Vector2(Mathf.Min(SelectMin.x, SelectMax.x), Mathf.Min(SelectMin.y, SelectMax.y));
-            Vector2 max = new Vector2(Mathf.Max(SelectMin.x, SelectMax.x), Mathf.Max(SelectMin.y, SelectMax.y));
+            Vector2 min = new Vector2(Mathf.Min(cornerA.x, cornerB.x), Mathf.Min(cornerA.y, cornerB.y));
+            Vector2 max = new Vector2(Mathf.Max(cornerA.x, cornerB.x), Mathf.Max(cornerA.y, cornerB.y));
 
             foreach (ChamberProperties chamber in drainTools.dotparent.GetComponentsInChildren<ChamberProperties>())
             {
@@ -387,9 +387,9 @@ public class SelectionManager : MonoBehaviour
             // Defects are added without any highlight, and only while shown.
             foreach (Transform defect in drainTools.DefectParent.transform)
             {
-                Vector3 chamberPosition = defect.transform.position;
-                if (defect.gameObject.activeInHierarchy && chamberPosition.x >= min.x && chamberPosition.x <= max.x &&
-                    chamberPosition.y >= min.y && chamberPosition.y <= max.y)
+                Vector3 defectPosition = defect.transform.position;
+                if (defect.gameObject.activeInHierarchy && defectPosition.x >= min.x && defectPosition.x <= max.x &&
+                    defectPosition.y >= min.y && defectPosition.y <= max.y)
                 {
                     if (!Selected.Contains(defect.gameObject))
                     {
@@ -401,8 +401,8 @@ public class SelectionManager : MonoBehaviour
 
         if (shapetool != null)
         {
-            Vector2 min = new Vector2(Mathf.Min(SelectMin.x, SelectMax.x), Mathf.Min(SelectMin.y, SelectMax.y));
-            Vector2 max = new Vector2(Mathf.Max(SelectMin.x, SelectMax.x), Mathf.Max(SelectMin.y, SelectMax.y));
+            Vector2 min = new Vector2(Mathf.Min(cornerA.x, cornerB.x), Mathf.Min(cornerA.y, cornerB.y));
+            Vector2 max = new Vector2(Mathf.Max(cornerA.x, cornerB.x), Mathf.Max(cornerA.y, cornerB.y));
 
             foreach (Transform Shapes in shapetool.SquareParent.transform)
             {
@@ -483,8 +483,8 @@ public class SelectionManager : MonoBehaviour
 
         if (DimensionTool != null)
         {
-            Vector2 min = new Vector2(Mathf.Min(SelectMin.x, SelectMax.x), Mathf.Min(SelectMin.y, SelectMax.y));
-            Vector2 max = new Vector2(Mathf.Max(SelectMin.x, SelectMax.x), Mathf.Max(SelectMin.y, SelectMax.y));
+            Vector2 min = new Vector2(Mathf.Min(cornerA.x, cornerB.x), Mathf.Min(cornerA.y, cornerB.y));
+            Vector2 max = new Vector2(Mathf.Max(cornerA.x, cornerB.x), Mathf.Max(cornerA.y, cornerB.y));
 
             foreach (Transform Dimension in DimensionTool.DimensionParent.transform)
             {
@@ -507,8 +507,8 @@ public class SelectionManager : MonoBehaviour
 
         if (assetTool != null)
         {
-            Vector2 min = new Vector2(Mathf.Min(SelectMin.x, SelectMax.x), Mathf.Min(SelectMin.y, SelectMax.y));
-            Vector2 max = new Vector2(Mathf.Max(SelectMin.x, SelectMax.x), Mathf.Max(SelectMin.y, SelectMax.y));
+            Vector2 min = new Vector2(Mathf.Min(cornerA.x, cornerB.x), Mathf.Min(cornerA.y, cornerB.y));
+            Vector2 max = new Vector2(Mathf.Max(cornerA.x, cornerB.x), Mathf.Max(cornerA.y, cornerB.y));
 
             foreach (Transform Shapes in assetTool.BushParent.transform)
             {
@@ -545,7 +545,7 @@ public class SelectionManager : MonoBehaviour
     {
         if (Selected.Count > 0)
         {
-            int amt = Selected.Count;
+            int selectedCount = Selected.Count;
             int i = 0;
             while (i < Selected.Count)
             {
@@ -583,7 +583,7 @@ public class SelectionManager : MonoBehaviour
             }
             // The count reported is the list size before removal, including any destroyed entries
             // left behind.
-            messagePromptScript.SendPrompt("[" + amt + "] Deselected", true);
+            messagePromptScript.SendPrompt("[" + selectedCount + "] Deselected", true);
         }
     }
 
