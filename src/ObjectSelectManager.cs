@@ -46,7 +46,7 @@ public class ObjectSelectManager : MonoBehaviour
         {
             if (Input.GetKeyDown(KeyCode.D))
             {
-                StartCoroutine(PasteObject());
+                StartCoroutine(DuplicateSelected());
             }
         }
     }
@@ -54,11 +54,11 @@ public class ObjectSelectManager : MonoBehaviour
     /// <summary>
     /// Duplicate always copies first, then pastes 0.2 s later.
     /// </summary>
-    IEnumerator PasteObject()
+    IEnumerator DuplicateSelected()
     {
         Copy();
         yield return new WaitForSeconds(0.2f);
-        Past();
+        Paste();
     }
 
     private void Copy()
@@ -79,42 +79,42 @@ public class ObjectSelectManager : MonoBehaviour
         }
     }
 
-    private void Past()
+    private void Paste()
     {
         if (CopyTarget != null)
         {
-            GameObject obj = Instantiate(CopyTarget, CopyTarget.transform.localPosition, Quaternion.identity, CopyTarget.gameObject.transform.parent.transform);
+            GameObject pasted = Instantiate(CopyTarget, CopyTarget.transform.localPosition, Quaternion.identity, CopyTarget.gameObject.transform.parent.transform);
             Vector3 position = CopyTarget.transform.localPosition;
             position.z = 0;           
-            obj.name = ObjectName;
-            obj.transform.rotation = CopyTarget.transform.rotation;
+            pasted.name = ObjectName;
+            pasted.transform.rotation = CopyTarget.transform.rotation;
 
-            prompt.SendPrompt(obj.name + " Pasted", true);
+            prompt.SendPrompt(pasted.name + " Pasted", true);
             
             // Set Active
-            obj.SetActive(true);
+            pasted.SetActive(true);
 
             // The pivot is set to the top-left before placing at the cursor so the cursor marks
             // that corner; the item is then shifted and the pivot set back to the centre.
-            if (obj.gameObject.tag == "Shape" || obj.gameObject.tag == "TextBox")
+            if (pasted.gameObject.tag == "Shape" || pasted.gameObject.tag == "TextBox")
             {
                 // Update pivot points
-                obj.gameObject.GetComponent<RectTransform>().pivot = new Vector2(0f, 1f);
-                obj.transform.localPosition = grid.cursor.transform.localPosition;
-                AdjustForPivotChange(obj.gameObject.GetComponent<RectTransform>().pivot.x, obj.gameObject.GetComponent<RectTransform>().pivot.y, obj.gameObject.GetComponent<RectTransform>());
-                obj.gameObject.GetComponent<RectTransform>().pivot = new Vector2(0.5f, 0.5f);
+                pasted.gameObject.GetComponent<RectTransform>().pivot = new Vector2(0f, 1f);
+                pasted.transform.localPosition = grid.cursor.transform.localPosition;
+                AdjustForPivotChange(pasted.gameObject.GetComponent<RectTransform>().pivot.x, pasted.gameObject.GetComponent<RectTransform>().pivot.y, pasted.gameObject.GetComponent<RectTransform>());
+                pasted.gameObject.GetComponent<RectTransform>().pivot = new Vector2(0.5f, 0.5f);
             }
 
-            else if (obj.gameObject.tag == "Asset" || obj.gameObject.tag == "Road")
+            else if (pasted.gameObject.tag == "Asset" || pasted.gameObject.tag == "Road")
             {
-                obj.transform.localPosition = grid.cursor.transform.localPosition;
+                pasted.transform.localPosition = grid.cursor.transform.localPosition;
             }
 
-            else if (obj.gameObject.tag == "Plot")
+            else if (pasted.gameObject.tag == "Plot")
             {
                 // The first assignment is overwritten at once, so plots land at the cursor.
-                obj.transform.localPosition = position;
-                obj.transform.localPosition = grid.cursor.transform.localPosition;
+                pasted.transform.localPosition = position;
+                pasted.transform.localPosition = grid.cursor.transform.localPosition;
             }
         }
     }
@@ -123,9 +123,9 @@ public class ObjectSelectManager : MonoBehaviour
     /// Moves the rect by its half size per unit of pivot offset, scaled and rotated; a pivot of
     /// (0,1) on 100 by 40 shifts by (50,-20) before rotation.
     /// </summary>
-    void AdjustForPivotChange(float anchorX, float anchorY, RectTransform rect)
+    void AdjustForPivotChange(float pivotX, float pivotY, RectTransform rect)
     {
-        Vector2 pivotOffset = new Vector2(.5f - anchorX, .5f - anchorY);
+        Vector2 pivotOffset = new Vector2(.5f - pivotX, .5f - pivotY);
         Vector3 adjustment = new Vector3(pivotOffset.x * rect.rect.width * rect.localScale.x, pivotOffset.y * rect.rect.height * rect.localScale.y, 0f);
         // Rotation is taken from the rect itself, so a rotated item turns its offset with it.
         adjustment = Quaternion.Euler(0f, 0f, rect.eulerAngles.z) * adjustment;
