@@ -20,7 +20,7 @@ public class RoadScript : MonoBehaviour
     PanScript panScript;
     ObjectSelectManager objectSelectManager;
     HelperTextScript helperTextScript;
-    RoadTool Rt;
+    RoadTool roadTool;
     RotationScript rotateScript;
     PenCanvas canvas;
 
@@ -42,7 +42,7 @@ public class RoadScript : MonoBehaviour
     [Header("")]
     public bool PlotDrawMode;
 
-    ShapeTool PlotTool;
+    ShapeTool shapeTool;
 
     Vector3 DragPoint;
 
@@ -73,12 +73,12 @@ public class RoadScript : MonoBehaviour
         recttransform = gameObject.GetComponent<RectTransform>();
 
         grid = FindFirstObjectByType<GridManager>();
-        PlotTool = FindFirstObjectByType<ShapeTool>();
+        shapeTool = FindFirstObjectByType<ShapeTool>();
         toolbar = FindFirstObjectByType<Toolbar>();
         selectionManager = FindFirstObjectByType<SelectionManager>();
         MenuManager = FindFirstObjectByType<MenuManager>();
         helperTextScript = FindFirstObjectByType<HelperTextScript>();
-        Rt = FindFirstObjectByType<RoadTool>();
+        roadTool = FindFirstObjectByType<RoadTool>();
         canvas = FindFirstObjectByType<PenCanvas>();
         rotateScript = GetComponent<RotationScript>();
 
@@ -101,13 +101,13 @@ public class RoadScript : MonoBehaviour
     // OnMouseDrag equivalent
     public void Drag()
     {
-        // Drag has no effect while a new road is being placed. Setting Rt.RoadObj lets
+        // Drag has no effect while a new road is being placed. Setting roadTool.RoadObj lets
         // RoadTool.UnSnapRoad act on this road.
-        if (selectionManager.is_selecttool && !Rt.isPlacingRoad)
+        if (selectionManager.is_selecttool && !roadTool.isPlacingRoad)
         {
-            Rt.RoadObj = this.gameObject;
+            roadTool.RoadObj = this.gameObject;
 
-            if (Input.GetMouseButton(0) && !PlotTool.DrawMode)
+            if (Input.GetMouseButton(0) && !shapeTool.DrawMode)
             {
                 Dragging = true;
                 // Only the cursor offset since the last frame is applied in Update, so the road
@@ -129,23 +129,23 @@ public class RoadScript : MonoBehaviour
             panScript.InteractingObj = null;
         }
 
-        // UnSnapRoad acts on Rt.RoadObj, so it has to run before RoadObj is cleared at the end of
+        // UnSnapRoad acts on roadTool.RoadObj, so it has to run before RoadObj is cleared at the end of
         // this method.
         if (isSnapped)
         {
-            Rt.UnSnapRoad(false);
+            roadTool.UnSnapRoad(false);
             isSnapped = false;
         }
 
         Dragging = false;
         recttransform.pivot = OriginalPivot;
-        Rt.RoadObj = null;
+        roadTool.RoadObj = null;
     }
 
     // OnMouseDown equivalent
     public void Select()
     {
-        if (selectionManager != null && !PlotTool.DrawMode && !toolbar.linemode && selectionManager.is_selecttool && !Rt.isPlacingRoad)
+        if (selectionManager != null && !shapeTool.DrawMode && !toolbar.linemode && selectionManager.is_selecttool && !roadTool.isPlacingRoad)
         {
             panScript.InteractingObj = gameObject;
 
@@ -210,7 +210,7 @@ public class RoadScript : MonoBehaviour
     {
         if (selectionManager != null)
         {
-            if (!Rt.isPlacingRoad && selectionManager.is_selecttool && helperTextScript != null && !selected && !Rt.isPlacingRoad)
+            if (!roadTool.isPlacingRoad && selectionManager.is_selecttool && helperTextScript != null && !selected && !roadTool.isPlacingRoad)
             {
                 helperTextScript.AddHelpText(
                           new KeyValuePair<Sprite, string>(helperTextScript.LeftMouseButton, "[Select] / [Move]"));
@@ -221,7 +221,7 @@ public class RoadScript : MonoBehaviour
 
     public void HoverExit()
     {
-        if (helperTextScript != null && !selected && !Rt.isPlacingRoad)
+        if (helperTextScript != null && !selected && !roadTool.isPlacingRoad)
         {
             if (!canvas.ishovering)
             {
@@ -241,10 +241,10 @@ public class RoadScript : MonoBehaviour
         {
             // Scale-handle size grows with zoom so the handles keep a steady on-screen size. For
             // example, a zoom of 200 gives 2.5 * 2 = 5.
-            float NewZoom = panScript.CurrentZoom / 100;
-            float og_size = 2.5f;
-            Right.sizeDelta = new Vector2(og_size * NewZoom, og_size * NewZoom);
-            Left.sizeDelta = new Vector2(og_size * NewZoom, og_size * NewZoom);
+            float zoomFactor = panScript.CurrentZoom / 100;
+            float handleSize = 2.5f;
+            Right.sizeDelta = new Vector2(handleSize * zoomFactor, handleSize * zoomFactor);
+            Left.sizeDelta = new Vector2(handleSize * zoomFactor, handleSize * zoomFactor);
         }
 
         if (Input.GetKeyDown(KeyCode.Delete) && selected)
@@ -256,12 +256,12 @@ public class RoadScript : MonoBehaviour
 
         if (Dragging)
         {
-            Vector3 TargetPos = grid.cursor.transform.localPosition - DragPoint;
-            this.transform.localPosition += TargetPos;
+            Vector3 cursorDelta = grid.cursor.transform.localPosition - DragPoint;
+            this.transform.localPosition += cursorDelta;
             DragPoint = grid.cursor.transform.localPosition;
         }
 
-        if (!Dragging && !Rt.isPlacingRoad && isSnapped)
+        if (!Dragging && !roadTool.isPlacingRoad && isSnapped)
         {
             Vector3 distance = grid.cursor.transform.localPosition - this.transform.localPosition;
             float distanceMagnitude = ((Vector2)distance).magnitude;
@@ -270,7 +270,7 @@ public class RoadScript : MonoBehaviour
             // units away.
             if (distanceMagnitude > 8f * 5f)
             {
-                Rt.UnSnapRoad(true);
+                roadTool.UnSnapRoad(true);
             }
         }
     }
