@@ -32,14 +32,14 @@ public class RoadTool : MonoBehaviour
 
     // Components
     GridManager grid;
-    Toolbar tb;
+    Toolbar toolbar;
     HelperTextScript HelpText;
 
     // Start is called before the first frame update
     private void Start()
     {
         grid = FindFirstObjectByType<GridManager>();
-        tb = FindFirstObjectByType<Toolbar>();
+        toolbar = FindFirstObjectByType<Toolbar>();
         HelpText = FindFirstObjectByType<HelperTextScript>();
     }
 
@@ -102,9 +102,9 @@ public class RoadTool : MonoBehaviour
             }
             else
             {
-                Vector3 ObjPos = grid.cursor.transform.localPosition;
+                Vector3 cursorPos = grid.cursor.transform.localPosition;
                 Vector3 RoadPos = RoadObj.transform.localPosition;
-                Vector3 distance = ObjPos - RoadPos;
+                Vector3 distance = cursorPos - RoadPos;
                 DistanceFromCenter = distance.magnitude;
 
                 // A snapped preview releases once the cursor is more than 60 units away, which is
@@ -156,7 +156,7 @@ public class RoadTool : MonoBehaviour
     {
         HelpText.HighlightPrompt(HelpText.LeftMouseButton, true);
         UnSnapRoad(false);
-        SetRoadAplha(1f);
+        SetRoadAlpha(1f);
         RoadObj = null;
         if (CurrentType == "Straight")
         {
@@ -193,12 +193,12 @@ public class RoadTool : MonoBehaviour
         RoadObj.gameObject.name = prefab.name;
         RoadObj.transform.localPosition = TargetPos;
         // A reduced alpha marks the object as an uncommitted preview; PlaceRoad sets it back to 1.
-        SetRoadAplha(0.3f);
+        SetRoadAlpha(0.3f);
 
         canMove = true;
     }
 
-    void SetRoadAplha(float alpha)
+    void SetRoadAlpha(float alpha)
     {
         if (RoadObj != null)
         {
@@ -209,18 +209,18 @@ public class RoadTool : MonoBehaviour
                 var img = RoadGraphic.GetComponent<UnityEngine.UI.Image>();
                 if (img != null)
                 {
-                    Color tmp = img.color;
-                    tmp.a = alpha;
-                    img.color = tmp;
+                    Color color = img.color;
+                    color.a = alpha;
+                    img.color = color;
                 }
                 else
                 {
-                    var img2 = RoadGraphic.GetComponent<UnityEngine.U2D.SpriteShapeRenderer>();
-                    if (img2 != null)
+                    var spriteShape = RoadGraphic.GetComponent<UnityEngine.U2D.SpriteShapeRenderer>();
+                    if (spriteShape != null)
                     {
-                        Color tmp = img2.color;
-                        tmp.a = alpha;
-                        img2.color = tmp;
+                        Color color = spriteShape.color;
+                        color.a = alpha;
+                        spriteShape.color = color;
                     }
                 }
             }
@@ -234,7 +234,7 @@ public class RoadTool : MonoBehaviour
         canMove = false;
         // Throws if RoadObj is null. Update only calls this while RoadObj is non-null.
         Destroy(RoadObj.gameObject);
-        tb.EditFocusExit();
+        toolbar.EditFocusExit();
         CurrentType = "";
     }
 
@@ -247,7 +247,7 @@ public class RoadTool : MonoBehaviour
         if (RoadObj != null)
         {
             if (move) RoadObj.transform.localPosition = grid.cursor.transform.localPosition;
-            RoadScript rs = RoadObj.GetComponent<RoadScript>();
+            RoadScript roadScript = RoadObj.GetComponent<RoadScript>();
 
             if (isPlacingRoad)
             {
@@ -257,17 +257,17 @@ public class RoadTool : MonoBehaviour
             }
             else
             {
-                rs.Dragging = true;
+                roadScript.Dragging = true;
             }
 
             // Resetting each snap point lets it look for a new snap target.
-            foreach (SnapPointScript sps in rs.SnapPoints)
+            foreach (SnapPointScript snapPoint in roadScript.SnapPoints)
             {
-                sps.ColliderOBJ = null;
-                sps.CheckSnap = true;
+                snapPoint.ColliderOBJ = null;
+                snapPoint.CheckSnap = true;
             }
 
-            rs.isSnapped = false;
+            roadScript.isSnapped = false;
 
 
         }
