@@ -5,7 +5,7 @@ using UnityEngine;
 /// </summary>
 public class SnapPointScript : MonoBehaviour
 {
-    RoadTool RT;
+    RoadTool roadTool;
     RoadScript RoadScript;
 
     public GameObject ColliderOBJ;
@@ -13,7 +13,7 @@ public class SnapPointScript : MonoBehaviour
     public bool CheckSnap;
     private void Start()
     {
-        RT = FindFirstObjectByType<RoadTool>();
+        roadTool = FindFirstObjectByType<RoadTool>();
         RoadScript = transform.parent.GetComponent<RoadScript>();
         CheckSnap = true;
     }
@@ -43,7 +43,7 @@ public class SnapPointScript : MonoBehaviour
     {
         // Only the road currently held by the road tool is moved, so roads lying near each other
         // don't pull each other around.
-        if (ColliderOBJ != null && RT.RoadObj == transform.parent.gameObject)
+        if (ColliderOBJ != null && roadTool.RoadObj == transform.parent.gameObject)
         {
             // Stops this point from searching again after it has snapped.
             CheckSnap = false;
@@ -62,10 +62,10 @@ public class SnapPointScript : MonoBehaviour
             transform.parent.transform.position = position;
             // While placing, the tool stops following the mouse and holds the snapped position
             // instead.
-            if (RT.isPlacingRoad)
+            if (roadTool.isPlacingRoad)
             {
-                RT.canMove = false;
-                RT.TargetPos = position;
+                roadTool.canMove = false;
+                roadTool.TargetPos = position;
             }
             else
             {
