@@ -183,22 +183,22 @@ public class RotationScript : MonoBehaviour
         var size = transform.GetComponent<RectTransform>().sizeDelta;
         float maxSize = Mathf.Max(size.x, size.y);
 
-        float asphalt = 20f;
+        float margin = 20f;
         float panZoom = panScript.CurrentZoom / 10;
 
-        float ui = maxSize + asphalt + panZoom;
+        float ringSize = maxSize + margin + panZoom;
 
         float maxSizeClamp = 250;
-        ui = Mathf.Min(ui, maxSizeClamp);
+        ringSize = Mathf.Min(ringSize, maxSizeClamp);
 
-        Vector2 outSize = new(ui, ui);
+        Vector2 outSize = new(ringSize, ringSize);
         RotatePrompt.GetComponent<RectTransform>().sizeDelta = outSize;
 
         // Button size follows the ring, e.g. 125/30 + 5/7 ≈ 4.9, clamped to 4..40.
-        float v = (outSize.x / 30f) + (panZoom / 7f);
-        v = Mathf.Clamp(v, 4f, 40f);
-        Vector2 outSize2 = new(v, v);
-        Button.gameObject.GetComponent<RectTransform>().sizeDelta = outSize2;
+        float buttonSize = (outSize.x / 30f) + (panZoom / 7f);
+        buttonSize = Mathf.Clamp(buttonSize, 4f, 40f);
+        Vector2 buttonSizeDelta = new(buttonSize, buttonSize);
+        Button.gameObject.GetComponent<RectTransform>().sizeDelta = buttonSizeDelta;
     }
 
     private void OnDestroy()
