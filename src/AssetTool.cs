@@ -7,7 +7,7 @@ using UnityEngine.UI;
 public class AssetTool : MonoBehaviour
 {
     private GridManager grid;
-    private Toolbar tb;
+    private Toolbar toolbar;
     private ActionManager actionManager;
     private HelperTextScript helperScript;
 
@@ -32,7 +32,7 @@ public class AssetTool : MonoBehaviour
     public void Start()
     {
         grid = FindFirstObjectByType<GridManager>();
-        tb = FindFirstObjectByType<Toolbar>();
+        toolbar = FindFirstObjectByType<Toolbar>();
         actionManager = FindFirstObjectByType<ActionManager>();
         helperScript = FindFirstObjectByType<HelperTextScript>();
     }
@@ -49,7 +49,7 @@ public class AssetTool : MonoBehaviour
             if (Input.GetKeyDown(KeyCode.Return))
             {
                 isbush = false;
-                tb.EditFocusExit();
+                toolbar.EditFocusExit();
                 if (_object != null)
                 {
                     Destroy(_object);
@@ -58,10 +58,10 @@ public class AssetTool : MonoBehaviour
             }
             if (_object == null)
             {
-                // isPlacingObject is cleared at the end of PlaceObjectWithDelay, so this check
+                // isPlacingObject is cleared at the end of SpawnShadowObject, so this check
                 // does not hold across frames.
                 if (!isPlacingObject) { 
-                    PlaceObjectWithDelay("Bush", Bush, BushParent); 
+                    SpawnShadowObject("Bush", Bush, BushParent); 
                 }
                 }
             else
@@ -87,7 +87,7 @@ public class AssetTool : MonoBehaviour
     /// Runs at once with no delay. A sprite already on the prefab is kept, and the object starts in
     /// the shadow colour.
     /// </summary>
-    public void PlaceObjectWithDelay(string objectname, Sprite sprite, Transform group)
+    public void SpawnShadowObject(string objectname, Sprite sprite, Transform group)
     {
         isPlacingObject = true;
         _object = Instantiate(AssetPrefab, grid.cursor.transform.localPosition, Quaternion.identity, group.transform);
