@@ -6,14 +6,14 @@ using UnityEngine.EventSystems;
 /// </summary>
 public class ShapeScaler : MonoBehaviour, IPointerDownHandler, IDragHandler
 {
-    private Vector2 originalScale;
+    private Vector2 currentSize;
     private Vector2 dragStartPosition;
     private RectTransform rectTransform;
 
     void Start()
     {
         rectTransform = GetComponent<RectTransform>();
-        originalScale = rectTransform.sizeDelta;
+        currentSize = rectTransform.sizeDelta;
     }
 
     public void OnPointerDown(PointerEventData eventData)
@@ -28,14 +28,14 @@ public class ShapeScaler : MonoBehaviour, IPointerDownHandler, IDragHandler
             Vector2 dragDelta = eventData.position - dragStartPosition;
             // The delta is taken from the last drag event, not the press, so the size accumulates
             // step by step.
-            Vector2 newScale = originalScale + dragDelta;
+            Vector2 newSize = currentSize + dragDelta;
 
             // Each side is kept at 10 or more, e.g. size 30 dragged by -25 stops at 10, not 5.
-            newScale.x = Mathf.Max(10f, newScale.x);
-            newScale.y = Mathf.Max(10f, newScale.y);
+            newSize.x = Mathf.Max(10f, newSize.x);
+            newSize.y = Mathf.Max(10f, newSize.y);
 
-            rectTransform.sizeDelta = newScale;
-            originalScale = newScale;
+            rectTransform.sizeDelta = newSize;
+            currentSize = newSize;
 
             dragStartPosition = eventData.position;
         }
