@@ -304,14 +304,14 @@ public class ShapeTool : MonoBehaviour
                             CurrentTextBox.gameObject.GetComponent<TextBoxScript>().TextBoxClick();
 
                             //make highlight transparent
-                            var hover = CurrentTextBox.gameObject.GetComponent<Button>();
+                            var button = CurrentTextBox.gameObject.GetComponent<Button>();
                             // Fully transparent black for the normal button state, so the placed
                             // text box shows no highlight.
                             var col = Color.black;
                             col.a = 0;
-                            var cols = hover.colors;
+                            var cols = button.colors;
                             cols.normalColor = col;
-                            hover.colors = cols;
+                            button.colors = cols;
 
                             EndDraw();
                         }
