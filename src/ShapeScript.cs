@@ -419,7 +419,6 @@ public class ShapeScript : MonoBehaviour
 
     public string GetInfilColourAsHex()
     {
-        Color col = Color.white;
         // An empty string, not a hex code, when there is no infill image.
         string hex = "";
         if (Infil != null)
