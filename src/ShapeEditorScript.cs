@@ -322,22 +322,20 @@ public class ShapeEditorScript : MonoBehaviour
         // preview. isSetOutline and isSetInfil choose whether the outline or the fill receives it;
         // at most one of them is set at a time.
         if (ColourPicker.transform.gameObject.activeSelf && CurrentShape != null) {
-            // This local shadows the SelectedColour field, which is the button highlight colour.
-            // Inside this method the name means the picker's colour.
-            Color SelectedColour = ColourPicker.selectedCol;
+            Color pickedColour = ColourPicker.selectedCol;
 
             if (CurrentShape.gameObject.tag == "Plot" && linegen != null) {
                 if (isSetOutline) {
-                    linegen.LR.startColor = SelectedColour;
-                    linegen.LR.endColor = SelectedColour;
+                    linegen.LR.startColor = pickedColour;
+                    linegen.LR.endColor = pickedColour;
                     var colors = OutLineColour.colors;
-                    colors.normalColor = SelectedColour;
-                    colors.selectedColor = SelectedColour;
+                    colors.normalColor = pickedColour;
+                    colors.selectedColor = pickedColour;
                     OutLineColour.colors = colors;
                 }
                 if (isSetInfil) {
-                    currentMaterial.color = SelectedColour;
-                    InfilColour.color = SelectedColour;
+                    currentMaterial.color = pickedColour;
+                    InfilColour.color = pickedColour;
                 }
             }
 
@@ -345,28 +343,28 @@ public class ShapeEditorScript : MonoBehaviour
             // SendShape. For a Shape, nothing is previewed until one of those has run.
             if (CurrentShape.gameObject.tag == "Shape" && shapeScript != null) {
                 if (isSetOutline) {
-                    shapeScript.SetOutLineColour(SelectedColour);
+                    shapeScript.SetOutLineColour(pickedColour);
                     var colors = OutLineColour.colors;
-                    colors.normalColor = SelectedColour;
-                    colors.selectedColor = SelectedColour;
+                    colors.normalColor = pickedColour;
+                    colors.selectedColor = pickedColour;
                     OutLineColour.colors = colors;
                 }
                 if (isSetInfil) {
-                    shapeScript.SetInfilColor(SelectedColour);
-                    InfilColour.color = SelectedColour;
+                    shapeScript.SetInfilColor(pickedColour);
+                    InfilColour.color = pickedColour;
                 }
             }
 
             if (CurrentShape.gameObject.tag == "LineShape" && isSetOutline) {
                 if (linedrawcontrol.GetLineType() == "Default") {
-                    linedrawcontrol.lr.startColor = SelectedColour;
-                    linedrawcontrol.lr.endColor = SelectedColour;
+                    linedrawcontrol.lr.startColor = pickedColour;
+                    linedrawcontrol.lr.endColor = pickedColour;
                 }
                 else if(linedrawcontrol.GetLineType() == "Dotted" || linedrawcontrol.GetLineType() == "Dashed") {
 
                     var material = linedrawcontrol.lr.material;
 
-                    var lineColour = SelectedColour;
+                    var lineColour = pickedColour;
                     material.SetColor("_EmissionColor", lineColour);
                     material.EnableKeyword("_EMISSION");
                 }
@@ -374,11 +372,11 @@ public class ShapeEditorScript : MonoBehaviour
 
                 // The alpha of the picked colour also drives the line's opacity, so a transparent
                 // pick fades the whole line.
-                linedrawcontrol.SetOpacity(SelectedColour.a);
+                linedrawcontrol.SetOpacity(pickedColour.a);
 
                 var colors = OutLineColour.colors;
-                colors.normalColor = SelectedColour;
-                colors.selectedColor = SelectedColour;
+                colors.normalColor = pickedColour;
+                colors.selectedColor = pickedColour;
                 OutLineColour.colors = colors;
             }
         }
@@ -620,37 +618,35 @@ public class ShapeEditorScript : MonoBehaviour
     /// </summary>
     public void RevertColor() {
 
-        // This local shadows the SelectedColour highlight field and holds the colour being
-        // restored.
-        Color SelectedColour = prevcol;
+        Color restoredColour = prevcol;
 
         if (CurrentShape != null) {
             if (CurrentShape.gameObject.tag == "Plot" && linegen != null) {
                 if (isSetOutline) {
-                    linegen.LR.startColor = SelectedColour;
-                    linegen.LR.endColor = SelectedColour;
+                    linegen.LR.startColor = restoredColour;
+                    linegen.LR.endColor = restoredColour;
                     var colors = OutLineColour.colors;
-                    colors.normalColor = SelectedColour;
-                    colors.selectedColor = SelectedColour;
+                    colors.normalColor = restoredColour;
+                    colors.selectedColor = restoredColour;
                     OutLineColour.colors = colors;
                 }
                 if (isSetInfil) {
-                    currentMaterial.color = SelectedColour;
-                    InfilColour.color = SelectedColour;
+                    currentMaterial.color = restoredColour;
+                    InfilColour.color = restoredColour;
                 }
             }
 
             if (CurrentShape.gameObject.tag == "Shape" && shapeScript != null) {
                 if (isSetOutline) {
-                    shapeScript.SetOutLineColour(SelectedColour);
+                    shapeScript.SetOutLineColour(restoredColour);
                     var colors = OutLineColour.colors;
-                    colors.normalColor = SelectedColour;
-                    colors.selectedColor = SelectedColour;
+                    colors.normalColor = restoredColour;
+                    colors.selectedColor = restoredColour;
                     OutLineColour.colors = colors;
                 }
                 if (isSetInfil) {
-                    shapeScript.SetInfilColor(SelectedColour);
-                    InfilColour.color = SelectedColour;
+                    shapeScript.SetInfilColor(restoredColour);
+                    InfilColour.color = restoredColour;
                 }
             }
 
@@ -658,17 +654,17 @@ public class ShapeEditorScript : MonoBehaviour
             // LineRenderer colours of a default line, the emission colour of a dashed or dotted one.
             if (CurrentShape.gameObject.tag == "LineShape" && isSetOutline) {
                 if (linedrawcontrol.GetLineType() == "Default") {
-                    linedrawcontrol.lr.startColor = SelectedColour;
-                    linedrawcontrol.lr.endColor = SelectedColour;
+                    linedrawcontrol.lr.startColor = restoredColour;
+                    linedrawcontrol.lr.endColor = restoredColour;
                 }
                 else if (linedrawcontrol.GetLineType() == "Dotted" || linedrawcontrol.GetLineType() == "Dashed") {
-                    linedrawcontrol.lr.material.SetColor("_EmissionColor", SelectedColour);
+                    linedrawcontrol.lr.material.SetColor("_EmissionColor", restoredColour);
                 }
-                linedrawcontrol.SetOpacity(SelectedColour.a);
+                linedrawcontrol.SetOpacity(restoredColour.a);
 
                 var colors = OutLineColour.colors;
-                colors.normalColor = SelectedColour;
-                colors.selectedColor = SelectedColour;
+                colors.normalColor = restoredColour;
+                colors.selectedColor = restoredColour;
                 OutLineColour.colors = colors;
             }
         }
