@@ -218,8 +218,7 @@ public class ShapeEditorScript : MonoBehaviour
                         // Dashed and dotted lines keep their colour in the material's emission
                         // colour rather than in the LineRenderer start colour, so the swatch must
                         // read it from there.
-                        var lineColour = linedrawcontrol.lr.material.GetColor("_EmissionColor");
-                        colors.normalColor = lineColour;
+                        colors.normalColor = linedrawcontrol.lr.material.GetColor("_EmissionColor");
                     }
                     OutLineColour.colors = colors;
 
@@ -364,8 +363,7 @@ public class ShapeEditorScript : MonoBehaviour
 
                     var material = linedrawcontrol.lr.material;
 
-                    var lineColour = pickedColour;
-                    material.SetColor("_EmissionColor", lineColour);
+                    material.SetColor("_EmissionColor", pickedColour);
                     material.EnableKeyword("_EMISSION");
                 }
 
