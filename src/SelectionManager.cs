@@ -10,7 +10,7 @@ using UnityEngine.UI;
 public class SelectionManager : MonoBehaviour
 {
     CursorManager cursorManager;
-    PanScript pannelpannerscript;
+    PanScript panScript;
     Grid grid;
     MessagePromptScript messagePromptScript;
     HelperTextScript helptext;
@@ -51,7 +51,7 @@ public class SelectionManager : MonoBehaviour
     public void StartUpSequence()
     {
         cursorManager = FindFirstObjectByType<CursorManager>();
-        pannelpannerscript = FindFirstObjectByType<PanScript>();
+        panScript = FindFirstObjectByType<PanScript>();
         grid = FindFirstObjectByType<Grid>();
         messagePromptScript = FindFirstObjectByType<MessagePromptScript>();
         helptext = FindFirstObjectByType<HelperTextScript>();
@@ -66,7 +66,7 @@ public class SelectionManager : MonoBehaviour
         SelectionModeIcon.color = DisabledColor;
         ZoomIcon.color = DisabledColor;
         SelectIcon.sprite = SelectSprite;
-        pannelpannerscript.isPanning = false;
+        panScript.isPanning = false;
         is_selecttool = true;
         isSelectionMode = false;
         is_zoomtool = false;
@@ -101,7 +101,7 @@ public class SelectionManager : MonoBehaviour
         SelectIcon.color = DisabledColor;
         SelectionModeIcon.color = DisabledColor;
         ZoomIcon.color = SelectedColor;
-        pannelpannerscript.isPanning = false;
+        panScript.isPanning = false;
         is_selecttool = false;
         isSelectionMode = false;
         is_zoomtool = true;
@@ -136,21 +136,21 @@ public class SelectionManager : MonoBehaviour
                 Vector2 mouseWorldPosition = Camera.main.ScreenToWorldPoint(Input.mousePosition);
 
                 // Check if within panels
-                if (pannelpannerscript.panelBounds.Contains(mouseWorldPosition))
+                if (panScript.panelBounds.Contains(mouseWorldPosition))
                 {
                     isDrawingSquare = true;
                     squareStartPosition = mouseWorldPosition;
                     squareSize = Vector2.zero;
 
                     // Show square
-                    pannelpannerscript.zoomSelect.SetActive(true);
+                    panScript.zoomSelect.SetActive(true);
                     // Setting the world position and then zeroing local z keeps the box on the
                     // canvas plane and not at the camera's depth.
-                    pannelpannerscript.zoomSelect.transform.position = squareStartPosition;
+                    panScript.zoomSelect.transform.position = squareStartPosition;
 
-                    Vector3 newPosition = pannelpannerscript.zoomSelect.transform.localPosition;
+                    Vector3 newPosition = panScript.zoomSelect.transform.localPosition;
                     newPosition.z = 0;
-                    pannelpannerscript.zoomSelect.transform.localPosition = newPosition;
+                    panScript.zoomSelect.transform.localPosition = newPosition;
                 }
 
             }
@@ -170,13 +170,13 @@ public class SelectionManager : MonoBehaviour
                     Vector2 squareCenter = squareStartPosition + (0.5f * squareSize);
 
                     // Update square size
-                    var rectTransform = pannelpannerscript.zoomSelect.GetComponent<RectTransform>();
+                    var rectTransform = panScript.zoomSelect.GetComponent<RectTransform>();
                     rectTransform.sizeDelta = new Vector2(width, height);
                     rectTransform.position = squareCenter;
 
-                    Vector3 newPosition = pannelpannerscript.zoomSelect.transform.localPosition;
+                    Vector3 newPosition = panScript.zoomSelect.transform.localPosition;
                     newPosition.z = 0;
-                    pannelpannerscript.zoomSelect.transform.localPosition = newPosition;
+                    panScript.zoomSelect.transform.localPosition = newPosition;
                 }
             }
             // When drag is released, finalize square
@@ -195,17 +195,17 @@ public class SelectionManager : MonoBehaviour
                         squareSize = mouseWorldPosition - squareStartPosition;
 
                         // Handle min and max positions for zoom area
-                        Vector2 ZoomStart = new Vector2(squareStartPosition.x, squareStartPosition.y);
-                        Vector2 ZoomEnd = new Vector2(squareStartPosition.x + squareSize.x, squareStartPosition.y + squareSize.y);
+                        Vector2 selectStart = new Vector2(squareStartPosition.x, squareStartPosition.y);
+                        Vector2 selectEnd = new Vector2(squareStartPosition.x + squareSize.x, squareStartPosition.y + squareSize.y);
 
                         // The two corners may be in any order; GetAllObjectsWithinBounds sorts
                         // them into min and max.
-                        GetAllObjectsWithinBounds(ZoomStart, ZoomEnd);
+                        GetAllObjectsWithinBounds(selectStart, selectEnd);
                     }
 
                     // Clean up square after zooming
-                    pannelpannerscript.zoomSelect.SetActive(false);	
-                    pannelpannerscript.zoomSelect.GetComponent<RectTransform>().sizeDelta = Vector2.zero;
+                    panScript.zoomSelect.SetActive(false);	
+                    panScript.zoomSelect.GetComponent<RectTransform>().sizeDelta = Vector2.zero;
                 }
             }
 
@@ -222,7 +222,7 @@ public class SelectionManager : MonoBehaviour
         }
         #endregion
 
-        if (pannelpannerscript.isPanning)
+        if (panScript.isPanning)
         {
             SetMoving();
         }
@@ -237,18 +237,18 @@ public class SelectionManager : MonoBehaviour
                 Vector2 mouseWorldPosition = Camera.main.ScreenToWorldPoint(Input.mousePosition);
 
                 // Check if within panels
-                if (pannelpannerscript.panelBounds.Contains(mouseWorldPosition))
+                if (panScript.panelBounds.Contains(mouseWorldPosition))
                 {
                     isDrawingSquare = true;
                     squareStartPosition = mouseWorldPosition;
 
                     // Show square
-                    pannelpannerscript.zoomSelect.SetActive(true);
-                    pannelpannerscript.zoomSelect.transform.position = squareStartPosition;
+                    panScript.zoomSelect.SetActive(true);
+                    panScript.zoomSelect.transform.position = squareStartPosition;
 
-                    Vector3 newPosition = pannelpannerscript.zoomSelect.transform.localPosition;
+                    Vector3 newPosition = panScript.zoomSelect.transform.localPosition;
                     newPosition.z = 0;
-                    pannelpannerscript.zoomSelect.transform.localPosition = newPosition;
+                    panScript.zoomSelect.transform.localPosition = newPosition;
                 }
 
             }
@@ -266,13 +266,13 @@ public class SelectionManager : MonoBehaviour
                     Vector2 squareCenter = squareStartPosition + (0.5f * squareSize);
 
                     // Update square size
-                    var rectTransform = pannelpannerscript.zoomSelect.GetComponent<RectTransform>();
+                    var rectTransform = panScript.zoomSelect.GetComponent<RectTransform>();
                     rectTransform.sizeDelta = new Vector2(width, height);
                     rectTransform.position = squareCenter;
 
-                    Vector3 newPosition = pannelpannerscript.zoomSelect.transform.localPosition;
+                    Vector3 newPosition = panScript.zoomSelect.transform.localPosition;
                     newPosition.z = 0;
-                    pannelpannerscript.zoomSelect.transform.localPosition = newPosition;
+                    panScript.zoomSelect.transform.localPosition = newPosition;
                 }
             }
             // When drag is released, finalize square
@@ -304,12 +304,12 @@ public class SelectionManager : MonoBehaviour
                     Vector2 cameraDelta = targetPan - currentCameraPosition;
                     // The panel is moved opposite the camera offset so the box centre lands at the
                     // screen centre.
-                    pannelpannerscript.gameObject.transform.position = (Vector2)pannelpannerscript.gameObject.transform.position - cameraDelta;
-                    pannelpannerscript.CurrentZoom = targetExtentX;
+                    panScript.gameObject.transform.position = (Vector2)panScript.gameObject.transform.position - cameraDelta;
+                    panScript.CurrentZoom = targetExtentX;
 
                     // Clean up square after zooming
-                    pannelpannerscript.zoomSelect.SetActive(false);
-                    pannelpannerscript.zoomSelect.GetComponent<RectTransform>().sizeDelta = Vector2.zero;
+                    panScript.zoomSelect.SetActive(false);
+                    panScript.zoomSelect.GetComponent<RectTransform>().sizeDelta = Vector2.zero;
                 }
             }
 
@@ -317,8 +317,8 @@ public class SelectionManager : MonoBehaviour
             // drawn.
             if (Input.GetMouseButtonDown(1))
             {
-                pannelpannerscript.CurrentZoom = 1000.0f;
-                pannelpannerscript.Center();
+                panScript.CurrentZoom = 1000.0f;
+                panScript.Center();
             }
         }
         #endregion
@@ -336,7 +336,7 @@ public class SelectionManager : MonoBehaviour
     /// Clears the old selection, then adds every visible item whose pivot or point lies inside the
     /// box, edges included; the list never holds duplicates.
     /// </summary>
-    private void GetAllObjectsWithinBounds(Vector2 SelectMin, Vector2 SelectMax)
+    private void GetAllObjectsWithinBounds(Vector2 cornerA, Vector2 cornerB)
     {
         pencanvas = FindFirstObjectByType<PenCanvas>();
         if (pencanvas != null)
@@ -355,8 +355,8 @@ public class SelectionManager : MonoBehaviour
 
         if (drainTools != null)
         {
-            Vector2 min = new Vector2(Mathf.Min(SelectMin.x, SelectMax.x), Mathf.Min(SelectMin.y, SelectMax.y));
-            Vector2 max = new Vector2(Mathf.Max(SelectMin.x, SelectMax.x), Mathf.Max(SelectMin.y, SelectMax.y));
+            Vector2 min = new Vector2(Mathf.Min(cornerA.x, cornerB.x), Mathf.Min(cornerA.y, cornerB.y));
+            Vector2 max = new Vector2(Mathf.Max(cornerA.x, cornerB.x), Mathf.Max(cornerA.y, cornerB.y));
 
             foreach (ChamberProperties chamber in drainTools.dotparent.GetComponentsInChildren<ChamberProperties>())
             {
@@ -387,9 +387,9 @@ public class SelectionManager : MonoBehaviour
             // Defects are added without any highlight, and only while shown.
             foreach (Transform defect in drainTools.DefectParent.transform)
             {
-                Vector3 chamberPosition = defect.transform.position;
-                if (defect.gameObject.activeInHierarchy && chamberPosition.x >= min.x && chamberPosition.x <= max.x &&
-                    chamberPosition.y >= min.y && chamberPosition.y <= max.y)
+                Vector3 defectPosition = defect.transform.position;
+                if (defect.gameObject.activeInHierarchy && defectPosition.x >= min.x && defectPosition.x <= max.x &&
+                    defectPosition.y >= min.y && defectPosition.y <= max.y)
                 {
                     if (!Selected.Contains(defect.gameObject))
                     {
@@ -401,8 +401,8 @@ public class SelectionManager : MonoBehaviour
 
         if (shapetool != null)
         {
-            Vector2 min = new Vector2(Mathf.Min(SelectMin.x, SelectMax.x), Mathf.Min(SelectMin.y, SelectMax.y));
-            Vector2 max = new Vector2(Mathf.Max(SelectMin.x, SelectMax.x), Mathf.Max(SelectMin.y, SelectMax.y));
+            Vector2 min = new Vector2(Mathf.Min(cornerA.x, cornerB.x), Mathf.Min(cornerA.y, cornerB.y));
+            Vector2 max = new Vector2(Mathf.Max(cornerA.x, cornerB.x), Mathf.Max(cornerA.y, cornerB.y));
 
             foreach (Transform Shapes in shapetool.SquareParent.transform)
             {
@@ -483,8 +483,8 @@ public class SelectionManager : MonoBehaviour
 
         if (DimensionTool != null)
         {
-            Vector2 min = new Vector2(Mathf.Min(SelectMin.x, SelectMax.x), Mathf.Min(SelectMin.y, SelectMax.y));
-            Vector2 max = new Vector2(Mathf.Max(SelectMin.x, SelectMax.x), Mathf.Max(SelectMin.y, SelectMax.y));
+            Vector2 min = new Vector2(Mathf.Min(cornerA.x, cornerB.x), Mathf.Min(cornerA.y, cornerB.y));
+            Vector2 max = new Vector2(Mathf.Max(cornerA.x, cornerB.x), Mathf.Max(cornerA.y, cornerB.y));
 
             foreach (Transform Dimension in DimensionTool.DimensionParent.transform)
             {
@@ -507,8 +507,8 @@ public class SelectionManager : MonoBehaviour
 
         if (assetTool != null)
         {
-            Vector2 min = new Vector2(Mathf.Min(SelectMin.x, SelectMax.x), Mathf.Min(SelectMin.y, SelectMax.y));
-            Vector2 max = new Vector2(Mathf.Max(SelectMin.x, SelectMax.x), Mathf.Max(SelectMin.y, SelectMax.y));
+            Vector2 min = new Vector2(Mathf.Min(cornerA.x, cornerB.x), Mathf.Min(cornerA.y, cornerB.y));
+            Vector2 max = new Vector2(Mathf.Max(cornerA.x, cornerB.x), Mathf.Max(cornerA.y, cornerB.y));
 
             foreach (Transform Shapes in assetTool.BushParent.transform)
             {
@@ -545,7 +545,7 @@ public class SelectionManager : MonoBehaviour
     {
         if (Selected.Count > 0)
         {
-            int amt = Selected.Count;
+            int selectedCount = Selected.Count;
             int i = 0;
             while (i < Selected.Count)
             {
@@ -583,7 +583,7 @@ public class SelectionManager : MonoBehaviour
             }
             // The count reported is the list size before removal, including any destroyed entries
             // left behind.
-            messagePromptScript.SendPrompt("[" + amt + "] Deselected", true);
+            messagePromptScript.SendPrompt("[" + selectedCount + "] Deselected", true);
         }
     }
 
