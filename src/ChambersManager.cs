@@ -27,7 +27,7 @@ public class ChambersManager : MonoBehaviour
         ChamberIndex.Clear();
         CopiesData.Clear();
 
-        List<string> counter = new List<string>();
+        List<string> seenCodes = new List<string>();
         int childcount = transform.childCount;
         for (int i = 0; i < childcount; i++)
         {
@@ -38,14 +38,14 @@ public class ChambersManager : MonoBehaviour
 
             // Example: codes A, B, A give ChamberIndex [child0, child1] and CopiesData [child2],
             // which is renamed "Copy A".
-            if(counter.Contains(chamberData.code)==true)
+            if(seenCodes.Contains(chamberData.code)==true)
             {
                 if(CopiesData.Contains(child)==false) CopiesData.Add(child);
                 child.name = "Copy " +chamberData.code;
             }
             else
             {
-                counter.Add(chamberData.code);
+                seenCodes.Add(chamberData.code);
                 if(CopiesData.Contains(child) == false) ChamberIndex.Add(child);
                 
             }
