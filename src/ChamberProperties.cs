@@ -150,7 +150,7 @@ public class ChamberProperties : MonoBehaviour
     private ObjectSelectManager objectSelectManager;
     private MenuManager menuManager;
     private GridManager grid;
-    private ShapeTool plottool;
+    private ShapeTool shapeTool;
     private ActionManager actionmanager;
     private HelperTextScript helptext;
     private TextEditorScript textEditor;
@@ -191,7 +191,7 @@ public class ChamberProperties : MonoBehaviour
         objectSelectManager = FindFirstObjectByType<ObjectSelectManager>();
         Propertiesmanager = FindFirstObjectByType<PropertiesManager>();
         toolbar = FindFirstObjectByType<Toolbar>();
-        plottool = FindFirstObjectByType<ShapeTool>();
+        shapeTool = FindFirstObjectByType<ShapeTool>();
         pannerscript = FindFirstObjectByType<PanScript>();
         cursorManager = FindFirstObjectByType<CursorManager>();
         pencanvas = FindFirstObjectByType<PenCanvas>();
@@ -2188,9 +2188,9 @@ public class ChamberProperties : MonoBehaviour
 
 
 
-        // Plot draw mode turns off raycasts on the chamber image, so clicks pass through to the
+        // Shape draw mode turns off raycasts on the chamber image, so clicks pass through to the
         // drawing surface instead of selecting the chamber.
-        if (plottool.DrawMode){
+        if (shapeTool.DrawMode){
             Chamber.gameObject.GetComponent<Image>().raycastTarget = false;
         } else {
             Chamber.gameObject.GetComponent<Image>().raycastTarget = true;
