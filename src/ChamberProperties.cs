@@ -2122,19 +2122,19 @@ public class ChamberProperties : MonoBehaviour
                 if (LineControllers.Count > 0 && LineControllers != null && gameObject.tag != "Aco"){
                     // This local counts the lines that end at this chamber. It is not the
                     // chamber's index field.
-                    int index = 0;
+                    int endingLines = 0;
                     foreach (lineController line in LineControllers) {   
                         if (line != null){
                             if (line.isbranched){
                                 if (line.dots != null && line.dots.Count >= 1){
                                     if (this == line.dots[0]) {
-                                        index ++;
+                                        endingLines ++;
                                     }
                                 }
                             } else {
                                 if (line.dots != null && line.dots.Count >= 1){
                                     if (this == line.dots[line.dots.Count - 1]) { 
-                                        index ++;
+                                        endingLines ++;
                                     }
                                 }
                             }
@@ -2144,7 +2144,7 @@ public class ChamberProperties : MonoBehaviour
                     // belongs to. That means the first dot on branched lines and the last dot on
                     // other lines. If any one line passes through it, the count falls short and
                     // isLastMH becomes false.
-                    if (index == LineControllers.Count){
+                    if (endingLines == LineControllers.Count){
                         isLastMH = true;
                         IslastbfBlind = false;
                     } else {
