@@ -1963,8 +1963,7 @@ public class ChamberProperties : MonoBehaviour
         } else {
             float size = gameObject.GetComponent<RectTransform>().sizeDelta.x * 6;
             size = Mathf.Clamp(size, 900, 1500);
-            Vector2 vector2 = new Vector2(size, size);
-            RotatePrompt.gameObject.GetComponent<RectTransform>().sizeDelta = vector2;
+            RotatePrompt.gameObject.GetComponent<RectTransform>().sizeDelta = new Vector2(size, size);
             rotateArea.transform.rotation = Quaternion.Euler(0,0,Chamber.transform.rotation.eulerAngles.z);
 
         }
@@ -2251,33 +2250,27 @@ public class ChamberProperties : MonoBehaviour
     }
 
     public bool IsRefBold(){
-        TMP_InputField inputField = ReferenceInputField;
-        return inputField.textComponent.fontStyle.HasFlag(FontStyles.Bold);
+        return ReferenceInputField.textComponent.fontStyle.HasFlag(FontStyles.Bold);
     }
 
     public bool IsILBold(){
-        TMP_InputField inputField = ILInputField;
-        return inputField.textComponent.fontStyle.HasFlag(FontStyles.Bold);
+        return ILInputField.textComponent.fontStyle.HasFlag(FontStyles.Bold);
     }
 
     public bool IsRefItalic(){
-        TMP_InputField inputField = ReferenceInputField;
-        return inputField.textComponent.fontStyle.HasFlag(FontStyles.Italic); 
+        return ReferenceInputField.textComponent.fontStyle.HasFlag(FontStyles.Italic); 
     }
 
     public bool IsILItalic(){
-        TMP_InputField inputField = ILInputField;
-        return inputField.textComponent.fontStyle.HasFlag(FontStyles.Italic);
+        return ILInputField.textComponent.fontStyle.HasFlag(FontStyles.Italic);
     }
 
     public bool IsRefUnderline(){
-        TMP_InputField inputField = ReferenceInputField;
-        return inputField.textComponent.fontStyle.HasFlag(FontStyles.Underline);
+        return ReferenceInputField.textComponent.fontStyle.HasFlag(FontStyles.Underline);
     }
 
     public bool IsILUnderline(){
-        TMP_InputField inputField = ILInputField;
-        return inputField.textComponent.fontStyle.HasFlag(FontStyles.Underline);
+        return ILInputField.textComponent.fontStyle.HasFlag(FontStyles.Underline);
     }
 
 
