@@ -1,5 +1,5 @@
 // The host's scene, editing part (J6-J8): the chamber's select, move, rotate and label events, the
-// properties panels with the style buttons named as ChamberProperties.GetStyleBool returns, the line
+// properties panels with the style buttons named as ChamberProperties.GetStyleName returns, the line
 // type rows of LineTypeScript, the colour picker, the line colour options and the defect label.
 using TMPro;
 using UnityEngine;
@@ -95,7 +95,7 @@ namespace DrainPlan.Host
 
         /// <summary>
         /// The chamber tab of PropertiesManager: reference and IL fields, colour, delete and branch buttons, and the
-        /// foul and storm style tabs. Each style button is named as GetStyleBool returns for its style (the current
+        /// foul and storm style tabs. Each style button is named as GetStyleName returns for its style (the current
         /// one is disabled) and calls ChangeStyle with the name ChangeStyle knows.
         /// </summary>
         static void ChamberPanel()

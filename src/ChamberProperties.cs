@@ -1540,7 +1540,7 @@ public class ChamberProperties : MonoBehaviour
     /// <summary>
     /// Every style method must call this, so that exactly one style flag is left true. It also
     /// hides the attach points, resets the drain tool's type flags and rebuilds overlays. Any new
-    /// style flag must be added here, in GetChamberType and in GetStyleBool.
+    /// style flag must be added here, in GetChamberType and in GetStyleName.
     /// </summary>
     void SetAllFalse(){
 		SMH_Square_Style = false;
@@ -1820,7 +1820,7 @@ public class ChamberProperties : MonoBehaviour
 
 	/// <summary>
 	/// Each later check overwrites the earlier ones, so with several flags set the last wins. Blind
-	/// always takes priority. GetStyleBool runs the other way and returns the first match, and it
+	/// always takes priority. GetStyleName runs the other way and returns the first match, and it
 	/// uses different names for some styles, such as "gully" here against "Gully", and "none"
 	/// against "None".
 	/// </summary>
@@ -2332,7 +2332,7 @@ public class ChamberProperties : MonoBehaviour
     /// RE_Style and ChamberBlind are not listed here. An RE chamber gives an empty string unless
     /// another flag is also set.
     /// </summary>
-    public string GetStyleBool(){
+    public string GetStyleName(){
         // MH's
         if (SMH_Square_Style){
             return "SMH.Square";

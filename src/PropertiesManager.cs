@@ -1490,7 +1490,7 @@ public class PropertiesManager : MonoBehaviour
             ChamberProperties chamberProp = CurrentChamber.GetComponent<ChamberProperties>();
 
 
-            string style = chamberProp.GetStyleBool();
+            string style = chamberProp.GetStyleName();
             foreach (Button fstyle in FoulStyles)
             {
                 if (fstyle != null)
@@ -1562,7 +1562,7 @@ public class PropertiesManager : MonoBehaviour
 
      
 
-            string style = chamberProp.GetStyleBool();
+            string style = chamberProp.GetStyleName();
 
             foreach (Button sstyle in StormStyles)
             {

@@ -222,7 +222,7 @@ namespace DrainPlan.Tests
             using var host = new Host().Run("frames 120", $"dialog {file}", "call MenuManager.Load", "frames 30");
             File.Delete(file);
             Assert.Equal(new[] { "Soakaway", "HydroBrake", "Interceptor", "SepticTank" },
-                Session.Path("Chambers").transform.Cast<Transform>().Select(t => t.GetComponent<ChamberProperties>().GetStyleBool()));
+                Session.Path("Chambers").transform.Cast<Transform>().Select(t => t.GetComponent<ChamberProperties>().GetStyleName()));
             Assert.Empty(host.Faults);
         }
     }
