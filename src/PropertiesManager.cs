@@ -44,7 +44,7 @@ public class PropertiesManager : MonoBehaviour
     public GameObject CurrentOverlay;
     public GameObject CurrentLineSegment;
     PanScript Panner;
-    Toolbar tb;
+    Toolbar toolbar;
     public Color AvailableColor;
     public Color Disabled;
     public Button AddChamberBttn;
@@ -91,7 +91,7 @@ public class PropertiesManager : MonoBehaviour
 
         draintool = FindFirstObjectByType<DrainageTool>();
         Panner = FindFirstObjectByType<PanScript>();
-        tb = FindFirstObjectByType<Toolbar>();
+        toolbar = FindFirstObjectByType<Toolbar>();
         texteditor = FindFirstObjectByType<TextEditorScript>();
         helptext = FindFirstObjectByType<HelperTextScript>();
 
@@ -129,7 +129,7 @@ public class PropertiesManager : MonoBehaviour
     {
         draintool = FindFirstObjectByType<DrainageTool>();
         Panner = FindFirstObjectByType<PanScript>();
-        tb = FindFirstObjectByType<Toolbar>();
+        toolbar = FindFirstObjectByType<Toolbar>();
     }
 
     public void CloseChamberProperties()
@@ -623,7 +623,7 @@ public class PropertiesManager : MonoBehaviour
         // Placement mode is turned on even when no label was created. Update checks CurrentDefect
         // before doing anything.
         defectactive = true;
-        tb.EditFocus();
+        toolbar.EditFocus();
         //Helper text
         helptext.AddHelpText(
             new KeyValuePair<Sprite, string>(helptext.LeftMouseButton, "[Place Label]"),
@@ -1176,7 +1176,7 @@ public class PropertiesManager : MonoBehaviour
         // The panel is closed, then there is a wait of 0.1 s before branching starts.
         CloseChamberProperties();
         yield return new WaitForSeconds(.1f);
-        tb.StartBranch();
+        toolbar.StartBranch();
     }
     public void ToggleArrows()
     {
@@ -1236,7 +1236,7 @@ public class PropertiesManager : MonoBehaviour
             {
                 PlaceDefect();
 
-                tb.EditFocusExit();
+                toolbar.EditFocusExit();
                 helptext.ClearHelpTexts();
             }
 
@@ -1247,7 +1247,7 @@ public class PropertiesManager : MonoBehaviour
                 defectactive = false;
                 Destroy(CurrentDefect);
 
-                tb.EditFocusExit();
+                toolbar.EditFocusExit();
                 helptext.ClearHelpTexts();
             }
         }
