@@ -343,9 +343,9 @@ public class PropertiesManager : MonoBehaviour
     {
         ReferenceField.text = newref;
     }
-    public void UpdateILField(string newref)
+    public void UpdateILField(string newIL)
     {
-        ILField.text = newref;
+        ILField.text = newIL;
     }
 
 
@@ -480,12 +480,12 @@ public class PropertiesManager : MonoBehaviour
             // currentColor ends with the alpha set to 0.3 by the step above.
             currentColor = clr;
 
-            lineController Line0 = Templine.GetComponent<lineController>();
-            if (Line0 != null)
+            lineController lc = Templine.GetComponent<lineController>();
+            if (lc != null)
             {
                 // SetIsOnWithoutNotify updates the toggle without calling ToggleArrows, so opening
                 // the panel does not change the line.
-                isArrowsToggle.SetIsOnWithoutNotify(Line0.arrowlinerenderer.isCreate);
+                isArrowsToggle.SetIsOnWithoutNotify(lc.arrowlinerenderer.isCreate);
                 
             }
 
@@ -514,25 +514,25 @@ public class PropertiesManager : MonoBehaviour
     public void UpdateSizeReference(string size)
     {
 
-        ReferenceScript RP = CurrentLineSegment.GetComponentInChildren<ReferenceScript>();
-        RP.GetComponentInChildren<ReferenceScript>().Size = size;
-        RP.UpdateReferences();
+        ReferenceScript referenceScript = CurrentLineSegment.GetComponentInChildren<ReferenceScript>();
+        referenceScript.GetComponentInChildren<ReferenceScript>().Size = size;
+        referenceScript.UpdateReferences();
 
     }
     public void UpdateMaterialReference(string material)
     {
 
-        ReferenceScript RP = CurrentLineSegment.GetComponentInChildren<ReferenceScript>();
-        RP.GetComponentInChildren<ReferenceScript>().Material = material;
-        RP.UpdateReferences();
+        ReferenceScript referenceScript = CurrentLineSegment.GetComponentInChildren<ReferenceScript>();
+        referenceScript.GetComponentInChildren<ReferenceScript>().Material = material;
+        referenceScript.UpdateReferences();
     }
     public void UpdateLengthReference(string length)
     {
 
 
-        ReferenceScript RP = CurrentLineSegment.GetComponentInChildren<ReferenceScript>();
-        RP.GetComponentInChildren<ReferenceScript>().Length = length;
-        RP.UpdateReferences();
+        ReferenceScript referenceScript = CurrentLineSegment.GetComponentInChildren<ReferenceScript>();
+        referenceScript.GetComponentInChildren<ReferenceScript>().Length = length;
+        referenceScript.UpdateReferences();
     }
 
 
@@ -803,13 +803,13 @@ public class PropertiesManager : MonoBehaviour
         {
             CurrentLineSegment = currentReference;
             tempOverlay = draintool.CurrentLine.AddOverlaysScript.overlays[0];
-            ReferenceScript RF = currentReference.GetComponent<ReferenceScript>();
-            if (RF != null)
+            ReferenceScript referenceScript = currentReference.GetComponent<ReferenceScript>();
+            if (referenceScript != null)
             {
-                RF.Size = size;
-                RF.Material = Material;
-                RF.Length = Length;
-                RF.UpdateReferences();
+                referenceScript.Size = size;
+                referenceScript.Material = Material;
+                referenceScript.Length = Length;
+                referenceScript.UpdateReferences();
             }
 
         }
@@ -972,9 +972,9 @@ public class PropertiesManager : MonoBehaviour
             Button chamberButton = CurrentChamber.GetComponent<ChamberProperties>().Chamber.GetComponent<Button>();
 
 
-            ColorBlock colorBlock2 = chamberButton.colors;
-            colorBlock2.normalColor = Color.black;
-            chamberButton.colors = colorBlock2;
+            ColorBlock chamberColors = chamberButton.colors;
+            chamberColors.normalColor = Color.black;
+            chamberButton.colors = chamberColors;
 
 
             ColorBlock colorBlock = ChamberColorButton.colors;
@@ -1630,9 +1630,9 @@ public class PropertiesManager : MonoBehaviour
     void SetChamberColor(ChamberProperties chamber, Color color)
     {
         Button chamberButton = chamber.Chamber.GetComponent<Button>();
-        ColorBlock colorBlock2 = chamberButton.colors;
-        colorBlock2.normalColor = color;
-        chamberButton.colors = colorBlock2;
+        ColorBlock chamberColors = chamberButton.colors;
+        chamberColors.normalColor = color;
+        chamberButton.colors = chamberColors;
         chamber.ChamberColor = color;
     }
 }
