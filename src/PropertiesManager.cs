@@ -1506,8 +1506,7 @@ public class PropertiesManager : MonoBehaviour
                             if (buttonImage != null)
                             {
                                 // Change the color of the button
-                                Color col = Color.red;
-                                buttonImage.gameObject.GetComponent<Outline>().effectColor = col;
+                                buttonImage.gameObject.GetComponent<Outline>().effectColor = Color.red;
                                 fstyle.interactable = false;
                             }
                         }
@@ -1517,8 +1516,7 @@ public class PropertiesManager : MonoBehaviour
                             if (buttonImage != null)
                             {
                                 // Change the color of the button
-                                Color col = Color.black;
-                                buttonImage.gameObject.GetComponent<Outline>().effectColor = col;
+                                buttonImage.gameObject.GetComponent<Outline>().effectColor = Color.black;
                             }
                             if (fstyle.gameObject.name == style)
                             {
@@ -1578,8 +1576,7 @@ public class PropertiesManager : MonoBehaviour
                             if (buttonImage != null)
                             {
                                 // Change the color of the button
-                                Color col = Color.red;
-                                buttonImage.gameObject.GetComponent<Outline>().effectColor = col;
+                                buttonImage.gameObject.GetComponent<Outline>().effectColor = Color.red;
                                 sstyle.interactable = false;
                             }
                         }
@@ -1589,8 +1586,7 @@ public class PropertiesManager : MonoBehaviour
                             if (buttonImage != null)
                             {
                                 // Change the color of the button
-                                Color col = Color.black;
-                                buttonImage.gameObject.GetComponent<Outline>().effectColor = col;
+                                buttonImage.gameObject.GetComponent<Outline>().effectColor = Color.black;
                             }
 
                             if (sstyle.gameObject.name == style)
