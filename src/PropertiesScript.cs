@@ -31,7 +31,7 @@ public class PropertiesScript : MonoBehaviour
     private TextEditorScript textscript;
     private PropertiesManager propertiesManager;
     private HelperTextScript helperTextScript;
-    private DrainageTool dt;
+    private DrainageTool drainageTool;
     private ActionManager actionManager;
     private PanScript panScript;
     private PenCanvas penCanvas;
@@ -42,7 +42,7 @@ public class PropertiesScript : MonoBehaviour
         cursorManager = FindFirstObjectByType<CursorManager>();
         shapeTool = FindFirstObjectByType<ShapeTool>();
         textscript = FindFirstObjectByType<TextEditorScript>();
-        dt = FindFirstObjectByType<DrainageTool>();
+        drainageTool = FindFirstObjectByType<DrainageTool>();
         panScript = FindFirstObjectByType<PanScript>();
         penCanvas = FindFirstObjectByType<PenCanvas>();
         propertiesManager = FindFirstObjectByType<PropertiesManager>();
@@ -136,9 +136,9 @@ public class PropertiesScript : MonoBehaviour
     public void RefInputSelect()
     {
         panScript.InteractingObj = cmproperties.gameObject;
-        if(dt != null)
+        if(drainageTool != null)
         {
-            dt.currentDot = cmproperties.gameObject;
+            drainageTool.currentDot = cmproperties.gameObject;
         }
         
         // Disable image component after half a second
@@ -168,9 +168,9 @@ public class PropertiesScript : MonoBehaviour
     public void ILInputSelect()
     {
         panScript.InteractingObj = cmproperties.gameObject;
-        if (dt != null)
+        if (drainageTool != null)
         {
-            dt.currentDot = cmproperties.gameObject;
+            drainageTool.currentDot = cmproperties.gameObject;
         }
         
         SendTextToEditor(ILInputField);
@@ -392,8 +392,8 @@ public class PropertiesScript : MonoBehaviour
 
         // Marks a chamber as hovered for the whole drag so line overlays skip chamber-blocked
         // actions; Drop clears it.
-        if (dt != null)
-            dt.ChamberHovering = true;
+        if (drainageTool != null)
+            drainageTool.ChamberHovering = true;
 
         helperTextScript.ClearHelpTexts();
     }
@@ -418,8 +418,8 @@ public class PropertiesScript : MonoBehaviour
             ILInputField.DeactivateInputField();
         }
 
-        if (dt != null)
-            dt.ChamberHovering = false;
+        if (drainageTool != null)
+            drainageTool.ChamberHovering = false;
     }
 
     public void SelectReferences()
