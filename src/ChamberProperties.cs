@@ -150,7 +150,7 @@ public class ChamberProperties : MonoBehaviour
     private ObjectSelectManager objectSelectManager;
     private MenuManager menuManager;
     private GridManager grid;
-    private ShapeTool plottool;
+    private ShapeTool shapeTool;
     private ActionManager actionmanager;
     private HelperTextScript helptext;
     private TextEditorScript textEditor;
@@ -191,7 +191,7 @@ public class ChamberProperties : MonoBehaviour
         objectSelectManager = FindFirstObjectByType<ObjectSelectManager>();
         Propertiesmanager = FindFirstObjectByType<PropertiesManager>();
         toolbar = FindFirstObjectByType<Toolbar>();
-        plottool = FindFirstObjectByType<ShapeTool>();
+        shapeTool = FindFirstObjectByType<ShapeTool>();
         pannerscript = FindFirstObjectByType<PanScript>();
         cursorManager = FindFirstObjectByType<CursorManager>();
         pencanvas = FindFirstObjectByType<PenCanvas>();
@@ -1540,7 +1540,7 @@ public class ChamberProperties : MonoBehaviour
     /// <summary>
     /// Every style method must call this, so that exactly one style flag is left true. It also
     /// hides the attach points, resets the drain tool's type flags and rebuilds overlays. Any new
-    /// style flag must be added here, in GetChamberType and in GetStyleBool.
+    /// style flag must be added here, in GetChamberType and in GetStyleName.
     /// </summary>
     void SetAllFalse(){
 		SMH_Square_Style = false;
@@ -1820,7 +1820,7 @@ public class ChamberProperties : MonoBehaviour
 
 	/// <summary>
 	/// Each later check overwrites the earlier ones, so with several flags set the last wins. Blind
-	/// always takes priority. GetStyleBool runs the other way and returns the first match, and it
+	/// always takes priority. GetStyleName runs the other way and returns the first match, and it
 	/// uses different names for some styles, such as "gully" here against "Gully", and "none"
 	/// against "None".
 	/// </summary>
@@ -1963,8 +1963,7 @@ public class ChamberProperties : MonoBehaviour
         } else {
             float size = gameObject.GetComponent<RectTransform>().sizeDelta.x * 6;
             size = Mathf.Clamp(size, 900, 1500);
-            Vector2 vector2 = new Vector2(size, size);
-            RotatePrompt.gameObject.GetComponent<RectTransform>().sizeDelta = vector2;
+            RotatePrompt.gameObject.GetComponent<RectTransform>().sizeDelta = new Vector2(size, size);
             rotateArea.transform.rotation = Quaternion.Euler(0,0,Chamber.transform.rotation.eulerAngles.z);
 
         }
@@ -2122,19 +2121,19 @@ public class ChamberProperties : MonoBehaviour
                 if (LineControllers.Count > 0 && LineControllers != null && gameObject.tag != "Aco"){
                     // This local counts the lines that end at this chamber. It is not the
                     // chamber's index field.
-                    int index = 0;
+                    int endingLines = 0;
                     foreach (lineController line in LineControllers) {   
                         if (line != null){
                             if (line.isbranched){
                                 if (line.dots != null && line.dots.Count >= 1){
                                     if (this == line.dots[0]) {
-                                        index ++;
+                                        endingLines ++;
                                     }
                                 }
                             } else {
                                 if (line.dots != null && line.dots.Count >= 1){
                                     if (this == line.dots[line.dots.Count - 1]) { 
-                                        index ++;
+                                        endingLines ++;
                                     }
                                 }
                             }
@@ -2144,7 +2143,7 @@ public class ChamberProperties : MonoBehaviour
                     // belongs to. That means the first dot on branched lines and the last dot on
                     // other lines. If any one line passes through it, the count falls short and
                     // isLastMH becomes false.
-                    if (index == LineControllers.Count){
+                    if (endingLines == LineControllers.Count){
                         isLastMH = true;
                         IslastbfBlind = false;
                     } else {
@@ -2188,9 +2187,9 @@ public class ChamberProperties : MonoBehaviour
 
 
 
-        // Plot draw mode turns off raycasts on the chamber image, so clicks pass through to the
+        // Shape draw mode turns off raycasts on the chamber image, so clicks pass through to the
         // drawing surface instead of selecting the chamber.
-        if (plottool.DrawMode){
+        if (shapeTool.DrawMode){
             Chamber.gameObject.GetComponent<Image>().raycastTarget = false;
         } else {
             Chamber.gameObject.GetComponent<Image>().raycastTarget = true;
@@ -2251,33 +2250,27 @@ public class ChamberProperties : MonoBehaviour
     }
 
     public bool IsRefBold(){
-        TMP_InputField inputField = ReferenceInputField;
-        return inputField.textComponent.fontStyle.HasFlag(FontStyles.Bold);
+        return ReferenceInputField.textComponent.fontStyle.HasFlag(FontStyles.Bold);
     }
 
     public bool IsILBold(){
-        TMP_InputField inputField = ILInputField;
-        return inputField.textComponent.fontStyle.HasFlag(FontStyles.Bold);
+        return ILInputField.textComponent.fontStyle.HasFlag(FontStyles.Bold);
     }
 
     public bool IsRefItalic(){
-        TMP_InputField inputField = ReferenceInputField;
-        return inputField.textComponent.fontStyle.HasFlag(FontStyles.Italic); 
+        return ReferenceInputField.textComponent.fontStyle.HasFlag(FontStyles.Italic); 
     }
 
     public bool IsILItalic(){
-        TMP_InputField inputField = ILInputField;
-        return inputField.textComponent.fontStyle.HasFlag(FontStyles.Italic);
+        return ILInputField.textComponent.fontStyle.HasFlag(FontStyles.Italic);
     }
 
     public bool IsRefUnderline(){
-        TMP_InputField inputField = ReferenceInputField;
-        return inputField.textComponent.fontStyle.HasFlag(FontStyles.Underline);
+        return ReferenceInputField.textComponent.fontStyle.HasFlag(FontStyles.Underline);
     }
 
     public bool IsILUnderline(){
-        TMP_InputField inputField = ILInputField;
-        return inputField.textComponent.fontStyle.HasFlag(FontStyles.Underline);
+        return ILInputField.textComponent.fontStyle.HasFlag(FontStyles.Underline);
     }
 
 
@@ -2339,7 +2332,7 @@ public class ChamberProperties : MonoBehaviour
     /// RE_Style and ChamberBlind are not listed here. An RE chamber gives an empty string unless
     /// another flag is also set.
     /// </summary>
-    public string GetStyleBool(){
+    public string GetStyleName(){
         // MH's
         if (SMH_Square_Style){
             return "SMH.Square";

@@ -44,7 +44,7 @@ public class PropertiesManager : MonoBehaviour
     public GameObject CurrentOverlay;
     public GameObject CurrentLineSegment;
     PanScript Panner;
-    Toolbar tb;
+    Toolbar toolbar;
     public Color AvailableColor;
     public Color Disabled;
     public Button AddChamberBttn;
@@ -91,7 +91,7 @@ public class PropertiesManager : MonoBehaviour
 
         draintool = FindFirstObjectByType<DrainageTool>();
         Panner = FindFirstObjectByType<PanScript>();
-        tb = FindFirstObjectByType<Toolbar>();
+        toolbar = FindFirstObjectByType<Toolbar>();
         texteditor = FindFirstObjectByType<TextEditorScript>();
         helptext = FindFirstObjectByType<HelperTextScript>();
 
@@ -129,7 +129,7 @@ public class PropertiesManager : MonoBehaviour
     {
         draintool = FindFirstObjectByType<DrainageTool>();
         Panner = FindFirstObjectByType<PanScript>();
-        tb = FindFirstObjectByType<Toolbar>();
+        toolbar = FindFirstObjectByType<Toolbar>();
     }
 
     public void CloseChamberProperties()
@@ -343,9 +343,9 @@ public class PropertiesManager : MonoBehaviour
     {
         ReferenceField.text = newref;
     }
-    public void UpdateILField(string newref)
+    public void UpdateILField(string newIL)
     {
-        ILField.text = newref;
+        ILField.text = newIL;
     }
 
 
@@ -480,12 +480,12 @@ public class PropertiesManager : MonoBehaviour
             // currentColor ends with the alpha set to 0.3 by the step above.
             currentColor = clr;
 
-            lineController Line0 = Templine.GetComponent<lineController>();
-            if (Line0 != null)
+            lineController lc = Templine.GetComponent<lineController>();
+            if (lc != null)
             {
                 // SetIsOnWithoutNotify updates the toggle without calling ToggleArrows, so opening
                 // the panel does not change the line.
-                isArrowsToggle.SetIsOnWithoutNotify(Line0.arrowlinerenderer.isCreate);
+                isArrowsToggle.SetIsOnWithoutNotify(lc.arrowlinerenderer.isCreate);
                 
             }
 
@@ -514,25 +514,25 @@ public class PropertiesManager : MonoBehaviour
     public void UpdateSizeReference(string size)
     {
 
-        ReferenceScript RP = CurrentLineSegment.GetComponentInChildren<ReferenceScript>();
-        RP.GetComponentInChildren<ReferenceScript>().Size = size;
-        RP.UpdateReferences();
+        ReferenceScript referenceScript = CurrentLineSegment.GetComponentInChildren<ReferenceScript>();
+        referenceScript.GetComponentInChildren<ReferenceScript>().Size = size;
+        referenceScript.UpdateReferences();
 
     }
     public void UpdateMaterialReference(string material)
     {
 
-        ReferenceScript RP = CurrentLineSegment.GetComponentInChildren<ReferenceScript>();
-        RP.GetComponentInChildren<ReferenceScript>().Material = material;
-        RP.UpdateReferences();
+        ReferenceScript referenceScript = CurrentLineSegment.GetComponentInChildren<ReferenceScript>();
+        referenceScript.GetComponentInChildren<ReferenceScript>().Material = material;
+        referenceScript.UpdateReferences();
     }
     public void UpdateLengthReference(string length)
     {
 
 
-        ReferenceScript RP = CurrentLineSegment.GetComponentInChildren<ReferenceScript>();
-        RP.GetComponentInChildren<ReferenceScript>().Length = length;
-        RP.UpdateReferences();
+        ReferenceScript referenceScript = CurrentLineSegment.GetComponentInChildren<ReferenceScript>();
+        referenceScript.GetComponentInChildren<ReferenceScript>().Length = length;
+        referenceScript.UpdateReferences();
     }
 
 
@@ -623,7 +623,7 @@ public class PropertiesManager : MonoBehaviour
         // Placement mode is turned on even when no label was created. Update checks CurrentDefect
         // before doing anything.
         defectactive = true;
-        tb.EditFocus();
+        toolbar.EditFocus();
         //Helper text
         helptext.AddHelpText(
             new KeyValuePair<Sprite, string>(helptext.LeftMouseButton, "[Place Label]"),
@@ -803,13 +803,13 @@ public class PropertiesManager : MonoBehaviour
         {
             CurrentLineSegment = currentReference;
             tempOverlay = draintool.CurrentLine.AddOverlaysScript.overlays[0];
-            ReferenceScript RF = currentReference.GetComponent<ReferenceScript>();
-            if (RF != null)
+            ReferenceScript referenceScript = currentReference.GetComponent<ReferenceScript>();
+            if (referenceScript != null)
             {
-                RF.Size = size;
-                RF.Material = Material;
-                RF.Length = Length;
-                RF.UpdateReferences();
+                referenceScript.Size = size;
+                referenceScript.Material = Material;
+                referenceScript.Length = Length;
+                referenceScript.UpdateReferences();
             }
 
         }
@@ -972,9 +972,9 @@ public class PropertiesManager : MonoBehaviour
             Button chamberButton = CurrentChamber.GetComponent<ChamberProperties>().Chamber.GetComponent<Button>();
 
 
-            ColorBlock colorBlock2 = chamberButton.colors;
-            colorBlock2.normalColor = Color.black;
-            chamberButton.colors = colorBlock2;
+            ColorBlock chamberColors = chamberButton.colors;
+            chamberColors.normalColor = Color.black;
+            chamberButton.colors = chamberColors;
 
 
             ColorBlock colorBlock = ChamberColorButton.colors;
@@ -1176,7 +1176,7 @@ public class PropertiesManager : MonoBehaviour
         // The panel is closed, then there is a wait of 0.1 s before branching starts.
         CloseChamberProperties();
         yield return new WaitForSeconds(.1f);
-        tb.StartBranch();
+        toolbar.StartBranch();
     }
     public void ToggleArrows()
     {
@@ -1236,7 +1236,7 @@ public class PropertiesManager : MonoBehaviour
             {
                 PlaceDefect();
 
-                tb.EditFocusExit();
+                toolbar.EditFocusExit();
                 helptext.ClearHelpTexts();
             }
 
@@ -1247,7 +1247,7 @@ public class PropertiesManager : MonoBehaviour
                 defectactive = false;
                 Destroy(CurrentDefect);
 
-                tb.EditFocusExit();
+                toolbar.EditFocusExit();
                 helptext.ClearHelpTexts();
             }
         }
@@ -1490,7 +1490,7 @@ public class PropertiesManager : MonoBehaviour
             ChamberProperties chamberProp = CurrentChamber.GetComponent<ChamberProperties>();
 
 
-            string style = chamberProp.GetStyleBool();
+            string style = chamberProp.GetStyleName();
             foreach (Button fstyle in FoulStyles)
             {
                 if (fstyle != null)
@@ -1506,8 +1506,7 @@ public class PropertiesManager : MonoBehaviour
                             if (buttonImage != null)
                             {
                                 // Change the color of the button
-                                Color col = Color.red;
-                                buttonImage.gameObject.GetComponent<Outline>().effectColor = col;
+                                buttonImage.gameObject.GetComponent<Outline>().effectColor = Color.red;
                                 fstyle.interactable = false;
                             }
                         }
@@ -1517,8 +1516,7 @@ public class PropertiesManager : MonoBehaviour
                             if (buttonImage != null)
                             {
                                 // Change the color of the button
-                                Color col = Color.black;
-                                buttonImage.gameObject.GetComponent<Outline>().effectColor = col;
+                                buttonImage.gameObject.GetComponent<Outline>().effectColor = Color.black;
                             }
                             if (fstyle.gameObject.name == style)
                             {
@@ -1562,7 +1560,7 @@ public class PropertiesManager : MonoBehaviour
 
      
 
-            string style = chamberProp.GetStyleBool();
+            string style = chamberProp.GetStyleName();
 
             foreach (Button sstyle in StormStyles)
             {
@@ -1578,8 +1576,7 @@ public class PropertiesManager : MonoBehaviour
                             if (buttonImage != null)
                             {
                                 // Change the color of the button
-                                Color col = Color.red;
-                                buttonImage.gameObject.GetComponent<Outline>().effectColor = col;
+                                buttonImage.gameObject.GetComponent<Outline>().effectColor = Color.red;
                                 sstyle.interactable = false;
                             }
                         }
@@ -1589,8 +1586,7 @@ public class PropertiesManager : MonoBehaviour
                             if (buttonImage != null)
                             {
                                 // Change the color of the button
-                                Color col = Color.black;
-                                buttonImage.gameObject.GetComponent<Outline>().effectColor = col;
+                                buttonImage.gameObject.GetComponent<Outline>().effectColor = Color.black;
                             }
 
                             if (sstyle.gameObject.name == style)
@@ -1630,9 +1626,9 @@ public class PropertiesManager : MonoBehaviour
     void SetChamberColor(ChamberProperties chamber, Color color)
     {
         Button chamberButton = chamber.Chamber.GetComponent<Button>();
-        ColorBlock colorBlock2 = chamberButton.colors;
-        colorBlock2.normalColor = color;
-        chamberButton.colors = colorBlock2;
+        ColorBlock chamberColors = chamberButton.colors;
+        chamberColors.normalColor = color;
+        chamberButton.colors = chamberColors;
         chamber.ChamberColor = color;
     }
 }
