@@ -35,7 +35,7 @@ public class GhostMH : MonoBehaviour
         grid = FindFirstObjectByType<GridManager>();
         pencanvas = FindFirstObjectByType<PenCanvas>();
         CMS = FindFirstObjectByType<ChamberStyleManager>();
-        helptertext = FindFirstObjectByType<HelperTextScript>();   //gets the helper text's script of the ghost mh to trigger key pressed on the star
+        helpPrompt = FindFirstObjectByType<HelperTextScript>();   //gets the helper text's script of the ghost mh to trigger key pressed on the star
         isShowing = false;
         //instantiate the ghostmh
         if (GhostMH_ == null)
@@ -65,7 +65,7 @@ public class GhostMH : MonoBehaviour
                 //using rotate key to rotate the ghostmh
                 if (Input.GetKeyDown(KeyCode.Q))
                 {
-                    helptertext.HighlightPrompt(helptertext.RotateKey, true);
+                    helpPrompt.HighlightPrompt(helpPrompt.RotateKey, true);
                     Vector3 rotnow = GhostMHImage.transform.eulerAngles;
                     // Each press of Q or E turns the ghost by 45 degrees about z, Q clockwise and
                     // E anticlockwise.
@@ -74,7 +74,7 @@ public class GhostMH : MonoBehaviour
                 }
                 if (Input.GetKeyDown(KeyCode.E))
                 {
-                    helptertext.HighlightPrompt(helptertext.RotateKey, true);
+                    helpPrompt.HighlightPrompt(helpPrompt.RotateKey, true);
                     Vector3 rotnow = GhostMHImage.transform.eulerAngles;
                     rotnow.z += (45);
                     GhostMHImage.transform.eulerAngles = rotnow;
@@ -463,7 +463,7 @@ public class GhostMH : MonoBehaviour
     DrainageTool Draintool;
     ChamberStyleManager CMS;
     PenCanvas pencanvas;
-    HelperTextScript helptertext;
+    HelperTextScript helpPrompt;
 
 
     /// Find the style and other settings from the active drain tool
