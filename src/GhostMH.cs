@@ -127,7 +127,7 @@ public class GhostMH : MonoBehaviour
             // Start point of the connection line: the previous chamber while not in drain mode,
             // else the current dot, else the origin. Later steps below may override it, so their
             // order decides which anchor wins.
-            Vector3 CurrentDot = Draintool.PreviousDot != null && !Draintool.DrainMode ? Draintool.PreviousDot.transform.position :
+            Vector3 fromPos = Draintool.PreviousDot != null && !Draintool.DrainMode ? Draintool.PreviousDot.transform.position :
                 Draintool.currentDot != null ? Draintool.currentDot.transform.position : new Vector3();
 
             //check if the current dot is not null
@@ -137,7 +137,7 @@ public class GhostMH : MonoBehaviour
                 // Rectangular interceptors are left from attach point B, not from their centre.
                 if (previousChamber.FIC_Rect_Style || previousChamber.SIC_Rect_Style)
                 {
-                    CurrentDot = previousChamber.AttachPointB.transform.position;
+                    fromPos = previousChamber.AttachPointB.transform.position;
                 }
             }
 
@@ -152,15 +152,15 @@ public class GhostMH : MonoBehaviour
                 // bounds, and SendPos keeps that point flattened to z = 0.
                 if (currentChamber.SepticTank_Style || currentChamber.Soakaway_Style)
                 {
-                    AdjustCursorToBounds(grid.cursor.transform.position, Draintool.currentDot, out CurrentDot);
-                    SendPos = CurrentDot;
+                    AdjustCursorToBounds(grid.cursor.transform.position, Draintool.currentDot, out fromPos);
+                    SendPos = fromPos;
                     SendPos.z = 0;
                 }
                 else
                 {
                     // Hydro brakes and interceptors take branches from attach point A, and other
                     // chambers from their centre.
-                    CurrentDot = currentChamber.HydroBrake_Style || currentChamber.Interceptor_Style ?
+                    fromPos = currentChamber.HydroBrake_Style || currentChamber.Interceptor_Style ?
                         currentChamber.AttachPointA.transform.position : Draintool.currentDot.transform.position;
                 }
 
@@ -171,7 +171,7 @@ public class GhostMH : MonoBehaviour
             {
                 // The out parameter and the return value are the same point, so the assignment and
                 // the out write agree.
-                CurrentDot = Draintool.ContinueDot != null ? AdjustForHydroBrakeAndSepticStyles(Draintool.ContinueDot, Draintool.currentDot, out CurrentDot) : CurrentDot;
+                fromPos = Draintool.ContinueDot != null ? AdjustForHydroBrakeAndSepticStyles(Draintool.ContinueDot, Draintool.currentDot, out fromPos) : fromPos;
 
                 //check if the ChamberToAttach is not null
                 if (Draintool.ContinueDot != null)
@@ -181,7 +181,7 @@ public class GhostMH : MonoBehaviour
                     // the hydro brake and septic adjustment made just above.
                     if (previousChamber.FIC_Rect_Style || previousChamber.SIC_Rect_Style)
                     {
-                        CurrentDot = previousChamber.AttachPointB.transform.position;
+                        fromPos = previousChamber.AttachPointB.transform.position;
                     }
                 }
             }
@@ -192,7 +192,7 @@ public class GhostMH : MonoBehaviour
                 // An outfall always connects from the branched chamber in branch mode, otherwise
                 // from the previous dot when there is one, overriding every anchor chosen above.
                 // Branch mode assumes the branched chamber is not null.
-                CurrentDot = Draintool.BranchMode ? Draintool.BranchedChamber.transform.position : Draintool.PreviousDot != null ? Draintool.PreviousDot.transform.position : CurrentDot;
+                fromPos = Draintool.BranchMode ? Draintool.BranchedChamber.transform.position : Draintool.PreviousDot != null ? Draintool.PreviousDot.transform.position : fromPos;
             }
 
             if (CurrentStyle == "FIC_Rect" || CurrentStyle == "SIC_Rect")
@@ -219,7 +219,7 @@ public class GhostMH : MonoBehaviour
                 AdjustTooPosForChamberHovering(ref Target);
             }
 
-            GetTarget(CurrentDot, Target);  //connect the line
+            GetTarget(fromPos, Target);  //connect the line
             // Returns early so the arrow below is only destroyed on frames when no line is being
             // drawn.
             return;
@@ -277,10 +277,10 @@ public class GhostMH : MonoBehaviour
     /// </summary>
     private Vector3 AdjustForHydroBrakeAndSepticStyles(GameObject continueDot, GameObject currentDot, out Vector3 fromPos)
     {
-        var ContinuesDot = continueDot.GetComponent<ChamberProperties>();
-        if (ContinuesDot.HydroBrake_Style)
+        var continueChamber = continueDot.GetComponent<ChamberProperties>();
+        if (continueChamber.HydroBrake_Style)
         {
-            fromPos = ContinuesDot.AttachPointA.transform.position;
+            fromPos = continueChamber.AttachPointA.transform.position;
         }
         else if (currentDot != null && (currentDot.GetComponent<ChamberProperties>().SepticTank_Style || currentDot.GetComponent<ChamberProperties>().Soakaway_Style))
         {
@@ -393,9 +393,9 @@ public class GhostMH : MonoBehaviour
     //pretty self explanatory, conevrts screen to world
     private Vector3 GetMousePosition()
     {
-        Vector3 Mouspos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
-        Mouspos.z = 0;
-        return Mouspos;
+        Vector3 mousePos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
+        mousePos.z = 0;
+        return mousePos;
     }
 
     //open up the prefab object for the arrow image
