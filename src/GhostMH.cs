@@ -216,7 +216,7 @@ public class GhostMH : MonoBehaviour
             {
                 // Takes Target by ref so the cursor, rect or blind target set above is kept when
                 // no attachable chamber is hovered.
-                AdjustTooPosForChamberHovering(ref Target);
+                AdjustTargetForChamberHovering(ref Target);
             }
 
             GetTarget(fromPos, Target);  //connect the line
@@ -297,9 +297,9 @@ public class GhostMH : MonoBehaviour
     }
 
     /// <summary>
-    /// Adjust the Too position for hydro brake and septic tank
+    /// Adjust the target position for hydro brake and septic tank
     /// </summary>
-    private void AdjustTooPosForChamberHovering(ref Vector3 TooPos)
+    private void AdjustTargetForChamberHovering(ref Vector3 target)
     {
         if (Draintool.ChamberToAttach != null)
         {
@@ -317,13 +317,13 @@ public class GhostMH : MonoBehaviour
                 {
                     if (toAttachChamber.SepticTank_Style || toAttachChamber.Soakaway_Style)
                     {
-                        AdjustCursorToBounds(grid.cursor.transform.position, Draintool.ChamberToAttach, out TooPos);
-                        SendPos = TooPos; 
+                        AdjustCursorToBounds(grid.cursor.transform.position, Draintool.ChamberToAttach, out target);
+                        SendPos = target; 
                         SendPos.z = 0;
                     }
                     else
                     {
-                        TooPos = toAttachChamber.HydroBrake_Style ?
+                        target = toAttachChamber.HydroBrake_Style ?
                             toAttachChamber.AttachPointA.transform.position : Draintool.ChamberToAttach.transform.position;
                     }
                 }
