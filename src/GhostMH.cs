@@ -94,8 +94,8 @@ public class GhostMH : MonoBehaviour
                     }
                 }
                 // The arrow texture is tiled with a negative x scale in branch mode, which mirrors
-                // it so it points back along the line, the same way GetTarget flips the arrow
-                // object.
+                // it so it points back along the line, the same way DrawConnectionLine flips the
+                // arrow object.
                 GhostArrows_Mat.mainTextureScale = new Vector2(Draintool.Branch ? arrowvalue * (-1) : arrowvalue, 1);
                 // While blind drawing or hovering a chamber or overlay, the ghost and its line are
                 // hidden, because the connection targets that object rather than the cursor.
@@ -219,7 +219,7 @@ public class GhostMH : MonoBehaviour
                 AdjustTargetForChamberHovering(ref Target);
             }
 
-            GetTarget(fromPos, Target);  //connect the line
+            DrawConnectionLine(fromPos, Target);  //connect the line
             // Returns early so the arrow below is only destroyed on frames when no line is being
             // drawn.
             return;
@@ -335,12 +335,12 @@ public class GhostMH : MonoBehaviour
 
 
     /// Ghost mh connection line
-    public void GetTarget(Vector3 From, Vector3 Too)
+    public void DrawConnectionLine(Vector3 fromPos, Vector3 toPos)
     {
         GhostmhLine.enabled = true;
         GhostmhLine.positionCount = 2;
-        GhostmhLine.SetPosition(0, From);
-        GhostmhLine.SetPosition(1, Too);
+        GhostmhLine.SetPosition(0, fromPos);
+        GhostmhLine.SetPosition(1, toPos);
 
         // The arrow is created once and then reused. Its position and rotation are updated every
         // frame.
@@ -359,7 +359,7 @@ public class GhostMH : MonoBehaviour
             {
                 IsFlipped = false;
             }
-            arrow.transform.position = GetMidPosition(From, Too, IsFlipped);
+            arrow.transform.position = GetMidPosition(fromPos, toPos, IsFlipped);
         }
     }
 
