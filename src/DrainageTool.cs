@@ -103,7 +103,7 @@ public class DrainageTool : MonoBehaviour
     private LineRenderer BlindPointLine;
     private GameObject blinddot;
 
-    private bool actonStarted = false;
+    private bool actionStarted = false;
 
     public void Start()
     {
@@ -462,7 +462,7 @@ public class DrainageTool : MonoBehaviour
 
         // Placing a dot commits the action, so ending the line later no longer removes the last
         // undo entry.
-        actonStarted = false;
+        actionStarted = false;
     }
 
     /// <summary>
@@ -633,7 +633,7 @@ public class DrainageTool : MonoBehaviour
         actionmanager.AddAction(currentDot.gameObject, "Branched Chamber");
         // Marks the branch action as pending, so pressing Enter or Escape before any dot is placed
         // also removes its undo entry.
-        actonStarted = true;
+        actionStarted = true;
         toolbar.EditFocus();
     }
 
@@ -755,7 +755,7 @@ public class DrainageTool : MonoBehaviour
             }
             
             
-            actonStarted = false;
+            actionStarted = false;
 
         }
     }
@@ -1776,11 +1776,11 @@ public class DrainageTool : MonoBehaviour
 
                 // Leaving before any dot was placed drops the undo entry that the branch start
                 // added.
-                if (actonStarted && actionmanager.ActionList != null && actionmanager.ActionList.Count > 0)
+                if (actionStarted && actionmanager.ActionList != null && actionmanager.ActionList.Count > 0)
                 {
                     //Cancel last action added
                     actionmanager.ActionList.Remove(actionmanager.ActionList[actionmanager.ActionList.Count - 1]);
-                    actonStarted = false;
+                    actionStarted = false;
                 }
             }
         }
