@@ -645,7 +645,7 @@ public class DrainageTool : MonoBehaviour
     {
         if (!Blind && !ChamberHovering && !isoverlayhover)
         {
-            GameObject Ganchor = null;
+            GameObject addedPoint = null;
             if (isChamberPointBranch )
             {
                 if (CurrentLine != null)
@@ -653,8 +653,8 @@ public class DrainageTool : MonoBehaviour
 
                     Vector3 ghostpos = ghostmh.SendPos;
                     ghostpos.z = 0f;
-                    Ganchor = Instantiate(ChamberPrefab, ghostpos, Quaternion.identity, dotparent);
-                    ChamberProperties chamber = Ganchor.gameObject.GetComponent<ChamberProperties>();
+                    addedPoint = Instantiate(ChamberPrefab, ghostpos, Quaternion.identity, dotparent);
+                    ChamberProperties chamber = addedPoint.gameObject.GetComponent<ChamberProperties>();
                     Vector3 localPos = chamber.transform.localPosition;
                     localPos.z = 0f;
                     chamber.transform.localPosition = localPos;
@@ -676,27 +676,27 @@ public class DrainageTool : MonoBehaviour
                 {
                     ContinueLine = false;
                 }
-                Ganchor = Instantiate(ChamberPrefab, grid.cursor.transform.position, Quaternion.identity, dotparent);
-                ChamberProperties ganchor = Ganchor.gameObject.GetComponent<ChamberProperties>();
+                addedPoint = Instantiate(ChamberPrefab, grid.cursor.transform.position, Quaternion.identity, dotparent);
+                ChamberProperties bend = addedPoint.gameObject.GetComponent<ChamberProperties>();
                
 
-                ChamberProperties currentC =  currentDot.gameObject.GetComponent<ChamberProperties>();
-                if (currentC.ChamberFoul)
+                ChamberProperties currentChamber =  currentDot.gameObject.GetComponent<ChamberProperties>();
+                if (currentChamber.ChamberFoul)
                 {
                     CurrentLine.SetColor(FoulColour);
                 }
 
-                if (currentC.ChamberStorm)
+                if (currentChamber.ChamberStorm)
                 {
                     CurrentLine.SetColor(StormColour);
                 }
 
-                if (currentC.ChamberCombined)
+                if (currentChamber.ChamberCombined)
                 {
                     CurrentLine.SetColor(CombinedColour);
                 }
 
-                CurrentLine.Addpoint(ganchor);
+                CurrentLine.Addpoint(bend);
                 toolbar = FindFirstObjectByType<Toolbar>();
                 // The first bend of a branch flips the direction once, so the branch flows into
                 // the chamber it started from.
@@ -711,9 +711,9 @@ public class DrainageTool : MonoBehaviour
                 {
                     ghostmh.BranchModeIs = false;
                 }
-                ganchor.GetComponent<ChamberProperties>().NoneStyle(); // Set default style for new dots
-                ganchor.OnDragEvent += MoveDot;
-                ganchor.isBend = true;
+                bend.GetComponent<ChamberProperties>().NoneStyle(); // Set default style for new dots
+                bend.OnDragEvent += MoveDot;
+                bend.isBend = true;
             }
             if (!Branch)
             {
@@ -740,18 +740,18 @@ public class DrainageTool : MonoBehaviour
                     CurrentLine.Combined = true;
                     CurrentLine.SetColor(CombinedColour);
                 }
-                Ganchor = Instantiate(ChamberPrefab, grid.cursor.transform.position, Quaternion.identity, dotparent);
-                ChamberProperties ganchor = Ganchor.gameObject.GetComponent<ChamberProperties>();
-                CurrentLine.Addpoint(ganchor);
-                ganchor.GetComponent<ChamberProperties>().NoneStyle(); // Set default style for new dots
-                ganchor.OnDragEvent += MoveDot;
+                addedPoint = Instantiate(ChamberPrefab, grid.cursor.transform.position, Quaternion.identity, dotparent);
+                ChamberProperties bend = addedPoint.gameObject.GetComponent<ChamberProperties>();
+                CurrentLine.Addpoint(bend);
+                bend.GetComponent<ChamberProperties>().NoneStyle(); // Set default style for new dots
+                bend.OnDragEvent += MoveDot;
 
-                ganchor.isBend = true;
+                bend.isBend = true;
             }
 
-            if (Ganchor != null)
+            if (addedPoint != null)
             {
-                actionmanager.AddAction(Ganchor.gameObject, "Add Bend");
+                actionmanager.AddAction(addedPoint.gameObject, "Add Bend");
             }
             
             
