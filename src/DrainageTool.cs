@@ -772,21 +772,21 @@ public class DrainageTool : MonoBehaviour
                 Vector3 ghostpos = ghostmh.SendPos;
                 ghostpos.z = 0f;
                 GameObject chamberGO = Instantiate(ChamberPrefab, ghostpos, Quaternion.identity, dotparent);
-                ChamberProperties _chamber = chamberGO.GetComponent<ChamberProperties>();
+                ChamberProperties edgePoint = chamberGO.GetComponent<ChamberProperties>();
 
-                Vector3 localPos = _chamber.transform.localPosition;
+                Vector3 localPos = edgePoint.transform.localPosition;
                 localPos.z = 0f;
-                _chamber.transform.localPosition = localPos;
+                edgePoint.transform.localPosition = localPos;
 
-                _chamber.NoneStyle();
+                edgePoint.NoneStyle();
 
                 // At the tank end the edge point is appended, not inserted at index 0. This is
                 // because the line runs into the tank.
-                CurrentLine.dots.Add(_chamber);
+                CurrentLine.dots.Add(edgePoint);
                 CurrentLine.ThisLineRenderer.positionCount = CurrentLine.dots.Count;
                 CurrentLine.RebuildOverlays();
-                _chamber.line = CurrentLine;
-                _chamber.LineControllers.Add(CurrentLine);
+                edgePoint.line = CurrentLine;
+                edgePoint.LineControllers.Add(CurrentLine);
                 isChamberPointBranch = false;
 
                 Debug.Log("Attach To Tank");
@@ -816,12 +816,12 @@ public class DrainageTool : MonoBehaviour
                 isRWPline = true;
             }
 
-            ChamberProperties Chamber = chamber.gameObject.GetComponent<ChamberProperties>();
-            if (!Chamber.LineControllers.Contains(CurrentLine))
+            ChamberProperties attachedChamber = chamber.gameObject.GetComponent<ChamberProperties>();
+            if (!attachedChamber.LineControllers.Contains(CurrentLine))
             {
-                Chamber.LineControllers.Add(CurrentLine);
+                attachedChamber.LineControllers.Add(CurrentLine);
             }
-            CurrentLine.dots.Add(Chamber);
+            CurrentLine.dots.Add(attachedChamber);
             CurrentLine.ThisLineRenderer.positionCount = CurrentLine.dots.Count;
             CurrentLine.RebuildOverlays();
             if (Branch)
