@@ -325,8 +325,7 @@ public class DrainageTool : MonoBehaviour
             {
                 if (ChamberToAttach != null)
                 {
-                    GameObject chambergo = ChamberToAttach;
-                    AttachToChamberCheck(chambergo);
+                    AttachToChamberCheck(ChamberToAttach);
                 }
                 else
                 {
@@ -372,8 +371,7 @@ public class DrainageTool : MonoBehaviour
             {
                 if (ChamberToAttach != null)
                 {
-                    GameObject chambergo = ChamberToAttach;
-                    AttachToChamberCheck(chambergo);
+                    AttachToChamberCheck(ChamberToAttach);
                 }
                 else
                 {
@@ -412,8 +410,7 @@ public class DrainageTool : MonoBehaviour
             {
                 if (ChamberToAttach != null)
                 {
-                    GameObject chambergo = ChamberToAttach;
-                    AttachToChamberCheck(chambergo);
+                    AttachToChamberCheck(ChamberToAttach);
                 }
                 else
                 {
@@ -506,12 +503,11 @@ public class DrainageTool : MonoBehaviour
         ChamberProperties chamber = Instantiate(ChamberPrefab, TempOverlay.blindPoint_.transform.position, Quaternion.identity, dotparent).GetComponent<ChamberProperties>();
         chamber.GetComponent<ChamberProperties>().NoneStyle();
         chamber.gameObject.name = "BlindPoint";
-        ChamberProperties Chamber = chamber.GetComponent<ChamberProperties>();
-        Chamber.ChamberBlind = true;
+        chamber.ChamberBlind = true;
 
-        if (!Chamber.LineControllers.Contains(CoreLine))
+        if (!chamber.LineControllers.Contains(CoreLine))
         {
-            Chamber.LineControllers.Add(CoreLine);
+            chamber.LineControllers.Add(CoreLine);
             Debug.Log("Added LC!");
         }
 

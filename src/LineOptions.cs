@@ -358,9 +358,7 @@ public class LineOptions : MonoBehaviour
 
     string GetColString(Color col)
     {
-        string hex = ColorUtility.ToHtmlStringRGBA(col);
-
-        return hex;
+        return ColorUtility.ToHtmlStringRGBA(col);
     }
 
     /// <summary>
