@@ -700,7 +700,6 @@ public class DrainageTool : MonoBehaviour
                 {
                     toolbar.FlipDirection();
                     BranchArrow = true;
-                    BranchArrow = true;
                 }
 
                 if (ghostmh != null)
@@ -1457,7 +1456,6 @@ public class DrainageTool : MonoBehaviour
             }
             else if (chamber.ChamberStorm)
             {
-                FoullineON = false;
                 FoullineON = false;
                 StormlineON = true;
                 CombinedlineOn = false;
