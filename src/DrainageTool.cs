@@ -1203,11 +1203,11 @@ public class DrainageTool : MonoBehaviour
         {
             if (reference != null)
             {
-                GameObject reg = reference.gameObject;
+                GameObject referenceObject = reference.gameObject;
 
-                if (!reg.activeSelf && !references.Contains(reg))
+                if (!referenceObject.activeSelf && !references.Contains(referenceObject))
                 {
-                    references.Add(reg);
+                    references.Add(referenceObject);
                 }
             }
         }
