@@ -122,7 +122,7 @@ public class DrainageTool : MonoBehaviour
         actionmanager = FindFirstObjectByType<ActionManager>();
         CSM = FindFirstObjectByType<ChamberStyleManager>();
 
-        setlines();
+        SetLineColours();
 
 
     }
@@ -1418,7 +1418,7 @@ public class DrainageTool : MonoBehaviour
 
 
     //Settings
-    private void setlines()
+    private void SetLineColours()
     {
         FoulColour = LineOptions.FoulLine;
         StormColour = LineOptions.StormLine;
