@@ -154,7 +154,7 @@ public class DrainageTool : MonoBehaviour
             // that chamber.
             if (CurrentLine.dots.Count <= 1)// If no more points were added, delete branch
             {
-                BranchedChamber.gameObject.GetComponent<ChamberProperties>().LineControllers.Remove(CurrentLine);
+                BranchedChamber.GetComponent<ChamberProperties>().LineControllers.Remove(CurrentLine);
                 Destroy(CurrentLine.gameObject);
             }
         }
@@ -361,7 +361,7 @@ public class DrainageTool : MonoBehaviour
 
                 // Storm chambers get the square storm style before SetStyle, which may replace it
                 // with the ghost's style.
-                chamber.GetComponent<ChamberProperties>().SMH_Square();
+                chamber.SMH_Square();
 
                 SetStyle(chamber, isOutfallLine);
                 actionmanager.AddAction(chamber.gameObject);
@@ -501,7 +501,7 @@ public class DrainageTool : MonoBehaviour
         }
 
         ChamberProperties chamber = Instantiate(ChamberPrefab, TempOverlay.blindPoint_.transform.position, Quaternion.identity, dotparent).GetComponent<ChamberProperties>();
-        chamber.GetComponent<ChamberProperties>().NoneStyle();
+        chamber.NoneStyle();
         chamber.gameObject.name = "BlindPoint";
         chamber.ChamberBlind = true;
 
@@ -603,7 +603,7 @@ public class DrainageTool : MonoBehaviour
         // the next click, through isChamberPointBranch.
         if (!chamberpoint.SepticTank_Style && !chamberpoint.Soakaway_Style)
         {
-            CurrentLine.dots.Add(currentDot.gameObject.GetComponent<ChamberProperties>());
+            CurrentLine.dots.Add(currentDot.GetComponent<ChamberProperties>());
             CurrentLine.ThisLineRenderer.positionCount++;
         }
         else
@@ -626,7 +626,7 @@ public class DrainageTool : MonoBehaviour
                new KeyValuePair<Sprite, string>(helpertext.SpaceBar, "[Change Direction]")
            );
         }
-        actionmanager.AddAction(currentDot.gameObject, "Branched Chamber");
+        actionmanager.AddAction(currentDot, "Branched Chamber");
         // Marks the branch action as pending, so pressing Enter or Escape before any dot is placed
         // also removes its undo entry.
         actionStarted = true;
@@ -650,7 +650,7 @@ public class DrainageTool : MonoBehaviour
                     Vector3 ghostpos = ghostmh.SendPos;
                     ghostpos.z = 0f;
                     addedPoint = Instantiate(ChamberPrefab, ghostpos, Quaternion.identity, dotparent);
-                    ChamberProperties chamber = addedPoint.gameObject.GetComponent<ChamberProperties>();
+                    ChamberProperties chamber = addedPoint.GetComponent<ChamberProperties>();
                     Vector3 localPos = chamber.transform.localPosition;
                     localPos.z = 0f;
                     chamber.transform.localPosition = localPos;
@@ -673,10 +673,10 @@ public class DrainageTool : MonoBehaviour
                     ContinueLine = false;
                 }
                 addedPoint = Instantiate(ChamberPrefab, grid.cursor.transform.position, Quaternion.identity, dotparent);
-                ChamberProperties bend = addedPoint.gameObject.GetComponent<ChamberProperties>();
+                ChamberProperties bend = addedPoint.GetComponent<ChamberProperties>();
                
 
-                ChamberProperties currentChamber =  currentDot.gameObject.GetComponent<ChamberProperties>();
+                ChamberProperties currentChamber =  currentDot.GetComponent<ChamberProperties>();
                 if (currentChamber.ChamberFoul)
                 {
                     CurrentLine.SetColor(FoulColour);
@@ -706,7 +706,7 @@ public class DrainageTool : MonoBehaviour
                 {
                     ghostmh.BranchModeIs = false;
                 }
-                bend.GetComponent<ChamberProperties>().NoneStyle(); // Set default style for new dots
+                bend.NoneStyle(); // Set default style for new dots
                 bend.OnDragEvent += MoveDot;
                 bend.isBend = true;
             }
@@ -736,9 +736,9 @@ public class DrainageTool : MonoBehaviour
                     CurrentLine.SetColor(CombinedColour);
                 }
                 addedPoint = Instantiate(ChamberPrefab, grid.cursor.transform.position, Quaternion.identity, dotparent);
-                ChamberProperties bend = addedPoint.gameObject.GetComponent<ChamberProperties>();
+                ChamberProperties bend = addedPoint.GetComponent<ChamberProperties>();
                 CurrentLine.Addpoint(bend);
-                bend.GetComponent<ChamberProperties>().NoneStyle(); // Set default style for new dots
+                bend.NoneStyle(); // Set default style for new dots
                 bend.OnDragEvent += MoveDot;
 
                 bend.isBend = true;
@@ -746,7 +746,7 @@ public class DrainageTool : MonoBehaviour
 
             if (addedPoint != null)
             {
-                actionmanager.AddAction(addedPoint.gameObject, "Add Bend");
+                actionmanager.AddAction(addedPoint, "Add Bend");
             }
             
             
@@ -811,7 +811,7 @@ public class DrainageTool : MonoBehaviour
                 isRWPline = true;
             }
 
-            ChamberProperties attachedChamber = chamber.gameObject.GetComponent<ChamberProperties>();
+            ChamberProperties attachedChamber = chamber.GetComponent<ChamberProperties>();
             if (!attachedChamber.LineControllers.Contains(CurrentLine))
             {
                 attachedChamber.LineControllers.Add(CurrentLine);
@@ -1221,7 +1221,7 @@ public class DrainageTool : MonoBehaviour
             if (references[i] == null)
                 continue;
 
-            ReferenceScript refscript = references[i].gameObject.GetComponent<ReferenceScript>();
+            ReferenceScript refscript = references[i].GetComponent<ReferenceScript>();
             foreach (ChamberProperties dot in line.dots)
             {
                 if (dot.gameObject == refscript.dot1 || dot.gameObject == refscript.dot2)
