@@ -375,18 +375,18 @@ public class GhostMH : MonoBehaviour
     //hide the coustom Ghostmh
     public void Hide()
     {
-        if (GhostMH_.gameObject.activeSelf)
+        if (GhostMH_.activeSelf)
         {
-            GhostMH_.gameObject.SetActive(false);
+            GhostMH_.SetActive(false);
         }
     }
 
     //show the custom ghost mh after hiding
     public void Show()
     {
-        if (!GhostMH_.gameObject.activeSelf)
+        if (!GhostMH_.activeSelf)
         {
-            GhostMH_.gameObject.SetActive(true);
+            GhostMH_.SetActive(true);
         }
     }
 
@@ -409,7 +409,7 @@ public class GhostMH : MonoBehaviour
         }
         else
         {
-            arrow = Instantiate(ArrowPrefab, GhostmhLine.GetPosition(0), Quaternion.identity, Misc.transform);
+            arrow = Instantiate(ArrowPrefab, GhostmhLine.GetPosition(0), Quaternion.identity, Misc);
             arrowcreated = true;
         }
     }
@@ -424,16 +424,16 @@ public class GhostMH : MonoBehaviour
         // Below 30 units the arrow is hidden, because it would cover the short line.
         if (distance < minDistance)
         {
-            if (arrow.gameObject.activeSelf)
+            if (arrow.activeSelf)
             {
-                arrow.gameObject.SetActive(false);
+                arrow.SetActive(false);
             }
         }
         else
         {
-            if (!arrow.gameObject.activeSelf)
+            if (!arrow.activeSelf)
             {
-                arrow.gameObject.SetActive(true);
+                arrow.SetActive(true);
             }
         }
 
@@ -579,7 +579,7 @@ public class GhostMH : MonoBehaviour
         {
             sizenow = new Vector2(size, SizeY);
         }
-        GhostMH_.gameObject.GetComponent<RectTransform>().sizeDelta = sizenow;
+        GhostMH_.GetComponent<RectTransform>().sizeDelta = sizenow;
     }
 
     private void ResetKeyCount()
