@@ -79,7 +79,7 @@ public class DrainScript : MonoBehaviour
 
     public void Update()
     {
-        if (ScalePoints.gameObject.activeSelf)
+        if (ScalePoints.activeSelf)
         {
             // Handles scale with zoom; at zoom 200 each handle is 2.5 * 2 = 5 units square.
             float ZOOM = panScript.CurrentZoom;
@@ -217,7 +217,7 @@ public class DrainScript : MonoBehaviour
         {
             // A run starts only from a chamber with no line, or one whose line has a single dot,
             // so an active run is not started twice.
-            if (point.GetComponent<ChamberProperties>().line == null || point.GetComponent<ChamberProperties>().line.dots.Count == 1)
+            if (point.line == null || point.line.dots.Count == 1)
             {
                 toolbar.EditFocus();
                 draintool.StartStormDrain(point);
@@ -230,7 +230,7 @@ public class DrainScript : MonoBehaviour
     {
         if (Point != null)
         {
-            draintool.CreateLine(Point.gameObject.GetComponent<ChamberProperties>());
+            draintool.CreateLine(Point.GetComponent<ChamberProperties>());
         }
     }
 }
