@@ -120,11 +120,11 @@ public class DrainageFeature : MonoBehaviour
         // ghost sets square snapping again.
         grid.SnapToSquareMode();
         Obj = Instantiate(prefab, grid.cursor.transform.localPosition,
-                          Quaternion.identity, DrainsParent.transform);
+                          Quaternion.identity, DrainsParent);
 
         // The "(ghost)" name marks an object that has not been placed; placing renames it to
         // "Aco".
-        Obj.gameObject.name = prefab.name + "(ghost)";
+        Obj.name = prefab.name + "(ghost)";
         SetAcoAlpha(0.4f);
     }
 
@@ -136,7 +136,7 @@ public class DrainageFeature : MonoBehaviour
         // Obj is cleared before the rest runs, so the next Update spawns a new ghost and this
         // object is no longer moved or rotated.
         Obj = null;
-        place.gameObject.name = "Aco";
+        place.name = "Aco";
         iscreated = false;
 
         DrainScript script = place.GetComponent<DrainScript>();
