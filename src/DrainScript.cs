@@ -82,23 +82,23 @@ public class DrainScript : MonoBehaviour
         if (ScalePoints.activeSelf)
         {
             // Handles scale with zoom; at zoom 200 each handle is 2.5 * 2 = 5 units square.
-            float ZOOM = panScript.CurrentZoom;
+            float zoom = panScript.CurrentZoom;
 
             // Zoom in and out.
-            float preferredWidth = (ZOOM / 100);
-            float preferredheight = (ZOOM / 100);
+            float widthScale = (zoom / 100);
+            float heightScale = (zoom / 100);
 
             float DefaultWidth = 2.5f;
-            float DefaultHEight = 2.5f;
+            float DefaultHeight = 2.5f;
 
-            TopLeft.sizeDelta = new Vector2(DefaultWidth * preferredWidth, DefaultHEight * preferredheight);
-            Top.sizeDelta = new Vector2(DefaultWidth * preferredWidth, DefaultHEight * preferredheight);
-            TopRight.sizeDelta = new Vector2(DefaultWidth * preferredWidth, DefaultHEight * preferredheight);
-            Right.sizeDelta = new Vector2(DefaultWidth * preferredWidth, DefaultHEight * preferredheight);
-            BottomRight.sizeDelta = new Vector2(DefaultWidth * preferredWidth, DefaultHEight * preferredheight);
-            Bottom.sizeDelta = new Vector2(DefaultWidth * preferredWidth, DefaultHEight * preferredheight);
-            BottomLeft.sizeDelta = new Vector2(DefaultWidth * preferredWidth, DefaultHEight * preferredheight);
-            Left.sizeDelta = new Vector2(DefaultWidth * preferredWidth, DefaultHEight * preferredheight);
+            TopLeft.sizeDelta = new Vector2(DefaultWidth * widthScale, DefaultHeight * heightScale);
+            Top.sizeDelta = new Vector2(DefaultWidth * widthScale, DefaultHeight * heightScale);
+            TopRight.sizeDelta = new Vector2(DefaultWidth * widthScale, DefaultHeight * heightScale);
+            Right.sizeDelta = new Vector2(DefaultWidth * widthScale, DefaultHeight * heightScale);
+            BottomRight.sizeDelta = new Vector2(DefaultWidth * widthScale, DefaultHeight * heightScale);
+            Bottom.sizeDelta = new Vector2(DefaultWidth * widthScale, DefaultHeight * heightScale);
+            BottomLeft.sizeDelta = new Vector2(DefaultWidth * widthScale, DefaultHeight * heightScale);
+            Left.sizeDelta = new Vector2(DefaultWidth * widthScale, DefaultHeight * heightScale);
         }
 
         // Delete removes the chamber before the object; clearing isSelected first lets the chamber
