@@ -103,7 +103,7 @@ public class DrainageTool : MonoBehaviour
     private LineRenderer BlindPointLine;
     private GameObject blinddot;
 
-    private bool actonStarted = false;
+    private bool actionStarted = false;
 
     public void Start()
     {
@@ -122,7 +122,7 @@ public class DrainageTool : MonoBehaviour
         actionmanager = FindFirstObjectByType<ActionManager>();
         CSM = FindFirstObjectByType<ChamberStyleManager>();
 
-        setlines();
+        SetLineColours();
 
 
     }
@@ -154,7 +154,7 @@ public class DrainageTool : MonoBehaviour
             // that chamber.
             if (CurrentLine.dots.Count <= 1)// If no more points were added, delete branch
             {
-                BranchedChamber.gameObject.GetComponent<ChamberProperties>().LineControllers.Remove(CurrentLine);
+                BranchedChamber.GetComponent<ChamberProperties>().LineControllers.Remove(CurrentLine);
                 Destroy(CurrentLine.gameObject);
             }
         }
@@ -325,8 +325,7 @@ public class DrainageTool : MonoBehaviour
             {
                 if (ChamberToAttach != null)
                 {
-                    GameObject chambergo = ChamberToAttach;
-                    AttachToChamberCheck(chambergo);
+                    AttachToChamberCheck(ChamberToAttach);
                 }
                 else
                 {
@@ -362,7 +361,7 @@ public class DrainageTool : MonoBehaviour
 
                 // Storm chambers get the square storm style before SetStyle, which may replace it
                 // with the ghost's style.
-                chamber.GetComponent<ChamberProperties>().SMH_Square();
+                chamber.SMH_Square();
 
                 SetStyle(chamber, isOutfallLine);
                 actionmanager.AddAction(chamber.gameObject);
@@ -372,8 +371,7 @@ public class DrainageTool : MonoBehaviour
             {
                 if (ChamberToAttach != null)
                 {
-                    GameObject chambergo = ChamberToAttach;
-                    AttachToChamberCheck(chambergo);
+                    AttachToChamberCheck(ChamberToAttach);
                 }
                 else
                 {
@@ -412,8 +410,7 @@ public class DrainageTool : MonoBehaviour
             {
                 if (ChamberToAttach != null)
                 {
-                    GameObject chambergo = ChamberToAttach;
-                    AttachToChamberCheck(chambergo);
+                    AttachToChamberCheck(ChamberToAttach);
                 }
                 else
                 {
@@ -462,7 +459,7 @@ public class DrainageTool : MonoBehaviour
 
         // Placing a dot commits the action, so ending the line later no longer removes the last
         // undo entry.
-        actonStarted = false;
+        actionStarted = false;
     }
 
     /// <summary>
@@ -504,14 +501,13 @@ public class DrainageTool : MonoBehaviour
         }
 
         ChamberProperties chamber = Instantiate(ChamberPrefab, TempOverlay.blindPoint_.transform.position, Quaternion.identity, dotparent).GetComponent<ChamberProperties>();
-        chamber.GetComponent<ChamberProperties>().NoneStyle();
+        chamber.NoneStyle();
         chamber.gameObject.name = "BlindPoint";
-        ChamberProperties Chamber = chamber.GetComponent<ChamberProperties>();
-        Chamber.ChamberBlind = true;
+        chamber.ChamberBlind = true;
 
-        if (!Chamber.LineControllers.Contains(CoreLine))
+        if (!chamber.LineControllers.Contains(CoreLine))
         {
-            Chamber.LineControllers.Add(CoreLine);
+            chamber.LineControllers.Add(CoreLine);
             Debug.Log("Added LC!");
         }
 
@@ -607,7 +603,7 @@ public class DrainageTool : MonoBehaviour
         // the next click, through isChamberPointBranch.
         if (!chamberpoint.SepticTank_Style && !chamberpoint.Soakaway_Style)
         {
-            CurrentLine.dots.Add(currentDot.gameObject.GetComponent<ChamberProperties>());
+            CurrentLine.dots.Add(currentDot.GetComponent<ChamberProperties>());
             CurrentLine.ThisLineRenderer.positionCount++;
         }
         else
@@ -630,10 +626,10 @@ public class DrainageTool : MonoBehaviour
                new KeyValuePair<Sprite, string>(helpertext.SpaceBar, "[Change Direction]")
            );
         }
-        actionmanager.AddAction(currentDot.gameObject, "Branched Chamber");
+        actionmanager.AddAction(currentDot, "Branched Chamber");
         // Marks the branch action as pending, so pressing Enter or Escape before any dot is placed
         // also removes its undo entry.
-        actonStarted = true;
+        actionStarted = true;
         toolbar.EditFocus();
     }
 
@@ -645,7 +641,7 @@ public class DrainageTool : MonoBehaviour
     {
         if (!Blind && !ChamberHovering && !isoverlayhover)
         {
-            GameObject Ganchor = null;
+            GameObject addedPoint = null;
             if (isChamberPointBranch )
             {
                 if (CurrentLine != null)
@@ -653,8 +649,8 @@ public class DrainageTool : MonoBehaviour
 
                     Vector3 ghostpos = ghostmh.SendPos;
                     ghostpos.z = 0f;
-                    Ganchor = Instantiate(ChamberPrefab, ghostpos, Quaternion.identity, dotparent);
-                    ChamberProperties chamber = Ganchor.gameObject.GetComponent<ChamberProperties>();
+                    addedPoint = Instantiate(ChamberPrefab, ghostpos, Quaternion.identity, dotparent);
+                    ChamberProperties chamber = addedPoint.GetComponent<ChamberProperties>();
                     Vector3 localPos = chamber.transform.localPosition;
                     localPos.z = 0f;
                     chamber.transform.localPosition = localPos;
@@ -676,27 +672,27 @@ public class DrainageTool : MonoBehaviour
                 {
                     ContinueLine = false;
                 }
-                Ganchor = Instantiate(ChamberPrefab, grid.cursor.transform.position, Quaternion.identity, dotparent);
-                ChamberProperties ganchor = Ganchor.gameObject.GetComponent<ChamberProperties>();
+                addedPoint = Instantiate(ChamberPrefab, grid.cursor.transform.position, Quaternion.identity, dotparent);
+                ChamberProperties bend = addedPoint.GetComponent<ChamberProperties>();
                
 
-                ChamberProperties currentC =  currentDot.gameObject.GetComponent<ChamberProperties>();
-                if (currentC.ChamberFoul)
+                ChamberProperties currentChamber =  currentDot.GetComponent<ChamberProperties>();
+                if (currentChamber.ChamberFoul)
                 {
                     CurrentLine.SetColor(FoulColour);
                 }
 
-                if (currentC.ChamberStorm)
+                if (currentChamber.ChamberStorm)
                 {
                     CurrentLine.SetColor(StormColour);
                 }
 
-                if (currentC.ChamberCombined)
+                if (currentChamber.ChamberCombined)
                 {
                     CurrentLine.SetColor(CombinedColour);
                 }
 
-                CurrentLine.Addpoint(ganchor);
+                CurrentLine.Addpoint(bend);
                 toolbar = FindFirstObjectByType<Toolbar>();
                 // The first bend of a branch flips the direction once, so the branch flows into
                 // the chamber it started from.
@@ -704,16 +700,15 @@ public class DrainageTool : MonoBehaviour
                 {
                     toolbar.FlipDirection();
                     BranchArrow = true;
-                    BranchArrow = true;
                 }
 
                 if (ghostmh != null)
                 {
                     ghostmh.BranchModeIs = false;
                 }
-                ganchor.GetComponent<ChamberProperties>().NoneStyle(); // Set default style for new dots
-                ganchor.OnDragEvent += MoveDot;
-                ganchor.isBend = true;
+                bend.NoneStyle(); // Set default style for new dots
+                bend.OnDragEvent += MoveDot;
+                bend.isBend = true;
             }
             if (!Branch)
             {
@@ -740,22 +735,22 @@ public class DrainageTool : MonoBehaviour
                     CurrentLine.Combined = true;
                     CurrentLine.SetColor(CombinedColour);
                 }
-                Ganchor = Instantiate(ChamberPrefab, grid.cursor.transform.position, Quaternion.identity, dotparent);
-                ChamberProperties ganchor = Ganchor.gameObject.GetComponent<ChamberProperties>();
-                CurrentLine.Addpoint(ganchor);
-                ganchor.GetComponent<ChamberProperties>().NoneStyle(); // Set default style for new dots
-                ganchor.OnDragEvent += MoveDot;
+                addedPoint = Instantiate(ChamberPrefab, grid.cursor.transform.position, Quaternion.identity, dotparent);
+                ChamberProperties bend = addedPoint.GetComponent<ChamberProperties>();
+                CurrentLine.Addpoint(bend);
+                bend.NoneStyle(); // Set default style for new dots
+                bend.OnDragEvent += MoveDot;
 
-                ganchor.isBend = true;
+                bend.isBend = true;
             }
 
-            if (Ganchor != null)
+            if (addedPoint != null)
             {
-                actionmanager.AddAction(Ganchor.gameObject, "Add Bend");
+                actionmanager.AddAction(addedPoint, "Add Bend");
             }
             
             
-            actonStarted = false;
+            actionStarted = false;
 
         }
     }
@@ -772,21 +767,21 @@ public class DrainageTool : MonoBehaviour
                 Vector3 ghostpos = ghostmh.SendPos;
                 ghostpos.z = 0f;
                 GameObject chamberGO = Instantiate(ChamberPrefab, ghostpos, Quaternion.identity, dotparent);
-                ChamberProperties _chamber = chamberGO.GetComponent<ChamberProperties>();
+                ChamberProperties edgePoint = chamberGO.GetComponent<ChamberProperties>();
 
-                Vector3 localPos = _chamber.transform.localPosition;
+                Vector3 localPos = edgePoint.transform.localPosition;
                 localPos.z = 0f;
-                _chamber.transform.localPosition = localPos;
+                edgePoint.transform.localPosition = localPos;
 
-                _chamber.NoneStyle();
+                edgePoint.NoneStyle();
 
                 // At the tank end the edge point is appended, not inserted at index 0. This is
                 // because the line runs into the tank.
-                CurrentLine.dots.Add(_chamber);
+                CurrentLine.dots.Add(edgePoint);
                 CurrentLine.ThisLineRenderer.positionCount = CurrentLine.dots.Count;
                 CurrentLine.RebuildOverlays();
-                _chamber.line = CurrentLine;
-                _chamber.LineControllers.Add(CurrentLine);
+                edgePoint.line = CurrentLine;
+                edgePoint.LineControllers.Add(CurrentLine);
                 isChamberPointBranch = false;
 
                 Debug.Log("Attach To Tank");
@@ -816,12 +811,12 @@ public class DrainageTool : MonoBehaviour
                 isRWPline = true;
             }
 
-            ChamberProperties Chamber = chamber.gameObject.GetComponent<ChamberProperties>();
-            if (!Chamber.LineControllers.Contains(CurrentLine))
+            ChamberProperties attachedChamber = chamber.GetComponent<ChamberProperties>();
+            if (!attachedChamber.LineControllers.Contains(CurrentLine))
             {
-                Chamber.LineControllers.Add(CurrentLine);
+                attachedChamber.LineControllers.Add(CurrentLine);
             }
-            CurrentLine.dots.Add(Chamber);
+            CurrentLine.dots.Add(attachedChamber);
             CurrentLine.ThisLineRenderer.positionCount = CurrentLine.dots.Count;
             CurrentLine.RebuildOverlays();
             if (Branch)
@@ -1208,11 +1203,11 @@ public class DrainageTool : MonoBehaviour
         {
             if (reference != null)
             {
-                GameObject reg = reference.gameObject;
+                GameObject referenceObject = reference.gameObject;
 
-                if (!reg.activeSelf && !references.Contains(reg))
+                if (!referenceObject.activeSelf && !references.Contains(referenceObject))
                 {
-                    references.Add(reg);
+                    references.Add(referenceObject);
                 }
             }
         }
@@ -1226,7 +1221,7 @@ public class DrainageTool : MonoBehaviour
             if (references[i] == null)
                 continue;
 
-            ReferenceScript refscript = references[i].gameObject.GetComponent<ReferenceScript>();
+            ReferenceScript refscript = references[i].GetComponent<ReferenceScript>();
             foreach (ChamberProperties dot in line.dots)
             {
                 if (dot.gameObject == refscript.dot1 || dot.gameObject == refscript.dot2)
@@ -1423,7 +1418,7 @@ public class DrainageTool : MonoBehaviour
 
 
     //Settings
-    private void setlines()
+    private void SetLineColours()
     {
         FoulColour = LineOptions.FoulLine;
         StormColour = LineOptions.StormLine;
@@ -1461,7 +1456,6 @@ public class DrainageTool : MonoBehaviour
             }
             else if (chamber.ChamberStorm)
             {
-                FoullineON = false;
                 FoullineON = false;
                 StormlineON = true;
                 CombinedlineOn = false;
@@ -1776,11 +1770,11 @@ public class DrainageTool : MonoBehaviour
 
                 // Leaving before any dot was placed drops the undo entry that the branch start
                 // added.
-                if (actonStarted && actionmanager.ActionList != null && actionmanager.ActionList.Count > 0)
+                if (actionStarted && actionmanager.ActionList != null && actionmanager.ActionList.Count > 0)
                 {
                     //Cancel last action added
                     actionmanager.ActionList.Remove(actionmanager.ActionList[actionmanager.ActionList.Count - 1]);
-                    actonStarted = false;
+                    actionStarted = false;
                 }
             }
         }

@@ -35,7 +35,7 @@ public class GhostMH : MonoBehaviour
         grid = FindFirstObjectByType<GridManager>();
         pencanvas = FindFirstObjectByType<PenCanvas>();
         CMS = FindFirstObjectByType<ChamberStyleManager>();
-        helptertext = FindFirstObjectByType<HelperTextScript>();   //gets the helper text's script of the ghost mh to trigger key pressed on the star
+        helpPrompt = FindFirstObjectByType<HelperTextScript>();   //gets the helper text's script of the ghost mh to trigger key pressed on the star
         isShowing = false;
         //instantiate the ghostmh
         if (GhostMH_ == null)
@@ -65,7 +65,7 @@ public class GhostMH : MonoBehaviour
                 //using rotate key to rotate the ghostmh
                 if (Input.GetKeyDown(KeyCode.Q))
                 {
-                    helptertext.HighlightPrompt(helptertext.RotateKey, true);
+                    helpPrompt.HighlightPrompt(helpPrompt.RotateKey, true);
                     Vector3 rotnow = GhostMHImage.transform.eulerAngles;
                     // Each press of Q or E turns the ghost by 45 degrees about z, Q clockwise and
                     // E anticlockwise.
@@ -74,7 +74,7 @@ public class GhostMH : MonoBehaviour
                 }
                 if (Input.GetKeyDown(KeyCode.E))
                 {
-                    helptertext.HighlightPrompt(helptertext.RotateKey, true);
+                    helpPrompt.HighlightPrompt(helpPrompt.RotateKey, true);
                     Vector3 rotnow = GhostMHImage.transform.eulerAngles;
                     rotnow.z += (45);
                     GhostMHImage.transform.eulerAngles = rotnow;
@@ -94,8 +94,8 @@ public class GhostMH : MonoBehaviour
                     }
                 }
                 // The arrow texture is tiled with a negative x scale in branch mode, which mirrors
-                // it so it points back along the line, the same way GetTarget flips the arrow
-                // object.
+                // it so it points back along the line, the same way DrawConnectionLine flips the
+                // arrow object.
                 GhostArrows_Mat.mainTextureScale = new Vector2(Draintool.Branch ? arrowvalue * (-1) : arrowvalue, 1);
                 // While blind drawing or hovering a chamber or overlay, the ghost and its line are
                 // hidden, because the connection targets that object rather than the cursor.
@@ -127,7 +127,7 @@ public class GhostMH : MonoBehaviour
             // Start point of the connection line: the previous chamber while not in drain mode,
             // else the current dot, else the origin. Later steps below may override it, so their
             // order decides which anchor wins.
-            Vector3 CurrentDot = Draintool.PreviousDot != null && !Draintool.DrainMode ? Draintool.PreviousDot.transform.position :
+            Vector3 fromPos = Draintool.PreviousDot != null && !Draintool.DrainMode ? Draintool.PreviousDot.transform.position :
                 Draintool.currentDot != null ? Draintool.currentDot.transform.position : new Vector3();
 
             //check if the current dot is not null
@@ -137,7 +137,7 @@ public class GhostMH : MonoBehaviour
                 // Rectangular interceptors are left from attach point B, not from their centre.
                 if (previousChamber.FIC_Rect_Style || previousChamber.SIC_Rect_Style)
                 {
-                    CurrentDot = previousChamber.AttachPointB.transform.position;
+                    fromPos = previousChamber.AttachPointB.transform.position;
                 }
             }
 
@@ -152,15 +152,15 @@ public class GhostMH : MonoBehaviour
                 // bounds, and SendPos keeps that point flattened to z = 0.
                 if (currentChamber.SepticTank_Style || currentChamber.Soakaway_Style)
                 {
-                    AdjustCursorToBounds(grid.cursor.transform.position, Draintool.currentDot, out CurrentDot);
-                    SendPos = CurrentDot;
+                    AdjustCursorToBounds(grid.cursor.transform.position, Draintool.currentDot, out fromPos);
+                    SendPos = fromPos;
                     SendPos.z = 0;
                 }
                 else
                 {
                     // Hydro brakes and interceptors take branches from attach point A, and other
                     // chambers from their centre.
-                    CurrentDot = currentChamber.HydroBrake_Style || currentChamber.Interceptor_Style ?
+                    fromPos = currentChamber.HydroBrake_Style || currentChamber.Interceptor_Style ?
                         currentChamber.AttachPointA.transform.position : Draintool.currentDot.transform.position;
                 }
 
@@ -171,7 +171,7 @@ public class GhostMH : MonoBehaviour
             {
                 // The out parameter and the return value are the same point, so the assignment and
                 // the out write agree.
-                CurrentDot = Draintool.ContinueDot != null ? AdjustForHydroBrakeAndSepticStyles(Draintool.ContinueDot, Draintool.currentDot, out CurrentDot) : CurrentDot;
+                fromPos = Draintool.ContinueDot != null ? AdjustForHydroBrakeAndSepticStyles(Draintool.ContinueDot, Draintool.currentDot, out fromPos) : fromPos;
 
                 //check if the ChamberToAttach is not null
                 if (Draintool.ContinueDot != null)
@@ -181,7 +181,7 @@ public class GhostMH : MonoBehaviour
                     // the hydro brake and septic adjustment made just above.
                     if (previousChamber.FIC_Rect_Style || previousChamber.SIC_Rect_Style)
                     {
-                        CurrentDot = previousChamber.AttachPointB.transform.position;
+                        fromPos = previousChamber.AttachPointB.transform.position;
                     }
                 }
             }
@@ -192,7 +192,7 @@ public class GhostMH : MonoBehaviour
                 // An outfall always connects from the branched chamber in branch mode, otherwise
                 // from the previous dot when there is one, overriding every anchor chosen above.
                 // Branch mode assumes the branched chamber is not null.
-                CurrentDot = Draintool.BranchMode ? Draintool.BranchedChamber.transform.position : Draintool.PreviousDot != null ? Draintool.PreviousDot.transform.position : CurrentDot;
+                fromPos = Draintool.BranchMode ? Draintool.BranchedChamber.transform.position : Draintool.PreviousDot != null ? Draintool.PreviousDot.transform.position : fromPos;
             }
 
             if (CurrentStyle == "FIC_Rect" || CurrentStyle == "SIC_Rect")
@@ -216,10 +216,10 @@ public class GhostMH : MonoBehaviour
             {
                 // Takes Target by ref so the cursor, rect or blind target set above is kept when
                 // no attachable chamber is hovered.
-                AdjustTooPosForChamberHovering(ref Target);
+                AdjustTargetForChamberHovering(ref Target);
             }
 
-            GetTarget(CurrentDot, Target);  //connect the line
+            DrawConnectionLine(fromPos, Target);  //connect the line
             // Returns early so the arrow below is only destroyed on frames when no line is being
             // drawn.
             return;
@@ -277,10 +277,10 @@ public class GhostMH : MonoBehaviour
     /// </summary>
     private Vector3 AdjustForHydroBrakeAndSepticStyles(GameObject continueDot, GameObject currentDot, out Vector3 fromPos)
     {
-        var ContinuesDot = continueDot.GetComponent<ChamberProperties>();
-        if (ContinuesDot.HydroBrake_Style)
+        var continueChamber = continueDot.GetComponent<ChamberProperties>();
+        if (continueChamber.HydroBrake_Style)
         {
-            fromPos = ContinuesDot.AttachPointA.transform.position;
+            fromPos = continueChamber.AttachPointA.transform.position;
         }
         else if (currentDot != null && (currentDot.GetComponent<ChamberProperties>().SepticTank_Style || currentDot.GetComponent<ChamberProperties>().Soakaway_Style))
         {
@@ -297,9 +297,9 @@ public class GhostMH : MonoBehaviour
     }
 
     /// <summary>
-    /// Adjust the Too position for hydro brake and septic tank
+    /// Adjust the target position for hydro brake and septic tank
     /// </summary>
-    private void AdjustTooPosForChamberHovering(ref Vector3 TooPos)
+    private void AdjustTargetForChamberHovering(ref Vector3 target)
     {
         if (Draintool.ChamberToAttach != null)
         {
@@ -317,13 +317,13 @@ public class GhostMH : MonoBehaviour
                 {
                     if (toAttachChamber.SepticTank_Style || toAttachChamber.Soakaway_Style)
                     {
-                        AdjustCursorToBounds(grid.cursor.transform.position, Draintool.ChamberToAttach, out TooPos);
-                        SendPos = TooPos; 
+                        AdjustCursorToBounds(grid.cursor.transform.position, Draintool.ChamberToAttach, out target);
+                        SendPos = target; 
                         SendPos.z = 0;
                     }
                     else
                     {
-                        TooPos = toAttachChamber.HydroBrake_Style ?
+                        target = toAttachChamber.HydroBrake_Style ?
                             toAttachChamber.AttachPointA.transform.position : Draintool.ChamberToAttach.transform.position;
                     }
                 }
@@ -335,12 +335,12 @@ public class GhostMH : MonoBehaviour
 
 
     /// Ghost mh connection line
-    public void GetTarget(Vector3 From, Vector3 Too)
+    public void DrawConnectionLine(Vector3 fromPos, Vector3 toPos)
     {
         GhostmhLine.enabled = true;
         GhostmhLine.positionCount = 2;
-        GhostmhLine.SetPosition(0, From);
-        GhostmhLine.SetPosition(1, Too);
+        GhostmhLine.SetPosition(0, fromPos);
+        GhostmhLine.SetPosition(1, toPos);
 
         // The arrow is created once and then reused. Its position and rotation are updated every
         // frame.
@@ -359,7 +359,7 @@ public class GhostMH : MonoBehaviour
             {
                 IsFlipped = false;
             }
-            arrow.transform.position = GetMidPosition(From, Too, IsFlipped);
+            arrow.transform.position = GetMidPosition(fromPos, toPos, IsFlipped);
         }
     }
 
@@ -375,27 +375,27 @@ public class GhostMH : MonoBehaviour
     //hide the coustom Ghostmh
     public void Hide()
     {
-        if (GhostMH_.gameObject.activeSelf)
+        if (GhostMH_.activeSelf)
         {
-            GhostMH_.gameObject.SetActive(false);
+            GhostMH_.SetActive(false);
         }
     }
 
     //show the custom ghost mh after hiding
     public void Show()
     {
-        if (!GhostMH_.gameObject.activeSelf)
+        if (!GhostMH_.activeSelf)
         {
-            GhostMH_.gameObject.SetActive(true);
+            GhostMH_.SetActive(true);
         }
     }
 
     //pretty self explanatory, conevrts screen to world
     private Vector3 GetMousePosition()
     {
-        Vector3 Mouspos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
-        Mouspos.z = 0;
-        return Mouspos;
+        Vector3 mousePos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
+        mousePos.z = 0;
+        return mousePos;
     }
 
     //open up the prefab object for the arrow image
@@ -409,7 +409,7 @@ public class GhostMH : MonoBehaviour
         }
         else
         {
-            arrow = Instantiate(ArrowPrefab, GhostmhLine.GetPosition(0), Quaternion.identity, Misc.transform);
+            arrow = Instantiate(ArrowPrefab, GhostmhLine.GetPosition(0), Quaternion.identity, Misc);
             arrowcreated = true;
         }
     }
@@ -424,16 +424,16 @@ public class GhostMH : MonoBehaviour
         // Below 30 units the arrow is hidden, because it would cover the short line.
         if (distance < minDistance)
         {
-            if (arrow.gameObject.activeSelf)
+            if (arrow.activeSelf)
             {
-                arrow.gameObject.SetActive(false);
+                arrow.SetActive(false);
             }
         }
         else
         {
-            if (!arrow.gameObject.activeSelf)
+            if (!arrow.activeSelf)
             {
-                arrow.gameObject.SetActive(true);
+                arrow.SetActive(true);
             }
         }
 
@@ -463,7 +463,7 @@ public class GhostMH : MonoBehaviour
     DrainageTool Draintool;
     ChamberStyleManager CMS;
     PenCanvas pencanvas;
-    HelperTextScript helptertext;
+    HelperTextScript helpPrompt;
 
 
     /// Find the style and other settings from the active drain tool
@@ -579,7 +579,7 @@ public class GhostMH : MonoBehaviour
         {
             sizenow = new Vector2(size, SizeY);
         }
-        GhostMH_.gameObject.GetComponent<RectTransform>().sizeDelta = sizenow;
+        GhostMH_.GetComponent<RectTransform>().sizeDelta = sizenow;
     }
 
     private void ResetKeyCount()
