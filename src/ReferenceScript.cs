@@ -122,23 +122,23 @@ public class ReferenceScript : MonoBehaviour
     /// </summary>
     public void UpdateReferences()
     {
-        string A = "";
+        string label = "";
         if (!string.IsNullOrEmpty(Size))
         {
-            A = A + Size + "Ø";
+            label = label + Size + "Ø";
         }
         if (!string.IsNullOrEmpty(Material))
         {
-            A = A + (A == "" ? "" : "  ") + Material;
+            label = label + (label == "" ? "" : "  ") + Material;
         }
 
         if (!string.IsNullOrEmpty(Length))
         {
-            A = A + (A == "" ? "" : "  ") + Length + "M";
+            label = label + (label == "" ? "" : "  ") + Length + "M";
         }
 
         // Raycast target follows whether the text is empty, the same rule as in Start.
-        if (A == string.Empty)
+        if (label == string.Empty)
         {
             Reference.gameObject.GetComponent<Image>().raycastTarget = false;
         }
@@ -147,7 +147,7 @@ public class ReferenceScript : MonoBehaviour
             Reference.gameObject.GetComponent<Image>().raycastTarget = true;
         }
 
-        PipeReference.text = A;
+        PipeReference.text = label;
         ResizeRectTransform();
         // textscript is null until Start runs, so this check allows a call before then.
         if (textscript != null) { textscript.SendInputField(PipeReference); }
