@@ -251,7 +251,7 @@ public class AddOverlayToLineRenderer : MonoBehaviour
         referenceScriptComponent.dot2 = lc.FindNearByDotsByPoint(referenceObject, 1);
         referenceScriptComponent.BindedOverlay = overlayObject;
 
-        float referenceLength = referenceScriptComponent.SetLength(lengthToSet);
+        float referenceLength = referenceScriptComponent.RoundLength(lengthToSet);
 
         // Check any small lines
         if (!lc.blindline && !lc.isbranched && referenceLength < 30)

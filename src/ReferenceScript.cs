@@ -153,7 +153,7 @@ public class ReferenceScript : MonoBehaviour
         if (textscript != null) { textscript.SendInputField(PipeReference); }
     }
 
-    public float SetLength(float length)
+    public float RoundLength(float length)
     {
         // Rounds to two decimals, so 3.456 becomes 3.46.
         float rounded = Mathf.Round(length * 100) / 100;
