@@ -156,8 +156,7 @@ public class ReferenceScript : MonoBehaviour
     public float RoundLength(float length)
     {
         // Rounds to two decimals, so 3.456 becomes 3.46.
-        float rounded = Mathf.Round(length * 100) / 100;
-        return rounded;
+        return Mathf.Round(length * 100) / 100;
     }
 
     public bool IsHighlight()
