@@ -65,7 +65,7 @@ public class ReferenceScript : MonoBehaviour
             float height = 80;
 
             Area.GetComponent<RectTransform>().sizeDelta = new Vector2(width, height);
-            gameObject.GetComponent<RectTransform>().sizeDelta = new Vector2(width, 80);
+            gameObject.GetComponent<RectTransform>().sizeDelta = new Vector2(width, height);
         }
     }
 
