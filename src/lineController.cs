@@ -727,9 +727,7 @@ public class lineController : MonoBehaviour
     /// </summary>
     public string GetLineColorAsHEX()
     {
-          Color CoroutineLineColor = ThisLineRenderer.startColor;
-
-          return ColorUtility.ToHtmlStringRGB(CoroutineLineColor);
+          return ColorUtility.ToHtmlStringRGB(ThisLineRenderer.startColor);
     }
 
 
