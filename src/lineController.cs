@@ -964,7 +964,6 @@ public class lineController : MonoBehaviour
         foundreferences = AllFoundReferencesBetweenDots;
         Debug.Log("Found References: " + foundreferences.Count.ToString());
 
-        int totalrefs = AllFoundReferencesBetweenDots.Count;
 
 
         return AllFoundReferencesBetweenDots;
