@@ -260,7 +260,7 @@ public class lineController : MonoBehaviour
             }
            
 
-            lineController lineController = DrainageTool.CoreLine;
+            lineController coreLine = DrainageTool.CoreLine;
 
             // A run that is not downstream is marked as blind.
             if (!tempLineController.GetComponent<lineController>().isDownStream)
@@ -272,13 +272,13 @@ public class lineController : MonoBehaviour
             // lets split the lineControllerCore and create some new segments.
             // Boxes of pipes that meet at a corner overlap: the pipe the point lies on wins.
             float nearest = float.MaxValue;
-            for (int i = 0; i < lineController.dots.Count - 1; i++)
+            for (int i = 0; i < coreLine.dots.Count - 1; i++)
             {
-                if (IsPositionBetweenDots(blindpoint.transform.position, lineController.dots[i], lineController.dots[i + 1]) && Detour(blindpoint.transform.position, lineController.dots[i], lineController.dots[i + 1]) < nearest)
+                if (IsPositionBetweenDots(blindpoint.transform.position, coreLine.dots[i], coreLine.dots[i + 1]) && Detour(blindpoint.transform.position, coreLine.dots[i], coreLine.dots[i + 1]) < nearest)
                 {
-                    nearest = Detour(blindpoint.transform.position, lineController.dots[i], lineController.dots[i + 1]);
-                    dot1 = lineController.dots[i].gameObject;
-                    dot2 = lineController.dots[i + 1].gameObject;
+                    nearest = Detour(blindpoint.transform.position, coreLine.dots[i], coreLine.dots[i + 1]);
+                    dot1 = coreLine.dots[i].gameObject;
+                    dot2 = coreLine.dots[i + 1].gameObject;
                 }
             }
 
@@ -294,12 +294,12 @@ public class lineController : MonoBehaviour
 
             // Inserting at dot2's index puts the blind point between dot1 and dot2. For example,
             // with core dots [A,B,C] and a point between B and C, the list becomes [A,B,P,C].
-            lineController.dots.Insert(lineController.dots.IndexOf(dot2.GetComponent<ChamberProperties>()), blindpoint);
+            coreLine.dots.Insert(coreLine.dots.IndexOf(dot2.GetComponent<ChamberProperties>()), blindpoint);
 
             
 
-            lineController.lr.positionCount += 1;
-            lineController.RebuildOverlays();
+            coreLine.lr.positionCount += 1;
+            coreLine.RebuildOverlays();
 
             // Records the line the point was added to before the point's line field is switched to
             // the core line.
@@ -309,7 +309,7 @@ public class lineController : MonoBehaviour
                 Debug.Log("Added LC!");
             }
 
-            blindpoint.line = lineController;
+            blindpoint.line = coreLine;
             
 
          
