@@ -473,10 +473,10 @@ public class lineController : MonoBehaviour
                                                 return;
                                             }
 
-                                            Vector3 attachPointA = attachPoint.transform.position;
-                                            attachPointA.z = 0;
+                                            Vector3 attachPosition = attachPoint.transform.position;
+                                            attachPosition.z = 0;
 
-                                            AddPositionIfNotUsed(lr, ref index, attachPointA, dots[i]);
+                                            AddPositionIfNotUsed(lr, ref index, attachPosition, dots[i]);
                                            
                                             
                                         }
