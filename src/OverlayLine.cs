@@ -92,16 +92,16 @@ public class OverlayLine : MonoBehaviour
                 isblindactive = false;
                 Destroy(blindPoint_.gameObject);
                 Color newdisabledcolor = OverlayBttn.colors.disabledColor;
-                ColorBlock _disabledcolor = OverlayBttn.colors;
-                _disabledcolor.normalColor = newdisabledcolor;
-                OverlayBttn.colors = _disabledcolor;
+                ColorBlock colors = OverlayBttn.colors;
+                colors.normalColor = newdisabledcolor;
+                OverlayBttn.colors = colors;
             }
             else
             {
-                Color newdisabledcolor = OverlayBttn.colors.highlightedColor;
-                ColorBlock _disabledcolor = OverlayBttn.colors;
-                _disabledcolor.normalColor = newdisabledcolor;
-                OverlayBttn.colors = _disabledcolor;
+                Color highlightedColor = OverlayBttn.colors.highlightedColor;
+                ColorBlock colors = OverlayBttn.colors;
+                colors.normalColor = highlightedColor;
+                OverlayBttn.colors = colors;
             }
 
         }
@@ -289,9 +289,9 @@ public class OverlayLine : MonoBehaviour
                     Draintool.AddBlind();
                     Button BlindBttn = OverlayGlow.GetComponent<Button>();
                     Color newdisabledcolor = BlindBttn.colors.disabledColor;
-                    ColorBlock _disabledcolor = BlindBttn.colors;
-                    _disabledcolor.normalColor = newdisabledcolor;
-                    BlindBttn.colors = _disabledcolor;
+                    ColorBlock colors = BlindBttn.colors;
+                    colors.normalColor = newdisabledcolor;
+                    BlindBttn.colors = colors;
                 }
             }
         }
@@ -310,9 +310,9 @@ public class OverlayLine : MonoBehaviour
         Draintool.Drawing = false;
 
         Color newdisabledcolor = OverlayBttn.colors.disabledColor;
-        ColorBlock _disabledcolor = OverlayBttn.colors;
-        _disabledcolor.normalColor = newdisabledcolor;
-        OverlayBttn.colors = _disabledcolor;
+        ColorBlock colors = OverlayBttn.colors;
+        colors.normalColor = newdisabledcolor;
+        OverlayBttn.colors = colors;
 
         Destroy(blindPoint_.gameObject);
 
