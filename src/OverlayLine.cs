@@ -431,12 +431,11 @@ public class OverlayLine : MonoBehaviour
         if (this == null)
             return;
 
-        Button derivedButton = OverlayBttn;
-        ColorBlock colors = derivedButton.colors;
+        ColorBlock colors = OverlayBttn.colors;
 
         colors.normalColor = DisabledColor;
 
-        derivedButton.colors = colors;
+        OverlayBttn.colors = colors;
 
         if (isSelected == false)
         {
@@ -538,22 +537,20 @@ public class OverlayLine : MonoBehaviour
 
     public void SetHighlighted()
     {
-        Button derivedButton = OverlayBttn;
-        ColorBlock colors = derivedButton.colors;
+        ColorBlock colors = OverlayBttn.colors;
 
         colors.normalColor = SelectedColor;
 
-        derivedButton.colors = colors;
+        OverlayBttn.colors = colors;
     }
 
     public void Unhighlight()
     {
-        Button derivedButton = OverlayBttn;
-        ColorBlock colors = derivedButton.colors;
+        ColorBlock colors = OverlayBttn.colors;
 
         colors.normalColor = DisabledColor;
 
-        derivedButton.colors = colors;
+        OverlayBttn.colors = colors;
     }
     private Vector3 GetMousePosition()
     {
