@@ -408,12 +408,12 @@ public class OverlayLine : MonoBehaviour
                     propertiesManager.InitLineProperties(gameObject);
                     propertiesManager.CurrentOverlay = gameObject;
 
-                    Button derivedButton = OverlayGlow.GetComponent<Button>();
-                    ColorBlock colors = derivedButton.colors;
+                    Button glowButton = OverlayGlow.GetComponent<Button>();
+                    ColorBlock colors = glowButton.colors;
 
                     colors.normalColor = SelectedColor;
 
-                    derivedButton.colors = colors;
+                    glowButton.colors = colors;
                 }
             }
 
