@@ -92,16 +92,16 @@ public class OverlayLine : MonoBehaviour
                 isblindactive = false;
                 Destroy(blindPoint_.gameObject);
                 Color newdisabledcolor = OverlayBttn.colors.disabledColor;
-                ColorBlock _disabledcolor = OverlayBttn.colors;
-                _disabledcolor.normalColor = newdisabledcolor;
-                OverlayBttn.colors = _disabledcolor;
+                ColorBlock colors = OverlayBttn.colors;
+                colors.normalColor = newdisabledcolor;
+                OverlayBttn.colors = colors;
             }
             else
             {
-                Color newdisabledcolor = OverlayBttn.colors.highlightedColor;
-                ColorBlock _disabledcolor = OverlayBttn.colors;
-                _disabledcolor.normalColor = newdisabledcolor;
-                OverlayBttn.colors = _disabledcolor;
+                Color highlightedColor = OverlayBttn.colors.highlightedColor;
+                ColorBlock colors = OverlayBttn.colors;
+                colors.normalColor = highlightedColor;
+                OverlayBttn.colors = colors;
             }
 
         }
@@ -289,9 +289,9 @@ public class OverlayLine : MonoBehaviour
                     Draintool.AddBlind();
                     Button BlindBttn = OverlayGlow.GetComponent<Button>();
                     Color newdisabledcolor = BlindBttn.colors.disabledColor;
-                    ColorBlock _disabledcolor = BlindBttn.colors;
-                    _disabledcolor.normalColor = newdisabledcolor;
-                    BlindBttn.colors = _disabledcolor;
+                    ColorBlock colors = BlindBttn.colors;
+                    colors.normalColor = newdisabledcolor;
+                    BlindBttn.colors = colors;
                 }
             }
         }
@@ -310,9 +310,9 @@ public class OverlayLine : MonoBehaviour
         Draintool.Drawing = false;
 
         Color newdisabledcolor = OverlayBttn.colors.disabledColor;
-        ColorBlock _disabledcolor = OverlayBttn.colors;
-        _disabledcolor.normalColor = newdisabledcolor;
-        OverlayBttn.colors = _disabledcolor;
+        ColorBlock colors = OverlayBttn.colors;
+        colors.normalColor = newdisabledcolor;
+        OverlayBttn.colors = colors;
 
         Destroy(blindPoint_.gameObject);
 
@@ -408,12 +408,12 @@ public class OverlayLine : MonoBehaviour
                     propertiesManager.InitLineProperties(gameObject);
                     propertiesManager.CurrentOverlay = gameObject;
 
-                    Button derivedButton = OverlayGlow.GetComponent<Button>();
-                    ColorBlock colors = derivedButton.colors;
+                    Button glowButton = OverlayGlow.GetComponent<Button>();
+                    ColorBlock colors = glowButton.colors;
 
                     colors.normalColor = SelectedColor;
 
-                    derivedButton.colors = colors;
+                    glowButton.colors = colors;
                 }
             }
 
@@ -431,12 +431,11 @@ public class OverlayLine : MonoBehaviour
         if (this == null)
             return;
 
-        Button derivedButton = OverlayBttn;
-        ColorBlock colors = derivedButton.colors;
+        ColorBlock colors = OverlayBttn.colors;
 
         colors.normalColor = DisabledColor;
 
-        derivedButton.colors = colors;
+        OverlayBttn.colors = colors;
 
         if (isSelected == false)
         {
@@ -538,22 +537,20 @@ public class OverlayLine : MonoBehaviour
 
     public void SetHighlighted()
     {
-        Button derivedButton = OverlayBttn;
-        ColorBlock colors = derivedButton.colors;
+        ColorBlock colors = OverlayBttn.colors;
 
         colors.normalColor = SelectedColor;
 
-        derivedButton.colors = colors;
+        OverlayBttn.colors = colors;
     }
 
     public void Unhighlight()
     {
-        Button derivedButton = OverlayBttn;
-        ColorBlock colors = derivedButton.colors;
+        ColorBlock colors = OverlayBttn.colors;
 
         colors.normalColor = DisabledColor;
 
-        derivedButton.colors = colors;
+        OverlayBttn.colors = colors;
     }
     private Vector3 GetMousePosition()
     {
