@@ -2189,8 +2189,8 @@ public class SaveManager : MonoBehaviour
                 Color color;
                 if (ColorUtility.TryParseHtmlString(halColor, out color))
                 {
-                    lm.ThisLineRenderer.startColor = (Color)color;
-                    lm.ThisLineRenderer.endColor = (Color)color;
+                    lm.ThisLineRenderer.startColor = color;
+                    lm.ThisLineRenderer.endColor = color;
                 }
                 else
                 {
@@ -3127,7 +3127,7 @@ public class SaveManager : MonoBehaviour
         RectTransform rawImageRect = rawImage.rectTransform;
 
         // Calculate the aspect ratio of the image
-        float imageAspect = (float)overlay.rect.width / (float)overlay.rect.height;
+        float imageAspect = overlay.rect.width / overlay.rect.height;
 
         // Get the current size of the RawImage's RectTransform
         float rectWidth = rawImageRect.rect.width;
