@@ -1083,12 +1083,11 @@ public class SaveManager : MonoBehaviour
                     plotpoints.Add(_point);
                 }
                
-                LineGenerator lineguide = plot.GetComponent<LineGenerator>();
                 MeshClickHandler islock = plot.GetComponent<MeshClickHandler>();
 
 
 
-                PlotInfo plotinfo = new PlotInfo(plot.gameObject.name, plot.gameObject.transform.localPosition, plot.gameObject.transform.rotation.eulerAngles, plotpoints, islock.islocked, lineguide.IsOutline(), lineguide.GetOutLineColour(), lineguide.GetInfilColour());
+                PlotInfo plotinfo = new PlotInfo(plot.gameObject.name, plot.gameObject.transform.localPosition, plot.gameObject.transform.rotation.eulerAngles, plotpoints, islock.islocked, lg.IsOutline(), lg.GetOutLineColour(), lg.GetInfilColour());
                 PlotList.Add(plotinfo);
 
             }
@@ -2121,10 +2120,7 @@ public class SaveManager : MonoBehaviour
             if (IncomingdotInfo.colorHex != null)
             {
 
-                float alpha = 1;
-
-                alpha = IncomingdotInfo.colorOpacity;
-                Chamber.SetChamberColorWithHex(IncomingdotInfo.colorHex, alpha);
+                Chamber.SetChamberColorWithHex(IncomingdotInfo.colorHex, IncomingdotInfo.colorOpacity);
             }
 
             // Links are cleared here and rebuilt by LoadLines, so a chamber only lists lines from
@@ -2453,8 +2449,7 @@ public class SaveManager : MonoBehaviour
                         New.GetComponent<RectTransform>().sizeDelta = pos.size;
                         New.gameObject.name = "B1";
                         dims.B1 = New.gameObject;
-                        Vector3 newpos = pos.position;
-                        New.transform.localPosition = newpos;
+                        New.transform.localPosition = pos.position;
                         // Only z of the stored rotation is used. x and y stay as created.
                         New.transform.rotation = Quaternion.Euler(New.transform.rotation.eulerAngles.x,New.transform.rotation.eulerAngles.y, pos.rotation.z);
                     }
@@ -2464,8 +2459,7 @@ public class SaveManager : MonoBehaviour
                         New.GetComponent<RectTransform>().sizeDelta = pos.size;
                         New.gameObject.name = "B2";
                         dims.B2 = New.gameObject;
-                        Vector3 newpos = pos.position;
-                        New.transform.localPosition = newpos;
+                        New.transform.localPosition = pos.position;
 
                         New.transform.rotation = Quaternion.Euler(New.transform.rotation.eulerAngles.x,New.transform.rotation.eulerAngles.y, pos.rotation.z);
                     }
@@ -2476,8 +2470,7 @@ public class SaveManager : MonoBehaviour
                         New.GetComponent<RectTransform>().sizeDelta = pos.size;
                         New.gameObject.name = "Line";
                         dims.Line = New.gameObject;
-                        Vector3 newpos = pos.position;
-                        New.transform.localPosition = newpos;
+                        New.transform.localPosition = pos.position;
                         New.transform.rotation = Quaternion.Euler(New.transform.rotation.eulerAngles.x,New.transform.rotation.eulerAngles.y, pos.rotation.z);
                     }
 
@@ -2496,8 +2489,7 @@ public class SaveManager : MonoBehaviour
                             tis.SetText(pos.textinput);
                         }
 
-                        Vector3 newpos = pos.position;
-                        New.transform.localPosition = newpos;
+                        New.transform.localPosition = pos.position;
                         New.GetComponent<RectTransform>().sizeDelta = pos.size;
                         New.transform.rotation = Quaternion.Euler(New.transform.rotation.eulerAngles.x,New.transform.rotation.eulerAngles.y, pos.rotation.z);
                         New.GetComponent<TextInputScript>().inputField.textComponent.fontSize = dimension.fontsize;
@@ -2511,8 +2503,7 @@ public class SaveManager : MonoBehaviour
                         // The Area is kept invisible but is still sized and positioned.
                         New.GetComponent<Image>().enabled = false;
                         New.GetComponent<RectTransform>().sizeDelta = pos.size;
-                        Vector3 newpos = pos.position;
-                        New.transform.localPosition = newpos;
+                        New.transform.localPosition = pos.position;
                         New.transform.rotation = Quaternion.Euler(New.transform.rotation.eulerAngles.x,New.transform.rotation.eulerAngles.y, pos.rotation.z);
                         MoveObject mo = dim.gameObject.GetComponentInChildren<MoveObject>();
 
@@ -3098,7 +3089,6 @@ public class SaveManager : MonoBehaviour
             drawinngmanager.overlayImage.gameObject.SetActive(true);
             RawImage overlayImage = drawinngmanager.overlayImage;
 
-            RectTransform imagrt = overlayImage.GetComponent<RectTransform>();
             if (overlayImage != null)
             {
                 overlayImage.texture = sprite.texture;
