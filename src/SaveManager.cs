@@ -21,7 +21,7 @@ public class SaveManager : MonoBehaviour
     string saveFileName = "savedDrawing.drainage";
     private MenuManager menuManager;
     private ChambersManager chambersManager;
-    private DrawingManager drawinngmanager;
+    private DrawingManager drawingManager;
     private Toolbar tb;
     private MessagePromptScript promptscript;
     private GoogleMapsScript gmapscript;
@@ -817,7 +817,7 @@ public class SaveManager : MonoBehaviour
         List<BlockData> titleList = new List<BlockData>();
 
         MenuManager _menuManager = UnityEngine.Object.FindFirstObjectByType<MenuManager>();
-        drawinngmanager = UnityEngine.Object.FindFirstObjectByType<DrawingManager>();
+        drawingManager = UnityEngine.Object.FindFirstObjectByType<DrawingManager>();
         MapManager _mapmanager = UnityEngine.Object.FindFirstObjectByType<MapManager>();
         TitleBlockScript titleblockmanager = _menuManager.titleBlockScript;
 
@@ -1209,7 +1209,7 @@ public class SaveManager : MonoBehaviour
         string gridruler = grid.GridLines.gameObject.activeSelf.ToString();
 
         // drawingpos and the second position argument both come from the panner's local position.
-        DrawingInfo drawing = new DrawingInfo(drawinngmanager.FileName, drawinngmanager.GridSize, _overlayManager.GridOpacity, _overlayManager.gridType, gridstatus, gridruler, _overlayManager.ImageOpacity, panner.transform.localPosition, drawinngmanager.GetImageScale(), drawinngmanager.GetBgRectSize(), drawinngmanager.GetUV_XY(), drawinngmanager.GetUV_WH(), panner.gameObject.transform.localPosition, panner.CurrentZoom, gmapscript.IsEnabled(), gmapscript.lat, gmapscript.lon, gmapscript.zoom, gmapscript.mapType.ToString(), gmapscript.Display.gameObject.GetComponent<RawImage>().color.a, TextList);
+        DrawingInfo drawing = new DrawingInfo(drawingManager.FileName, drawingManager.GridSize, _overlayManager.GridOpacity, _overlayManager.gridType, gridstatus, gridruler, _overlayManager.ImageOpacity, panner.transform.localPosition, drawingManager.GetImageScale(), drawingManager.GetBgRectSize(), drawingManager.GetUV_XY(), drawingManager.GetUV_WH(), panner.gameObject.transform.localPosition, panner.CurrentZoom, gmapscript.IsEnabled(), gmapscript.lat, gmapscript.lon, gmapscript.zoom, gmapscript.mapType.ToString(), gmapscript.Display.gameObject.GetComponent<RawImage>().color.a, TextList);
         DrawingList.Add(drawing);
 
         EnvironmentInfo environmentInfo = new EnvironmentInfo(DimensionList, PlotList, Squares, Circles, lineShapes, TextBoxes, AssetList);
@@ -1254,7 +1254,7 @@ public class SaveManager : MonoBehaviour
         // display is captured as a PNG, so the file can still show it offline.
         if (_mapmanager.isCutomMap)
         {
-            img = SaveSpriteImageAsBase64(drawinngmanager.overlayImage.texture);
+            img = SaveSpriteImageAsBase64(drawingManager.overlayImage.texture);
         }
         else if (_mapmanager.IsMap)
         {
@@ -1370,14 +1370,14 @@ public class SaveManager : MonoBehaviour
                 menuManager.CurrentDrawing.gameObject.name = drawing.filename;
                 menuManager.Drawingnametext.text = drawing.filename;
 
-                drawinngmanager = UnityEngine.Object.FindFirstObjectByType<DrawingManager>();
-                drawinngmanager.FilePath = _loadPath;
-                drawinngmanager.FileName = drawing.filename;
+                drawingManager = UnityEngine.Object.FindFirstObjectByType<DrawingManager>();
+                drawingManager.FilePath = _loadPath;
+                drawingManager.FileName = drawing.filename;
 
                 MapManager mapmanager = UnityEngine.Object.FindFirstObjectByType<MapManager>();
 
                 RecentDrawingScript rds = GameObject.FindFirstObjectByType<RecentDrawingScript>();
-                if (rds != null && drawinngmanager != null)
+                if (rds != null && drawingManager != null)
                 {
                     rds.AddRecentDrawing(drawing.filename, _loadPath);
                 }
@@ -1390,7 +1390,7 @@ public class SaveManager : MonoBehaviour
 
                 //Grid Size
                 grid.SquaresY = drawing.gridsize;
-                drawinngmanager.GridSize = drawing.gridsize;
+                drawingManager.GridSize = drawing.gridsize;
 
                 grid.SetGridSquares();
                 grid.UpdateGrid();
@@ -1553,12 +1553,12 @@ public class SaveManager : MonoBehaviour
                         Vector2 uv_xy = drawing.UV_XY;
 
                         Vector2 uv_wh = drawing.UV_WH;
-                        drawinngmanager.SetUV(uv_xy, uv_wh);
+                        drawingManager.SetUV(uv_xy, uv_wh);
                         Vector4 rectsize = drawing.RectSize;
-                        drawinngmanager.SetBgRectSize(rectsize);
+                        drawingManager.SetBgRectSize(rectsize);
                         // The image is fitted to its own rect, so the rect set just above is the
                         // bounds.
-                        SetNativeSizeWithinBounds(drawinngmanager.overlayImage, drawinngmanager.overlayImage.GetComponent<RectTransform>());
+                        SetNativeSizeWithinBounds(drawingManager.overlayImage, drawingManager.overlayImage.GetComponent<RectTransform>());
                     }
 
                     else
@@ -1735,9 +1735,9 @@ public class SaveManager : MonoBehaviour
 
         promptscript.SendPrompt("Loading Progress: 100%", true);
 
-        drawinngmanager = UnityEngine.Object.FindFirstObjectByType<DrawingManager>();
+        drawingManager = UnityEngine.Object.FindFirstObjectByType<DrawingManager>();
 
-        promptscript.SendPrompt("Opened '" + drawinngmanager.FileName + "'", false);
+        promptscript.SendPrompt("Opened '" + drawingManager.FileName + "'", false);
 
         if (tb.AutoSaveOn == true)
         {
@@ -2875,7 +2875,7 @@ public class SaveManager : MonoBehaviour
         if (ImageScale != Vector3.zero)
         {
             yield return new WaitForSeconds(0.5f);
-            drawinngmanager.SetImageScale(ImageScale);
+            drawingManager.SetImageScale(ImageScale);
         }
     }
 
@@ -3068,8 +3068,8 @@ public class SaveManager : MonoBehaviour
     private void BuildSpriteFromBase64(string base64Image)
     {
 
-        drawinngmanager = UnityEngine.Object.FindFirstObjectByType<DrawingManager>();
-        if (!string.IsNullOrEmpty(base64Image) && drawinngmanager != null)
+        drawingManager = UnityEngine.Object.FindFirstObjectByType<DrawingManager>();
+        if (!string.IsNullOrEmpty(base64Image) && drawingManager != null)
         {
 
 
@@ -3086,8 +3086,8 @@ public class SaveManager : MonoBehaviour
             Sprite sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), Vector2.zero);
 
             // Activate the overlay image and set its texture to the loaded one
-            drawinngmanager.overlayImage.gameObject.SetActive(true);
-            RawImage overlayImage = drawinngmanager.overlayImage;
+            drawingManager.overlayImage.gameObject.SetActive(true);
+            RawImage overlayImage = drawingManager.overlayImage;
 
             if (overlayImage != null)
             {
@@ -3251,11 +3251,11 @@ public class SaveManager : MonoBehaviour
 
         if (tb.AutoSaveOn)
         {
-            drawinngmanager = UnityEngine.Object.FindFirstObjectByType<DrawingManager>();
+            drawingManager = UnityEngine.Object.FindFirstObjectByType<DrawingManager>();
 
-            if (drawinngmanager != null)
+            if (drawingManager != null)
             {
-                if (!string.IsNullOrEmpty(drawinngmanager.FilePath))
+                if (!string.IsNullOrEmpty(drawingManager.FilePath))
                 {
                     Debug.Log("Saved to existing Filepath!");
                     SaveDrawing(false);
@@ -3288,10 +3288,10 @@ public class SaveManager : MonoBehaviour
         // Generate a unique filename
         string timestamp = System.DateTime.Now.ToString("yyyyMMdd_HHmmss");
         string uniqueFilename = "AutoSave_" + timestamp;
-        drawinngmanager = UnityEngine.Object.FindFirstObjectByType<DrawingManager>();
-        if (drawinngmanager != null)
+        drawingManager = UnityEngine.Object.FindFirstObjectByType<DrawingManager>();
+        if (drawingManager != null)
         {
-            drawinngmanager.FileName = uniqueFilename;
+            drawingManager.FileName = uniqueFilename;
         }
 
         string autoSaveFileName = uniqueFilename + ".drainage";
