@@ -409,7 +409,7 @@ public class SaveManager : MonoBehaviour
         /// false.
         /// </summary>
         public string isCreate;
-        public LineInfo(string _name, Vector3 _lineobjpos, string _color, string SewerType, bool _branchedline, bool _isDownStream, bool _BlineLine, bool _gullyline, List<RefOverlayInfo> _refOverlays, List<string> _dotCodes, string _arrowflip, string _linetype, string _iscreate)
+        public LineInfo(string _name, Vector3 _lineobjpos, string _color, string SewerType, bool _branchedline, bool _isDownStream, bool _blindline, bool _gullyline, List<RefOverlayInfo> _refOverlays, List<string> _dotCodes, string _arrowflip, string _linetype, string _iscreate)
         {
             Line_Name = _name;
             lineobjpos = _lineobjpos;
@@ -417,7 +417,7 @@ public class SaveManager : MonoBehaviour
             Type = SewerType;
             this.branchedline = _branchedline;
             this.isDownStream = _isDownStream;
-            this.blindline = _BlineLine;
+            this.blindline = _blindline;
             this.isgullyline = _gullyline;
             RefOverlays = _refOverlays;
             dotCodes = _dotCodes;
@@ -639,7 +639,7 @@ public class SaveManager : MonoBehaviour
         public float GmapOpacity;
         public List<DefectInfo> defects;
 
-        public DrawingInfo(string _filename, float _gridSize, float _gridopacity, string _gridType, string _GridToggle, string _gridGuide, float _imageopacity, Vector3 _ImagePos, Vector3 _ImageScale, Vector4 _rectSize, Vector2 _UV_XY, Vector2 _UV_WH, Vector3 _drawingpos, float _drawingZoom, bool _isGmapEnabled, float _lat, float _lon, int _gmapzoon, string _maptype, float _gmapopacity, List<DefectInfo> _defects)
+        public DrawingInfo(string _filename, float _gridSize, float _gridopacity, string _gridType, string _GridToggle, string _gridGuide, float _imageopacity, Vector3 _ImagePos, Vector3 _ImageScale, Vector4 _rectSize, Vector2 _UV_XY, Vector2 _UV_WH, Vector3 _drawingpos, float _drawingZoom, bool _isGmapEnabled, float _lat, float _lon, int _gmapzoom, string _maptype, float _gmapopacity, List<DefectInfo> _defects)
         {
             filename = _filename;
             gridsize = _gridSize;
@@ -658,7 +658,7 @@ public class SaveManager : MonoBehaviour
             isGmapenabled = _isGmapEnabled;
             lat = _lat;
             lon = _lon;
-            GmapZoom = _gmapzoon;
+            GmapZoom = _gmapzoom;
             maptype = _maptype;
             GmapOpacity = _gmapopacity;
             defects = _defects;
@@ -881,7 +881,7 @@ public class SaveManager : MonoBehaviour
 
                         string tag = dot.gameObject.tag;
                         string reference = Chamber.ReferenceInputField.text;
-                        string Inlvl = Chamber.ILInputField.text;
+                        string invertLevel = Chamber.ILInputField.text;
                         Vector3 position = dot.gameObject.transform.localPosition;
                         string code = Chamber.code;
                         string refhex = Chamber.GetRefColourAsHex();
@@ -914,7 +914,7 @@ public class SaveManager : MonoBehaviour
 
 
                         // The tag is saved so the load can choose between DotPrefab and AcoPrefab.
-                        DotInfo saveddot = new DotInfo(indexOnLine, alpha, ChambercolorHex, DrainSize, DrainPos, DrainRotation, pivot, tag, reference, Inlvl, position, code, refhex, ilhex, refalpha, ilalpha, isbend, isblind, isbranchmh, rotation, refpos, refsize, ilsize, isrefbold, isilbold, isrefitalic, isilitalic, isrefunderline, isilunderline, ishighlight, highlightcol, highlightalpha, sewertype, chambertype, attachA, attachB);
+                        DotInfo saveddot = new DotInfo(indexOnLine, alpha, ChambercolorHex, DrainSize, DrainPos, DrainRotation, pivot, tag, reference, invertLevel, position, code, refhex, ilhex, refalpha, ilalpha, isbend, isblind, isbranchmh, rotation, refpos, refsize, ilsize, isrefbold, isilbold, isrefitalic, isilitalic, isrefunderline, isilunderline, ishighlight, highlightcol, highlightalpha, sewertype, chambertype, attachA, attachB);
                         DotList.Add(saveddot);
                     }
 
@@ -962,11 +962,11 @@ public class SaveManager : MonoBehaviour
 
                 // Each chamber code is listed once, in order of first appearance. For example,
                 // dots A, B, A give ["A", "B"].
-                foreach (var dotin in line.dots)
+                foreach (var dot in line.dots)
                 {
-                    if (!dotcodes.Contains(dotin.code))
+                    if (!dotcodes.Contains(dot.code))
                     {
-                        dotcodes.Add(dotin.code);
+                        dotcodes.Add(dot.code);
                     }
                 }
 
@@ -2181,16 +2181,16 @@ public class SaveManager : MonoBehaviour
             if (linedata.Color != null)
             {
                 // The stored colour gets a '#' prepended before it is parsed.
-                string halColor = "#" + linedata.Color;
+                string hexColor = "#" + linedata.Color;
                 Color color;
-                if (ColorUtility.TryParseHtmlString(halColor, out color))
+                if (ColorUtility.TryParseHtmlString(hexColor, out color))
                 {
                     lm.ThisLineRenderer.startColor = color;
                     lm.ThisLineRenderer.endColor = color;
                 }
                 else
                 {
-                    Debug.LogError("Invalid HEX color code: " + halColor);
+                    Debug.LogError("Invalid HEX color code: " + hexColor);
                 }
             }
 
@@ -3162,12 +3162,12 @@ public class SaveManager : MonoBehaviour
         float parentHeight = parentTransform.rect.height;
 
         // Calculate the aspect ratios
-        float aphwidth = originalWidth / originalHeight;
-        float objhwidth = parentWidth / parentHeight;
+        float imageAspect = originalWidth / originalHeight;
+        float parentAspect = parentWidth / parentHeight;
 
         float scaleFactor = 1f;
         // Determine the scale factor to fit within the parent's bounds while maintaining the aspect ratio
-        if (aphwidth > objhwidth)
+        if (imageAspect > parentAspect)
         {
 
             scaleFactor = parentWidth / originalWidth;
