@@ -847,7 +847,7 @@ public class SaveManager : MonoBehaviour
                         float alpha;
                         string ChambercolorHex;
                         Vector3 DrainSize = Vector3.zero;
-                        Vector3 DrainPos = Vector3.zero;
+                        Vector3 connectionPoint = Vector3.zero;
                         Vector3 DrainRotation = Vector3.zero;
                         Vector2 pivot = Vector2.zero;
                         // Any tag other than "Chamber" is treated as a drain. Such a child must
@@ -859,7 +859,7 @@ public class SaveManager : MonoBehaviour
                             DrainScript dscript = dot.GetComponent<DrainScript>();
                             // Saved as the drain's connection point. On load it becomes
                             // Drain.Point's anchoredPosition.
-                            DrainPos = (Vector3)Chamber.gameObject.GetComponent<RectTransform>().anchoredPosition;
+                            connectionPoint = (Vector3)Chamber.gameObject.GetComponent<RectTransform>().anchoredPosition;
 
                             indexOnLine = Chamber.GetIndexOnLine();
                             alpha = Chamber.Chamber.GetComponent<Button>().colors.normalColor.a;
@@ -914,7 +914,7 @@ public class SaveManager : MonoBehaviour
 
 
                         // The tag is saved so the load can choose between DotPrefab and AcoPrefab.
-                        DotInfo saveddot = new DotInfo(indexOnLine, alpha, ChambercolorHex, DrainSize, DrainPos, DrainRotation, pivot, tag, reference, invertLevel, position, code, refhex, ilhex, refalpha, ilalpha, isbend, isblind, isbranchmh, rotation, refpos, refsize, ilsize, isrefbold, isilbold, isrefitalic, isilitalic, isrefunderline, isilunderline, ishighlight, highlightcol, highlightalpha, sewertype, chambertype, attachA, attachB);
+                        DotInfo saveddot = new DotInfo(indexOnLine, alpha, ChambercolorHex, DrainSize, connectionPoint, DrainRotation, pivot, tag, reference, invertLevel, position, code, refhex, ilhex, refalpha, ilalpha, isbend, isblind, isbranchmh, rotation, refpos, refsize, ilsize, isrefbold, isilbold, isrefitalic, isilitalic, isrefunderline, isilunderline, ishighlight, highlightcol, highlightalpha, sewertype, chambertype, attachA, attachB);
                         DotList.Add(saveddot);
                     }
 
@@ -1083,11 +1083,11 @@ public class SaveManager : MonoBehaviour
                     plotpoints.Add(_point);
                 }
                
-                MeshClickHandler islock = plot.GetComponent<MeshClickHandler>();
+                MeshClickHandler clickHandler = plot.GetComponent<MeshClickHandler>();
 
 
 
-                PlotInfo plotinfo = new PlotInfo(plot.gameObject.name, plot.gameObject.transform.localPosition, plot.gameObject.transform.rotation.eulerAngles, plotpoints, islock.islocked, lg.IsOutline(), lg.GetOutLineColour(), lg.GetInfilColour());
+                PlotInfo plotinfo = new PlotInfo(plot.gameObject.name, plot.gameObject.transform.localPosition, plot.gameObject.transform.rotation.eulerAngles, plotpoints, clickHandler.islocked, lg.IsOutline(), lg.GetOutLineColour(), lg.GetInfilColour());
                 PlotList.Add(plotinfo);
 
             }
@@ -1168,9 +1168,9 @@ public class SaveManager : MonoBehaviour
         {
             if (textbox.gameObject.activeSelf)
             {
-                TextBoxScript tb = textbox.GetComponent<TextBoxScript>();
-                string Code = tb.code;
-                string Text = tb.TextBoxField.text;
+                TextBoxScript tbs = textbox.GetComponent<TextBoxScript>();
+                string Code = tbs.code;
+                string Text = tbs.TextBoxField.text;
 
                 Vector3 position = textbox.gameObject.transform.localPosition;
                 Vector3 size = textbox.gameObject.GetComponent<RectTransform>().sizeDelta;
@@ -1178,7 +1178,7 @@ public class SaveManager : MonoBehaviour
 
 
 
-                TextBoxInfo textboxinfo = new TextBoxInfo(Code, Text, position, size, rotation, tb.HasBold(), tb.HasItalic(), tb.HasUnderline(), tb.HasHighlight(), tb.GetHighlightColasHex(), tb.TextBoxField.gameObject.GetComponent<Image>().color.a, tb.GetHexColor(), tb.GetTextAlpha(), tb.GetFontSize());
+                TextBoxInfo textboxinfo = new TextBoxInfo(Code, Text, position, size, rotation, tbs.HasBold(), tbs.HasItalic(), tbs.HasUnderline(), tbs.HasHighlight(), tbs.GetHighlightColasHex(), tbs.TextBoxField.gameObject.GetComponent<Image>().color.a, tbs.GetHexColor(), tbs.GetTextAlpha(), tbs.GetFontSize());
 
 
                 TextBoxes.Add(textboxinfo);
@@ -1188,15 +1188,15 @@ public class SaveManager : MonoBehaviour
 
         }
 
-        List<DefectInfo> TextList = new List<DefectInfo>();
+        List<DefectInfo> DefectList = new List<DefectInfo>();
         foreach (Transform _defect in DefectParent)
         {
             DefectScript defect = _defect.GetComponent<DefectScript>();
 
             // Highlight is always stored as true for defects. Its opacity comes from the fill
             // image.
-            DefectInfo textinfo = new DefectInfo(defect.Textbox.GetComponentInChildren<TMP_InputField>().text, _defect.gameObject.transform.localPosition, defect.Textbox.gameObject.transform.localPosition, defect.Textbox.GetComponent<TMP_InputField>().textComponent.fontStyle.HasFlag(FontStyles.Bold), defect.Textbox.GetComponent<TMP_InputField>().textComponent.fontStyle.HasFlag(FontStyles.Italic), defect.Textbox.GetComponent<TMP_InputField>().textComponent.fontStyle.HasFlag(FontStyles.Underline), true, defect.GetBoxColourAsHex(), defect.TextBoxFill.GetComponent<Image>().color.a, defect.GetTextColorAsHex(), defect.Textbox.GetComponent<TMP_InputField>().textComponent.color.a, defect.Textbox.GetComponent<TMP_InputField>().textComponent.fontSize);
-            TextList.Add(textinfo);
+            DefectInfo defectinfo = new DefectInfo(defect.Textbox.GetComponentInChildren<TMP_InputField>().text, _defect.gameObject.transform.localPosition, defect.Textbox.gameObject.transform.localPosition, defect.Textbox.GetComponent<TMP_InputField>().textComponent.fontStyle.HasFlag(FontStyles.Bold), defect.Textbox.GetComponent<TMP_InputField>().textComponent.fontStyle.HasFlag(FontStyles.Italic), defect.Textbox.GetComponent<TMP_InputField>().textComponent.fontStyle.HasFlag(FontStyles.Underline), true, defect.GetBoxColourAsHex(), defect.TextBoxFill.GetComponent<Image>().color.a, defect.GetTextColorAsHex(), defect.Textbox.GetComponent<TMP_InputField>().textComponent.color.a, defect.Textbox.GetComponent<TMP_InputField>().textComponent.fontSize);
+            DefectList.Add(defectinfo);
 
 
         }
@@ -1209,7 +1209,7 @@ public class SaveManager : MonoBehaviour
         string gridruler = grid.GridLines.gameObject.activeSelf.ToString();
 
         // drawingpos and the second position argument both come from the panner's local position.
-        DrawingInfo drawing = new DrawingInfo(drawingManager.FileName, drawingManager.GridSize, _overlayManager.GridOpacity, _overlayManager.gridType, gridstatus, gridruler, _overlayManager.ImageOpacity, panner.transform.localPosition, drawingManager.GetImageScale(), drawingManager.GetBgRectSize(), drawingManager.GetUV_XY(), drawingManager.GetUV_WH(), panner.gameObject.transform.localPosition, panner.CurrentZoom, gmapscript.IsEnabled(), gmapscript.lat, gmapscript.lon, gmapscript.zoom, gmapscript.mapType.ToString(), gmapscript.Display.gameObject.GetComponent<RawImage>().color.a, TextList);
+        DrawingInfo drawing = new DrawingInfo(drawingManager.FileName, drawingManager.GridSize, _overlayManager.GridOpacity, _overlayManager.gridType, gridstatus, gridruler, _overlayManager.ImageOpacity, panner.transform.localPosition, drawingManager.GetImageScale(), drawingManager.GetBgRectSize(), drawingManager.GetUV_XY(), drawingManager.GetUV_WH(), panner.gameObject.transform.localPosition, panner.CurrentZoom, gmapscript.IsEnabled(), gmapscript.lat, gmapscript.lon, gmapscript.zoom, gmapscript.mapType.ToString(), gmapscript.Display.gameObject.GetComponent<RawImage>().color.a, DefectList);
         DrawingList.Add(drawing);
 
         EnvironmentInfo environmentInfo = new EnvironmentInfo(DimensionList, PlotList, Squares, Circles, lineShapes, TextBoxes, AssetList);
@@ -1572,22 +1572,22 @@ public class SaveManager : MonoBehaviour
                 // with z forced to 0.
                 foreach (DefectInfo defect in drawing.defects)
                 {
-                    GameObject _textbox = Instantiate(DefectPrefab, defect.defectpos, Quaternion.identity, DefectParent.transform);
+                    GameObject newDefect = Instantiate(DefectPrefab, defect.defectpos, Quaternion.identity, DefectParent.transform);
 
                     Vector3 defectpos = defect.defectpos;
                     defectpos.z = 0;
 
-                    _textbox.gameObject.transform.localPosition = defectpos;
+                    newDefect.gameObject.transform.localPosition = defectpos;
 
 
-                    DefectScript defects = _textbox.GetComponent<DefectScript>();
+                    DefectScript defectScript = newDefect.GetComponent<DefectScript>();
 
                     Vector3 textpos = defect.textpos;
                     textpos.z = 0;
-                    defects.Textbox.gameObject.transform.localPosition = textpos;
+                    defectScript.Textbox.gameObject.transform.localPosition = textpos;
 
 
-                    TMP_InputField _input = defects.Textbox.gameObject.GetComponentInChildren< TMP_InputField>();
+                    TMP_InputField _input = defectScript.Textbox.gameObject.GetComponentInChildren< TMP_InputField>();
 
                     _input.text = defect.text;
 
@@ -1617,7 +1617,7 @@ public class SaveManager : MonoBehaviour
                     if (ColorUtility.TryParseHtmlString(defect.highlightcol, out highlightcol))
                     {
                         highlightcol.a = defect.highlightopacity;
-                        defects.TextBoxFill.gameObject.GetComponent<Image>().color = highlightcol;
+                        defectScript.TextBoxFill.gameObject.GetComponent<Image>().color = highlightcol;
                     }
                     else
                     {
@@ -1642,7 +1642,7 @@ public class SaveManager : MonoBehaviour
 
                     _input.textComponent.fontStyle = fs;
 
-                    defects.UpdateSize();
+                    defectScript.UpdateSize();
                 }
 
             }
@@ -2534,7 +2534,7 @@ public class SaveManager : MonoBehaviour
 
                 LineGenerator _plotlinegen = NewPlot.GetComponent<LineGenerator>();
 
-                MeshClickHandler islocked = NewPlot.GetComponent<MeshClickHandler>();
+                MeshClickHandler clickHandler = NewPlot.GetComponent<MeshClickHandler>();
 
                 foreach (PlotPointInfo plotpoints in plotdata.points)
                 {
@@ -2557,7 +2557,7 @@ public class SaveManager : MonoBehaviour
                     plotpoint.GetComponent<Button>().colors = ColBlock;
 
                 }
-                islocked.islocked = plotdata.islocked;
+                clickHandler.islocked = plotdata.islocked;
                 // Points of a locked plot are hidden and cannot be dragged. Unlocked points stay
                 // visible, with a clear normal colour.
                 if (plotdata.islocked)
@@ -2685,9 +2685,9 @@ public class SaveManager : MonoBehaviour
                     pointobj.transform.localPosition = point.position;
                     ldc.Points.Add(pointobj);
 
-                    Image col = pointobj.GetComponent<Image>();
-                    col.raycastTarget = false;
-                    col.enabled = false;
+                    Image pointImage = pointobj.GetComponent<Image>();
+                    pointImage.raycastTarget = false;
+                    pointImage.enabled = false;
 
                     // One renderer position per point, matching Points.
                     ldc.lr.positionCount += 1;
@@ -3094,11 +3094,11 @@ public class SaveManager : MonoBehaviour
                 overlayImage.texture = sprite.texture;
             }
 
-            Toolbar overlayEdit = UnityEngine.Object.FindFirstObjectByType<Toolbar>();
+            Toolbar toolbar = UnityEngine.Object.FindFirstObjectByType<Toolbar>();
 
-            if (overlayEdit != null)
+            if (toolbar != null)
             {
-                overlayEdit.OverlayEditButton.interactable = true;
+                toolbar.OverlayEditButton.interactable = true;
             }
         }
         else
@@ -3203,9 +3203,9 @@ public class SaveManager : MonoBehaviour
     {
         yield return new WaitForSeconds(0.5f);
         Toolbar toolbar = UnityEngine.Object.FindFirstObjectByType<Toolbar>();
-        OverlayManager rs = UnityEngine.Object.FindFirstObjectByType<OverlayManager>();
+        OverlayManager overlayManager = UnityEngine.Object.FindFirstObjectByType<OverlayManager>();
         toolbar.OverlayEditButton.interactable = true;
-        rs.Reset();
+        overlayManager.Reset();
 
 
 
@@ -3326,7 +3326,7 @@ public class SaveManager : MonoBehaviour
     /// </summary>
     private List<DotInfo> ConvertLoadedDotsList(List<LineInfo> OldLineInfo)
     {
-        List<DotInfo> inflowDotList = new List<DotInfo>();
+        List<DotInfo> dotList = new List<DotInfo>();
         HashSet<string> uniqueDotCodes = new HashSet<string>();
 
         foreach (LineInfo lineData in OldLineInfo)
@@ -3336,13 +3336,13 @@ public class SaveManager : MonoBehaviour
                 if (!uniqueDotCodes.Contains(dotData.code))
                 {
                     uniqueDotCodes.Add(dotData.code);
-                    inflowDotList.Add(dotData);
+                    dotList.Add(dotData);
 
                 }
             }
         }
 
-        return inflowDotList;
+        return dotList;
     }
 
     /// <summary>
