@@ -2438,78 +2438,78 @@ public class SaveManager : MonoBehaviour
                 dim.transform.localPosition = dimpos;
 
 
-                foreach (PosSizeinfo pos in dimension.Dimdata)
+                foreach (PosSizeinfo partInfo in dimension.Dimdata)
                 {
 
                     // Only the names B1, B2, Line, Text and Area are rebuilt. Children with any
                     // other name are dropped.
-                    if (pos.name == "B1")
+                    if (partInfo.name == "B1")
                     {
-                        GameObject New = Instantiate(BracketPrefab, pos.position, Quaternion.identity, dim.transform);
-                        New.GetComponent<RectTransform>().sizeDelta = pos.size;
-                        New.gameObject.name = "B1";
-                        dims.B1 = New.gameObject;
-                        New.transform.localPosition = pos.position;
+                        GameObject part = Instantiate(BracketPrefab, partInfo.position, Quaternion.identity, dim.transform);
+                        part.GetComponent<RectTransform>().sizeDelta = partInfo.size;
+                        part.gameObject.name = "B1";
+                        dims.B1 = part.gameObject;
+                        part.transform.localPosition = partInfo.position;
                         // Only z of the stored rotation is used. x and y stay as created.
-                        New.transform.rotation = Quaternion.Euler(New.transform.rotation.eulerAngles.x,New.transform.rotation.eulerAngles.y, pos.rotation.z);
+                        part.transform.rotation = Quaternion.Euler(part.transform.rotation.eulerAngles.x,part.transform.rotation.eulerAngles.y, partInfo.rotation.z);
                     }
-                    if (pos.name == "B2")
+                    if (partInfo.name == "B2")
                     {
-                        GameObject New = Instantiate(BracketPrefab, pos.position, Quaternion.identity, dim.transform);
-                        New.GetComponent<RectTransform>().sizeDelta = pos.size;
-                        New.gameObject.name = "B2";
-                        dims.B2 = New.gameObject;
-                        New.transform.localPosition = pos.position;
+                        GameObject part = Instantiate(BracketPrefab, partInfo.position, Quaternion.identity, dim.transform);
+                        part.GetComponent<RectTransform>().sizeDelta = partInfo.size;
+                        part.gameObject.name = "B2";
+                        dims.B2 = part.gameObject;
+                        part.transform.localPosition = partInfo.position;
 
-                        New.transform.rotation = Quaternion.Euler(New.transform.rotation.eulerAngles.x,New.transform.rotation.eulerAngles.y, pos.rotation.z);
-                    }
-
-                    if (pos.name == "Line")
-                    {
-                        GameObject New = Instantiate(BracketPrefab, pos.position, Quaternion.identity, dim.transform);
-                        New.GetComponent<RectTransform>().sizeDelta = pos.size;
-                        New.gameObject.name = "Line";
-                        dims.Line = New.gameObject;
-                        New.transform.localPosition = pos.position;
-                        New.transform.rotation = Quaternion.Euler(New.transform.rotation.eulerAngles.x,New.transform.rotation.eulerAngles.y, pos.rotation.z);
+                        part.transform.rotation = Quaternion.Euler(part.transform.rotation.eulerAngles.x,part.transform.rotation.eulerAngles.y, partInfo.rotation.z);
                     }
 
-                    if (pos.name == "Text")
+                    if (partInfo.name == "Line")
                     {
-                        GameObject New = Instantiate(TextPrefab_Dim, pos.position, Quaternion.identity, dim.transform);
-                        New.gameObject.name = "Text";
-                        dims.Text = New.gameObject;
+                        GameObject part = Instantiate(BracketPrefab, partInfo.position, Quaternion.identity, dim.transform);
+                        part.GetComponent<RectTransform>().sizeDelta = partInfo.size;
+                        part.gameObject.name = "Line";
+                        dims.Line = part.gameObject;
+                        part.transform.localPosition = partInfo.position;
+                        part.transform.rotation = Quaternion.Euler(part.transform.rotation.eulerAngles.x,part.transform.rotation.eulerAngles.y, partInfo.rotation.z);
+                    }
 
-                        var tis = New.GetComponentInChildren<TextInputScript>();
+                    if (partInfo.name == "Text")
+                    {
+                        GameObject part = Instantiate(TextPrefab_Dim, partInfo.position, Quaternion.identity, dim.transform);
+                        part.gameObject.name = "Text";
+                        dims.Text = part.gameObject;
+
+                        var tis = part.GetComponentInChildren<TextInputScript>();
 
 
                         // "Text" is read as the placeholder, so the prefab's own text is kept.
-                        if (pos.textinput != "Text")
+                        if (partInfo.textinput != "Text")
                         {
-                            tis.SetText(pos.textinput);
+                            tis.SetText(partInfo.textinput);
                         }
 
-                        New.transform.localPosition = pos.position;
-                        New.GetComponent<RectTransform>().sizeDelta = pos.size;
-                        New.transform.rotation = Quaternion.Euler(New.transform.rotation.eulerAngles.x,New.transform.rotation.eulerAngles.y, pos.rotation.z);
-                        New.GetComponent<TextInputScript>().inputField.textComponent.fontSize = dimension.fontsize;
+                        part.transform.localPosition = partInfo.position;
+                        part.GetComponent<RectTransform>().sizeDelta = partInfo.size;
+                        part.transform.rotation = Quaternion.Euler(part.transform.rotation.eulerAngles.x,part.transform.rotation.eulerAngles.y, partInfo.rotation.z);
+                        part.GetComponent<TextInputScript>().inputField.textComponent.fontSize = dimension.fontsize;
                     }
 
-                    if (pos.name == "Area")
+                    if (partInfo.name == "Area")
                     {
-                        GameObject New = Instantiate(BracketPrefab, pos.position, Quaternion.identity, dim.transform);
-                        New.gameObject.name = "Area";
-                        dims.Area = New;
+                        GameObject part = Instantiate(BracketPrefab, partInfo.position, Quaternion.identity, dim.transform);
+                        part.gameObject.name = "Area";
+                        dims.Area = part;
                         // The Area is kept invisible but is still sized and positioned.
-                        New.GetComponent<Image>().enabled = false;
-                        New.GetComponent<RectTransform>().sizeDelta = pos.size;
-                        New.transform.localPosition = pos.position;
-                        New.transform.rotation = Quaternion.Euler(New.transform.rotation.eulerAngles.x,New.transform.rotation.eulerAngles.y, pos.rotation.z);
+                        part.GetComponent<Image>().enabled = false;
+                        part.GetComponent<RectTransform>().sizeDelta = partInfo.size;
+                        part.transform.localPosition = partInfo.position;
+                        part.transform.rotation = Quaternion.Euler(part.transform.rotation.eulerAngles.x,part.transform.rotation.eulerAngles.y, partInfo.rotation.z);
                         MoveObject mo = dim.gameObject.GetComponentInChildren<MoveObject>();
 
                         if (mo != null)
                         {
-                            mo.Area = New.gameObject;
+                            mo.Area = part.gameObject;
                         }
 
                     }
