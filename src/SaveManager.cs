@@ -949,15 +949,15 @@ public class SaveManager : MonoBehaviour
 
                 }
                 List<string> dotcodes = new List<string>();
-                string flipbool = "";
+                string arrowflip = "";
                 // Written in lowercase to match the "true" test on load.
                 if (line.arrowlinerenderer.flipDirection == true)
                 {
-                    flipbool = "true";
+                    arrowflip = "true";
                 }
                 else
                 {
-                    flipbool = "false";
+                    arrowflip = "false";
                 }
 
                 // Each chamber code is listed once, in order of first appearance. For example,
@@ -973,7 +973,7 @@ public class SaveManager : MonoBehaviour
 
                 // The line keeps only chamber codes. On load those codes are matched against dots
                 // that already exist, so the dots must load first.
-                LineInfo lineinfo = new LineInfo(_line.gameObject.name, _line.gameObject.transform.localPosition, line.GetLineColorAsHEX(), line.LineType, line.isbranched, line.isDownStream, line.blindline, line.isgullyline, PipeOverLays, dotcodes, flipbool, line.GetLineStyleType(), line.arrowlinerenderer.isCreate.ToString());
+                LineInfo lineinfo = new LineInfo(_line.gameObject.name, _line.gameObject.transform.localPosition, line.GetLineColorAsHEX(), line.LineType, line.isbranched, line.isDownStream, line.blindline, line.isgullyline, PipeOverLays, dotcodes, arrowflip, line.GetLineStyleType(), line.arrowlinerenderer.isCreate.ToString());
 
                 LineList.Add(lineinfo);
 
@@ -1206,10 +1206,10 @@ public class SaveManager : MonoBehaviour
         // Stored as strings so the load can compare them against "False".
         string gridstatus = grid.GridState.ToString();
 
-        string gridruler = grid.GridLines.gameObject.activeSelf.ToString();
+        string gridguide = grid.GridLines.gameObject.activeSelf.ToString();
 
         // drawingpos and the second position argument both come from the panner's local position.
-        DrawingInfo drawing = new DrawingInfo(drawingManager.FileName, drawingManager.GridSize, _overlayManager.GridOpacity, _overlayManager.gridType, gridstatus, gridruler, _overlayManager.ImageOpacity, panner.transform.localPosition, drawingManager.GetImageScale(), drawingManager.GetBgRectSize(), drawingManager.GetUV_XY(), drawingManager.GetUV_WH(), panner.gameObject.transform.localPosition, panner.CurrentZoom, gmapscript.IsEnabled(), gmapscript.lat, gmapscript.lon, gmapscript.zoom, gmapscript.mapType.ToString(), gmapscript.Display.gameObject.GetComponent<RawImage>().color.a, DefectList);
+        DrawingInfo drawing = new DrawingInfo(drawingManager.FileName, drawingManager.GridSize, _overlayManager.GridOpacity, _overlayManager.gridType, gridstatus, gridguide, _overlayManager.ImageOpacity, panner.transform.localPosition, drawingManager.GetImageScale(), drawingManager.GetBgRectSize(), drawingManager.GetUV_XY(), drawingManager.GetUV_WH(), panner.gameObject.transform.localPosition, panner.CurrentZoom, gmapscript.IsEnabled(), gmapscript.lat, gmapscript.lon, gmapscript.zoom, gmapscript.mapType.ToString(), gmapscript.Display.gameObject.GetComponent<RawImage>().color.a, DefectList);
         DrawingList.Add(drawing);
 
         EnvironmentInfo environmentInfo = new EnvironmentInfo(DimensionList, PlotList, Squares, Circles, lineShapes, TextBoxes, AssetList);
