@@ -21,7 +21,7 @@ public class SaveManager : MonoBehaviour
     string saveFileName = "savedDrawing.drainage";
     private MenuManager menuManager;
     private ChambersManager chambersManager;
-    private DrawingManager drawinngmanager;
+    private DrawingManager drawingManager;
     private Toolbar tb;
     private MessagePromptScript promptscript;
     private GoogleMapsScript gmapscript;
@@ -409,7 +409,7 @@ public class SaveManager : MonoBehaviour
         /// false.
         /// </summary>
         public string isCreate;
-        public LineInfo(string _name, Vector3 _lineobjpos, string _color, string SewerType, bool _branchedline, bool _isDownStream, bool _BlineLine, bool _gullyline, List<RefOverlayInfo> _refOverlays, List<string> _dotCodes, string _arrowflip, string _linetype, string _iscreate)
+        public LineInfo(string _name, Vector3 _lineobjpos, string _color, string SewerType, bool _branchedline, bool _isDownStream, bool _blindline, bool _gullyline, List<RefOverlayInfo> _refOverlays, List<string> _dotCodes, string _arrowflip, string _linetype, string _iscreate)
         {
             Line_Name = _name;
             lineobjpos = _lineobjpos;
@@ -417,7 +417,7 @@ public class SaveManager : MonoBehaviour
             Type = SewerType;
             this.branchedline = _branchedline;
             this.isDownStream = _isDownStream;
-            this.blindline = _BlineLine;
+            this.blindline = _blindline;
             this.isgullyline = _gullyline;
             RefOverlays = _refOverlays;
             dotCodes = _dotCodes;
@@ -639,7 +639,7 @@ public class SaveManager : MonoBehaviour
         public float GmapOpacity;
         public List<DefectInfo> defects;
 
-        public DrawingInfo(string _filename, float _gridSize, float _gridopacity, string _gridType, string _GridToggle, string _gridGuide, float _imageopacity, Vector3 _ImagePos, Vector3 _ImageScale, Vector4 _rectSize, Vector2 _UV_XY, Vector2 _UV_WH, Vector3 _drawingpos, float _drawingZoom, bool _isGmapEnabled, float _lat, float _lon, int _gmapzoon, string _maptype, float _gmapopacity, List<DefectInfo> _defects)
+        public DrawingInfo(string _filename, float _gridSize, float _gridopacity, string _gridType, string _GridToggle, string _gridGuide, float _imageopacity, Vector3 _ImagePos, Vector3 _ImageScale, Vector4 _rectSize, Vector2 _UV_XY, Vector2 _UV_WH, Vector3 _drawingpos, float _drawingZoom, bool _isGmapEnabled, float _lat, float _lon, int _gmapzoom, string _maptype, float _gmapopacity, List<DefectInfo> _defects)
         {
             filename = _filename;
             gridsize = _gridSize;
@@ -658,7 +658,7 @@ public class SaveManager : MonoBehaviour
             isGmapenabled = _isGmapEnabled;
             lat = _lat;
             lon = _lon;
-            GmapZoom = _gmapzoon;
+            GmapZoom = _gmapzoom;
             maptype = _maptype;
             GmapOpacity = _gmapopacity;
             defects = _defects;
@@ -817,7 +817,7 @@ public class SaveManager : MonoBehaviour
         List<BlockData> titleList = new List<BlockData>();
 
         MenuManager _menuManager = UnityEngine.Object.FindFirstObjectByType<MenuManager>();
-        drawinngmanager = UnityEngine.Object.FindFirstObjectByType<DrawingManager>();
+        drawingManager = UnityEngine.Object.FindFirstObjectByType<DrawingManager>();
         MapManager _mapmanager = UnityEngine.Object.FindFirstObjectByType<MapManager>();
         TitleBlockScript titleblockmanager = _menuManager.titleBlockScript;
 
@@ -847,7 +847,7 @@ public class SaveManager : MonoBehaviour
                         float alpha;
                         string ChambercolorHex;
                         Vector3 DrainSize = Vector3.zero;
-                        Vector3 DrainPos = Vector3.zero;
+                        Vector3 connectionPoint = Vector3.zero;
                         Vector3 DrainRotation = Vector3.zero;
                         Vector2 pivot = Vector2.zero;
                         // Any tag other than "Chamber" is treated as a drain. Such a child must
@@ -859,7 +859,7 @@ public class SaveManager : MonoBehaviour
                             DrainScript dscript = dot.GetComponent<DrainScript>();
                             // Saved as the drain's connection point. On load it becomes
                             // Drain.Point's anchoredPosition.
-                            DrainPos = (Vector3)Chamber.gameObject.GetComponent<RectTransform>().anchoredPosition;
+                            connectionPoint = (Vector3)Chamber.gameObject.GetComponent<RectTransform>().anchoredPosition;
 
                             indexOnLine = Chamber.GetIndexOnLine();
                             alpha = Chamber.Chamber.GetComponent<Button>().colors.normalColor.a;
@@ -881,7 +881,7 @@ public class SaveManager : MonoBehaviour
 
                         string tag = dot.gameObject.tag;
                         string reference = Chamber.ReferenceInputField.text;
-                        string Inlvl = Chamber.ILInputField.text;
+                        string invertLevel = Chamber.ILInputField.text;
                         Vector3 position = dot.gameObject.transform.localPosition;
                         string code = Chamber.code;
                         string refhex = Chamber.GetRefColourAsHex();
@@ -914,7 +914,7 @@ public class SaveManager : MonoBehaviour
 
 
                         // The tag is saved so the load can choose between DotPrefab and AcoPrefab.
-                        DotInfo saveddot = new DotInfo(indexOnLine, alpha, ChambercolorHex, DrainSize, DrainPos, DrainRotation, pivot, tag, reference, Inlvl, position, code, refhex, ilhex, refalpha, ilalpha, isbend, isblind, isbranchmh, rotation, refpos, refsize, ilsize, isrefbold, isilbold, isrefitalic, isilitalic, isrefunderline, isilunderline, ishighlight, highlightcol, highlightalpha, sewertype, chambertype, attachA, attachB);
+                        DotInfo saveddot = new DotInfo(indexOnLine, alpha, ChambercolorHex, DrainSize, connectionPoint, DrainRotation, pivot, tag, reference, invertLevel, position, code, refhex, ilhex, refalpha, ilalpha, isbend, isblind, isbranchmh, rotation, refpos, refsize, ilsize, isrefbold, isilbold, isrefitalic, isilitalic, isrefunderline, isilunderline, ishighlight, highlightcol, highlightalpha, sewertype, chambertype, attachA, attachB);
                         DotList.Add(saveddot);
                     }
 
@@ -949,31 +949,31 @@ public class SaveManager : MonoBehaviour
 
                 }
                 List<string> dotcodes = new List<string>();
-                string flipbool = "";
+                string arrowflip = "";
                 // Written in lowercase to match the "true" test on load.
                 if (line.arrowlinerenderer.flipDirection == true)
                 {
-                    flipbool = "true";
+                    arrowflip = "true";
                 }
                 else
                 {
-                    flipbool = "false";
+                    arrowflip = "false";
                 }
 
                 // Each chamber code is listed once, in order of first appearance. For example,
                 // dots A, B, A give ["A", "B"].
-                foreach (var dotin in line.dots)
+                foreach (var dot in line.dots)
                 {
-                    if (!dotcodes.Contains(dotin.code))
+                    if (!dotcodes.Contains(dot.code))
                     {
-                        dotcodes.Add(dotin.code);
+                        dotcodes.Add(dot.code);
                     }
                 }
 
 
                 // The line keeps only chamber codes. On load those codes are matched against dots
                 // that already exist, so the dots must load first.
-                LineInfo lineinfo = new LineInfo(_line.gameObject.name, _line.gameObject.transform.localPosition, line.GetLineColorAsHEX(), line.LineType, line.isbranched, line.isDownStream, line.blindline, line.isgullyline, PipeOverLays, dotcodes, flipbool, line.GetLineStyleType(), line.arrowlinerenderer.isCreate.ToString());
+                LineInfo lineinfo = new LineInfo(_line.gameObject.name, _line.gameObject.transform.localPosition, line.GetLineColorAsHEX(), line.LineType, line.isbranched, line.isDownStream, line.blindline, line.isgullyline, PipeOverLays, dotcodes, arrowflip, line.GetLineStyleType(), line.arrowlinerenderer.isCreate.ToString());
 
                 LineList.Add(lineinfo);
 
@@ -1083,12 +1083,11 @@ public class SaveManager : MonoBehaviour
                     plotpoints.Add(_point);
                 }
                
-                LineGenerator lineguide = plot.GetComponent<LineGenerator>();
-                MeshClickHandler islock = plot.GetComponent<MeshClickHandler>();
+                MeshClickHandler clickHandler = plot.GetComponent<MeshClickHandler>();
 
 
 
-                PlotInfo plotinfo = new PlotInfo(plot.gameObject.name, plot.gameObject.transform.localPosition, plot.gameObject.transform.rotation.eulerAngles, plotpoints, islock.islocked, lineguide.IsOutline(), lineguide.GetOutLineColour(), lineguide.GetInfilColour());
+                PlotInfo plotinfo = new PlotInfo(plot.gameObject.name, plot.gameObject.transform.localPosition, plot.gameObject.transform.rotation.eulerAngles, plotpoints, clickHandler.islocked, lg.IsOutline(), lg.GetOutLineColour(), lg.GetInfilColour());
                 PlotList.Add(plotinfo);
 
             }
@@ -1169,9 +1168,9 @@ public class SaveManager : MonoBehaviour
         {
             if (textbox.gameObject.activeSelf)
             {
-                TextBoxScript tb = textbox.GetComponent<TextBoxScript>();
-                string Code = tb.code;
-                string Text = tb.TextBoxField.text;
+                TextBoxScript tbs = textbox.GetComponent<TextBoxScript>();
+                string Code = tbs.code;
+                string Text = tbs.TextBoxField.text;
 
                 Vector3 position = textbox.gameObject.transform.localPosition;
                 Vector3 size = textbox.gameObject.GetComponent<RectTransform>().sizeDelta;
@@ -1179,7 +1178,7 @@ public class SaveManager : MonoBehaviour
 
 
 
-                TextBoxInfo textboxinfo = new TextBoxInfo(Code, Text, position, size, rotation, tb.HasBold(), tb.HasItalic(), tb.HasUnderline(), tb.HasHighlight(), tb.GetHighlightColasHex(), tb.TextBoxField.gameObject.GetComponent<Image>().color.a, tb.GetHexColor(), tb.GetTextAlpha(), tb.GetFontSize());
+                TextBoxInfo textboxinfo = new TextBoxInfo(Code, Text, position, size, rotation, tbs.HasBold(), tbs.HasItalic(), tbs.HasUnderline(), tbs.HasHighlight(), tbs.GetHighlightColasHex(), tbs.TextBoxField.gameObject.GetComponent<Image>().color.a, tbs.GetHexColor(), tbs.GetTextAlpha(), tbs.GetFontSize());
 
 
                 TextBoxes.Add(textboxinfo);
@@ -1189,15 +1188,15 @@ public class SaveManager : MonoBehaviour
 
         }
 
-        List<DefectInfo> TextList = new List<DefectInfo>();
+        List<DefectInfo> DefectList = new List<DefectInfo>();
         foreach (Transform _defect in DefectParent)
         {
             DefectScript defect = _defect.GetComponent<DefectScript>();
 
             // Highlight is always stored as true for defects. Its opacity comes from the fill
             // image.
-            DefectInfo textinfo = new DefectInfo(defect.Textbox.GetComponentInChildren<TMP_InputField>().text, _defect.gameObject.transform.localPosition, defect.Textbox.gameObject.transform.localPosition, defect.Textbox.GetComponent<TMP_InputField>().textComponent.fontStyle.HasFlag(FontStyles.Bold), defect.Textbox.GetComponent<TMP_InputField>().textComponent.fontStyle.HasFlag(FontStyles.Italic), defect.Textbox.GetComponent<TMP_InputField>().textComponent.fontStyle.HasFlag(FontStyles.Underline), true, defect.GetBoxColourAsHex(), defect.TextBoxFill.GetComponent<Image>().color.a, defect.GetTextColorAsHex(), defect.Textbox.GetComponent<TMP_InputField>().textComponent.color.a, defect.Textbox.GetComponent<TMP_InputField>().textComponent.fontSize);
-            TextList.Add(textinfo);
+            DefectInfo defectinfo = new DefectInfo(defect.Textbox.GetComponentInChildren<TMP_InputField>().text, _defect.gameObject.transform.localPosition, defect.Textbox.gameObject.transform.localPosition, defect.Textbox.GetComponent<TMP_InputField>().textComponent.fontStyle.HasFlag(FontStyles.Bold), defect.Textbox.GetComponent<TMP_InputField>().textComponent.fontStyle.HasFlag(FontStyles.Italic), defect.Textbox.GetComponent<TMP_InputField>().textComponent.fontStyle.HasFlag(FontStyles.Underline), true, defect.GetBoxColourAsHex(), defect.TextBoxFill.GetComponent<Image>().color.a, defect.GetTextColorAsHex(), defect.Textbox.GetComponent<TMP_InputField>().textComponent.color.a, defect.Textbox.GetComponent<TMP_InputField>().textComponent.fontSize);
+            DefectList.Add(defectinfo);
 
 
         }
@@ -1207,10 +1206,10 @@ public class SaveManager : MonoBehaviour
         // Stored as strings so the load can compare them against "False".
         string gridstatus = grid.GridState.ToString();
 
-        string gridruler = grid.GridLines.gameObject.activeSelf.ToString();
+        string gridguide = grid.GridLines.gameObject.activeSelf.ToString();
 
         // drawingpos and the second position argument both come from the panner's local position.
-        DrawingInfo drawing = new DrawingInfo(drawinngmanager.FileName, drawinngmanager.GridSize, _overlayManager.GridOpacity, _overlayManager.gridType, gridstatus, gridruler, _overlayManager.ImageOpacity, panner.transform.localPosition, drawinngmanager.GetImageScale(), drawinngmanager.GetBgRectSize(), drawinngmanager.GetUV_XY(), drawinngmanager.GetUV_WH(), panner.gameObject.transform.localPosition, panner.CurrentZoom, gmapscript.IsEnabled(), gmapscript.lat, gmapscript.lon, gmapscript.zoom, gmapscript.mapType.ToString(), gmapscript.Display.gameObject.GetComponent<RawImage>().color.a, TextList);
+        DrawingInfo drawing = new DrawingInfo(drawingManager.FileName, drawingManager.GridSize, _overlayManager.GridOpacity, _overlayManager.gridType, gridstatus, gridguide, _overlayManager.ImageOpacity, panner.transform.localPosition, drawingManager.GetImageScale(), drawingManager.GetBgRectSize(), drawingManager.GetUV_XY(), drawingManager.GetUV_WH(), panner.gameObject.transform.localPosition, panner.CurrentZoom, gmapscript.IsEnabled(), gmapscript.lat, gmapscript.lon, gmapscript.zoom, gmapscript.mapType.ToString(), gmapscript.Display.gameObject.GetComponent<RawImage>().color.a, DefectList);
         DrawingList.Add(drawing);
 
         EnvironmentInfo environmentInfo = new EnvironmentInfo(DimensionList, PlotList, Squares, Circles, lineShapes, TextBoxes, AssetList);
@@ -1255,7 +1254,7 @@ public class SaveManager : MonoBehaviour
         // display is captured as a PNG, so the file can still show it offline.
         if (_mapmanager.isCutomMap)
         {
-            img = SaveSpriteImageAsBase64(drawinngmanager.overlayImage.texture);
+            img = SaveSpriteImageAsBase64(drawingManager.overlayImage.texture);
         }
         else if (_mapmanager.IsMap)
         {
@@ -1371,14 +1370,14 @@ public class SaveManager : MonoBehaviour
                 menuManager.CurrentDrawing.gameObject.name = drawing.filename;
                 menuManager.Drawingnametext.text = drawing.filename;
 
-                drawinngmanager = UnityEngine.Object.FindFirstObjectByType<DrawingManager>();
-                drawinngmanager.FilePath = _loadPath;
-                drawinngmanager.FileName = drawing.filename;
+                drawingManager = UnityEngine.Object.FindFirstObjectByType<DrawingManager>();
+                drawingManager.FilePath = _loadPath;
+                drawingManager.FileName = drawing.filename;
 
                 MapManager mapmanager = UnityEngine.Object.FindFirstObjectByType<MapManager>();
 
                 RecentDrawingScript rds = GameObject.FindFirstObjectByType<RecentDrawingScript>();
-                if (rds != null && drawinngmanager != null)
+                if (rds != null && drawingManager != null)
                 {
                     rds.AddRecentDrawing(drawing.filename, _loadPath);
                 }
@@ -1391,7 +1390,7 @@ public class SaveManager : MonoBehaviour
 
                 //Grid Size
                 grid.SquaresY = drawing.gridsize;
-                drawinngmanager.GridSize = drawing.gridsize;
+                drawingManager.GridSize = drawing.gridsize;
 
                 grid.SetGridSquares();
                 grid.UpdateGrid();
@@ -1554,12 +1553,12 @@ public class SaveManager : MonoBehaviour
                         Vector2 uv_xy = drawing.UV_XY;
 
                         Vector2 uv_wh = drawing.UV_WH;
-                        drawinngmanager.SetUV(uv_xy, uv_wh);
+                        drawingManager.SetUV(uv_xy, uv_wh);
                         Vector4 rectsize = drawing.RectSize;
-                        drawinngmanager.SetBgRectSize(rectsize);
+                        drawingManager.SetBgRectSize(rectsize);
                         // The image is fitted to its own rect, so the rect set just above is the
                         // bounds.
-                        SetNativeSizeWithinBounds(drawinngmanager.overlayImage, drawinngmanager.overlayImage.GetComponent<RectTransform>());
+                        SetNativeSizeWithinBounds(drawingManager.overlayImage, drawingManager.overlayImage.GetComponent<RectTransform>());
                     }
 
                     else
@@ -1573,22 +1572,22 @@ public class SaveManager : MonoBehaviour
                 // with z forced to 0.
                 foreach (DefectInfo defect in drawing.defects)
                 {
-                    GameObject _textbox = Instantiate(DefectPrefab, defect.defectpos, Quaternion.identity, DefectParent.transform);
+                    GameObject newDefect = Instantiate(DefectPrefab, defect.defectpos, Quaternion.identity, DefectParent.transform);
 
                     Vector3 defectpos = defect.defectpos;
                     defectpos.z = 0;
 
-                    _textbox.gameObject.transform.localPosition = defectpos;
+                    newDefect.gameObject.transform.localPosition = defectpos;
 
 
-                    DefectScript defects = _textbox.GetComponent<DefectScript>();
+                    DefectScript defectScript = newDefect.GetComponent<DefectScript>();
 
                     Vector3 textpos = defect.textpos;
                     textpos.z = 0;
-                    defects.Textbox.gameObject.transform.localPosition = textpos;
+                    defectScript.Textbox.gameObject.transform.localPosition = textpos;
 
 
-                    TMP_InputField _input = defects.Textbox.gameObject.GetComponentInChildren< TMP_InputField>();
+                    TMP_InputField _input = defectScript.Textbox.gameObject.GetComponentInChildren< TMP_InputField>();
 
                     _input.text = defect.text;
 
@@ -1618,7 +1617,7 @@ public class SaveManager : MonoBehaviour
                     if (ColorUtility.TryParseHtmlString(defect.highlightcol, out highlightcol))
                     {
                         highlightcol.a = defect.highlightopacity;
-                        defects.TextBoxFill.gameObject.GetComponent<Image>().color = highlightcol;
+                        defectScript.TextBoxFill.gameObject.GetComponent<Image>().color = highlightcol;
                     }
                     else
                     {
@@ -1643,7 +1642,7 @@ public class SaveManager : MonoBehaviour
 
                     _input.textComponent.fontStyle = fs;
 
-                    defects.UpdateSize();
+                    defectScript.UpdateSize();
                 }
 
             }
@@ -1736,9 +1735,9 @@ public class SaveManager : MonoBehaviour
 
         promptscript.SendPrompt("Loading Progress: 100%", true);
 
-        drawinngmanager = UnityEngine.Object.FindFirstObjectByType<DrawingManager>();
+        drawingManager = UnityEngine.Object.FindFirstObjectByType<DrawingManager>();
 
-        promptscript.SendPrompt("Opened '" + drawinngmanager.FileName + "'", false);
+        promptscript.SendPrompt("Opened '" + drawingManager.FileName + "'", false);
 
         if (tb.AutoSaveOn == true)
         {
@@ -2121,10 +2120,7 @@ public class SaveManager : MonoBehaviour
             if (IncomingdotInfo.colorHex != null)
             {
 
-                float alpha = 1;
-
-                alpha = IncomingdotInfo.colorOpacity;
-                Chamber.SetChamberColorWithHex(IncomingdotInfo.colorHex, alpha);
+                Chamber.SetChamberColorWithHex(IncomingdotInfo.colorHex, IncomingdotInfo.colorOpacity);
             }
 
             // Links are cleared here and rebuilt by LoadLines, so a chamber only lists lines from
@@ -2185,16 +2181,16 @@ public class SaveManager : MonoBehaviour
             if (linedata.Color != null)
             {
                 // The stored colour gets a '#' prepended before it is parsed.
-                string halColor = "#" + linedata.Color;
+                string hexColor = "#" + linedata.Color;
                 Color color;
-                if (ColorUtility.TryParseHtmlString(halColor, out color))
+                if (ColorUtility.TryParseHtmlString(hexColor, out color))
                 {
-                    lm.ThisLineRenderer.startColor = (Color)color;
-                    lm.ThisLineRenderer.endColor = (Color)color;
+                    lm.ThisLineRenderer.startColor = color;
+                    lm.ThisLineRenderer.endColor = color;
                 }
                 else
                 {
-                    Debug.LogError("Invalid HEX color code: " + halColor);
+                    Debug.LogError("Invalid HEX color code: " + hexColor);
                 }
             }
 
@@ -2442,83 +2438,78 @@ public class SaveManager : MonoBehaviour
                 dim.transform.localPosition = dimpos;
 
 
-                foreach (PosSizeinfo pos in dimension.Dimdata)
+                foreach (PosSizeinfo partInfo in dimension.Dimdata)
                 {
 
                     // Only the names B1, B2, Line, Text and Area are rebuilt. Children with any
                     // other name are dropped.
-                    if (pos.name == "B1")
+                    if (partInfo.name == "B1")
                     {
-                        GameObject New = Instantiate(BracketPrefab, pos.position, Quaternion.identity, dim.transform);
-                        New.GetComponent<RectTransform>().sizeDelta = pos.size;
-                        New.gameObject.name = "B1";
-                        dims.B1 = New.gameObject;
-                        Vector3 newpos = pos.position;
-                        New.transform.localPosition = newpos;
+                        GameObject part = Instantiate(BracketPrefab, partInfo.position, Quaternion.identity, dim.transform);
+                        part.GetComponent<RectTransform>().sizeDelta = partInfo.size;
+                        part.gameObject.name = "B1";
+                        dims.B1 = part.gameObject;
+                        part.transform.localPosition = partInfo.position;
                         // Only z of the stored rotation is used. x and y stay as created.
-                        New.transform.rotation = Quaternion.Euler(New.transform.rotation.eulerAngles.x,New.transform.rotation.eulerAngles.y, pos.rotation.z);
+                        part.transform.rotation = Quaternion.Euler(part.transform.rotation.eulerAngles.x,part.transform.rotation.eulerAngles.y, partInfo.rotation.z);
                     }
-                    if (pos.name == "B2")
+                    if (partInfo.name == "B2")
                     {
-                        GameObject New = Instantiate(BracketPrefab, pos.position, Quaternion.identity, dim.transform);
-                        New.GetComponent<RectTransform>().sizeDelta = pos.size;
-                        New.gameObject.name = "B2";
-                        dims.B2 = New.gameObject;
-                        Vector3 newpos = pos.position;
-                        New.transform.localPosition = newpos;
+                        GameObject part = Instantiate(BracketPrefab, partInfo.position, Quaternion.identity, dim.transform);
+                        part.GetComponent<RectTransform>().sizeDelta = partInfo.size;
+                        part.gameObject.name = "B2";
+                        dims.B2 = part.gameObject;
+                        part.transform.localPosition = partInfo.position;
 
-                        New.transform.rotation = Quaternion.Euler(New.transform.rotation.eulerAngles.x,New.transform.rotation.eulerAngles.y, pos.rotation.z);
-                    }
-
-                    if (pos.name == "Line")
-                    {
-                        GameObject New = Instantiate(BracketPrefab, pos.position, Quaternion.identity, dim.transform);
-                        New.GetComponent<RectTransform>().sizeDelta = pos.size;
-                        New.gameObject.name = "Line";
-                        dims.Line = New.gameObject;
-                        Vector3 newpos = pos.position;
-                        New.transform.localPosition = newpos;
-                        New.transform.rotation = Quaternion.Euler(New.transform.rotation.eulerAngles.x,New.transform.rotation.eulerAngles.y, pos.rotation.z);
+                        part.transform.rotation = Quaternion.Euler(part.transform.rotation.eulerAngles.x,part.transform.rotation.eulerAngles.y, partInfo.rotation.z);
                     }
 
-                    if (pos.name == "Text")
+                    if (partInfo.name == "Line")
                     {
-                        GameObject New = Instantiate(TextPrefab_Dim, pos.position, Quaternion.identity, dim.transform);
-                        New.gameObject.name = "Text";
-                        dims.Text = New.gameObject;
+                        GameObject part = Instantiate(BracketPrefab, partInfo.position, Quaternion.identity, dim.transform);
+                        part.GetComponent<RectTransform>().sizeDelta = partInfo.size;
+                        part.gameObject.name = "Line";
+                        dims.Line = part.gameObject;
+                        part.transform.localPosition = partInfo.position;
+                        part.transform.rotation = Quaternion.Euler(part.transform.rotation.eulerAngles.x,part.transform.rotation.eulerAngles.y, partInfo.rotation.z);
+                    }
 
-                        var tis = New.GetComponentInChildren<TextInputScript>();
+                    if (partInfo.name == "Text")
+                    {
+                        GameObject part = Instantiate(TextPrefab_Dim, partInfo.position, Quaternion.identity, dim.transform);
+                        part.gameObject.name = "Text";
+                        dims.Text = part.gameObject;
+
+                        var tis = part.GetComponentInChildren<TextInputScript>();
 
 
                         // "Text" is read as the placeholder, so the prefab's own text is kept.
-                        if (pos.textinput != "Text")
+                        if (partInfo.textinput != "Text")
                         {
-                            tis.SetText(pos.textinput);
+                            tis.SetText(partInfo.textinput);
                         }
 
-                        Vector3 newpos = pos.position;
-                        New.transform.localPosition = newpos;
-                        New.GetComponent<RectTransform>().sizeDelta = pos.size;
-                        New.transform.rotation = Quaternion.Euler(New.transform.rotation.eulerAngles.x,New.transform.rotation.eulerAngles.y, pos.rotation.z);
-                        New.GetComponent<TextInputScript>().inputField.textComponent.fontSize = dimension.fontsize;
+                        part.transform.localPosition = partInfo.position;
+                        part.GetComponent<RectTransform>().sizeDelta = partInfo.size;
+                        part.transform.rotation = Quaternion.Euler(part.transform.rotation.eulerAngles.x,part.transform.rotation.eulerAngles.y, partInfo.rotation.z);
+                        part.GetComponent<TextInputScript>().inputField.textComponent.fontSize = dimension.fontsize;
                     }
 
-                    if (pos.name == "Area")
+                    if (partInfo.name == "Area")
                     {
-                        GameObject New = Instantiate(BracketPrefab, pos.position, Quaternion.identity, dim.transform);
-                        New.gameObject.name = "Area";
-                        dims.Area = New;
+                        GameObject part = Instantiate(BracketPrefab, partInfo.position, Quaternion.identity, dim.transform);
+                        part.gameObject.name = "Area";
+                        dims.Area = part;
                         // The Area is kept invisible but is still sized and positioned.
-                        New.GetComponent<Image>().enabled = false;
-                        New.GetComponent<RectTransform>().sizeDelta = pos.size;
-                        Vector3 newpos = pos.position;
-                        New.transform.localPosition = newpos;
-                        New.transform.rotation = Quaternion.Euler(New.transform.rotation.eulerAngles.x,New.transform.rotation.eulerAngles.y, pos.rotation.z);
+                        part.GetComponent<Image>().enabled = false;
+                        part.GetComponent<RectTransform>().sizeDelta = partInfo.size;
+                        part.transform.localPosition = partInfo.position;
+                        part.transform.rotation = Quaternion.Euler(part.transform.rotation.eulerAngles.x,part.transform.rotation.eulerAngles.y, partInfo.rotation.z);
                         MoveObject mo = dim.gameObject.GetComponentInChildren<MoveObject>();
 
                         if (mo != null)
                         {
-                            mo.Area = New.gameObject;
+                            mo.Area = part.gameObject;
                         }
 
                     }
@@ -2543,7 +2534,7 @@ public class SaveManager : MonoBehaviour
 
                 LineGenerator _plotlinegen = NewPlot.GetComponent<LineGenerator>();
 
-                MeshClickHandler islocked = NewPlot.GetComponent<MeshClickHandler>();
+                MeshClickHandler clickHandler = NewPlot.GetComponent<MeshClickHandler>();
 
                 foreach (PlotPointInfo plotpoints in plotdata.points)
                 {
@@ -2566,7 +2557,7 @@ public class SaveManager : MonoBehaviour
                     plotpoint.GetComponent<Button>().colors = ColBlock;
 
                 }
-                islocked.islocked = plotdata.islocked;
+                clickHandler.islocked = plotdata.islocked;
                 // Points of a locked plot are hidden and cannot be dragged. Unlocked points stay
                 // visible, with a clear normal colour.
                 if (plotdata.islocked)
@@ -2694,9 +2685,9 @@ public class SaveManager : MonoBehaviour
                     pointobj.transform.localPosition = point.position;
                     ldc.Points.Add(pointobj);
 
-                    Image col = pointobj.GetComponent<Image>();
-                    col.raycastTarget = false;
-                    col.enabled = false;
+                    Image pointImage = pointobj.GetComponent<Image>();
+                    pointImage.raycastTarget = false;
+                    pointImage.enabled = false;
 
                     // One renderer position per point, matching Points.
                     ldc.lr.positionCount += 1;
@@ -2884,7 +2875,7 @@ public class SaveManager : MonoBehaviour
         if (ImageScale != Vector3.zero)
         {
             yield return new WaitForSeconds(0.5f);
-            drawinngmanager.SetImageScale(ImageScale);
+            drawingManager.SetImageScale(ImageScale);
         }
     }
 
@@ -3077,8 +3068,8 @@ public class SaveManager : MonoBehaviour
     private void BuildSpriteFromBase64(string base64Image)
     {
 
-        drawinngmanager = UnityEngine.Object.FindFirstObjectByType<DrawingManager>();
-        if (!string.IsNullOrEmpty(base64Image) && drawinngmanager != null)
+        drawingManager = UnityEngine.Object.FindFirstObjectByType<DrawingManager>();
+        if (!string.IsNullOrEmpty(base64Image) && drawingManager != null)
         {
 
 
@@ -3095,20 +3086,19 @@ public class SaveManager : MonoBehaviour
             Sprite sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), Vector2.zero);
 
             // Activate the overlay image and set its texture to the loaded one
-            drawinngmanager.overlayImage.gameObject.SetActive(true);
-            RawImage overlayImage = drawinngmanager.overlayImage;
+            drawingManager.overlayImage.gameObject.SetActive(true);
+            RawImage overlayImage = drawingManager.overlayImage;
 
-            RectTransform imagrt = overlayImage.GetComponent<RectTransform>();
             if (overlayImage != null)
             {
                 overlayImage.texture = sprite.texture;
             }
 
-            Toolbar overlayEdit = UnityEngine.Object.FindFirstObjectByType<Toolbar>();
+            Toolbar toolbar = UnityEngine.Object.FindFirstObjectByType<Toolbar>();
 
-            if (overlayEdit != null)
+            if (toolbar != null)
             {
-                overlayEdit.OverlayEditButton.interactable = true;
+                toolbar.OverlayEditButton.interactable = true;
             }
         }
         else
@@ -3127,7 +3117,7 @@ public class SaveManager : MonoBehaviour
         RectTransform rawImageRect = rawImage.rectTransform;
 
         // Calculate the aspect ratio of the image
-        float imageAspect = (float)overlay.rect.width / (float)overlay.rect.height;
+        float imageAspect = overlay.rect.width / overlay.rect.height;
 
         // Get the current size of the RawImage's RectTransform
         float rectWidth = rawImageRect.rect.width;
@@ -3172,12 +3162,12 @@ public class SaveManager : MonoBehaviour
         float parentHeight = parentTransform.rect.height;
 
         // Calculate the aspect ratios
-        float aphwidth = originalWidth / originalHeight;
-        float objhwidth = parentWidth / parentHeight;
+        float imageAspect = originalWidth / originalHeight;
+        float parentAspect = parentWidth / parentHeight;
 
         float scaleFactor = 1f;
         // Determine the scale factor to fit within the parent's bounds while maintaining the aspect ratio
-        if (aphwidth > objhwidth)
+        if (imageAspect > parentAspect)
         {
 
             scaleFactor = parentWidth / originalWidth;
@@ -3213,9 +3203,9 @@ public class SaveManager : MonoBehaviour
     {
         yield return new WaitForSeconds(0.5f);
         Toolbar toolbar = UnityEngine.Object.FindFirstObjectByType<Toolbar>();
-        OverlayManager rs = UnityEngine.Object.FindFirstObjectByType<OverlayManager>();
+        OverlayManager overlayManager = UnityEngine.Object.FindFirstObjectByType<OverlayManager>();
         toolbar.OverlayEditButton.interactable = true;
-        rs.Reset();
+        overlayManager.Reset();
 
 
 
@@ -3261,11 +3251,11 @@ public class SaveManager : MonoBehaviour
 
         if (tb.AutoSaveOn)
         {
-            drawinngmanager = UnityEngine.Object.FindFirstObjectByType<DrawingManager>();
+            drawingManager = UnityEngine.Object.FindFirstObjectByType<DrawingManager>();
 
-            if (drawinngmanager != null)
+            if (drawingManager != null)
             {
-                if (!string.IsNullOrEmpty(drawinngmanager.FilePath))
+                if (!string.IsNullOrEmpty(drawingManager.FilePath))
                 {
                     Debug.Log("Saved to existing Filepath!");
                     SaveDrawing(false);
@@ -3298,10 +3288,10 @@ public class SaveManager : MonoBehaviour
         // Generate a unique filename
         string timestamp = System.DateTime.Now.ToString("yyyyMMdd_HHmmss");
         string uniqueFilename = "AutoSave_" + timestamp;
-        drawinngmanager = UnityEngine.Object.FindFirstObjectByType<DrawingManager>();
-        if (drawinngmanager != null)
+        drawingManager = UnityEngine.Object.FindFirstObjectByType<DrawingManager>();
+        if (drawingManager != null)
         {
-            drawinngmanager.FileName = uniqueFilename;
+            drawingManager.FileName = uniqueFilename;
         }
 
         string autoSaveFileName = uniqueFilename + ".drainage";
@@ -3336,7 +3326,7 @@ public class SaveManager : MonoBehaviour
     /// </summary>
     private List<DotInfo> ConvertLoadedDotsList(List<LineInfo> OldLineInfo)
     {
-        List<DotInfo> inflowDotList = new List<DotInfo>();
+        List<DotInfo> dotList = new List<DotInfo>();
         HashSet<string> uniqueDotCodes = new HashSet<string>();
 
         foreach (LineInfo lineData in OldLineInfo)
@@ -3346,13 +3336,13 @@ public class SaveManager : MonoBehaviour
                 if (!uniqueDotCodes.Contains(dotData.code))
                 {
                     uniqueDotCodes.Add(dotData.code);
-                    inflowDotList.Add(dotData);
+                    dotList.Add(dotData);
 
                 }
             }
         }
 
-        return inflowDotList;
+        return dotList;
     }
 
     /// <summary>
