@@ -288,8 +288,7 @@ public class ActionManager : MonoBehaviour
     {
         ShapeScript shapeScript = shape.GetComponent<ShapeScript>();
         SaveManager.ShapeInfo shapeInfo = new SaveManager.ShapeInfo(shapeScript.code, shape.gameObject.name, shape.gameObject.transform.localPosition, shape.gameObject.GetComponent<RectTransform>().sizeDelta, shape.gameObject.transform.rotation.eulerAngles, shapeScript.IsOutLine(), shapeScript.GetOutLineColourAsHex(), shapeScript.GetInfilColourAsHex());
-        string data = JsonUtility.ToJson(shapeInfo, true);
-        return data;
+        return JsonUtility.ToJson(shapeInfo, true);
     }
     /// <summary>
     /// If shape is null, a new shape is created from the saved name. Any name other than "Square"
@@ -328,7 +327,6 @@ public class ActionManager : MonoBehaviour
         DummyShape.name = shapeInfo.name;
         DummyShape.gameObject.GetComponent<RectTransform>().sizeDelta = shapeInfo.size;
         DummyShape.transform.localPosition = shapeInfo.position;
-        var rotation = shapeInfo.rotation;
         // Only the z angle is restored, since these are flat UI elements.
         DummyShape.transform.rotation = Quaternion.Euler(0, 0, shapeInfo.rotation.z);
 
@@ -347,8 +345,7 @@ public class ActionManager : MonoBehaviour
     {
         string assetname = Asset.GetComponent<Image>().sprite.name;
         SaveManager.AssetInfo assetInfo = new SaveManager.AssetInfo(assetname, Asset.gameObject.transform.localPosition, Asset.GetComponent<RectTransform>().sizeDelta, Asset.transform.rotation.eulerAngles, Asset.gameObject.GetComponent<ShapeScript>().code);
-        string data = JsonUtility.ToJson(assetInfo, true);
-        return data;
+        return JsonUtility.ToJson(assetInfo, true);
     }
     /// <summary>
     /// Only "Bush" assets are rebuilt. Any other name, or a missing SaveManager, returns null.
@@ -383,7 +380,6 @@ public class ActionManager : MonoBehaviour
                 gameObject.GetComponent<Image>().sprite = _savemanager.BushSprite;
                 gameObject.gameObject.GetComponent<ShapeScript>().code = assetInfo.code;
 
-                var rotation = assetInfo.rotation;
                 gameObject.transform.rotation = Quaternion.Euler(0, 0, assetInfo.rotation.z);
             }
         }
@@ -409,8 +405,7 @@ public class ActionManager : MonoBehaviour
         SaveManager.TextBoxInfo textInfo = new SaveManager.TextBoxInfo(textBoxScript.code, text, Text.gameObject.transform.localPosition, Text.gameObject.GetComponent<RectTransform>().sizeDelta, Text.gameObject.transform.rotation.eulerAngles,
             textBoxScript.HasBold(), textBoxScript.HasItalic(), textBoxScript.HasUnderline(), textBoxScript.HasHighlight(), textBoxScript.GetHighlightColasHex(), textBoxScript.TextBoxField.gameObject.GetComponent<Image>().color.a,
             textBoxScript.GetHexColor(), textBoxScript.GetTextAlpha(), textBoxScript.GetFontSize());
-        string data = JsonUtility.ToJson(textInfo, true);
-        return data;
+        return JsonUtility.ToJson(textInfo, true);
     }
     GameObject LoadTextFromData(string data, GameObject textobject)
     {
@@ -426,9 +421,7 @@ public class ActionManager : MonoBehaviour
             textobjectData = textobject;
         }
 
-        var position = textInfo.position;
-        textobjectData.transform.localPosition = position;
-        var rotation = textInfo.rotation;
+        textobjectData.transform.localPosition = textInfo.position;
         textobjectData.transform.rotation = Quaternion.Euler(0, 0, textInfo.rotation.z);
         textobjectData.gameObject.GetComponent<RectTransform>().sizeDelta = textInfo.size;
         TextBoxScript textboxScript = textobjectData.GetComponent<TextBoxScript>();
@@ -537,8 +530,7 @@ public class ActionManager : MonoBehaviour
         List<string> texthighlights = new List<string>();
 
         SaveManager.LineInfo info2 = new SaveManager.LineInfo(linecontrol.gameObject.name, linecontrol.gameObject.transform.localPosition, linecontrol.GetLineColorAsHEX(), linecontrol.LineType, linecontrol.isbranched, linecontrol.isDownStream, linecontrol.blindline, linecontrol.isgullyline,overlayList,texthighlights, isFlipped,linecontrol.GetLineStyleType(),linecontrol.arrowlinerenderer.isCreate.ToString());
-        string data = JsonUtility.ToJson(info2, true);
-        return data;
+        return JsonUtility.ToJson(info2, true);
     }
     /// <summary>
     /// Captures a chamber's style, text formatting, attach points and its index on its line, so
@@ -587,8 +579,7 @@ public class ActionManager : MonoBehaviour
             chamberprops.AttachPointA.transform.localPosition,
             chamberprops.AttachPointB.transform.localPosition);
 
-        string data = JsonUtility.ToJson(dotInfo, true);
-        return data;
+        return JsonUtility.ToJson(dotInfo, true);
     }
     /// <summary>
     /// Builds one snapshot for a chamber together with its line by splicing the line's JSON in as a
@@ -612,9 +603,7 @@ public class ActionManager : MonoBehaviour
         int lastBraceIndex = chamberData.LastIndexOf('}');
 
         // Insert the line data into chamberData before the last '}'
-        string combinedData = chamberData.Substring(0, lastBraceIndex) + ", \"LineData\": " + lineData + "}";
-
-        return combinedData;
+        return chamberData.Substring(0, lastBraceIndex) + ", \"LineData\": " + lineData + "}";
     }
 
     /// <summary>
@@ -627,11 +616,8 @@ public class ActionManager : MonoBehaviour
         SaveManager.LineInfo lineInfo = ExtractLineDataSubstring(data);
         if (lineInfo != null)
         {
-            GameObject LinePrefab = _savemanager.LinePrefab;
-            Transform LineParent = _savemanager.LineParent.transform;
-
             // Create a new Line object from the prefab
-            GameObject newLine = Instantiate(LinePrefab, _savemanager.LineParent.transform.position, Quaternion.identity, _savemanager.LineParent.transform);
+            GameObject newLine = Instantiate(_savemanager.LinePrefab, _savemanager.LineParent.transform.position, Quaternion.identity, _savemanager.LineParent.transform);
             newLine.name = lineInfo.Line_Name;
             newLine.transform.localPosition = lineInfo.lineobjpos;
 
@@ -831,8 +817,7 @@ public class ActionManager : MonoBehaviour
                 {
                     DotPrefab = _savemanager.AcoPrefab;
                 }
-                Vector3 doublevec = dotInfo.position;
-                GameObject defectdot = Instantiate(DotPrefab, doublevec, Quaternion.identity, _savemanager.DotParent.transform);
+                GameObject defectdot = Instantiate(DotPrefab, dotInfo.position, Quaternion.identity, _savemanager.DotParent.transform);
                 defectdot.name = dotInfo.reference;
                 if (dotInfo.objTag != null)
                 {
@@ -1062,13 +1047,11 @@ public class ActionManager : MonoBehaviour
                     defectdot.GetComponent<ChamberProperties>().NoneStyle();
                 }
 
-                Vector3 doublevec1 = dotInfo.AttachPosA;
                 if (chamberProp.AttachPointA != null)
                 {
                     chamberProp.AttachPointA.transform.localPosition = dotInfo.AttachPosA;
                 }
 
-                Vector3 doublevec2 = dotInfo.AttachPosB;
                 if (chamberProp.AttachPointB != null)
                 {
                     chamberProp.AttachPointB.transform.localPosition = dotInfo.AttachPosB;
@@ -1126,8 +1109,7 @@ public class ActionManager : MonoBehaviour
                 if (dotInfo.objTag != null && dotInfo.objTag == "Aco")
                 {
                     DrainScript ds = defectdot.GetComponent<DrainScript>();
-                    Vector3 dotpoint = dotInfo.ConnectionPoint;
-                    ds.Point.GetComponent<RectTransform>().anchoredPosition = dotpoint;
+                    ds.Point.GetComponent<RectTransform>().anchoredPosition = dotInfo.ConnectionPoint;
                     defectdot.gameObject.GetComponent<RectTransform>().sizeDelta = dotInfo.DrainSize;
                     defectdot.gameObject.transform.localRotation = Quaternion.Euler(0, 0, dotInfo.DrainRotation.z);
                     chamberProp.DrainPointStlye();
@@ -1155,12 +1137,11 @@ public class ActionManager : MonoBehaviour
         {
             DotPrefab = _savemanager.AcoPrefab;
         }
-        Vector3 doublevec = dotInfo.position;
         GameObject defectdot = null;
 
         if (Dot == null)
         {
-            defectdot = Instantiate(DotPrefab, doublevec, Quaternion.identity, _savemanager.DotParent.transform);
+            defectdot = Instantiate(DotPrefab, dotInfo.position, Quaternion.identity, _savemanager.DotParent.transform);
         }
         else
         {
@@ -1358,13 +1339,11 @@ public class ActionManager : MonoBehaviour
             defectdot.GetComponent<ChamberProperties>().NoneStyle();
         }
 
-        Vector3 doublevec1 = dotInfo.AttachPosA;
         if (chamberProp.AttachPointA != null)
         {
             chamberProp.AttachPointA.transform.localPosition = dotInfo.AttachPosA;
         }
 
-        Vector3 doublevec2 = dotInfo.AttachPosB;
         if (chamberProp.AttachPointB != null)
         {
             chamberProp.AttachPointB.transform.localPosition = dotInfo.AttachPosB;
@@ -1420,8 +1399,7 @@ public class ActionManager : MonoBehaviour
         if (dotInfo.objTag != null && dotInfo.objTag == "Aco")
         {
             DrainScript ds = defectdot.GetComponent<DrainScript>();
-            Vector3 dotpoint = dotInfo.ConnectionPoint;
-            ds.Point.GetComponent<RectTransform>().anchoredPosition = dotpoint;
+            ds.Point.GetComponent<RectTransform>().anchoredPosition = dotInfo.ConnectionPoint;
             defectdot.gameObject.GetComponent<RectTransform>().sizeDelta = dotInfo.DrainSize;
             defectdot.gameObject.transform.localRotation = Quaternion.Euler(0, 0, dotInfo.DrainRotation.z);
             chamberProp.DrainPointStlye();
