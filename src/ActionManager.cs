@@ -46,11 +46,11 @@ public class ActionManager : MonoBehaviour
     private DrainageTool dt;
     private ChambersManager chambersManager;
     private MessagePromptScript prompt;
-    private Transform defectParent;
+    private Transform dotParent;
     public lineController CurrentLC;
     private ChamberStyleManager CSM;
     /// <summary>
-    /// defectParent is read from DrainageTool, so a DrainageTool must exist in the scene before
+    /// dotParent is read from DrainageTool, so a DrainageTool must exist in the scene before
     /// Start runs.
     /// </summary>
     public void Start()
@@ -66,7 +66,7 @@ public class ActionManager : MonoBehaviour
         chambersManager = FindFirstObjectByType<ChambersManager>();
         prompt = FindFirstObjectByType<MessagePromptScript>();
         CSM = FindFirstObjectByType<ChamberStyleManager>();
-        defectParent = dt.dotparent.transform;
+        dotParent = dt.dotparent.transform;
     }
 
     /// <summary>
@@ -817,18 +817,18 @@ public class ActionManager : MonoBehaviour
                 {
                     DotPrefab = _savemanager.AcoPrefab;
                 }
-                GameObject defectdot = Instantiate(DotPrefab, dotInfo.position, Quaternion.identity, _savemanager.DotParent.transform);
-                defectdot.name = dotInfo.reference;
+                GameObject dotObject = Instantiate(DotPrefab, dotInfo.position, Quaternion.identity, _savemanager.DotParent.transform);
+                dotObject.name = dotInfo.reference;
                 if (dotInfo.objTag != null)
                 {
-                    defectdot.tag = dotInfo.objTag;
+                    dotObject.tag = dotInfo.objTag;
                 }   // Set the properties of the new Dot object
 
-                ChamberProperties chamberProp = defectdot.GetComponent<ChamberProperties>();
+                ChamberProperties chamberProp = dotObject.GetComponent<ChamberProperties>();
 
                 if (dotInfo.objTag != null && dotInfo.objTag == "Aco")
                 {
-                    DrainScript ds = defectdot.GetComponent<DrainScript>();
+                    DrainScript ds = dotObject.GetComponent<DrainScript>();
                     if (ds != null)
                     {
                         ds.Point.SetActive(true);
@@ -840,7 +840,7 @@ public class ActionManager : MonoBehaviour
                     }
                 }
 
-                defectdot.transform.localPosition = dotInfo.position;
+                dotObject.transform.localPosition = dotInfo.position;
                 chamberProp.line = CurrentLC;
                 chamberProp.ReferenceInputField.text = dotInfo.reference;
                 chamberProp.ILInputField.text = dotInfo.invertlevel;
@@ -866,8 +866,8 @@ public class ActionManager : MonoBehaviour
                 if (dotInfo.isblindpoint == true)
                 {
                     chamberProp.ChamberBlind = true;
-                    defectdot.GetComponent<ChamberProperties>().NoneStyle();
-                    defectdot.gameObject.name = "BlindPoint";
+                    dotObject.GetComponent<ChamberProperties>().NoneStyle();
+                    dotObject.gameObject.name = "BlindPoint";
                     chamberProp.LineControllers.Reverse();
                 }
 
@@ -1044,7 +1044,7 @@ public class ActionManager : MonoBehaviour
                 if (dotInfo.isbend == true)
                 {
                     chamberProp.isBend = true;
-                    defectdot.GetComponent<ChamberProperties>().NoneStyle();
+                    dotObject.GetComponent<ChamberProperties>().NoneStyle();
                 }
 
                 if (chamberProp.AttachPointA != null)
@@ -1108,14 +1108,14 @@ public class ActionManager : MonoBehaviour
                 // object, and the connection point goes on the Point child.
                 if (dotInfo.objTag != null && dotInfo.objTag == "Aco")
                 {
-                    DrainScript ds = defectdot.GetComponent<DrainScript>();
+                    DrainScript ds = dotObject.GetComponent<DrainScript>();
                     ds.Point.GetComponent<RectTransform>().anchoredPosition = dotInfo.ConnectionPoint;
-                    defectdot.gameObject.GetComponent<RectTransform>().sizeDelta = dotInfo.DrainSize;
-                    defectdot.gameObject.transform.localRotation = Quaternion.Euler(0, 0, dotInfo.DrainRotation.z);
+                    dotObject.gameObject.GetComponent<RectTransform>().sizeDelta = dotInfo.DrainSize;
+                    dotObject.gameObject.transform.localRotation = Quaternion.Euler(0, 0, dotInfo.DrainRotation.z);
                     chamberProp.DrainPointStlye();
                 }
 
-                return defectdot;
+                return dotObject;
             }
         }
         else
@@ -1137,27 +1137,27 @@ public class ActionManager : MonoBehaviour
         {
             DotPrefab = _savemanager.AcoPrefab;
         }
-        GameObject defectdot = null;
+        GameObject dotObject = null;
 
         if (Dot == null)
         {
-            defectdot = Instantiate(DotPrefab, dotInfo.position, Quaternion.identity, _savemanager.DotParent.transform);
+            dotObject = Instantiate(DotPrefab, dotInfo.position, Quaternion.identity, _savemanager.DotParent.transform);
         }
         else
         {
-            defectdot = Dot;
+            dotObject = Dot;
         }
 
-        defectdot.name = dotInfo.reference;
+        dotObject.name = dotInfo.reference;
         if (dotInfo.objTag != null)
         {
-            defectdot.tag = dotInfo.objTag;
+            dotObject.tag = dotInfo.objTag;
         }
-        ChamberProperties chamberProp = defectdot.GetComponent<ChamberProperties>();
+        ChamberProperties chamberProp = dotObject.GetComponent<ChamberProperties>();
 
         if (dotInfo.objTag != null && dotInfo.objTag == "Aco")
         {
-            DrainScript ds = defectdot.GetComponent<DrainScript>();
+            DrainScript ds = dotObject.GetComponent<DrainScript>();
             if (ds != null)
             {
                 ds.Point.SetActive(true);
@@ -1169,7 +1169,7 @@ public class ActionManager : MonoBehaviour
             }
         }
 
-        defectdot.transform.localPosition = dotInfo.position;
+        dotObject.transform.localPosition = dotInfo.position;
         chamberProp.ReferenceInputField.text = dotInfo.reference;
         chamberProp.ILInputField.text = dotInfo.invertlevel;
         chamberProp.code = dotInfo.code;
@@ -1192,8 +1192,8 @@ public class ActionManager : MonoBehaviour
         if (dotInfo.isblindpoint == true)
         {
             chamberProp.ChamberBlind = true;
-            defectdot.GetComponent<ChamberProperties>().NoneStyle();
-            defectdot.gameObject.name = "BlindPoint";
+            dotObject.GetComponent<ChamberProperties>().NoneStyle();
+            dotObject.gameObject.name = "BlindPoint";
             chamberProp.LineControllers.Reverse();
         }
 
@@ -1336,7 +1336,7 @@ public class ActionManager : MonoBehaviour
         if (dotInfo.isbend == true)
         {
             chamberProp.isBend = true;
-            defectdot.GetComponent<ChamberProperties>().NoneStyle();
+            dotObject.GetComponent<ChamberProperties>().NoneStyle();
         }
 
         if (chamberProp.AttachPointA != null)
@@ -1398,10 +1398,10 @@ public class ActionManager : MonoBehaviour
 
         if (dotInfo.objTag != null && dotInfo.objTag == "Aco")
         {
-            DrainScript ds = defectdot.GetComponent<DrainScript>();
+            DrainScript ds = dotObject.GetComponent<DrainScript>();
             ds.Point.GetComponent<RectTransform>().anchoredPosition = dotInfo.ConnectionPoint;
-            defectdot.gameObject.GetComponent<RectTransform>().sizeDelta = dotInfo.DrainSize;
-            defectdot.gameObject.transform.localRotation = Quaternion.Euler(0, 0, dotInfo.DrainRotation.z);
+            dotObject.gameObject.GetComponent<RectTransform>().sizeDelta = dotInfo.DrainSize;
+            dotObject.gameObject.transform.localRotation = Quaternion.Euler(0, 0, dotInfo.DrainRotation.z);
             chamberProp.DrainPointStlye();
         }
 
@@ -1413,7 +1413,7 @@ public class ActionManager : MonoBehaviour
             }
         }
 
-        return defectdot;
+        return dotObject;
     }
 
     /// <summary>
