@@ -43,7 +43,7 @@ public class ActionManager : MonoBehaviour
     private UndoRedoButtonScript UndoredoScript;
     private MenuManager menumanager;
     private SaveManager _savemanager;
-    private DrainageTool dt;
+    private DrainageTool drainageTool;
     private ChambersManager chambersManager;
     private MessagePromptScript prompt;
     private Transform dotParent;
@@ -60,13 +60,13 @@ public class ActionManager : MonoBehaviour
         ActionList = new List<ActionInfo>();
         RedoList = new List<ActionInfo>();
         _savemanager = GetComponent<SaveManager>();
-        dt = FindFirstObjectByType<DrainageTool>();
+        drainageTool = FindFirstObjectByType<DrainageTool>();
         UndoredoScript = FindFirstObjectByType<UndoRedoButtonScript>();
         menumanager = FindFirstObjectByType<MenuManager>();
         chambersManager = FindFirstObjectByType<ChambersManager>();
         prompt = FindFirstObjectByType<MessagePromptScript>();
         CSM = FindFirstObjectByType<ChamberStyleManager>();
-        dotParent = dt.dotparent.transform;
+        dotParent = drainageTool.dotparent.transform;
     }
 
     /// <summary>
@@ -310,27 +310,27 @@ public class ActionManager : MonoBehaviour
             shapeparent = _savemanager.CircleParent;
         }
 
-        GameObject DummyShape = null;
+        GameObject shapeObject = null;
 
         // Check if there's an existing shape
         if (shape == null)
         {
             // No existing shape, instantiate a new one
-            DummyShape = Instantiate(shapeprefab, shapeInfo.position, Quaternion.identity, shapeparent);
+            shapeObject = Instantiate(shapeprefab, shapeInfo.position, Quaternion.identity, shapeparent);
         }
         else
         {
             // Use the existing shape
-            DummyShape = shape;
+            shapeObject = shape;
         }
 
-        DummyShape.name = shapeInfo.name;
-        DummyShape.gameObject.GetComponent<RectTransform>().sizeDelta = shapeInfo.size;
-        DummyShape.transform.localPosition = shapeInfo.position;
+        shapeObject.name = shapeInfo.name;
+        shapeObject.gameObject.GetComponent<RectTransform>().sizeDelta = shapeInfo.size;
+        shapeObject.transform.localPosition = shapeInfo.position;
         // Only the z angle is restored, since these are flat UI elements.
-        DummyShape.transform.rotation = Quaternion.Euler(0, 0, shapeInfo.rotation.z);
+        shapeObject.transform.rotation = Quaternion.Euler(0, 0, shapeInfo.rotation.z);
 
-        ShapeScript shapeScript = DummyShape.gameObject.GetComponent<ShapeScript>();
+        ShapeScript shapeScript = shapeObject.gameObject.GetComponent<ShapeScript>();
         if (shapeScript != null)
         {
             shapeScript.code = shapeInfo.code;
@@ -339,7 +339,7 @@ public class ActionManager : MonoBehaviour
             shapeScript.SetInfilColourFromHex(shapeInfo.InfilColour);
         }
 
-        return DummyShape;
+        return shapeObject;
     }
     string SaveAssetData(GameObject Asset)
     {
@@ -354,7 +354,7 @@ public class ActionManager : MonoBehaviour
     {
         SaveManager.AssetInfo assetInfo = JsonUtility.FromJson<SaveManager.AssetInfo>(data);
         GameObject shapeprefab = null;
-        Transform shapeparent = null; GameObject gameObject = null;
+        Transform shapeparent = null; GameObject bush = null;
 
         if (_savemanager != null)
         {
@@ -367,24 +367,24 @@ public class ActionManager : MonoBehaviour
                 if (Asset == null)
                 {
                     // No existing shape, instantiate a new one
-                    gameObject = Instantiate(shapeprefab, assetInfo.pos, Quaternion.identity, shapeparent);
+                    bush = Instantiate(shapeprefab, assetInfo.pos, Quaternion.identity, shapeparent);
                 }
                 else
                 {
                     // Use the existing shape
-                    gameObject = Asset;
+                    bush = Asset;
                 }
-                gameObject.gameObject.name = assetInfo.name;
-                gameObject.transform.localPosition = assetInfo.pos;
-                gameObject.GetComponent<RectTransform>().sizeDelta = assetInfo.size;
-                gameObject.GetComponent<Image>().sprite = _savemanager.BushSprite;
-                gameObject.gameObject.GetComponent<ShapeScript>().code = assetInfo.code;
+                bush.gameObject.name = assetInfo.name;
+                bush.transform.localPosition = assetInfo.pos;
+                bush.GetComponent<RectTransform>().sizeDelta = assetInfo.size;
+                bush.GetComponent<Image>().sprite = _savemanager.BushSprite;
+                bush.gameObject.GetComponent<ShapeScript>().code = assetInfo.code;
 
-                gameObject.transform.rotation = Quaternion.Euler(0, 0, assetInfo.rotation.z);
+                bush.transform.rotation = Quaternion.Euler(0, 0, assetInfo.rotation.z);
             }
         }
 
-        return gameObject;
+        return bush;
     }
     /// <summary>
     /// When textInput is non-null it is saved in place of the field's current text, so a caller can
@@ -410,21 +410,21 @@ public class ActionManager : MonoBehaviour
     GameObject LoadTextFromData(string data, GameObject textobject)
     {
         SaveManager.TextBoxInfo textInfo = JsonUtility.FromJson<SaveManager.TextBoxInfo>(data);
-        GameObject textobjectData = null;
+        GameObject textBox = null;
 
         if (textobject == null)
         {
-            textobjectData = Instantiate(_savemanager.TextBoxPrefab, textInfo.position, Quaternion.identity, _savemanager.TextBoxParent.transform);
+            textBox = Instantiate(_savemanager.TextBoxPrefab, textInfo.position, Quaternion.identity, _savemanager.TextBoxParent.transform);
         }
         else
         {
-            textobjectData = textobject;
+            textBox = textobject;
         }
 
-        textobjectData.transform.localPosition = textInfo.position;
-        textobjectData.transform.rotation = Quaternion.Euler(0, 0, textInfo.rotation.z);
-        textobjectData.gameObject.GetComponent<RectTransform>().sizeDelta = textInfo.size;
-        TextBoxScript textboxScript = textobjectData.GetComponent<TextBoxScript>();
+        textBox.transform.localPosition = textInfo.position;
+        textBox.transform.rotation = Quaternion.Euler(0, 0, textInfo.rotation.z);
+        textBox.gameObject.GetComponent<RectTransform>().sizeDelta = textInfo.size;
+        TextBoxScript textboxScript = textBox.GetComponent<TextBoxScript>();
         textboxScript.code = textInfo.code;
         textboxScript.TextBoxField.text = textInfo.text;
         textboxScript.TextBoxField.textComponent.fontSize = textInfo.fontsize;
@@ -483,7 +483,7 @@ public class ActionManager : MonoBehaviour
         textboxScript.UpdateSize();
         textboxScript.UpdateTextBox();
 
-        return textobjectData;
+        return textBox;
     }
     /// <summary>
     /// Returns null for a null line. SaveDrainageData relies on this to tell that a chamber is not
@@ -529,8 +529,8 @@ public class ActionManager : MonoBehaviour
         // Always written as an empty list.
         List<string> texthighlights = new List<string>();
 
-        SaveManager.LineInfo info2 = new SaveManager.LineInfo(linecontrol.gameObject.name, linecontrol.gameObject.transform.localPosition, linecontrol.GetLineColorAsHEX(), linecontrol.LineType, linecontrol.isbranched, linecontrol.isDownStream, linecontrol.blindline, linecontrol.isgullyline,overlayList,texthighlights, isFlipped,linecontrol.GetLineStyleType(),linecontrol.arrowlinerenderer.isCreate.ToString());
-        return JsonUtility.ToJson(info2, true);
+        SaveManager.LineInfo lineInfo = new SaveManager.LineInfo(linecontrol.gameObject.name, linecontrol.gameObject.transform.localPosition, linecontrol.GetLineColorAsHEX(), linecontrol.LineType, linecontrol.isbranched, linecontrol.isDownStream, linecontrol.blindline, linecontrol.isgullyline,overlayList,texthighlights, isFlipped,linecontrol.GetLineStyleType(),linecontrol.arrowlinerenderer.isCreate.ToString());
+        return JsonUtility.ToJson(lineInfo, true);
     }
     /// <summary>
     /// Captures a chamber's style, text formatting, attach points and its index on its line, so
@@ -648,27 +648,27 @@ public class ActionManager : MonoBehaviour
 
             // Each saved label overlay is rebuilt under the line's ReferenceParent and left
             // inactive. RebuildOverlays, called after all flags are set, takes over display.
-            foreach (SaveManager.RefOverlayInfo reflist in lineInfo.RefOverlays)
+            foreach (SaveManager.RefOverlayInfo overlayInfo in lineInfo.RefOverlays)
             {
-                GameObject newref = Instantiate(_savemanager.refprefab, reflist.refobjposition, Quaternion.identity, lc.ReferenceParent.transform);
-                newref.gameObject.name = reflist.name;
-                ReferenceScript refori = newref.GetComponentInChildren<ReferenceScript>();
-                RectTransform reftextrect = refori.gameObject.GetComponent<RectTransform>();
-                refori.gameObject.transform.localPosition = reflist.refobjposition;
-                reftextrect.sizeDelta = reflist.refobjscale;
-                refori.Reference.gameObject.transform.localPosition = reflist.reftextpos;
-                refori.Reference.gameObject.GetComponent<RectTransform>().sizeDelta = reflist.reftextscale;
+                GameObject newref = Instantiate(_savemanager.refprefab, overlayInfo.refobjposition, Quaternion.identity, lc.ReferenceParent.transform);
+                newref.gameObject.name = overlayInfo.name;
+                ReferenceScript refscript = newref.GetComponentInChildren<ReferenceScript>();
+                RectTransform reftextrect = refscript.gameObject.GetComponent<RectTransform>();
+                refscript.gameObject.transform.localPosition = overlayInfo.refobjposition;
+                reftextrect.sizeDelta = overlayInfo.refobjscale;
+                refscript.Reference.gameObject.transform.localPosition = overlayInfo.reftextpos;
+                refscript.Reference.gameObject.GetComponent<RectTransform>().sizeDelta = overlayInfo.reftextscale;
                 // A font size of 0 is treated as not saved, so the prefab's size is kept.
-                if (reflist.reftextsize != 0)
+                if (overlayInfo.reftextsize != 0)
                 {
-                    refori.PipeReference.textComponent.fontSize = reflist.reftextsize;
+                    refscript.PipeReference.textComponent.fontSize = overlayInfo.reftextsize;
                 }
                 // Validate hex color format before parsing
                 Color color;
-                if (ColorUtility.TryParseHtmlString(reflist.textcolor, out color))
+                if (ColorUtility.TryParseHtmlString(overlayInfo.textcolor, out color))
                 {
-                    color.a = reflist.textalpha;
-                    refori.PipeReference.textComponent.color = color;
+                    color.a = overlayInfo.textalpha;
+                    refscript.PipeReference.textComponent.color = color;
                 }
                 else
                 {
@@ -680,36 +680,36 @@ public class ActionManager : MonoBehaviour
                 FontStyles currentStyle = FontStyles.Normal;
 
                 // Combine only the active styles
-                if (reflist.isbold == true)
+                if (overlayInfo.isbold == true)
                 {
                     currentStyle |= FontStyles.Bold;
                 }
 
-                if (reflist.isitalic == true)
+                if (overlayInfo.isitalic == true)
                 {
                     currentStyle |= FontStyles.Italic;
                 }
 
-                if (reflist.isunderline == true)
+                if (overlayInfo.isunderline == true)
                 {
                     currentStyle |= FontStyles.Underline;
                 }
 
-                if (reflist.ishighlight == true && reflist.highlightcol != null)
+                if (overlayInfo.ishighlight == true && overlayInfo.highlightcol != null)
                 {
-                    refori.SetHighlightColFromHex(reflist.highlightcol);
-                    Image img = refori.PipeReference.gameObject.GetComponent<Image>();
+                    refscript.SetHighlightColFromHex(overlayInfo.highlightcol);
+                    Image img = refscript.PipeReference.gameObject.GetComponent<Image>();
                     Color highlightColor = img.color;
-                    highlightColor.a = reflist.highlightopacity;
+                    highlightColor.a = overlayInfo.highlightopacity;
                     img.color = highlightColor;
                 }
 
-                refori.PipeReference.textComponent.fontStyle = currentStyle;
-                refori.UpdateOverlay();
-                refori.Size = reflist.size;
-                refori.Material = reflist.material;
-                refori.Length = reflist.length;
-                refori.UpdateReferences();
+                refscript.PipeReference.textComponent.fontStyle = currentStyle;
+                refscript.UpdateOverlay();
+                refscript.Size = overlayInfo.size;
+                refscript.Material = overlayInfo.material;
+                refscript.Length = overlayInfo.length;
+                refscript.UpdateReferences();
 
                 newref.gameObject.SetActive(false);
             }
@@ -1407,9 +1407,9 @@ public class ActionManager : MonoBehaviour
 
         if (chamberProp.LineControllers != null)
         {
-            foreach (lineController conts in chamberProp.LineControllers)
+            foreach (lineController line in chamberProp.LineControllers)
             {
-                conts.RebuildOverlays();
+                line.RebuildOverlays();
             }
         }
 
@@ -1488,7 +1488,7 @@ public class ActionManager : MonoBehaviour
     /// </summary>
     GameObject FindObjectByCode(string ObjectData, string ObjectTag)
     {
-        GameObject GetObject = null;
+        GameObject found = null;
 
         string code = "";
         if (ObjectTag == "Shape")
@@ -1503,7 +1503,7 @@ public class ActionManager : MonoBehaviour
                     ShapeScript ss = child.gameObject.GetComponent<ShapeScript>();
                     if (ss != null && ss.code == code)
                     {
-                        GetObject = child.gameObject;
+                        found = child.gameObject;
                     }
                 }
             }
@@ -1514,7 +1514,7 @@ public class ActionManager : MonoBehaviour
                     ShapeScript ss = child.gameObject.GetComponent<ShapeScript>();
                     if (ss != null && ss.code == code)
                     {
-                        GetObject = child.gameObject;
+                        found = child.gameObject;
                     }
                 }
             }
@@ -1531,7 +1531,7 @@ public class ActionManager : MonoBehaviour
                     TextBoxScript ts = child.gameObject.GetComponent<TextBoxScript>();
                     if (ts != null && ts.code == code)
                     {
-                        GetObject = child.gameObject;
+                        found = child.gameObject;
                     }
                 }
             }
@@ -1549,7 +1549,7 @@ public class ActionManager : MonoBehaviour
                     ShapeScript ss = child.gameObject.GetComponent<ShapeScript>();
                     if (ss != null && ss.code == code)
                     {
-                        GetObject = child.gameObject;
+                        found = child.gameObject;
                     }
                 }
             }
@@ -1563,7 +1563,7 @@ public class ActionManager : MonoBehaviour
                     RoadScript rs = child.gameObject.GetComponent<RoadScript>();
                     if (rs != null && rs.code == code)
                     {
-                        GetObject = child.gameObject;
+                        found = child.gameObject;
                     }
                 }
             }
@@ -1581,12 +1581,12 @@ public class ActionManager : MonoBehaviour
                     ChamberProperties cs = child.gameObject.GetComponent<ChamberProperties>();
                     if (cs != null && cs.code == code)
                     {
-                        GetObject = child.gameObject;
+                        found = child.gameObject;
                     }
                 }
             }
         }
 
-        return GetObject;
+        return found;
     }
 }
