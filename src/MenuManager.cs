@@ -30,7 +30,7 @@ public class MenuManager : MonoBehaviour
     private Toolbar tb;
     private SelectModeScript selectmode;
     private SaveManager saveManager;
-    private DrawingManager drawingmanaer;
+    private DrawingManager drawingManager;
     private OverlayManager overlayManager;
     private MessagePromptScript prompt;
     private LayerScript layerscript;
@@ -401,9 +401,9 @@ public class MenuManager : MonoBehaviour
                 LineDrawController linecont = child.gameObject.GetComponent<LineDrawController>();
                 if (linecont != null)
                 {
-                    foreach (Transform dots in linecont.linebttnParent.transform)
+                    foreach (Transform segmentButton in linecont.linebttnParent.transform)
                     {
-                        LineSegmentScript script = dots.GetComponent<LineSegmentScript>();
+                        LineSegmentScript script = segmentButton.GetComponent<LineSegmentScript>();
                         if (script != null)
                         {
                             script.DeselectLine();
@@ -593,9 +593,9 @@ public class MenuManager : MonoBehaviour
         titlerect.anchoredPosition = Vector2.zero; // Adjust offset
 
 
-        GameObject overlay = Instantiate(CompanyLogo.gameObject, DrawingOverlay.transform);
-        RectTransform overlayrect = overlay.GetComponent<RectTransform>();
-        overlayrect.anchoredPosition= new Vector2(10, 10);
+        GameObject logo = Instantiate(CompanyLogo.gameObject, DrawingOverlay.transform);
+        RectTransform logoRect = logo.GetComponent<RectTransform>();
+        logoRect.anchoredPosition= new Vector2(10, 10);
     }
 
     public void StopLoad()
@@ -716,8 +716,8 @@ public class MenuManager : MonoBehaviour
             layerscript.ResetLayerToggles();
         }
 
-        drawingmanaer = FindFirstObjectByType<DrawingManager>();
-        drawingmanaer.GetDrawingInfo();
+        drawingManager = FindFirstObjectByType<DrawingManager>();
+        drawingManager.GetDrawingInfo();
         CurrentDrawing = drawing;
 
         ToolSelection.SetActive(true);
@@ -771,8 +771,8 @@ public class MenuManager : MonoBehaviour
             layerscript.ResetLayerToggles();
         }
 
-        drawingmanaer = FindFirstObjectByType<DrawingManager>();
-        drawingmanaer.GetDrawingInfo();
+        drawingManager = FindFirstObjectByType<DrawingManager>();
+        drawingManager.GetDrawingInfo();
         CurrentDrawing = drawing;
 
         ToolSelection.SetActive(true);
@@ -783,11 +783,11 @@ public class MenuManager : MonoBehaviour
         overlayManager.GridSlider.value = 0.92f;
 
 
-        MapManager ToggleMap = FindFirstObjectByType<MapManager>();
+        MapManager mapManager = FindFirstObjectByType<MapManager>();
 
-        if(ToggleMap != null)
+        if(mapManager != null)
         {
-            ToggleMap.ToggleMap();
+            mapManager.ToggleMap();
         }
 
     }
