@@ -99,9 +99,9 @@ public class TitleBlockScript : MonoBehaviour
 
     public void HideAllPrompt()
     {
-        foreach (GameObject obj in blocks)
+        foreach (GameObject block in blocks)
         {
-            BlockScript blockScript = obj.GetComponent<BlockScript>();
+            BlockScript blockScript = block.GetComponent<BlockScript>();
 
             if (blockScript != null)
             {
@@ -112,9 +112,9 @@ public class TitleBlockScript : MonoBehaviour
 
     public void HideAllExcept(GameObject Prompt)
     {
-        foreach (GameObject obj in blocks)
+        foreach (GameObject block in blocks)
         {
-            BlockScript blockScript = obj.GetComponent<BlockScript>();
+            BlockScript blockScript = block.GetComponent<BlockScript>();
 
             if (blockScript != null && blockScript.ManageBlockMenu.gameObject != Prompt)
             {
@@ -133,23 +133,23 @@ public class TitleBlockScript : MonoBehaviour
             firstRT.localPosition = new Vector3(firstRT.localPosition.x, 0f);
             for (int i = 1; i < childCount; i++)
             {
-                GameObject child = blocks[i];
-                GameObject children = blocks[i - 1];
+                GameObject block = blocks[i];
+                GameObject previousBlock = blocks[i - 1];
 
-                RectTransform prevRT = child.GetComponent<RectTransform>();
-                RectTransform currentRT = children.GetComponent<RectTransform>();
+                RectTransform currentRT = block.GetComponent<RectTransform>();
+                RectTransform prevRT = previousBlock.GetComponent<RectTransform>();
 
-                float xPos = currentRT.localPosition.x;
-                float yPos = currentRT.localPosition.y + currentRT.sizeDelta.y;
+                float xPos = prevRT.localPosition.x;
+                float yPos = prevRT.localPosition.y + prevRT.sizeDelta.y;
                 Vector3 position = new Vector3(xPos, yPos);
 
                 // The last entry, normally the legend, keeps its own name.
                 if (i < childCount - 1)
                 {
-                    child.gameObject.name = "Block" + i.ToString();
+                    block.gameObject.name = "Block" + i.ToString();
                 }
 
-                prevRT.localPosition = position;
+                currentRT.localPosition = position;
             }
         }
     }
