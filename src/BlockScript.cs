@@ -168,14 +168,14 @@ public class BlockScript : MonoBehaviour {
         int currentIndex = titleblockscript.blocks.IndexOf(gameObject);
         // "Previous" is the higher index; from Count-2 it wraps to 0, so the last entry is skipped
         // both ways (an only entry goes to itself).
-        int nextIndex = (currentIndex + 1 + titleblockscript.blocks.Count) % titleblockscript.blocks.Count;
+        int previousIndex = (currentIndex + 1 + titleblockscript.blocks.Count) % titleblockscript.blocks.Count;
         if (currentIndex == titleblockscript.blocks.IndexOf(titleblockscript.blocks[Mathf.Max(titleblockscript.blocks.Count - 2, 0)])) {
-            nextIndex = titleblockscript.blocks.IndexOf(titleblockscript.blocks[0]);
+            previousIndex = titleblockscript.blocks.IndexOf(titleblockscript.blocks[0]);
         }
 
         Debug.Log(currentIndex);
 
-        BlockScript Previous = titleblockscript.blocks[nextIndex].GetComponent<BlockScript>();
+        BlockScript Previous = titleblockscript.blocks[previousIndex].GetComponent<BlockScript>();
         if (Previous != null) {
             Previous.ContentText.ActivateInputField();
         }
