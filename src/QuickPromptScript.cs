@@ -32,21 +32,21 @@ public class QuickPromptScript : MonoBehaviour
         screenPosition.z = 0f;
 
         // Convert the normalized zoom to the range between 1 and 3
-        float f = 3f - Mathf.Pow((currentZoom - 50f) / (1000f - 50f), 0.1f) * 2f;
+        float pivotY = 3f - Mathf.Pow((currentZoom - 50f) / (1000f - 50f), 0.1f) * 2f;
 
         // Clamp the value between 1.5 and 3
-        f = Mathf.Clamp(f, 1.5f, 3);
+        pivotY = Mathf.Clamp(pivotY, 1.5f, 3);
 
-        // f = 3 − 2·t^0.1 with t = (zoom − 50) / 950. Zoom 50 gives 3 and zoom 100 about 1.5, so
+        // pivotY = 3 − 2·t^0.1 with t = (zoom − 50) / 950. Zoom 50 gives 3 and zoom 100 about 1.5, so
         // most zooms hit the 1.5 floor. Expects zoom within 50–1000.
         RectTransform rectTransformAddBranch = AddBranchPrompt.GetComponent<RectTransform>();
         RectTransform rectTransformChamberProperties = ChamberPropertiesPrompt.GetComponent<RectTransform>();
 
         // Store the original pivot values to preserve the X value
-        rectTransformAddBranch.pivot = new Vector2(rectTransformAddBranch.pivot.x, f);
-        // A pivot y above 1 puts the prompt below the placed point, with its top (f − 1) rect
+        rectTransformAddBranch.pivot = new Vector2(rectTransformAddBranch.pivot.x, pivotY);
+        // A pivot y above 1 puts the prompt below the placed point, with its top (pivotY − 1) rect
         // heights under it. This prompt sits a further 0.75 of its height lower.
-        rectTransformChamberProperties.pivot = new Vector2(rectTransformChamberProperties.pivot.x, f + 0.75f);
+        rectTransformChamberProperties.pivot = new Vector2(rectTransformChamberProperties.pivot.x, pivotY + 0.75f);
 
         AddBranchPrompt.SetActive(true);
         ChamberPropertiesPrompt.SetActive(true);
@@ -63,14 +63,14 @@ public class QuickPromptScript : MonoBehaviour
         screenPosition.z = 0f;
 
         // Convert the normalized zoom to the range between 1 and 3
-        float f = 3f - Mathf.Pow((currentZoom - 50f) / (1000f - 50f), 0.1f) * 2f;
+        float pivotY = 3f - Mathf.Pow((currentZoom - 50f) / (1000f - 50f), 0.1f) * 2f;
 
         // Clamp the value between 1.5 and 3
-        f = Mathf.Clamp(f, 1.5f, 3);
+        pivotY = Mathf.Clamp(pivotY, 1.5f, 3);
 
-        RectTransform rectTransformChamberProperties = LinePropertiesPrompt.GetComponent<RectTransform>();
+        RectTransform rectTransformLineProperties = LinePropertiesPrompt.GetComponent<RectTransform>();
 
-        rectTransformChamberProperties.pivot = new Vector2(rectTransformChamberProperties.pivot.x, f);
+        rectTransformLineProperties.pivot = new Vector2(rectTransformLineProperties.pivot.x, pivotY);
 
         LinePropertiesPrompt.SetActive(true);
         LinePropertiesPrompt.transform.position = screenPosition;
@@ -82,7 +82,7 @@ public class QuickPromptScript : MonoBehaviour
         StopAllCoroutines();
         ishovering = true;
         SetAllToolTipsFalse();
-        StartCoroutine(toggleToolTip(AddBranchToolTip));
+        StartCoroutine(ShowToolTipLater(AddBranchToolTip));
         helptext.AddHelpText(new KeyValuePair<Sprite, string>(helptext.LeftMouseButton, "[Add New Line]"));
 
     }
@@ -98,7 +98,7 @@ public class QuickPromptScript : MonoBehaviour
         StopAllCoroutines();
         ishovering = true;
         SetAllToolTipsFalse();
-        StartCoroutine(toggleToolTip(ChamberPropertiesToolTip));
+        StartCoroutine(ShowToolTipLater(ChamberPropertiesToolTip));
         helptext.AddHelpText(new KeyValuePair<Sprite, string>(helptext.LeftMouseButton, "[Chamber Properties]"));
     }
 
@@ -114,7 +114,7 @@ public class QuickPromptScript : MonoBehaviour
         StopAllCoroutines();
         ishovering = true;
         SetAllToolTipsFalse();
-        StartCoroutine(toggleToolTip(LinePropertiesToolTip));
+        StartCoroutine(ShowToolTipLater(LinePropertiesToolTip));
         helptext.AddHelpText(new KeyValuePair<Sprite, string>(helptext.LeftMouseButton, "[Line Properties]"));
 
     }
@@ -134,7 +134,7 @@ public class QuickPromptScript : MonoBehaviour
         LinePropertiesPrompt.SetActive(false);
     }
 
-    private IEnumerator toggleToolTip(GameObject tooltip)
+    private IEnumerator ShowToolTipLater(GameObject tooltip)
     {
         // Shown only if the pointer is still over a prompt after 0.5 s. Any hover exit clears the
         // flag.
