@@ -121,7 +121,7 @@ public class DrainPlanUpdater : MonoBehaviour
     }
 
 
-    private System.Collections.IEnumerator DownloadAndReplaceUpdate(string localVersion, string downloadLink)
+    private System.Collections.IEnumerator DownloadAndReplaceUpdate(string updateVersion, string downloadLink)
     {
 
         UnityWebRequest downloadRequest = UnityWebRequest.Get(downloadLink);
@@ -265,9 +265,9 @@ public class DrainPlanUpdater : MonoBehaviour
                     CreateNoWindow = true
                 };
 
-                Process p = new Process();
-                p.StartInfo = startInfo;
-                p.Start();
+                Process drainPlanProcess = new Process();
+                drainPlanProcess.StartInfo = startInfo;
+                drainPlanProcess.Start();
                 Application.Quit();
             }
             catch (System.Exception ex)
