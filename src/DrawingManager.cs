@@ -45,7 +45,7 @@ public class DrawingManager : MonoBehaviour
         GridSize = grid.SquaresY;
 
         // A drawing named exactly "Untitled" counts as the default drawing.
-        if (FileName == "Untitled".ToString()) isDefault = true;
+        if (FileName == "Untitled") isDefault = true;
         else isDefault = false;
     }
 
