@@ -287,7 +287,7 @@ public class ActionManager : MonoBehaviour
     string SaveShapeData(GameObject shape)
     {
         ShapeScript shapeScript = shape.GetComponent<ShapeScript>();
-        SaveManager.ShapeInfo shapeInfo = new SaveManager.ShapeInfo(shapeScript.code, shape.gameObject.name, shape.gameObject.transform.localPosition, shape.gameObject.GetComponent<RectTransform>().sizeDelta, shape.gameObject.transform.rotation.eulerAngles, shapeScript.IsOutLine(), shapeScript.GetOutLineColourAsHex(), shapeScript.GetInfilColourAsHex());
+        SaveManager.ShapeInfo shapeInfo = new SaveManager.ShapeInfo(shapeScript.code, shape.name, shape.transform.localPosition, shape.GetComponent<RectTransform>().sizeDelta, shape.transform.rotation.eulerAngles, shapeScript.IsOutLine(), shapeScript.GetOutLineColourAsHex(), shapeScript.GetInfilColourAsHex());
         return JsonUtility.ToJson(shapeInfo, true);
     }
     /// <summary>
@@ -325,12 +325,12 @@ public class ActionManager : MonoBehaviour
         }
 
         shapeObject.name = shapeInfo.name;
-        shapeObject.gameObject.GetComponent<RectTransform>().sizeDelta = shapeInfo.size;
+        shapeObject.GetComponent<RectTransform>().sizeDelta = shapeInfo.size;
         shapeObject.transform.localPosition = shapeInfo.position;
         // Only the z angle is restored, since these are flat UI elements.
         shapeObject.transform.rotation = Quaternion.Euler(0, 0, shapeInfo.rotation.z);
 
-        ShapeScript shapeScript = shapeObject.gameObject.GetComponent<ShapeScript>();
+        ShapeScript shapeScript = shapeObject.GetComponent<ShapeScript>();
         if (shapeScript != null)
         {
             shapeScript.code = shapeInfo.code;
@@ -344,7 +344,7 @@ public class ActionManager : MonoBehaviour
     string SaveAssetData(GameObject Asset)
     {
         string assetname = Asset.GetComponent<Image>().sprite.name;
-        SaveManager.AssetInfo assetInfo = new SaveManager.AssetInfo(assetname, Asset.gameObject.transform.localPosition, Asset.GetComponent<RectTransform>().sizeDelta, Asset.transform.rotation.eulerAngles, Asset.gameObject.GetComponent<ShapeScript>().code);
+        SaveManager.AssetInfo assetInfo = new SaveManager.AssetInfo(assetname, Asset.transform.localPosition, Asset.GetComponent<RectTransform>().sizeDelta, Asset.transform.rotation.eulerAngles, Asset.GetComponent<ShapeScript>().code);
         return JsonUtility.ToJson(assetInfo, true);
     }
     /// <summary>
@@ -374,11 +374,11 @@ public class ActionManager : MonoBehaviour
                     // Use the existing shape
                     bush = Asset;
                 }
-                bush.gameObject.name = assetInfo.name;
+                bush.name = assetInfo.name;
                 bush.transform.localPosition = assetInfo.pos;
                 bush.GetComponent<RectTransform>().sizeDelta = assetInfo.size;
                 bush.GetComponent<Image>().sprite = _savemanager.BushSprite;
-                bush.gameObject.GetComponent<ShapeScript>().code = assetInfo.code;
+                bush.GetComponent<ShapeScript>().code = assetInfo.code;
 
                 bush.transform.rotation = Quaternion.Euler(0, 0, assetInfo.rotation.z);
             }
@@ -402,7 +402,7 @@ public class ActionManager : MonoBehaviour
         {
             text = textBoxScript.TextBoxField.text;
         }
-        SaveManager.TextBoxInfo textInfo = new SaveManager.TextBoxInfo(textBoxScript.code, text, Text.gameObject.transform.localPosition, Text.gameObject.GetComponent<RectTransform>().sizeDelta, Text.gameObject.transform.rotation.eulerAngles,
+        SaveManager.TextBoxInfo textInfo = new SaveManager.TextBoxInfo(textBoxScript.code, text, Text.transform.localPosition, Text.GetComponent<RectTransform>().sizeDelta, Text.transform.rotation.eulerAngles,
             textBoxScript.HasBold(), textBoxScript.HasItalic(), textBoxScript.HasUnderline(), textBoxScript.HasHighlight(), textBoxScript.GetHighlightColasHex(), textBoxScript.TextBoxField.gameObject.GetComponent<Image>().color.a,
             textBoxScript.GetHexColor(), textBoxScript.GetTextAlpha(), textBoxScript.GetFontSize());
         return JsonUtility.ToJson(textInfo, true);
@@ -423,7 +423,7 @@ public class ActionManager : MonoBehaviour
 
         textBox.transform.localPosition = textInfo.position;
         textBox.transform.rotation = Quaternion.Euler(0, 0, textInfo.rotation.z);
-        textBox.gameObject.GetComponent<RectTransform>().sizeDelta = textInfo.size;
+        textBox.GetComponent<RectTransform>().sizeDelta = textInfo.size;
         TextBoxScript textboxScript = textBox.GetComponent<TextBoxScript>();
         textboxScript.code = textInfo.code;
         textboxScript.TextBoxField.text = textInfo.text;
@@ -496,7 +496,7 @@ public class ActionManager : MonoBehaviour
             return null;
         }
 
-        lineController linecontrol = line.gameObject.GetComponent<lineController>();
+        lineController linecontrol = line.GetComponent<lineController>();
 
         List<SaveManager.RefOverlayInfo> overlayList = new List<SaveManager.RefOverlayInfo>();
 
@@ -539,7 +539,7 @@ public class ActionManager : MonoBehaviour
     /// </summary>
     string SaveChamberData(GameObject chamber)
     {
-        ChamberProperties chamberprops = chamber.gameObject.GetComponent<ChamberProperties>();
+        ChamberProperties chamberprops = chamber.GetComponent<ChamberProperties>();
 
         SaveManager.DotInfo dotInfo = new SaveManager.DotInfo(
             chamberprops.GetIndexOnLine(),
@@ -549,10 +549,10 @@ public class ActionManager : MonoBehaviour
             Vector3.zero,
             Vector3.zero,
             Vector2.zero,
-            chamber.gameObject.tag,
+            chamber.tag,
             chamberprops.ReferenceInputField.text,
             chamberprops.ILInputField.text,
-            chamber.gameObject.transform.localPosition,
+            chamber.transform.localPosition,
             chamberprops.code,
             chamberprops.GetRefColourAsHex(),
             chamberprops.GetILColourAsHex(),
@@ -651,7 +651,7 @@ public class ActionManager : MonoBehaviour
             foreach (SaveManager.RefOverlayInfo overlayInfo in lineInfo.RefOverlays)
             {
                 GameObject newref = Instantiate(_savemanager.refprefab, overlayInfo.refobjposition, Quaternion.identity, lc.ReferenceParent.transform);
-                newref.gameObject.name = overlayInfo.name;
+                newref.name = overlayInfo.name;
                 ReferenceScript refscript = newref.GetComponentInChildren<ReferenceScript>();
                 RectTransform reftextrect = refscript.gameObject.GetComponent<RectTransform>();
                 refscript.gameObject.transform.localPosition = overlayInfo.refobjposition;
@@ -711,7 +711,7 @@ public class ActionManager : MonoBehaviour
                 refscript.Length = overlayInfo.length;
                 refscript.UpdateReferences();
 
-                newref.gameObject.SetActive(false);
+                newref.SetActive(false);
             }
 
             // These flags are only ever set to true here, so a false in the snapshot leaves the
@@ -785,7 +785,7 @@ public class ActionManager : MonoBehaviour
             if (existingDot != null)
             {
                 Debug.Log("Existing Chamber exists!");
-                ChamberProperties chamber = existingDot.gameObject.GetComponent<ChamberProperties>();
+                ChamberProperties chamber = existingDot.GetComponent<ChamberProperties>();
                 chamber.LineControllers.Add(CurrentLC);
                 CurrentLC.dots.Add(chamber);
                 CurrentLC.RebuildOverlays();
@@ -832,7 +832,7 @@ public class ActionManager : MonoBehaviour
                     if (ds != null)
                     {
                         ds.Point.SetActive(true);
-                        chamberProp = ds.Point.gameObject.GetComponent<ChamberProperties>();
+                        chamberProp = ds.Point.GetComponent<ChamberProperties>();
                     }
                     else
                     {
@@ -867,7 +867,7 @@ public class ActionManager : MonoBehaviour
                 {
                     chamberProp.ChamberBlind = true;
                     dotObject.GetComponent<ChamberProperties>().NoneStyle();
-                    dotObject.gameObject.name = "BlindPoint";
+                    dotObject.name = "BlindPoint";
                     chamberProp.LineControllers.Reverse();
                 }
 
@@ -1096,9 +1096,9 @@ public class ActionManager : MonoBehaviour
                 {
                     chamberProp.TextSelected.SetActive(true);
                     chamberProp.SetHighlightColFromHex(dotInfo.highlightcol);
-                    Color highlightColor = chamberProp.TextSelected.gameObject.GetComponent<Image>().color;
+                    Color highlightColor = chamberProp.TextSelected.GetComponent<Image>().color;
                     highlightColor.a = dotInfo.highlightopacity;
-                    chamberProp.TextSelected.gameObject.GetComponent<Image>().color = highlightColor;
+                    chamberProp.TextSelected.GetComponent<Image>().color = highlightColor;
                 }
 
                 chamberProp.ReferenceInputField.textComponent.fontStyle = topstyle;
@@ -1110,8 +1110,8 @@ public class ActionManager : MonoBehaviour
                 {
                     DrainScript ds = dotObject.GetComponent<DrainScript>();
                     ds.Point.GetComponent<RectTransform>().anchoredPosition = dotInfo.ConnectionPoint;
-                    dotObject.gameObject.GetComponent<RectTransform>().sizeDelta = dotInfo.DrainSize;
-                    dotObject.gameObject.transform.localRotation = Quaternion.Euler(0, 0, dotInfo.DrainRotation.z);
+                    dotObject.GetComponent<RectTransform>().sizeDelta = dotInfo.DrainSize;
+                    dotObject.transform.localRotation = Quaternion.Euler(0, 0, dotInfo.DrainRotation.z);
                     chamberProp.DrainPointStlye();
                 }
 
@@ -1161,7 +1161,7 @@ public class ActionManager : MonoBehaviour
             if (ds != null)
             {
                 ds.Point.SetActive(true);
-                chamberProp = ds.Point.gameObject.GetComponent<ChamberProperties>();
+                chamberProp = ds.Point.GetComponent<ChamberProperties>();
             }
             else
             {
@@ -1193,7 +1193,7 @@ public class ActionManager : MonoBehaviour
         {
             chamberProp.ChamberBlind = true;
             dotObject.GetComponent<ChamberProperties>().NoneStyle();
-            dotObject.gameObject.name = "BlindPoint";
+            dotObject.name = "BlindPoint";
             chamberProp.LineControllers.Reverse();
         }
 
@@ -1388,9 +1388,9 @@ public class ActionManager : MonoBehaviour
         {
             chamberProp.TextSelected.SetActive(true);
             chamberProp.SetHighlightColFromHex(dotInfo.highlightcol);
-            Color highlightColor = chamberProp.TextSelected.gameObject.GetComponent<Image>().color;
+            Color highlightColor = chamberProp.TextSelected.GetComponent<Image>().color;
             highlightColor.a = dotInfo.highlightopacity;
-            chamberProp.TextSelected.gameObject.GetComponent<Image>().color = highlightColor;
+            chamberProp.TextSelected.GetComponent<Image>().color = highlightColor;
         }
 
         chamberProp.ReferenceInputField.textComponent.fontStyle = topstyle;
@@ -1400,8 +1400,8 @@ public class ActionManager : MonoBehaviour
         {
             DrainScript ds = dotObject.GetComponent<DrainScript>();
             ds.Point.GetComponent<RectTransform>().anchoredPosition = dotInfo.ConnectionPoint;
-            dotObject.gameObject.GetComponent<RectTransform>().sizeDelta = dotInfo.DrainSize;
-            dotObject.gameObject.transform.localRotation = Quaternion.Euler(0, 0, dotInfo.DrainRotation.z);
+            dotObject.GetComponent<RectTransform>().sizeDelta = dotInfo.DrainSize;
+            dotObject.transform.localRotation = Quaternion.Euler(0, 0, dotInfo.DrainRotation.z);
             chamberProp.DrainPointStlye();
         }
 
