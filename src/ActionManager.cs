@@ -500,7 +500,7 @@ public class ActionManager : MonoBehaviour
 
         List<SaveManager.RefOverlayInfo> overlayList = new List<SaveManager.RefOverlayInfo>();
 
-        foreach (Transform child in linecontrol.ReferenceParent.transform)
+        foreach (Transform child in linecontrol.ReferenceParent)
         {
             ReferenceScript refscript = child.gameObject.GetComponent<ReferenceScript>();
             if (refscript != null)
@@ -617,7 +617,7 @@ public class ActionManager : MonoBehaviour
         if (lineInfo != null)
         {
             // Create a new Line object from the prefab
-            GameObject newLine = Instantiate(_savemanager.LinePrefab, _savemanager.LineParent.transform.position, Quaternion.identity, _savemanager.LineParent.transform);
+            GameObject newLine = Instantiate(_savemanager.LinePrefab, _savemanager.LineParent.position, Quaternion.identity, _savemanager.LineParent);
             newLine.name = lineInfo.Line_Name;
             newLine.transform.localPosition = lineInfo.lineobjpos;
 
@@ -1496,7 +1496,7 @@ public class ActionManager : MonoBehaviour
             code = JsonUtility.FromJson<SaveManager.ShapeInfo>(ObjectData).code;
             Transform squareparent = _savemanager.SquareParent;
             Transform circleparent = _savemanager.CircleParent;
-            foreach (Transform child in squareparent.transform)
+            foreach (Transform child in squareparent)
             {
                 if (child != null)
                 {
@@ -1507,7 +1507,7 @@ public class ActionManager : MonoBehaviour
                     }
                 }
             }
-            foreach (Transform child in circleparent.transform)
+            foreach (Transform child in circleparent)
             {
                 if (child != null)
                 {
@@ -1524,7 +1524,7 @@ public class ActionManager : MonoBehaviour
             code = JsonUtility.FromJson<SaveManager.TextBoxInfo>(ObjectData).code;
             Transform textparent = _savemanager.TextBoxParent;
 
-            foreach (Transform child in textparent.transform)
+            foreach (Transform child in textparent)
             {
                 if (child != null)
                 {
@@ -1542,7 +1542,7 @@ public class ActionManager : MonoBehaviour
             Transform bushparent = _savemanager.BushParent;
             Transform roadparent = _savemanager.RoadParent;
 
-            foreach (Transform child in bushparent.transform)
+            foreach (Transform child in bushparent)
             {
                 if (child != null)
                 {
@@ -1556,7 +1556,7 @@ public class ActionManager : MonoBehaviour
 
             // Roads are matched through RoadScript, not ShapeScript, because they live under a
             // different parent.
-            foreach (Transform child in roadparent.transform)
+            foreach (Transform child in roadparent)
             {
                 if (child != null)
                 {
@@ -1574,7 +1574,7 @@ public class ActionManager : MonoBehaviour
 
             Transform dotparent = _savemanager.DotParent;
 
-            foreach (Transform child in dotparent.transform)
+            foreach (Transform child in dotparent)
             {
                 if (child != null)
                 {
