@@ -253,12 +253,12 @@ public class MenuManager : MonoBehaviour
         if (ExportModeMenu.activeSelf)
         {
             ExitExportMode();
-            ExportButton.gameObject.GetComponentInChildren<TextMeshProUGUI>().text = "Export";
+            ExportButton.GetComponentInChildren<TextMeshProUGUI>().text = "Export";
         }
         else
         {
             ExportModeMenu.SetActive(true);
-            ExportButton.gameObject.GetComponentInChildren<TextMeshProUGUI>().text = "Exit";
+            ExportButton.GetComponentInChildren<TextMeshProUGUI>().text = "Exit";
 
             FindFirstObjectByType<Camera>().targetTexture = cameraViewTexture;
             FileMenu.SetActive(false);
@@ -345,7 +345,7 @@ public class MenuManager : MonoBehaviour
         }
 
         DrawingOverlay.SetActive(false);
-        ExportButton.gameObject.GetComponentInChildren<TextMeshProUGUI>().text = "Export";
+        ExportButton.GetComponentInChildren<TextMeshProUGUI>().text = "Export";
 
         if (selectionmanager != null)
         {
@@ -365,7 +365,7 @@ public class MenuManager : MonoBehaviour
 
         if (shapetool != null && plotTool != null && drainTool != null)
         {
-            foreach (Transform child in drainTool.lineparent.transform)
+            foreach (Transform child in drainTool.lineparent)
             {
                 lineController line = child.GetComponent<lineController>();
                 foreach (ChamberProperties chamb in line.dots)
@@ -383,25 +383,25 @@ public class MenuManager : MonoBehaviour
                 }
             }
 
-            foreach (Transform child in shapetool.SquareParent.transform)
+            foreach (Transform child in shapetool.SquareParent)
             {
                 child.GetComponent<ShapeScript>().Deselect();
                 
             }
-            foreach (Transform child in shapetool.CircleParent.transform)
+            foreach (Transform child in shapetool.CircleParent)
             {
 
                 child.GetComponent<ShapeScript>().Deselect();
 
             }
 
-            foreach (Transform child in shapetool.LineParent.transform)
+            foreach (Transform child in shapetool.LineParent)
             {
 
                 LineDrawController linecont = child.gameObject.GetComponent<LineDrawController>();
                 if (linecont != null)
                 {
-                    foreach (Transform segmentButton in linecont.linebttnParent.transform)
+                    foreach (Transform segmentButton in linecont.linebttnParent)
                     {
                         LineSegmentScript script = segmentButton.GetComponent<LineSegmentScript>();
                         if (script != null)
@@ -420,14 +420,14 @@ public class MenuManager : MonoBehaviour
                 }
 
             }
-            foreach (Transform child in shapetool.TextParent.transform)
+            foreach (Transform child in shapetool.TextParent)
             {
 
                 child.GetComponent<TextBoxScript>().Deselect();
 
             }
 
-            foreach (Transform child in plotTool.ParentPlots.transform)
+            foreach (Transform child in plotTool.ParentPlots)
             {
 
                 child.GetComponent<MeshClickHandler>().Deselect();
@@ -706,7 +706,7 @@ public class MenuManager : MonoBehaviour
         }
 
         GameObject drawing = Instantiate(BlankDrawingPrefab, cam.transform);
-        drawing.gameObject.name = Filename.text;
+        drawing.name = Filename.text;
 
         tb.FindVitalComponents();
         layerscript = FindFirstObjectByType<LayerScript>();
@@ -723,7 +723,7 @@ public class MenuManager : MonoBehaviour
         ToolSelection.SetActive(true);
         ToolSelection.GetComponent<SelectionManager>().StartUpSequence();
         selectmode.DrainTool();
-        Drawingnametext.text = drawing.gameObject.name;
+        Drawingnametext.text = drawing.name;
 
         // Grid opacity is applied now and again 0.1 s later by SetGridValues.
         overlayManager.GridSlider.value = 0.92f;
@@ -761,7 +761,7 @@ public class MenuManager : MonoBehaviour
         }
 
         GameObject drawing = Instantiate(BlankDrawingPrefab, cam.transform);
-        drawing.gameObject.name = Filename.text;
+        drawing.name = Filename.text;
 
         tb.FindVitalComponents();
         layerscript = FindFirstObjectByType<LayerScript>();
@@ -778,7 +778,7 @@ public class MenuManager : MonoBehaviour
         ToolSelection.SetActive(true);
         ToolSelection.GetComponent<SelectionManager>().StartUpSequence();
         selectmode.DrainTool();
-        Drawingnametext.text = drawing.gameObject.name;
+        Drawingnametext.text = drawing.name;
 
         overlayManager.GridSlider.value = 0.92f;
 
@@ -872,16 +872,16 @@ public class MenuManager : MonoBehaviour
         plotTool = FindFirstObjectByType<PlotTool>();
         drainTool = FindFirstObjectByType<DrainageTool>();
 
-        if (shapetool != null && plotTool != null && drainTool != null && exception.gameObject.tag!= "Aco")
+        if (shapetool != null && plotTool != null && drainTool != null && exception.tag!= "Aco")
         {
-            foreach (Transform child in drainTool.lineparent.transform)
+            foreach (Transform child in drainTool.lineparent)
             {
                 lineController line = child.GetComponent<lineController>();
                 foreach (ChamberProperties chamb in line.dots)
                 {
                     if (chamb != null)
                     { 
-                        if (chamb.gameObject != exception.gameObject)
+                        if (chamb.gameObject != exception)
                         {
                             chamb.Deselect();
                         }
@@ -889,30 +889,30 @@ public class MenuManager : MonoBehaviour
                 }
             }
 
-            foreach (Transform child in shapetool.SquareParent.transform)
+            foreach (Transform child in shapetool.SquareParent)
             {
-                if (child.gameObject != exception.gameObject)
+                if (child.gameObject != exception)
                 {
                     child.GetComponent<ShapeScript>().Deselect();
                 }
             }
-            foreach (Transform child in shapetool.CircleParent.transform)
+            foreach (Transform child in shapetool.CircleParent)
             {
-                if (child.gameObject != exception.gameObject)
+                if (child.gameObject != exception)
                 {
                     child.GetComponent<ShapeScript>().Deselect();
                 }
             }
-            foreach (Transform child in shapetool.TextParent.transform)
+            foreach (Transform child in shapetool.TextParent)
             {
-                if (child.gameObject != exception.gameObject)
+                if (child.gameObject != exception)
                 {
                     child.GetComponent<TextBoxScript>().Deselect();
                 }
             }
-            foreach (Transform child in plotTool.ParentPlots.transform)
+            foreach (Transform child in plotTool.ParentPlots)
             {
-                if (child.gameObject != exception.gameObject)
+                if (child.gameObject != exception)
                 {
                     child.GetComponent<MeshClickHandler>().Deselect();
                 }
