@@ -22,9 +22,9 @@ public class TitleBlockScript : MonoBehaviour
     {
         
         // Adopts blocks already in the scene before adding the legend, so the legend sits last.
-        if (TitleblockParent.transform.childCount > 0)
+        if (TitleblockParent.childCount > 0)
         {
-            foreach (Transform child in TitleblockParent.transform)
+            foreach (Transform child in TitleblockParent)
             {
                 if (!blocks.Contains(child.gameObject))
                 {
@@ -54,12 +54,12 @@ public class TitleBlockScript : MonoBehaviour
         GameObject block = Instantiate(prefab, position, Quaternion.identity, TitleblockParent);
 
         block.transform.localPosition = position;
-        block.gameObject.name = "Block";
+        block.name = "Block";
         // Inserting after the current block keeps the new block directly under it in the stack.
         blocks.Insert(index + 1, block);
 
         int blockindex = blocks.IndexOf(block);
-        block.gameObject.name = "Block" + blockindex.ToString();
+        block.name = "Block" + blockindex.ToString();
 
         if (currentBlock != null)
         {
@@ -72,7 +72,7 @@ public class TitleBlockScript : MonoBehaviour
 
     public void ImportBlock(string HeaderText, string ContentText, bool isplaceholder)
     {
-        GameObject block = Instantiate(prefab, TitleblockParent.transform.localPosition, Quaternion.identity, TitleblockParent);
+        GameObject block = Instantiate(prefab, TitleblockParent.localPosition, Quaternion.identity, TitleblockParent);
         // Imported blocks are appended at the origin; their stacking is left to a later
         // Repositionblocks.
         blocks.Add(block);
@@ -93,7 +93,7 @@ public class TitleBlockScript : MonoBehaviour
 
         }
 
-        block.gameObject.name = HeaderText;
+        block.name = HeaderText;
 
     }
 
@@ -146,7 +146,7 @@ public class TitleBlockScript : MonoBehaviour
                 // The last entry, normally the legend, keeps its own name.
                 if (i < childCount - 1)
                 {
-                    block.gameObject.name = "Block" + i.ToString();
+                    block.name = "Block" + i.ToString();
                 }
 
                 currentRT.localPosition = position;
@@ -170,7 +170,7 @@ public class TitleBlockScript : MonoBehaviour
     {
         foreach (GameObject block in blocks)
         {
-            if (block.gameObject.tag != "Legend")
+            if (block.tag != "Legend")
             {
                 Destroy(block);
             }
