@@ -20,7 +20,7 @@ public class MessagePromptScript : MonoBehaviour
     {
         // Starting inactive is what lets DisplayMessage and DisplayNextMessage treat inactive as
         // "free to show".
-        MessagePrompt.gameObject.SetActive(false); // Ensure it's inactive at the start
+        MessagePrompt.SetActive(false); // Ensure it's inactive at the start
     }
 
     public void SendPrompt(string message, bool overrideCurrent = false)
@@ -34,7 +34,7 @@ public class MessagePromptScript : MonoBehaviour
                 messageQueue.Clear();
                 StopAllCoroutines();
                 isDisplayingMessage = false;
-                MessagePrompt.gameObject.SetActive(false);
+                MessagePrompt.SetActive(false);
                 DisplayMessage(message);
             }
             else
@@ -54,7 +54,7 @@ public class MessagePromptScript : MonoBehaviour
     {
         messageQueue.Clear();
         StopAllCoroutines();
-        MessagePrompt.gameObject.SetActive(false);
+        MessagePrompt.SetActive(false);
         prompt.text = "";
         isDisplayingMessage = false;
     }
@@ -62,9 +62,9 @@ public class MessagePromptScript : MonoBehaviour
     {
         // A message is ignored while another is showing; the queue relies on this by waiting for
         // inactivity before calling.
-        if (MessagePrompt != null && !MessagePrompt.gameObject.activeSelf)
+        if (MessagePrompt != null && !MessagePrompt.activeSelf)
         {
-            MessagePrompt.gameObject.SetActive(true);
+            MessagePrompt.SetActive(true);
             prompt.text = message;
             UpdateSize();
 
@@ -79,7 +79,7 @@ public class MessagePromptScript : MonoBehaviour
         isDisplayingMessage = true;
         while (messageQueue.Count > 0)
         {
-            if (!MessagePrompt.gameObject.activeSelf)
+            if (!MessagePrompt.activeSelf)
             {
                 // The message is peeked and only dequeued after 0.1 s, so it stays counted in the
                 // queue while it is first being displayed.
@@ -114,7 +114,7 @@ public class MessagePromptScript : MonoBehaviour
     private IEnumerator HideMessageAfterDelay(float delay)
     {
         yield return new WaitForSeconds(delay);
-        MessagePrompt.gameObject.SetActive(false);
+        MessagePrompt.SetActive(false);
         prompt.text = "";
     }
   
