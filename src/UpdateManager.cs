@@ -114,7 +114,7 @@ public class UpdateManager : MonoBehaviour
             {
                 Debug.LogError("Error fetching latest version: " + www.error);
                 statusText.text = "No Internet!\nVersion: " + LocalVersion;
-                ErrorIcon.gameObject.SetActive(true);
+                ErrorIcon.SetActive(true);
                 tickIcon.SetActive(false);
                 gearIcon.SetActive(false);
                 yield break;
@@ -140,7 +140,7 @@ public class UpdateManager : MonoBehaviour
                     gearIcon.SetActive(true);
                     tickIcon.SetActive(false);
                     ErrorIcon.SetActive(false);
-                    gearIcon.gameObject.GetComponent<Animator>().Play("GearAnimation");
+                    gearIcon.GetComponent<Animator>().Play("GearAnimation");
                     UpdateMenu.SetActive(true);
                     LatestVersionText.text = response.latestVersion;
                     
