@@ -40,7 +40,7 @@ public class DrawingManager : MonoBehaviour
     {
         grid = FindFirstObjectByType<GridManager>();
 
-        FileName = Drawing.gameObject.name;
+        FileName = Drawing.name;
 
         GridSize = grid.SquaresY;
 
