@@ -43,14 +43,14 @@ public class ActionManager : MonoBehaviour
     private UndoRedoButtonScript UndoredoScript;
     private MenuManager menumanager;
     private SaveManager _savemanager;
-    private DrainageTool dt;
+    private DrainageTool drainageTool;
     private ChambersManager chambersManager;
     private MessagePromptScript prompt;
-    private Transform defectParent;
+    private Transform dotParent;
     public lineController CurrentLC;
     private ChamberStyleManager CSM;
     /// <summary>
-    /// defectParent is read from DrainageTool, so a DrainageTool must exist in the scene before
+    /// dotParent is read from DrainageTool, so a DrainageTool must exist in the scene before
     /// Start runs.
     /// </summary>
     public void Start()
@@ -60,13 +60,13 @@ public class ActionManager : MonoBehaviour
         ActionList = new List<ActionInfo>();
         RedoList = new List<ActionInfo>();
         _savemanager = GetComponent<SaveManager>();
-        dt = FindFirstObjectByType<DrainageTool>();
+        drainageTool = FindFirstObjectByType<DrainageTool>();
         UndoredoScript = FindFirstObjectByType<UndoRedoButtonScript>();
         menumanager = FindFirstObjectByType<MenuManager>();
         chambersManager = FindFirstObjectByType<ChambersManager>();
         prompt = FindFirstObjectByType<MessagePromptScript>();
         CSM = FindFirstObjectByType<ChamberStyleManager>();
-        defectParent = dt.dotparent.transform;
+        dotParent = drainageTool.dotparent.transform;
     }
 
     /// <summary>
@@ -287,9 +287,8 @@ public class ActionManager : MonoBehaviour
     string SaveShapeData(GameObject shape)
     {
         ShapeScript shapeScript = shape.GetComponent<ShapeScript>();
-        SaveManager.ShapeInfo shapeInfo = new SaveManager.ShapeInfo(shapeScript.code, shape.gameObject.name, shape.gameObject.transform.localPosition, shape.gameObject.GetComponent<RectTransform>().sizeDelta, shape.gameObject.transform.rotation.eulerAngles, shapeScript.IsOutLine(), shapeScript.GetOutLineColourAsHex(), shapeScript.GetInfilColourAsHex());
-        string data = JsonUtility.ToJson(shapeInfo, true);
-        return data;
+        SaveManager.ShapeInfo shapeInfo = new SaveManager.ShapeInfo(shapeScript.code, shape.name, shape.transform.localPosition, shape.GetComponent<RectTransform>().sizeDelta, shape.transform.rotation.eulerAngles, shapeScript.IsOutLine(), shapeScript.GetOutLineColourAsHex(), shapeScript.GetInfilColourAsHex());
+        return JsonUtility.ToJson(shapeInfo, true);
     }
     /// <summary>
     /// If shape is null, a new shape is created from the saved name. Any name other than "Square"
@@ -311,28 +310,27 @@ public class ActionManager : MonoBehaviour
             shapeparent = _savemanager.CircleParent;
         }
 
-        GameObject DummyShape = null;
+        GameObject shapeObject = null;
 
         // Check if there's an existing shape
         if (shape == null)
         {
             // No existing shape, instantiate a new one
-            DummyShape = Instantiate(shapeprefab, shapeInfo.position, Quaternion.identity, shapeparent);
+            shapeObject = Instantiate(shapeprefab, shapeInfo.position, Quaternion.identity, shapeparent);
         }
         else
         {
             // Use the existing shape
-            DummyShape = shape;
+            shapeObject = shape;
         }
 
-        DummyShape.name = shapeInfo.name;
-        DummyShape.gameObject.GetComponent<RectTransform>().sizeDelta = shapeInfo.size;
-        DummyShape.transform.localPosition = shapeInfo.position;
-        var rotation = shapeInfo.rotation;
+        shapeObject.name = shapeInfo.name;
+        shapeObject.GetComponent<RectTransform>().sizeDelta = shapeInfo.size;
+        shapeObject.transform.localPosition = shapeInfo.position;
         // Only the z angle is restored, since these are flat UI elements.
-        DummyShape.transform.rotation = Quaternion.Euler(0, 0, shapeInfo.rotation.z);
+        shapeObject.transform.rotation = Quaternion.Euler(0, 0, shapeInfo.rotation.z);
 
-        ShapeScript shapeScript = DummyShape.gameObject.GetComponent<ShapeScript>();
+        ShapeScript shapeScript = shapeObject.GetComponent<ShapeScript>();
         if (shapeScript != null)
         {
             shapeScript.code = shapeInfo.code;
@@ -341,14 +339,13 @@ public class ActionManager : MonoBehaviour
             shapeScript.SetInfilColourFromHex(shapeInfo.InfilColour);
         }
 
-        return DummyShape;
+        return shapeObject;
     }
     string SaveAssetData(GameObject Asset)
     {
         string assetname = Asset.GetComponent<Image>().sprite.name;
-        SaveManager.AssetInfo assetInfo = new SaveManager.AssetInfo(assetname, Asset.gameObject.transform.localPosition, Asset.GetComponent<RectTransform>().sizeDelta, Asset.transform.rotation.eulerAngles, Asset.gameObject.GetComponent<ShapeScript>().code);
-        string data = JsonUtility.ToJson(assetInfo, true);
-        return data;
+        SaveManager.AssetInfo assetInfo = new SaveManager.AssetInfo(assetname, Asset.transform.localPosition, Asset.GetComponent<RectTransform>().sizeDelta, Asset.transform.rotation.eulerAngles, Asset.GetComponent<ShapeScript>().code);
+        return JsonUtility.ToJson(assetInfo, true);
     }
     /// <summary>
     /// Only "Bush" assets are rebuilt. Any other name, or a missing SaveManager, returns null.
@@ -357,7 +354,7 @@ public class ActionManager : MonoBehaviour
     {
         SaveManager.AssetInfo assetInfo = JsonUtility.FromJson<SaveManager.AssetInfo>(data);
         GameObject shapeprefab = null;
-        Transform shapeparent = null; GameObject gameObject = null;
+        Transform shapeparent = null; GameObject bush = null;
 
         if (_savemanager != null)
         {
@@ -370,25 +367,24 @@ public class ActionManager : MonoBehaviour
                 if (Asset == null)
                 {
                     // No existing shape, instantiate a new one
-                    gameObject = Instantiate(shapeprefab, assetInfo.pos, Quaternion.identity, shapeparent);
+                    bush = Instantiate(shapeprefab, assetInfo.pos, Quaternion.identity, shapeparent);
                 }
                 else
                 {
                     // Use the existing shape
-                    gameObject = Asset;
+                    bush = Asset;
                 }
-                gameObject.gameObject.name = assetInfo.name;
-                gameObject.transform.localPosition = assetInfo.pos;
-                gameObject.GetComponent<RectTransform>().sizeDelta = assetInfo.size;
-                gameObject.GetComponent<Image>().sprite = _savemanager.BushSprite;
-                gameObject.gameObject.GetComponent<ShapeScript>().code = assetInfo.code;
+                bush.name = assetInfo.name;
+                bush.transform.localPosition = assetInfo.pos;
+                bush.GetComponent<RectTransform>().sizeDelta = assetInfo.size;
+                bush.GetComponent<Image>().sprite = _savemanager.BushSprite;
+                bush.GetComponent<ShapeScript>().code = assetInfo.code;
 
-                var rotation = assetInfo.rotation;
-                gameObject.transform.rotation = Quaternion.Euler(0, 0, assetInfo.rotation.z);
+                bush.transform.rotation = Quaternion.Euler(0, 0, assetInfo.rotation.z);
             }
         }
 
-        return gameObject;
+        return bush;
     }
     /// <summary>
     /// When textInput is non-null it is saved in place of the field's current text, so a caller can
@@ -406,32 +402,29 @@ public class ActionManager : MonoBehaviour
         {
             text = textBoxScript.TextBoxField.text;
         }
-        SaveManager.TextBoxInfo textInfo = new SaveManager.TextBoxInfo(textBoxScript.code, text, Text.gameObject.transform.localPosition, Text.gameObject.GetComponent<RectTransform>().sizeDelta, Text.gameObject.transform.rotation.eulerAngles,
+        SaveManager.TextBoxInfo textInfo = new SaveManager.TextBoxInfo(textBoxScript.code, text, Text.transform.localPosition, Text.GetComponent<RectTransform>().sizeDelta, Text.transform.rotation.eulerAngles,
             textBoxScript.HasBold(), textBoxScript.HasItalic(), textBoxScript.HasUnderline(), textBoxScript.HasHighlight(), textBoxScript.GetHighlightColasHex(), textBoxScript.TextBoxField.gameObject.GetComponent<Image>().color.a,
             textBoxScript.GetHexColor(), textBoxScript.GetTextAlpha(), textBoxScript.GetFontSize());
-        string data = JsonUtility.ToJson(textInfo, true);
-        return data;
+        return JsonUtility.ToJson(textInfo, true);
     }
     GameObject LoadTextFromData(string data, GameObject textobject)
     {
         SaveManager.TextBoxInfo textInfo = JsonUtility.FromJson<SaveManager.TextBoxInfo>(data);
-        GameObject textobjectData = null;
+        GameObject textBox = null;
 
         if (textobject == null)
         {
-            textobjectData = Instantiate(_savemanager.TextBoxPrefab, textInfo.position, Quaternion.identity, _savemanager.TextBoxParent.transform);
+            textBox = Instantiate(_savemanager.TextBoxPrefab, textInfo.position, Quaternion.identity, _savemanager.TextBoxParent.transform);
         }
         else
         {
-            textobjectData = textobject;
+            textBox = textobject;
         }
 
-        var position = textInfo.position;
-        textobjectData.transform.localPosition = position;
-        var rotation = textInfo.rotation;
-        textobjectData.transform.rotation = Quaternion.Euler(0, 0, textInfo.rotation.z);
-        textobjectData.gameObject.GetComponent<RectTransform>().sizeDelta = textInfo.size;
-        TextBoxScript textboxScript = textobjectData.GetComponent<TextBoxScript>();
+        textBox.transform.localPosition = textInfo.position;
+        textBox.transform.rotation = Quaternion.Euler(0, 0, textInfo.rotation.z);
+        textBox.GetComponent<RectTransform>().sizeDelta = textInfo.size;
+        TextBoxScript textboxScript = textBox.GetComponent<TextBoxScript>();
         textboxScript.code = textInfo.code;
         textboxScript.TextBoxField.text = textInfo.text;
         textboxScript.TextBoxField.textComponent.fontSize = textInfo.fontsize;
@@ -490,7 +483,7 @@ public class ActionManager : MonoBehaviour
         textboxScript.UpdateSize();
         textboxScript.UpdateTextBox();
 
-        return textobjectData;
+        return textBox;
     }
     /// <summary>
     /// Returns null for a null line. SaveDrainageData relies on this to tell that a chamber is not
@@ -503,11 +496,11 @@ public class ActionManager : MonoBehaviour
             return null;
         }
 
-        lineController linecontrol = line.gameObject.GetComponent<lineController>();
+        lineController linecontrol = line.GetComponent<lineController>();
 
         List<SaveManager.RefOverlayInfo> overlayList = new List<SaveManager.RefOverlayInfo>();
 
-        foreach (Transform child in linecontrol.ReferenceParent.transform)
+        foreach (Transform child in linecontrol.ReferenceParent)
         {
             ReferenceScript refscript = child.gameObject.GetComponent<ReferenceScript>();
             if (refscript != null)
@@ -536,9 +529,8 @@ public class ActionManager : MonoBehaviour
         // Always written as an empty list.
         List<string> texthighlights = new List<string>();
 
-        SaveManager.LineInfo info2 = new SaveManager.LineInfo(linecontrol.gameObject.name, linecontrol.gameObject.transform.localPosition, linecontrol.GetLineColorAsHEX(), linecontrol.LineType, linecontrol.isbranched, linecontrol.isDownStream, linecontrol.blindline, linecontrol.isgullyline,overlayList,texthighlights, isFlipped,linecontrol.GetLineStyleType(),linecontrol.arrowlinerenderer.isCreate.ToString());
-        string data = JsonUtility.ToJson(info2, true);
-        return data;
+        SaveManager.LineInfo lineInfo = new SaveManager.LineInfo(linecontrol.gameObject.name, linecontrol.gameObject.transform.localPosition, linecontrol.GetLineColorAsHEX(), linecontrol.LineType, linecontrol.isbranched, linecontrol.isDownStream, linecontrol.blindline, linecontrol.isgullyline,overlayList,texthighlights, isFlipped,linecontrol.GetLineStyleType(),linecontrol.arrowlinerenderer.isCreate.ToString());
+        return JsonUtility.ToJson(lineInfo, true);
     }
     /// <summary>
     /// Captures a chamber's style, text formatting, attach points and its index on its line, so
@@ -547,7 +539,7 @@ public class ActionManager : MonoBehaviour
     /// </summary>
     string SaveChamberData(GameObject chamber)
     {
-        ChamberProperties chamberprops = chamber.gameObject.GetComponent<ChamberProperties>();
+        ChamberProperties chamberprops = chamber.GetComponent<ChamberProperties>();
 
         SaveManager.DotInfo dotInfo = new SaveManager.DotInfo(
             chamberprops.GetIndexOnLine(),
@@ -557,10 +549,10 @@ public class ActionManager : MonoBehaviour
             Vector3.zero,
             Vector3.zero,
             Vector2.zero,
-            chamber.gameObject.tag,
+            chamber.tag,
             chamberprops.ReferenceInputField.text,
             chamberprops.ILInputField.text,
-            chamber.gameObject.transform.localPosition,
+            chamber.transform.localPosition,
             chamberprops.code,
             chamberprops.GetRefColourAsHex(),
             chamberprops.GetILColourAsHex(),
@@ -587,8 +579,7 @@ public class ActionManager : MonoBehaviour
             chamberprops.AttachPointA.transform.localPosition,
             chamberprops.AttachPointB.transform.localPosition);
 
-        string data = JsonUtility.ToJson(dotInfo, true);
-        return data;
+        return JsonUtility.ToJson(dotInfo, true);
     }
     /// <summary>
     /// Builds one snapshot for a chamber together with its line by splicing the line's JSON in as a
@@ -612,9 +603,7 @@ public class ActionManager : MonoBehaviour
         int lastBraceIndex = chamberData.LastIndexOf('}');
 
         // Insert the line data into chamberData before the last '}'
-        string combinedData = chamberData.Substring(0, lastBraceIndex) + ", \"LineData\": " + lineData + "}";
-
-        return combinedData;
+        return chamberData.Substring(0, lastBraceIndex) + ", \"LineData\": " + lineData + "}";
     }
 
     /// <summary>
@@ -627,11 +616,8 @@ public class ActionManager : MonoBehaviour
         SaveManager.LineInfo lineInfo = ExtractLineDataSubstring(data);
         if (lineInfo != null)
         {
-            GameObject LinePrefab = _savemanager.LinePrefab;
-            Transform LineParent = _savemanager.LineParent.transform;
-
             // Create a new Line object from the prefab
-            GameObject newLine = Instantiate(LinePrefab, _savemanager.LineParent.transform.position, Quaternion.identity, _savemanager.LineParent.transform);
+            GameObject newLine = Instantiate(_savemanager.LinePrefab, _savemanager.LineParent.position, Quaternion.identity, _savemanager.LineParent);
             newLine.name = lineInfo.Line_Name;
             newLine.transform.localPosition = lineInfo.lineobjpos;
 
@@ -662,27 +648,27 @@ public class ActionManager : MonoBehaviour
 
             // Each saved label overlay is rebuilt under the line's ReferenceParent and left
             // inactive. RebuildOverlays, called after all flags are set, takes over display.
-            foreach (SaveManager.RefOverlayInfo reflist in lineInfo.RefOverlays)
+            foreach (SaveManager.RefOverlayInfo overlayInfo in lineInfo.RefOverlays)
             {
-                GameObject newref = Instantiate(_savemanager.refprefab, reflist.refobjposition, Quaternion.identity, lc.ReferenceParent.transform);
-                newref.gameObject.name = reflist.name;
-                ReferenceScript refori = newref.GetComponentInChildren<ReferenceScript>();
-                RectTransform reftextrect = refori.gameObject.GetComponent<RectTransform>();
-                refori.gameObject.transform.localPosition = reflist.refobjposition;
-                reftextrect.sizeDelta = reflist.refobjscale;
-                refori.Reference.gameObject.transform.localPosition = reflist.reftextpos;
-                refori.Reference.gameObject.GetComponent<RectTransform>().sizeDelta = reflist.reftextscale;
+                GameObject newref = Instantiate(_savemanager.refprefab, overlayInfo.refobjposition, Quaternion.identity, lc.ReferenceParent.transform);
+                newref.name = overlayInfo.name;
+                ReferenceScript refscript = newref.GetComponentInChildren<ReferenceScript>();
+                RectTransform reftextrect = refscript.gameObject.GetComponent<RectTransform>();
+                refscript.gameObject.transform.localPosition = overlayInfo.refobjposition;
+                reftextrect.sizeDelta = overlayInfo.refobjscale;
+                refscript.Reference.gameObject.transform.localPosition = overlayInfo.reftextpos;
+                refscript.Reference.gameObject.GetComponent<RectTransform>().sizeDelta = overlayInfo.reftextscale;
                 // A font size of 0 is treated as not saved, so the prefab's size is kept.
-                if (reflist.reftextsize != 0)
+                if (overlayInfo.reftextsize != 0)
                 {
-                    refori.PipeReference.textComponent.fontSize = reflist.reftextsize;
+                    refscript.PipeReference.textComponent.fontSize = overlayInfo.reftextsize;
                 }
                 // Validate hex color format before parsing
                 Color color;
-                if (ColorUtility.TryParseHtmlString(reflist.textcolor, out color))
+                if (ColorUtility.TryParseHtmlString(overlayInfo.textcolor, out color))
                 {
-                    color.a = reflist.textalpha;
-                    refori.PipeReference.textComponent.color = color;
+                    color.a = overlayInfo.textalpha;
+                    refscript.PipeReference.textComponent.color = color;
                 }
                 else
                 {
@@ -694,38 +680,38 @@ public class ActionManager : MonoBehaviour
                 FontStyles currentStyle = FontStyles.Normal;
 
                 // Combine only the active styles
-                if (reflist.isbold == true)
+                if (overlayInfo.isbold == true)
                 {
                     currentStyle |= FontStyles.Bold;
                 }
 
-                if (reflist.isitalic == true)
+                if (overlayInfo.isitalic == true)
                 {
                     currentStyle |= FontStyles.Italic;
                 }
 
-                if (reflist.isunderline == true)
+                if (overlayInfo.isunderline == true)
                 {
                     currentStyle |= FontStyles.Underline;
                 }
 
-                if (reflist.ishighlight == true && reflist.highlightcol != null)
+                if (overlayInfo.ishighlight == true && overlayInfo.highlightcol != null)
                 {
-                    refori.SetHighlightColFromHex(reflist.highlightcol);
-                    Image img = refori.PipeReference.gameObject.GetComponent<Image>();
+                    refscript.SetHighlightColFromHex(overlayInfo.highlightcol);
+                    Image img = refscript.PipeReference.gameObject.GetComponent<Image>();
                     Color highlightColor = img.color;
-                    highlightColor.a = reflist.highlightopacity;
+                    highlightColor.a = overlayInfo.highlightopacity;
                     img.color = highlightColor;
                 }
 
-                refori.PipeReference.textComponent.fontStyle = currentStyle;
-                refori.UpdateOverlay();
-                refori.Size = reflist.size;
-                refori.Material = reflist.material;
-                refori.Length = reflist.length;
-                refori.UpdateReferences();
+                refscript.PipeReference.textComponent.fontStyle = currentStyle;
+                refscript.UpdateOverlay();
+                refscript.Size = overlayInfo.size;
+                refscript.Material = overlayInfo.material;
+                refscript.Length = overlayInfo.length;
+                refscript.UpdateReferences();
 
-                newref.gameObject.SetActive(false);
+                newref.SetActive(false);
             }
 
             // These flags are only ever set to true here, so a false in the snapshot leaves the
@@ -799,7 +785,7 @@ public class ActionManager : MonoBehaviour
             if (existingDot != null)
             {
                 Debug.Log("Existing Chamber exists!");
-                ChamberProperties chamber = existingDot.gameObject.GetComponent<ChamberProperties>();
+                ChamberProperties chamber = existingDot.GetComponent<ChamberProperties>();
                 chamber.LineControllers.Add(CurrentLC);
                 CurrentLC.dots.Add(chamber);
                 CurrentLC.RebuildOverlays();
@@ -831,23 +817,22 @@ public class ActionManager : MonoBehaviour
                 {
                     DotPrefab = _savemanager.AcoPrefab;
                 }
-                Vector3 doublevec = dotInfo.position;
-                GameObject defectdot = Instantiate(DotPrefab, doublevec, Quaternion.identity, _savemanager.DotParent.transform);
-                defectdot.name = dotInfo.reference;
+                GameObject dotObject = Instantiate(DotPrefab, dotInfo.position, Quaternion.identity, _savemanager.DotParent.transform);
+                dotObject.name = dotInfo.reference;
                 if (dotInfo.objTag != null)
                 {
-                    defectdot.tag = dotInfo.objTag;
+                    dotObject.tag = dotInfo.objTag;
                 }   // Set the properties of the new Dot object
 
-                ChamberProperties chamberProp = defectdot.GetComponent<ChamberProperties>();
+                ChamberProperties chamberProp = dotObject.GetComponent<ChamberProperties>();
 
                 if (dotInfo.objTag != null && dotInfo.objTag == "Aco")
                 {
-                    DrainScript ds = defectdot.GetComponent<DrainScript>();
+                    DrainScript ds = dotObject.GetComponent<DrainScript>();
                     if (ds != null)
                     {
                         ds.Point.SetActive(true);
-                        chamberProp = ds.Point.gameObject.GetComponent<ChamberProperties>();
+                        chamberProp = ds.Point.GetComponent<ChamberProperties>();
                     }
                     else
                     {
@@ -855,7 +840,7 @@ public class ActionManager : MonoBehaviour
                     }
                 }
 
-                defectdot.transform.localPosition = dotInfo.position;
+                dotObject.transform.localPosition = dotInfo.position;
                 chamberProp.line = CurrentLC;
                 chamberProp.ReferenceInputField.text = dotInfo.reference;
                 chamberProp.ILInputField.text = dotInfo.invertlevel;
@@ -881,8 +866,8 @@ public class ActionManager : MonoBehaviour
                 if (dotInfo.isblindpoint == true)
                 {
                     chamberProp.ChamberBlind = true;
-                    defectdot.GetComponent<ChamberProperties>().NoneStyle();
-                    defectdot.gameObject.name = "BlindPoint";
+                    dotObject.GetComponent<ChamberProperties>().NoneStyle();
+                    dotObject.name = "BlindPoint";
                     chamberProp.LineControllers.Reverse();
                 }
 
@@ -1059,16 +1044,14 @@ public class ActionManager : MonoBehaviour
                 if (dotInfo.isbend == true)
                 {
                     chamberProp.isBend = true;
-                    defectdot.GetComponent<ChamberProperties>().NoneStyle();
+                    dotObject.GetComponent<ChamberProperties>().NoneStyle();
                 }
 
-                Vector3 doublevec1 = dotInfo.AttachPosA;
                 if (chamberProp.AttachPointA != null)
                 {
                     chamberProp.AttachPointA.transform.localPosition = dotInfo.AttachPosA;
                 }
 
-                Vector3 doublevec2 = dotInfo.AttachPosB;
                 if (chamberProp.AttachPointB != null)
                 {
                     chamberProp.AttachPointB.transform.localPosition = dotInfo.AttachPosB;
@@ -1113,9 +1096,9 @@ public class ActionManager : MonoBehaviour
                 {
                     chamberProp.TextSelected.SetActive(true);
                     chamberProp.SetHighlightColFromHex(dotInfo.highlightcol);
-                    Color highlightColor = chamberProp.TextSelected.gameObject.GetComponent<Image>().color;
+                    Color highlightColor = chamberProp.TextSelected.GetComponent<Image>().color;
                     highlightColor.a = dotInfo.highlightopacity;
-                    chamberProp.TextSelected.gameObject.GetComponent<Image>().color = highlightColor;
+                    chamberProp.TextSelected.GetComponent<Image>().color = highlightColor;
                 }
 
                 chamberProp.ReferenceInputField.textComponent.fontStyle = topstyle;
@@ -1125,15 +1108,14 @@ public class ActionManager : MonoBehaviour
                 // object, and the connection point goes on the Point child.
                 if (dotInfo.objTag != null && dotInfo.objTag == "Aco")
                 {
-                    DrainScript ds = defectdot.GetComponent<DrainScript>();
-                    Vector3 dotpoint = dotInfo.ConnectionPoint;
-                    ds.Point.GetComponent<RectTransform>().anchoredPosition = dotpoint;
-                    defectdot.gameObject.GetComponent<RectTransform>().sizeDelta = dotInfo.DrainSize;
-                    defectdot.gameObject.transform.localRotation = Quaternion.Euler(0, 0, dotInfo.DrainRotation.z);
+                    DrainScript ds = dotObject.GetComponent<DrainScript>();
+                    ds.Point.GetComponent<RectTransform>().anchoredPosition = dotInfo.ConnectionPoint;
+                    dotObject.GetComponent<RectTransform>().sizeDelta = dotInfo.DrainSize;
+                    dotObject.transform.localRotation = Quaternion.Euler(0, 0, dotInfo.DrainRotation.z);
                     chamberProp.DrainPointStlye();
                 }
 
-                return defectdot;
+                return dotObject;
             }
         }
         else
@@ -1155,32 +1137,31 @@ public class ActionManager : MonoBehaviour
         {
             DotPrefab = _savemanager.AcoPrefab;
         }
-        Vector3 doublevec = dotInfo.position;
-        GameObject defectdot = null;
+        GameObject dotObject = null;
 
         if (Dot == null)
         {
-            defectdot = Instantiate(DotPrefab, doublevec, Quaternion.identity, _savemanager.DotParent.transform);
+            dotObject = Instantiate(DotPrefab, dotInfo.position, Quaternion.identity, _savemanager.DotParent.transform);
         }
         else
         {
-            defectdot = Dot;
+            dotObject = Dot;
         }
 
-        defectdot.name = dotInfo.reference;
+        dotObject.name = dotInfo.reference;
         if (dotInfo.objTag != null)
         {
-            defectdot.tag = dotInfo.objTag;
+            dotObject.tag = dotInfo.objTag;
         }
-        ChamberProperties chamberProp = defectdot.GetComponent<ChamberProperties>();
+        ChamberProperties chamberProp = dotObject.GetComponent<ChamberProperties>();
 
         if (dotInfo.objTag != null && dotInfo.objTag == "Aco")
         {
-            DrainScript ds = defectdot.GetComponent<DrainScript>();
+            DrainScript ds = dotObject.GetComponent<DrainScript>();
             if (ds != null)
             {
                 ds.Point.SetActive(true);
-                chamberProp = ds.Point.gameObject.GetComponent<ChamberProperties>();
+                chamberProp = ds.Point.GetComponent<ChamberProperties>();
             }
             else
             {
@@ -1188,7 +1169,7 @@ public class ActionManager : MonoBehaviour
             }
         }
 
-        defectdot.transform.localPosition = dotInfo.position;
+        dotObject.transform.localPosition = dotInfo.position;
         chamberProp.ReferenceInputField.text = dotInfo.reference;
         chamberProp.ILInputField.text = dotInfo.invertlevel;
         chamberProp.code = dotInfo.code;
@@ -1211,8 +1192,8 @@ public class ActionManager : MonoBehaviour
         if (dotInfo.isblindpoint == true)
         {
             chamberProp.ChamberBlind = true;
-            defectdot.GetComponent<ChamberProperties>().NoneStyle();
-            defectdot.gameObject.name = "BlindPoint";
+            dotObject.GetComponent<ChamberProperties>().NoneStyle();
+            dotObject.name = "BlindPoint";
             chamberProp.LineControllers.Reverse();
         }
 
@@ -1355,16 +1336,14 @@ public class ActionManager : MonoBehaviour
         if (dotInfo.isbend == true)
         {
             chamberProp.isBend = true;
-            defectdot.GetComponent<ChamberProperties>().NoneStyle();
+            dotObject.GetComponent<ChamberProperties>().NoneStyle();
         }
 
-        Vector3 doublevec1 = dotInfo.AttachPosA;
         if (chamberProp.AttachPointA != null)
         {
             chamberProp.AttachPointA.transform.localPosition = dotInfo.AttachPosA;
         }
 
-        Vector3 doublevec2 = dotInfo.AttachPosB;
         if (chamberProp.AttachPointB != null)
         {
             chamberProp.AttachPointB.transform.localPosition = dotInfo.AttachPosB;
@@ -1409,9 +1388,9 @@ public class ActionManager : MonoBehaviour
         {
             chamberProp.TextSelected.SetActive(true);
             chamberProp.SetHighlightColFromHex(dotInfo.highlightcol);
-            Color highlightColor = chamberProp.TextSelected.gameObject.GetComponent<Image>().color;
+            Color highlightColor = chamberProp.TextSelected.GetComponent<Image>().color;
             highlightColor.a = dotInfo.highlightopacity;
-            chamberProp.TextSelected.gameObject.GetComponent<Image>().color = highlightColor;
+            chamberProp.TextSelected.GetComponent<Image>().color = highlightColor;
         }
 
         chamberProp.ReferenceInputField.textComponent.fontStyle = topstyle;
@@ -1419,23 +1398,22 @@ public class ActionManager : MonoBehaviour
 
         if (dotInfo.objTag != null && dotInfo.objTag == "Aco")
         {
-            DrainScript ds = defectdot.GetComponent<DrainScript>();
-            Vector3 dotpoint = dotInfo.ConnectionPoint;
-            ds.Point.GetComponent<RectTransform>().anchoredPosition = dotpoint;
-            defectdot.gameObject.GetComponent<RectTransform>().sizeDelta = dotInfo.DrainSize;
-            defectdot.gameObject.transform.localRotation = Quaternion.Euler(0, 0, dotInfo.DrainRotation.z);
+            DrainScript ds = dotObject.GetComponent<DrainScript>();
+            ds.Point.GetComponent<RectTransform>().anchoredPosition = dotInfo.ConnectionPoint;
+            dotObject.GetComponent<RectTransform>().sizeDelta = dotInfo.DrainSize;
+            dotObject.transform.localRotation = Quaternion.Euler(0, 0, dotInfo.DrainRotation.z);
             chamberProp.DrainPointStlye();
         }
 
         if (chamberProp.LineControllers != null)
         {
-            foreach (lineController conts in chamberProp.LineControllers)
+            foreach (lineController line in chamberProp.LineControllers)
             {
-                conts.RebuildOverlays();
+                line.RebuildOverlays();
             }
         }
 
-        return defectdot;
+        return dotObject;
     }
 
     /// <summary>
@@ -1510,7 +1488,7 @@ public class ActionManager : MonoBehaviour
     /// </summary>
     GameObject FindObjectByCode(string ObjectData, string ObjectTag)
     {
-        GameObject GetObject = null;
+        GameObject found = null;
 
         string code = "";
         if (ObjectTag == "Shape")
@@ -1518,25 +1496,25 @@ public class ActionManager : MonoBehaviour
             code = JsonUtility.FromJson<SaveManager.ShapeInfo>(ObjectData).code;
             Transform squareparent = _savemanager.SquareParent;
             Transform circleparent = _savemanager.CircleParent;
-            foreach (Transform child in squareparent.transform)
+            foreach (Transform child in squareparent)
             {
                 if (child != null)
                 {
                     ShapeScript ss = child.gameObject.GetComponent<ShapeScript>();
                     if (ss != null && ss.code == code)
                     {
-                        GetObject = child.gameObject;
+                        found = child.gameObject;
                     }
                 }
             }
-            foreach (Transform child in circleparent.transform)
+            foreach (Transform child in circleparent)
             {
                 if (child != null)
                 {
                     ShapeScript ss = child.gameObject.GetComponent<ShapeScript>();
                     if (ss != null && ss.code == code)
                     {
-                        GetObject = child.gameObject;
+                        found = child.gameObject;
                     }
                 }
             }
@@ -1546,14 +1524,14 @@ public class ActionManager : MonoBehaviour
             code = JsonUtility.FromJson<SaveManager.TextBoxInfo>(ObjectData).code;
             Transform textparent = _savemanager.TextBoxParent;
 
-            foreach (Transform child in textparent.transform)
+            foreach (Transform child in textparent)
             {
                 if (child != null)
                 {
                     TextBoxScript ts = child.gameObject.GetComponent<TextBoxScript>();
                     if (ts != null && ts.code == code)
                     {
-                        GetObject = child.gameObject;
+                        found = child.gameObject;
                     }
                 }
             }
@@ -1564,28 +1542,28 @@ public class ActionManager : MonoBehaviour
             Transform bushparent = _savemanager.BushParent;
             Transform roadparent = _savemanager.RoadParent;
 
-            foreach (Transform child in bushparent.transform)
+            foreach (Transform child in bushparent)
             {
                 if (child != null)
                 {
                     ShapeScript ss = child.gameObject.GetComponent<ShapeScript>();
                     if (ss != null && ss.code == code)
                     {
-                        GetObject = child.gameObject;
+                        found = child.gameObject;
                     }
                 }
             }
 
             // Roads are matched through RoadScript, not ShapeScript, because they live under a
             // different parent.
-            foreach (Transform child in roadparent.transform)
+            foreach (Transform child in roadparent)
             {
                 if (child != null)
                 {
                     RoadScript rs = child.gameObject.GetComponent<RoadScript>();
                     if (rs != null && rs.code == code)
                     {
-                        GetObject = child.gameObject;
+                        found = child.gameObject;
                     }
                 }
             }
@@ -1596,19 +1574,19 @@ public class ActionManager : MonoBehaviour
 
             Transform dotparent = _savemanager.DotParent;
 
-            foreach (Transform child in dotparent.transform)
+            foreach (Transform child in dotparent)
             {
                 if (child != null)
                 {
                     ChamberProperties cs = child.gameObject.GetComponent<ChamberProperties>();
                     if (cs != null && cs.code == code)
                     {
-                        GetObject = child.gameObject;
+                        found = child.gameObject;
                     }
                 }
             }
         }
 
-        return GetObject;
+        return found;
     }
 }

@@ -40,12 +40,12 @@ public class DrawingManager : MonoBehaviour
     {
         grid = FindFirstObjectByType<GridManager>();
 
-        FileName = Drawing.gameObject.name;
+        FileName = Drawing.name;
 
         GridSize = grid.SquaresY;
 
         // A drawing named exactly "Untitled" counts as the default drawing.
-        if (FileName == "Untitled".ToString()) isDefault = true;
+        if (FileName == "Untitled") isDefault = true;
         else isDefault = false;
     }
 

@@ -22,9 +22,9 @@ public class TitleBlockScript : MonoBehaviour
     {
         
         // Adopts blocks already in the scene before adding the legend, so the legend sits last.
-        if (TitleblockParent.transform.childCount > 0)
+        if (TitleblockParent.childCount > 0)
         {
-            foreach (Transform child in TitleblockParent.transform)
+            foreach (Transform child in TitleblockParent)
             {
                 if (!blocks.Contains(child.gameObject))
                 {
@@ -54,12 +54,12 @@ public class TitleBlockScript : MonoBehaviour
         GameObject block = Instantiate(prefab, position, Quaternion.identity, TitleblockParent);
 
         block.transform.localPosition = position;
-        block.gameObject.name = "Block";
+        block.name = "Block";
         // Inserting after the current block keeps the new block directly under it in the stack.
         blocks.Insert(index + 1, block);
 
         int blockindex = blocks.IndexOf(block);
-        block.gameObject.name = "Block" + blockindex.ToString();
+        block.name = "Block" + blockindex.ToString();
 
         if (currentBlock != null)
         {
@@ -72,7 +72,7 @@ public class TitleBlockScript : MonoBehaviour
 
     public void ImportBlock(string HeaderText, string ContentText, bool isplaceholder)
     {
-        GameObject block = Instantiate(prefab, TitleblockParent.transform.localPosition, Quaternion.identity, TitleblockParent);
+        GameObject block = Instantiate(prefab, TitleblockParent.localPosition, Quaternion.identity, TitleblockParent);
         // Imported blocks are appended at the origin; their stacking is left to a later
         // Repositionblocks.
         blocks.Add(block);
@@ -93,15 +93,15 @@ public class TitleBlockScript : MonoBehaviour
 
         }
 
-        block.gameObject.name = HeaderText;
+        block.name = HeaderText;
 
     }
 
     public void HideAllPrompt()
     {
-        foreach (GameObject obj in blocks)
+        foreach (GameObject block in blocks)
         {
-            BlockScript blockScript = obj.GetComponent<BlockScript>();
+            BlockScript blockScript = block.GetComponent<BlockScript>();
 
             if (blockScript != null)
             {
@@ -112,9 +112,9 @@ public class TitleBlockScript : MonoBehaviour
 
     public void HideAllExcept(GameObject Prompt)
     {
-        foreach (GameObject obj in blocks)
+        foreach (GameObject block in blocks)
         {
-            BlockScript blockScript = obj.GetComponent<BlockScript>();
+            BlockScript blockScript = block.GetComponent<BlockScript>();
 
             if (blockScript != null && blockScript.ManageBlockMenu.gameObject != Prompt)
             {
@@ -133,23 +133,23 @@ public class TitleBlockScript : MonoBehaviour
             firstRT.localPosition = new Vector3(firstRT.localPosition.x, 0f);
             for (int i = 1; i < childCount; i++)
             {
-                GameObject child = blocks[i];
-                GameObject children = blocks[i - 1];
+                GameObject block = blocks[i];
+                GameObject previousBlock = blocks[i - 1];
 
-                RectTransform prevRT = child.GetComponent<RectTransform>();
-                RectTransform currentRT = children.GetComponent<RectTransform>();
+                RectTransform currentRT = block.GetComponent<RectTransform>();
+                RectTransform prevRT = previousBlock.GetComponent<RectTransform>();
 
-                float xPos = currentRT.localPosition.x;
-                float yPos = currentRT.localPosition.y + currentRT.sizeDelta.y;
+                float xPos = prevRT.localPosition.x;
+                float yPos = prevRT.localPosition.y + prevRT.sizeDelta.y;
                 Vector3 position = new Vector3(xPos, yPos);
 
                 // The last entry, normally the legend, keeps its own name.
                 if (i < childCount - 1)
                 {
-                    child.gameObject.name = "Block" + i.ToString();
+                    block.name = "Block" + i.ToString();
                 }
 
-                prevRT.localPosition = position;
+                currentRT.localPosition = position;
             }
         }
     }
@@ -170,7 +170,7 @@ public class TitleBlockScript : MonoBehaviour
     {
         foreach (GameObject block in blocks)
         {
-            if (block.gameObject.tag != "Legend")
+            if (block.tag != "Legend")
             {
                 Destroy(block);
             }
